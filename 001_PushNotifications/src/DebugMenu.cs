@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class DebugMenu : MonoBehaviour {
+    /// <summary>
+    /// The empty constructor adds nothing; Unity creates MonoBehaviours itself.
+    /// </summary>
+    public DebugMenu() { }
+}

@@ -1,0 +1,15 @@
+namespace Client.Game.Items
+{
+    /// <summary>
+    /// Kinds of inventory slot.
+    /// </summary>
+    public enum SlotType
+    {
+        Armor,
+        PrimaryWeapon,
+        Consumables,
+        MeleeWeapon,
+        PassiveConsumables,
+        Drone
+    }
+}

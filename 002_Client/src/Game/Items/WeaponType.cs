@@ -1,0 +1,15 @@
+namespace Client.Game.Items
+{
+    /// <summary>
+    /// Kinds of weapon.
+    /// </summary>
+    public enum WeaponType
+    {
+        Machete,
+        Pistol,
+        Rifle,
+        SniperRifle,
+        Minigun,
+        DoubleGun
+    }
+}

@@ -1,0 +1,12 @@
+namespace Client.Lobby
+{
+    /// <summary>
+    /// Tournament rank tiers.
+    /// </summary>
+    public enum Rank
+    {
+        Bronze,
+        Silver,
+        Gold
+    }
+}

@@ -1,0 +1,9 @@
+namespace Client.Network.Game {
+    /// <summary>
+    /// Zone colour used by the match logic.
+    /// </summary>
+    public enum ZoneKind {
+        Blue,
+        Red
+    }
+}

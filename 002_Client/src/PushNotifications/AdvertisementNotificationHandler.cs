@@ -1,0 +1,39 @@
+using UnityEngine;
+using System;
+using Client.MainMenu;
+
+namespace Client.PushNotifications
+{
+	public class AdvertisementNotificationHandler : NotificationHandler
+	{
+		IAdvertisementManager advertisementManager;
+		public AdvertisementNotificationHandler(IAdvertisementManager adsManager, NotificationThemeSettings settings, int id) : base(settings, id)
+		{
+			advertisementManager = adsManager;
+		}
+
+		public override NotificationTheme GetTheme() => NotificationTheme.AdvertisementAvailable;
+
+		public override void HandleApplicationQuit(INotificationsManager manager)
+		{
+			// When the ad is already available nothing is scheduled, except in test mode.
+			if(!settings.IsTest && DateTime.UtcNow > advertisementManager.GetAdAvailableTimeUtc())
+				return;
+
+			base.HandleApplicationQuit(manager);
+		}
+
+		protected override DateTime GetStartDate()
+		{
+			DateTime UtcTimeNow = DateTime.UtcNow;
+			DateTime LocalTimeNow = DateTime.Now;
+			// Converts the UTC ad time to local time with the current offset, since GetStartDate
+			// works in local clock time.
+			TimeSpan Utc_Local_Diff = LocalTimeNow - UtcTimeNow;
+
+			DateTime adAvailableTimeUtc = advertisementManager.GetAdAvailableTimeUtc();
+			var localTime2 = adAvailableTimeUtc + Utc_Local_Diff;
+			return settings.GetStartDate(localTime2);
+		}
+	}
+}

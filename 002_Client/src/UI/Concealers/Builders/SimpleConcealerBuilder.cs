@@ -1,0 +1,16 @@
+using UnityEngine.EventSystems;
+
+namespace Client.UI.Concealers.Builders
+{
+	/// <summary>
+	/// Builds a SimpleObjectConcealer; it needs no updater, so none is passed.
+	/// </summary>
+	class SimpleConcealerBuilder : ConcealerBuilder
+	{
+		protected override IObjectConcealer Build()
+		{
+			var obj = new SimpleObjectConcealer(TargetObject, IsVisibleAtStart);
+			return obj;
+		}
+	}
+}
