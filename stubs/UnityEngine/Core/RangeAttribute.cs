@@ -1,0 +1,18 @@
+// Stand-in for UnityEngine.RangeAttribute (Unity engine): an editor slider range for a field; kept, not enforced.
+using System;
+
+namespace UnityEngine
+{
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class RangeAttribute : Attribute
+    {
+        public readonly float min;
+        public readonly float max;
+
+        public RangeAttribute(float min, float max)
+        {
+            this.min = min;
+            this.max = max;
+        }
+    }
+}
