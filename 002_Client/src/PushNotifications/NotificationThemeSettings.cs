@@ -42,7 +42,7 @@ namespace Client.PushNotifications
 			var pure = minAvailableDate;
 			Time now = new Time { hour = minAvailableDate.Hour, minute = minAvailableDate.Minute };
 			Time preferred = preferredTime;
-			if(preferred.condition == NotificationTimeCondition.RelativeTime)
+			if(preferred.condition == NotificationTimeCondition.TimeAfterAction)
 			{
 				// Example: 21:30 plus 2h gives 23:30; with a window ending at 22:00 the result
 				// moves to the next day at the window start.
@@ -107,7 +107,7 @@ namespace Client.PushNotifications
 		{
 			IsTest = true;
 			var condition = preferredTime.condition;
-			if(condition == NotificationTimeCondition.RelativeTime)
+			if(condition == NotificationTimeCondition.TimeAfterAction)
 			{
 				var offset = TimeSpan.FromMinutes(minsOffsetForTest);
 				// The relative offset keeps only its hours and minutes part; whole days are

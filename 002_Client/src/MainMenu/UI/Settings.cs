@@ -4,7 +4,7 @@ using System.Linq;
 using Client.Analytics;
 using Client.Network;
 using Client.Network.Lobby;
-using Client.Network.Profile;
+using static Client.Network.Profile;
 using Client.Network.Responses.Lobby;
 using Client.UI;
 using UnityEngine;

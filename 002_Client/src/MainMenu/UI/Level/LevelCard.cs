@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Client.Lobby;
 using Client.Lobby.CharLevel;
-using Client.Lobby.RewardInfo;
+using static Client.Lobby.RewardInfo;
 using Client.UI;
 using GameClient.UI.MainMenu;
 using UnityEngine;

@@ -1,0 +1,40 @@
+using System;
+using Client.Game;
+using UnityEngine;
+
+namespace Client.Lobby.CharCustomization {
+    /// <summary>
+    /// The table of customization items, loaded once by Init from the game's resources.
+    /// </summary>
+    public static class CustomizationItemsInfo {
+        public const string ResourcesPath = "CharCustomization";
+
+        private static ItemData[] items = new ItemData[0];
+
+        public static void Init() {
+            items = Resources.LoadAll<ItemData>(ResourcesPath);
+        }
+
+        /// <summary>
+        /// The item of that type and code that the character can wear, or null.
+        /// </summary>
+        public static ItemData GetItem(CharacterType characterType, ItemType type, string name) {
+            foreach (var item in items) {
+                if (item != null && item.type == type && item.name == name && Array.IndexOf(item.characterTypes, characterType) >= 0)
+                    return item;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The character's default skin, or null.
+        /// </summary>
+        public static ItemData GetBaseSkinItem(CharacterType characterType) {
+            foreach (var item in items) {
+                if (item != null && item.type == ItemType.Skin && item.isDefault && Array.IndexOf(item.characterTypes, characterType) >= 0)
+                    return item;
+            }
+            return null;
+        }
+    }
+}

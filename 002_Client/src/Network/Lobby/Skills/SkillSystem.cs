@@ -1,0 +1,34 @@
+using System.Collections.Generic;
+using Client.Game.Items;
+using UnityEngine;
+
+namespace Client.Network.Lobby.Skills {
+    /// <summary>
+    /// The skills the lobby offers, by code ("skill_" + item name). Init builds them from the
+    /// game's item table: each passive skill item becomes a passive skill whose itemId is its
+    /// index in the table. The lobby network fills in counts, costs and equipped flags.
+    /// </summary>
+    public static class SkillSystem {
+        public const string ResourcesPath = "Items";
+        public const string CodePrefix = "skill_";
+
+        public static readonly Dictionary<string, Skill> skills = new Dictionary<string, Skill>();
+        public static readonly Dictionary<string, Skill> passiveSkills = new Dictionary<string, Skill>();
+
+        public static void Init() {
+            Init(Resources.LoadAll<ItemData>(ResourcesPath));
+        }
+
+        public static void Init(ItemData[] items) {
+            skills.Clear();
+            passiveSkills.Clear();
+            for (int i = 0; i < items.Length; i++) {
+                if (items[i] is PassiveSkill) {
+                    var skill = new Skill(CodePrefix + items[i].name, items[i].name, SkillType.Passive, i);
+                    skills[skill.Code] = skill;
+                    passiveSkills[skill.Code] = skill;
+                }
+            }
+        }
+    }
+}

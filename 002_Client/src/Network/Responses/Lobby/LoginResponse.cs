@@ -1,0 +1,7 @@
+namespace Client.Network.Responses.Lobby {
+    /// <summary>
+    /// Answer to the request of the same name; error tells whether it failed.
+    /// </summary>
+    public class LoginResponse : Response {
+    }
+}

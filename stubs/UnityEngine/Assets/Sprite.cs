@@ -1,0 +1,8 @@
+// Stand-in for UnityEngine.Sprite (Unity engine): a 2D image asset that Image.sprite holds. No assets
+// ship here (Resources.Load returns null), so sprites exist only where code or tests create them.
+namespace UnityEngine
+{
+    public partial class Sprite : Object
+    {
+    }
+}
