@@ -17,6 +17,7 @@ using UnityEngine.Audio;
 using UnityEngine.SceneManagement;
 using UnityEngine.Rendering;
 using Client.Network.Game;
+using Time = UnityEngine.Time;
 
 namespace Client
 {

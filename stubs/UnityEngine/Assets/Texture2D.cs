@@ -16,11 +16,8 @@ namespace UnityEngine
                 throw new ArgumentException("Texture dimensions must be positive.");
             this.width = width;
             this.height = height;
-            format = textureFormat;
             pixels = new Color32[width * height];
         }
-
-        public TextureFormat format { get; }
 
         public void SetPixel(int x, int y, Color color)
         {

@@ -1,0 +1,21 @@
+// Stand-in for the GameSparks SDK's VK sign-in request (a VK access token): the backend cannot check
+// a token with VK here, so it refuses.
+using GameSparks.Api.Responses;
+
+namespace GameSparks.Api.Requests
+{
+    public class VkConnectRequest : GSRequest<AuthenticationResponse>
+    {
+        public VkConnectRequest SetAccessToken(string value)
+        {
+            return this;
+        }
+
+        protected override bool NeedsSignIn => false;
+
+        protected override AuthenticationResponse Answer()
+        {
+            return Failure("accessToken", "NOTAUTHORIZED");
+        }
+    }
+}

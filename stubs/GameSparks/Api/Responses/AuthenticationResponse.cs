@@ -1,0 +1,11 @@
+// Stand-in for GameSparks.Api.Responses.AuthenticationResponse (GameSparks SDK): the signed-in player.
+namespace GameSparks.Api.Responses
+{
+    public class AuthenticationResponse : GSResponse
+    {
+        public string UserId { get; set; }
+        public string AuthToken { get; set; }
+        public string DisplayName { get; set; }
+        public bool? NewPlayer { get; set; }
+    }
+}

@@ -1,0 +1,84 @@
+// Stand-in for UnityEngine.ParticleSystem (Unity engine): nothing is simulated or drawn. Play, Stop and Emit
+// are taken and isPlaying stays false. The main module keeps its start speed (5, the engine's default)
+// and start colour on the system, as the engine's module does.
+namespace UnityEngine
+{
+    public class ParticleSystem : Component
+    {
+        private MinMaxCurve startSpeed = new MinMaxCurve(5f);
+        private MinMaxGradient startColor = new MinMaxGradient(Color.white);
+
+        public bool isPlaying => false;
+
+        public MainModule main => new MainModule(this);
+
+        public void Play(bool withChildren = true)
+        {
+        }
+
+        public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
+        {
+        }
+
+        public void Emit(int count)
+        {
+        }
+
+        public void Emit(EmitParams emitParams, int count)
+        {
+        }
+
+        public struct MainModule
+        {
+            private readonly ParticleSystem system;
+
+            internal MainModule(ParticleSystem system)
+            {
+                this.system = system;
+            }
+
+            public MinMaxCurve startSpeed
+            {
+                get { return system.startSpeed; }
+                set { system.startSpeed = value; }
+            }
+
+            public MinMaxGradient startColor
+            {
+                get { return system.startColor; }
+                set { system.startColor = value; }
+            }
+        }
+
+        public struct MinMaxCurve
+        {
+            public MinMaxCurve(float constant)
+            {
+                this.constant = constant;
+            }
+
+            public float constant { get; set; }
+
+            public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
+        }
+
+        public struct MinMaxGradient
+        {
+            public MinMaxGradient(Color color)
+            {
+                this.color = color;
+            }
+
+            public Color color { get; set; }
+
+            public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
+        }
+
+        public struct EmitParams
+        {
+            public Vector3 position { get; set; }
+            public Vector3 velocity { get; set; }
+            public float startLifetime { get; set; }
+        }
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for UnityEngine.CollisionFlags (Unity engine): which sides of a CharacterController touched
+// something during a Move.
+namespace UnityEngine
+{
+    [System.Flags]
+    public enum CollisionFlags
+    {
+        None = 0,
+        Sides = 1,
+        Above = 2,
+        Below = 4
+    }
+}

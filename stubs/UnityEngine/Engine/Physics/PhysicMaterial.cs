@@ -1,0 +1,9 @@
+// Stand-in for UnityEngine.PhysicMaterial (Unity engine): a collider's surface; here only its name is kept.
+namespace UnityEngine
+{
+    public class PhysicMaterial : Object
+    {
+        public PhysicMaterial() { }
+        public PhysicMaterial(string name) { this.name = name; }
+    }
+}

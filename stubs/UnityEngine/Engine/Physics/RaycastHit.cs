@@ -1,0 +1,13 @@
+// Stand-in for UnityEngine.RaycastHit (Unity engine): what a physics query hit. Queries here never hit,
+// so the values are the empty ones.
+namespace UnityEngine
+{
+    public struct RaycastHit
+    {
+        public Vector3 point { get; set; }
+        public Vector3 normal { get; set; }
+        public float distance { get; set; }
+        public Collider collider { get; internal set; }
+        public Transform transform => collider != null ? collider.transform : null;
+    }
+}

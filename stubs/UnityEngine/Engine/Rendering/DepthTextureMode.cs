@@ -1,0 +1,12 @@
+// Stand-in for UnityEngine.DepthTextureMode (Unity engine): which depth textures a camera would render.
+namespace UnityEngine
+{
+    [System.Flags]
+    public enum DepthTextureMode
+    {
+        None = 0,
+        Depth = 1,
+        DepthNormals = 2,
+        MotionVectors = 4
+    }
+}

@@ -1,0 +1,165 @@
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Client.Analytics;
+using Client.Network;
+using Client.Network.Lobby;
+using Client.Network.Responses.Lobby;
+using GameSparks.Core;
+using UnityEngine;
+using Xunit;
+using DevToDevSdk = DevToDev.Analytics;
+using FirebaseSdk = Firebase.Analytics.FirebaseAnalytics;
+
+namespace Client.Tests
+{
+    public class LobbyNetworkTests
+    {
+        /// <summary>The scene's network object: its settings are filled before it wakes, as the engine does.</summary>
+        private static ILobbyNetwork CreateLobby(string settingsJson = "{}")
+        {
+            EngineLoop.Reset();
+            GS.Reset();
+            FirebaseSdk.Reset();
+            DevToDevSdk.Reset();
+            var go = new GameObject("Networks");
+            go.SetActive(false);
+            var initializer = go.AddComponent<GameSparksInitializer>();
+            JsonUtility.FromJsonOverwrite(settingsJson, initializer);
+            go.SetActive(true);
+            return initializer.LobbyNetwork;
+        }
+
+        [Fact]
+        public void GuestLoginGivesAnAuthorisedStatusAndAProfileAndAProfileUpdateRaisesItsEvent()
+        {
+            var lobby = CreateLobby();
+            LoginResponse login = null;
+            int sessions = lobby.SessionNum;
+
+            lobby.LoginGuest(response => login = response);
+
+            Assert.Equal(LobbyNetworkStatus.Connected, lobby.NetworkStatus);
+            Assert.False(login.HasError);
+            Assert.True(lobby.IsAuthorized);
+            Assert.True(lobby.ProfileReceived);
+            Assert.Equal(RequestingProfileStatus.Success, lobby.RequestingProfileStatus);
+            Assert.False(string.IsNullOrEmpty(lobby.LocalProfile.id));
+            Assert.Equal(sessions + 1, lobby.SessionNum);
+
+            int updates = 0;
+            lobby.OnChestSlotsUpdated += () => updates++;
+            lobby.UpdateProfile();
+            Assert.Equal(1, updates);
+        }
+
+        [Fact]
+        public void ARequestTheServerRefusesReachesItsCallbackAsAFailure()
+        {
+            var lobby = CreateLobby();
+            lobby.LoginGuest(null);
+            OpenChestResponse chest = null;
+            BuyVirtualGoodResponse purchase = null;
+
+            lobby.OpenChestRequest(0, false, response => chest = response);
+            lobby.BuyVirtualGood("gold_pack", response => purchase = response);
+
+            Assert.True(chest.HasError);
+            Assert.Equal(OpenChestResponse.Status.UnknownError, chest.status);
+            Assert.True(purchase.HasError);
+        }
+
+        [Fact]
+        public void RefusedVkLoginLeavesThePlayerUnauthorised()
+        {
+            var lobby = CreateLobby();
+            LoginResponse login = null;
+
+            lobby.LoginVk(VkApi.AccessToken, response => login = response);
+
+            Assert.True(login.HasError);
+            Assert.False(lobby.IsAuthorized);
+            Assert.False(lobby.ProfileReceived);
+        }
+
+        [Fact]
+        public void AProfileRequestWithoutSignInFails()
+        {
+            var lobby = CreateLobby();
+
+            lobby.UpdateProfile();
+
+            Assert.Equal(RequestingProfileStatus.Failed, lobby.RequestingProfileStatus);
+            Assert.False(lobby.ProfileReceived);
+        }
+
+        [Fact]
+        public void MatchmakingWithoutAPoolEndsNotFoundUntilReset()
+        {
+            var lobby = CreateLobby();
+            lobby.LoginGuest(null);
+
+            lobby.StartMatchMaking("DeathMatch");
+            Assert.Equal(MatchMakingStatus.MatchNotFound, lobby.MatchMakingStatus);
+            Assert.Null(lobby.MatchInfo);
+
+            lobby.ResetMatchMakingStatus();
+            Assert.Equal(MatchMakingStatus.Inactive, lobby.MatchMakingStatus);
+        }
+
+        [Fact]
+        public void AnalyticsSentThroughTheLobbyReachFirebaseAndDevToDev()
+        {
+            var lobby = CreateLobby("{\"analyticsSettings\":{\"FirebaseAnalyticsEnabled\":true,\"DevToDevAppId\":\"app\",\"DevToDevSecretKey\":\"secret\"}}");
+            // The Firebase dependency check completes on a continuation thread.
+            Thread.Sleep(100);
+
+            lobby.SendAnalyticsEvent(new AnalyticsData("ShopOpened").AddParam("tab", "Gold"));
+            lobby.StartAnalyticProgression(ProgressionLocation.Tutorial, new ProgressionEventParams());
+
+            Assert.True(lobby.AnalyticProgressionStarted);
+            Assert.Equal("Gold", DevToDevSdk.LoggedEvents.Single(e => e.Name == "ShopOpened").Values["tab"]);
+            Assert.Contains(DevToDevSdk.LoggedEvents, e => e.Kind == "StartProgressionEvent");
+            var firebase = FirebaseSdk.LoggedEvents.Select(e => e.Name).ToList();
+            Assert.Contains("ShopOpened", firebase);
+            Assert.Contains(FirebaseSdk.EventLevelStart, firebase);
+        }
+
+        [Fact]
+        public void FirebaseStaysOutUnlessTheSettingsEnableIt()
+        {
+            var lobby = CreateLobby();
+            Thread.Sleep(100);
+
+            lobby.SendAnalyticsEvent(new AnalyticsData("ShopOpened"));
+
+            Assert.Empty(FirebaseSdk.LoggedEvents);
+            Assert.Contains(DevToDevSdk.LoggedEvents, e => e.Name == "ShopOpened");
+        }
+
+        [Fact]
+        public void ProxyModeConnectsThroughTheRelayThatTheAddressServerGives()
+        {
+            var lobby = CreateLobby();
+            using (var server = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                var serverThread = new Thread(() =>
+                {
+                    var from = new IPEndPoint(IPAddress.Any, 0);
+                    var request = Encoding.ASCII.GetString(server.Receive(ref from));
+                    var reply = Encoding.ASCII.GetBytes(request + "/5678");
+                    server.Send(reply, reply.Length, from);
+                });
+                serverThread.Start();
+                ProxyAddress.addressServerEndPoint = (IPEndPoint)server.Client.LocalEndPoint;
+
+                lobby.EnableProxyMode();
+
+                serverThread.Join(2000);
+                Assert.Equal(new IPEndPoint(IPAddress.Loopback, 5678), GS.Proxy);
+            }
+        }
+    }
+}
