@@ -28,7 +28,9 @@ namespace Client.Game
             Roll,
             Parachute,
             Knee,
-            Finishing
+            Finishing,
+            StaminaRestore,
+            None
         }
 
         internal enum WeaponType : byte
@@ -1247,14 +1249,14 @@ namespace Client.Game
             }
 
             if (drone != null)
-                drone.IsDroneActive = buffs[(int)BuffType.DroneBuff].isActive;
+                drone.IsDroneActive = buffs[(int)BuffType.Drone].isActive;
             
             // The state change is detected against the state at the end of the previous update.
             bool isStateChange = !(prevState == CurrentState);
             prevState = CurrentState;
 
             Audible = ((Velocity != Vector3.zero && AudibilityZone != Client.MonoBehaviours.AudibilityZone.Kind.None) ||
-                      (Buttons & Buttons.Fire) != 0) && !buffs[(int) BuffType.Ambush].isActive;
+                      (Buttons & Buttons.Fire) != 0) && !buffs[(int) BuffType.Invisibility].isActive;
 
             if (isStateChange && prevState == State.Knee && currentState == State.Foot)
                 avatarManager.gameManager.LocalPlayerStandup();
@@ -1308,29 +1310,29 @@ namespace Client.Game
             // VelocityRise are percentages, while PainLimit is a fraction.
             velocityModifier.value = 0;
             
-            if (buffs[(int) BuffType.VelocityDown].isActive)
+            if (buffs[(int) BuffType.Slow].isActive)
                 velocityModifier.value -= attributes.GetCalculatedValue(AttributeType.PlayerVelocity) *
-                                          (buffs[(int) BuffType.VelocityDown].amount * 0.01f);
+                                          (buffs[(int) BuffType.Slow].amount * 0.01f);
             
-            if (buffs[(int) BuffType.VelocityRise].isActive)
+            if (buffs[(int) BuffType.Speed].isActive)
                 velocityModifier.value += attributes.GetCalculatedValue(AttributeType.PlayerVelocity) *
-                                          (buffs[(int) BuffType.VelocityRise].amount * 0.01f);
-            if (buffs[(int) BuffType.PainLimit].isActive)
+                                          (buffs[(int) BuffType.Speed].amount * 0.01f);
+            if (buffs[(int) BuffType.Injury].isActive)
                 velocityModifier.value -= attributes.GetCalculatedValue(AttributeType.PlayerVelocity) *
-                                          buffs[(int) BuffType.PainLimit].amount;
-            if (LocalBuffs[(int) LocalBuffType.Cloak] != null && LocalBuffs[(int) LocalBuffType.Cloak].count > 0)
+                                          buffs[(int) BuffType.Injury].amount;
+            if (LocalBuffs[(int) LocalBuffType.Withdraw] != null && LocalBuffs[(int) LocalBuffType.Withdraw].count > 0)
                 velocityModifier.value += attributes.GetCalculatedValue(AttributeType.PlayerVelocity) *
-                                          LocalBuffs[(int) LocalBuffType.Cloak].amount * 0.01f;
-            if (LocalBuffs[(int) LocalBuffType.Rush] != null && LocalBuffs[(int) LocalBuffType.Rush].count > 0)
+                                          LocalBuffs[(int) LocalBuffType.Withdraw].amount * 0.01f;
+            if (LocalBuffs[(int) LocalBuffType.Coward] != null && LocalBuffs[(int) LocalBuffType.Coward].count > 0)
                 velocityModifier.value += attributes.GetCalculatedValue(AttributeType.PlayerVelocity) *
-                                          LocalBuffs[(int) LocalBuffType.Rush].amount * 0.01f;
+                                          LocalBuffs[(int) LocalBuffType.Coward].amount * 0.01f;
                                           
             float value = 0f;
             float armor = 0f;
             if (buffs[(int) BuffType.Berserk].isActive)
                 value += buffs[(int) BuffType.Berserk].amount;
-            if (buffs[(int) BuffType.PainResistance].isActive)
-                value += buffs[(int) BuffType.PainResistance].amount;
+            if (buffs[(int) BuffType.Bloodthirst].isActive)
+                value += buffs[(int) BuffType.Bloodthirst].amount;
 
             LocalBuffInfo posture;
             if (LocalBuffs[(int) LocalBuffType.Ambush] != null)
@@ -1343,10 +1345,10 @@ namespace Client.Game
             }                                
             
 
-            if (LocalBuffs[(int) LocalBuffType.FighterMood] != null)
+            if (LocalBuffs[(int) LocalBuffType.Evolve] != null)
             {
-                posture = LocalBuffs[(int) LocalBuffType.FighterMood];
-                if (LocalBuffs[(int) LocalBuffType.FighterMood].count > 0){
+                posture = LocalBuffs[(int) LocalBuffType.Evolve];
+                if (LocalBuffs[(int) LocalBuffType.Evolve].count > 0){
                     value += posture.amount * posture.count * 0.01f;
                     armor += posture.amount * posture.count * 0.006f;
                 }
@@ -1494,7 +1496,7 @@ namespace Client.Game
                 }
             }
 
-            SetInvisibleFlag(InvisibleFlags.Skill, buffs[(int) BuffType.Ambush].isActive);
+            SetInvisibleFlag(InvisibleFlags.Skill, buffs[(int) BuffType.Invisibility].isActive);
 
             switch (CurrentState)
             {
@@ -1557,7 +1559,7 @@ namespace Client.Game
                         .data as ConsumableItemData;
                     Move();
 
-                    if (cd.target != ConsumableTarget.CurrentLocation)
+                    if (cd.target != ConsumableTarget.Self)
                     {
                         // The turn toward the aim direction takes at most 0.5 seconds, or the
                         // whole use time if that is shorter.
@@ -1642,7 +1644,7 @@ namespace Client.Game
                             ApplyGush(chosenConsumable, consumableUseEndTime + cui.EffectDuration);
                         }
 
-                        if (cui.target == ConsumableTarget.CurrentLocation)
+                        if (cui.target == ConsumableTarget.Self)
                         {
                             if (isLocalAvatar || IsBot)
                             {
@@ -1685,7 +1687,7 @@ namespace Client.Game
                             animator.WeaponState = CurWeaponState;
                         }
 
-                        if (cui.target == ConsumableTarget.CurrentLocation &&
+                        if (cui.target == ConsumableTarget.Self &&
                             cui.effect == ConsumableEffect.Drone && isLocalAvatar)
                             avatarManager.gameManager.RequestApplyBuff(chosenConsumable);
                         // The pending choice is cleared every time the use time expires, including
@@ -1803,7 +1805,7 @@ namespace Client.Game
                 case State.Knee:
                     CheckStealthEnemy();
                     animator.SetKneeState();
-                    buffs[(int) BuffType.Ambush].isActive = false;
+                    buffs[(int) BuffType.Invisibility].isActive = false;
                     TargetLocked = false;
 
                     if (Time.time < avatarStoppedTime)

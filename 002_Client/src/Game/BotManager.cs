@@ -128,7 +128,7 @@ namespace Client.Game
             /// One accumulator per buff type, indexed by the BuffType value. It carries leftover
             /// time between ticks.
             /// </summary>
-            public float[] buffTime = new float[(int) BuffType.MaxValue];
+            public float[] buffTime = new float[(int) BuffType.Count];
 
 
             /// <summary>
@@ -612,7 +612,7 @@ namespace Client.Game
                 // Buff processing. Time accumulates per buff and whole periods become ticks, with
                 // the remainder carried over. Example: period 0.5 with 1.2 seconds accumulated
                 // gives 2 ticks and leaves 0.2. Ticks are capped by remainingTicks.
-                for (int b = 0; b < (int) BuffType.MaxValue; b++)
+                for (int b = 0; b < (int) BuffType.Count; b++)
                 {
                     BuffInfo buffInfo = bot.avatarController.GetBuffInfo((BuffType) (byte) b);
 
@@ -806,7 +806,7 @@ namespace Client.Game
         /// </summary>
         void CreateBotDeathItems(BotController bot)
         {
-            gameManager.RequestChestDrop(Rarity.Player,
+            gameManager.RequestChestDrop(Items.Rarity.Player,
                 bot.avatarController.character.transform.position + bot.avatarController.character.transform.forward,
                 bot.avatarController.Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon),
                 bot.avatarController.Equipment.PeekItem(EquipmentSlotType.SecondaryWeapon));
@@ -1086,7 +1086,7 @@ namespace Client.Game
                             {
                                 case ConsumableTarget.Self:
                                 {
-                                    if (consumableItemData.effect == ConsumableItemData.Effect.Enable)
+                                    if (consumableItemData.effect == ConsumableEffect.Enable)
                                     {
                                         gameManager.consumablesManger.UseChosenConsumable(bot.avatarController);
                                     }
@@ -1623,7 +1623,7 @@ namespace Client.Game
             Vector3 zoneCenter = default;
             float zoneRadius = float.MaxValue;
 
-            if (zoneInfo.state != ZoneState.None)
+            if (zoneInfo.state != ZoneState.Blue)
             {
                 Vector2 center = zoneInfo.curZone.center;
                 zoneCenter = new Vector3(gameManager.MapOffset.x + center.x, gameManager.MapOffset.y,
@@ -1806,7 +1806,7 @@ namespace Client.Game
             }
             else
             {
-                BuffInfo shieldBuff = botAvatar.buffs[(byte)BuffType.ShieldActive];
+                BuffInfo shieldBuff = botAvatar.buffs[(byte)BuffType.Shield];
                 ItemModifier modifier = null;
 
                 if (prevHit != null)
@@ -3085,7 +3085,7 @@ namespace Client.Game
                                    e.Buttons == Buttons.Fire ||
                                    e.Buttons == Buttons.Melee);
 
-                    wantAttack &= !e.buffs[(int) BuffType.InvisibilityActive].isActive;
+                    wantAttack &= !e.buffs[(int) BuffType.Invisibility].isActive;
 
                     Vector3 vec = e.character.transform.position - bot.avatarController.character.transform.position;
                     float distance = Mathf.Clamp(vec.magnitude, 0, 18);
@@ -3504,7 +3504,7 @@ namespace Client.Game
             Vector3 zoneCenter = default;
             float zoneRadius = float.MaxValue;
 
-            if (zoneInfo.state != ZoneState.None)
+            if (zoneInfo.state != ZoneState.Blue)
             {
                 Vector2 center = zoneInfo.curZone.center;
                 zoneCenter = new Vector3(gameManager.MapOffset.x + center.x, gameManager.MapOffset.y,
@@ -3558,7 +3558,7 @@ namespace Client.Game
             Vector3 zoneCenter = default;
             float zoneRadius = float.MaxValue;
 
-            if (zoneInfo.state != ZoneState.None)
+            if (zoneInfo.state != ZoneState.Blue)
             {
                 Vector2 center = zoneInfo.curZone.center;
                 zoneCenter = new Vector3(gameManager.MapOffset.x + center.x, gameManager.MapOffset.y,
@@ -3604,7 +3604,7 @@ namespace Client.Game
         {
             ZoneInfo zoneInfo = gameManager.ZoneInfoProcessor.GetZoneInfo(0);
 
-            if (zoneInfo.state != ZoneState.None)
+            if (zoneInfo.state != ZoneState.Blue)
             {
                 Vector2 safeZoneCenter = zoneInfo.nextZone.center;
                 Vector3 zoneCenter = new Vector3(gameManager.MapOffset.x + safeZoneCenter.x, gameManager.MapOffset.y,
@@ -3640,7 +3640,7 @@ namespace Client.Game
             {
                 ZoneInfo z = gameManager.ZoneInfoProcessor.GetZoneInfo(t);
 
-                if (z.state != ZoneState.None)
+                if (z.state != ZoneState.Blue)
                 {
                     Vector2 center = z.curZone.center;
                     Vector3 zoneCenter = new Vector3(gameManager.MapOffset.x + center.x,
@@ -3663,7 +3663,7 @@ namespace Client.Game
         {
             ZoneInfo z = gameManager.ZoneInfoProcessor.GetZoneInfo(time);
 
-            if (z.state == ZoneState.None)
+            if (z.state == ZoneState.Blue)
             {
                 return true;
             }
@@ -3691,7 +3691,7 @@ namespace Client.Game
         {
             ZoneInfo z = gameManager.ZoneInfoProcessor.GetZoneInfo(0);
 
-            if (z.state != ZoneState.None)
+            if (z.state != ZoneState.Blue)
             {
                 if (z.state == ZoneState.BlueRedStatic &&
                     z.remainingTime > 15)
@@ -3783,7 +3783,7 @@ namespace Client.Game
             Vector3 zoneCenter = default;
             float zoneRadius = float.MaxValue;
 
-            if (zoneInfo.state != ZoneState.None)
+            if (zoneInfo.state != ZoneState.Blue)
             {
                 Vector2 nextZoneCenter = zoneInfo.nextZone.center;
                 zoneCenter = new Vector3(gameManager.MapOffset.x + nextZoneCenter.x, gameManager.MapOffset.y,
@@ -3820,7 +3820,7 @@ namespace Client.Game
             Vector3 zoneCenter = default;
             float zoneRadius = float.MaxValue;
 
-            if (zoneInfo.state != ZoneState.None)
+            if (zoneInfo.state != ZoneState.Blue)
             {
                 Vector2 center = zoneInfo.nextZone.center;
                 zoneCenter = new Vector3(gameManager.MapOffset.x + center.x, gameManager.MapOffset.y,

@@ -19,7 +19,8 @@ namespace Client.Game
         None = 0,
         Fire = 1,
         Melee = 1 << 1,
-        Seat = 1 << 2
+        Seat = 1 << 2,
+        Move = 1 << 3
     }
 
     /// <summary>

@@ -1377,7 +1377,7 @@ namespace Client.Game
                     Buttons buttons = avatar.Buttons;
                     if (avatar.CurWeaponState != AvatarController.WeaponState.Ready)
                     {
-                        buttons = buttons & (~Buttons.Attack); 
+                        buttons = buttons & (~Buttons.Fire); 
                     }
 
                     setInfo |= (byte)avatar.CurrentState;

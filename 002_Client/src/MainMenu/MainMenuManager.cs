@@ -232,7 +232,7 @@ namespace Client.MainMenu
       // Going back to the shop always reopens the Silver category, whatever category was showing.
       this.screensHystory.AddTrackingScreen(MenuScreen.Shop, (Action) (() => this.ShowShop("Silver")));
       // A failed match validation shows the error box and skips the kicked message.
-      if (Main.MatchValidationStatus != Main.MatchStatus.Valid)
+      if (Main.MatchValidationStatus != Main.ValidatMatchStatus.Default)
       {
         this.ShowMatchStartErrorScreen();
       }
@@ -306,7 +306,7 @@ namespace Client.MainMenu
               }
               // The profile is re-requested whenever no request is running or the last one failed,
               // so a failed profile load retries on the next idle frame.
-              if (lobbyNetwork.RequestingProfileStatus == RequestingProfileStatus.NotInProgress || lobbyNetwork.RequestingProfileStatus == RequestingProfileStatus.Failed)
+              if (lobbyNetwork.RequestingProfileStatus == RequestingProfileStatus.Inactive || lobbyNetwork.RequestingProfileStatus == RequestingProfileStatus.Failed)
                 lobbyNetwork.UpdateProfile();
             }
             else if (this.matchMaking.State == MatchMaking.FakeState.Search)
@@ -455,7 +455,7 @@ namespace Client.MainMenu
           this.ProcessEscapeButton();
         // The gradient background is used only while the 3D character is enabled; otherwise the
         // background is black.
-        BackType type = this.character3d.Enabled ? BackType.Gradient : BackType.Black;
+        BackType type = this.character3d.Enabled ? BackType.Character : BackType.NoCharacter;
         this.background.SetType(type);
         // Play is clickable only if matchmaking allows it, the lobby is connected, the player is
         // authorized and the profile has arrived.

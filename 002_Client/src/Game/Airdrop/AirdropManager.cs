@@ -36,7 +36,7 @@ namespace Client.Game.Airdrop
 		internal AirdropManager(GameManager gameManager)
 		{
 			this.gameManager = gameManager;
-			if (gameManager.gameMode != GameMode.PvP)
+			if (gameManager.gameMode != GameManager.GameMode.Normal)
 			{
 				return;
 			}
@@ -60,7 +60,7 @@ namespace Client.Game.Airdrop
 
 		internal void Update()
 		{
-			if (gameManager.gameMode != GameMode.PvP)
+			if (gameManager.gameMode != GameManager.GameMode.Normal)
 			{
 				return;
 			}

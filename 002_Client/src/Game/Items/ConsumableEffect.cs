@@ -16,7 +16,8 @@ namespace Client.Game.Items
         Turret,
         Gush,
         Puddle,
-        Drone
+        Drone,
+        Enable
     }
 
     /// <summary>

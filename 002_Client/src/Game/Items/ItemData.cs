@@ -4,7 +4,7 @@ namespace Client.Game.Items
     /// A game item of the item table: its slot and the buff it gives (ticks of buffPeriod
     /// seconds, amount per tick up to buffMaxAmount).
     /// </summary>
-    public class ItemData : UnityEngine.Object
+    public partial class ItemData : UnityEngine.Object
     {
         public SlotType slot;
         public int buffTicks;

@@ -4,7 +4,7 @@ namespace Client.Game.Items
     /// A passive skill item: what triggers it (condition), what it does beyond its buff (action)
     /// and how long it waits before it can trigger again (Cooldown, seconds).
     /// </summary>
-    public class PassiveSkill : ItemData
+    public partial class PassiveSkill : ItemData
     {
         public enum Condition
         {

@@ -248,7 +248,7 @@ namespace Client.Game.Vehicle
 
 			// Only the simulating client applies crush damage: the local driver, or every client
 			// outside Standard mode.
-			if (vehicleManager.gameManager.AvatarManager.LocalAvatarId == driverId || vehicleManager.gameManager.gameMode != GameModeType.Standard)
+			if (vehicleManager.gameManager.AvatarManager.LocalAvatarId == driverId || vehicleManager.gameManager.gameMode != GameManager.GameMode.Normal)
 			{
 				IsEnabledLocalSimulation = true;
 				botCrushTimer += Time.deltaTime;

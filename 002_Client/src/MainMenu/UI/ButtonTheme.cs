@@ -11,6 +11,7 @@ namespace Client.MainMenu.UI {
         Characters,
         Friends,
         Inventory,
-        Tasks
+        Tasks,
+        Unknown
     }
 }

@@ -45,7 +45,7 @@ namespace Client.MainMenu.UI
 			stateTime += Time.deltaTime;
 
 			MatchMakingStatus mms = mainMenuManager.lobbyNetwork.MatchMakingStatus;
-			MatchMakingAllowed = mms == MatchMakingStatus.Failed || mms == MatchMakingStatus.Idle ||
+			MatchMakingAllowed = mms == MatchMakingStatus.Failed || mms == MatchMakingStatus.Inactive ||
 			                     mms == MatchMakingStatus.MatchNotFound;
 
 			if (MatchMakingAllowed)
@@ -81,7 +81,7 @@ namespace Client.MainMenu.UI
 				mainMenuManager.lobbyNetworkManager.ResetReceivedServerState();
 
 				MatchMakingStatus mms = mainMenuManager.lobbyNetwork.MatchMakingStatus;
-				if (mms == MatchMakingStatus.Failed || mms == MatchMakingStatus.Idle ||
+				if (mms == MatchMakingStatus.Failed || mms == MatchMakingStatus.Inactive ||
 				    mms == MatchMakingStatus.MatchNotFound)
 				{
 					// The first 3 matches (counts 0, 1 and 2) use the tutorial mode.

@@ -104,7 +104,7 @@ namespace Client.MainMenu.UI
         public event Action OnToCustomizationButtonClick;
         public void SetSuccessState()
         {
-            var maxCount = Settings.Instance.totalPlayerCount;
+            var maxCount = Client.MonoBehaviours.Settings.Instance.totalPlayerCount;
             playersFoundCounterText.Text = LocalizationManager.GetFormat("matchmakingPlayersCounter", maxCount, maxCount);
         }
         public void SetSkinInfo(SkinItemData skinItemData, CharacterType characterType)
@@ -132,7 +132,7 @@ namespace Client.MainMenu.UI
             nextFakeStepTimer -= Time.deltaTime;
             // The countdown is the configured matchmaking time minus whole seconds searched. It
             // shows 0 for up to two seconds past the end, then switches to the connection label.
-            int newLabelTime = Settings.Instance.matchMakingTime - (int)searchTime;
+            int newLabelTime = Client.MonoBehaviours.Settings.Instance.matchMakingTime - (int)searchTime;
             if (labelTime != newLabelTime)
             {
                 labelTime = newLabelTime;
@@ -160,12 +160,12 @@ namespace Client.MainMenu.UI
                 if (nextFakeStepTimer < 0f)
                 {
                     int fakePlayersFoundCount = 0;
-                    int totalMaxCount = Settings.Instance.totalPlayerCount;
+                    int totalMaxCount = Client.MonoBehaviours.Settings.Instance.totalPlayerCount;
                     {
                         // The eased curve t = 1 - (1 - t)^2 makes the counter rise fast and then
                         // slow down: halfway through the search it targets 75% of
                         // totalPlayerCount.
-                        float t = Mathf.Clamp01(searchTime / Settings.Instance.matchMakingTime);
+                        float t = Mathf.Clamp01(searchTime / Client.MonoBehaviours.Settings.Instance.matchMakingTime);
                         t = -((1f - t) * (1f - t)) + 1f;
                         fakePlayersFoundCount = (int)(t * totalMaxCount);
                     }
@@ -185,13 +185,13 @@ namespace Client.MainMenu.UI
 
                     // The average time per player is matchMakingTime / totalPlayerCount. The next
                     // step comes after a random wait between 0.2s and three times that average.
-                    float normalStepTime = Settings.Instance.matchMakingTime / (float)Settings.Instance.totalPlayerCount;
+                    float normalStepTime = Client.MonoBehaviours.Settings.Instance.matchMakingTime / (float)Client.MonoBehaviours.Settings.Instance.totalPlayerCount;
                     nextFakeStepTimer = UnityEngine.Random.Range(0.2f, normalStepTime * 3f);
                 }
             }
             else
             {
-                var maxCount = Settings.Instance.totalPlayerCount;
+                var maxCount = Client.MonoBehaviours.Settings.Instance.totalPlayerCount;
                 playersFoundCounterText.Text = LocalizationManager.GetFormat("matchmakingPlayersCounter", maxCount, maxCount);
                 playersFoundCounterText.Enabled = true;
 
@@ -293,7 +293,7 @@ namespace Client.MainMenu.UI
             playersFoundCounterText = transform.FindChildComponent<ITextMeshProUGUIAdapter>("Slider/PlayersFoundCounter");
             playersFoundSlider = transform.FindChildComponent<Slider>("Slider");
             // The slider spans 0 to totalPlayerCount, in the same units as the fake player count.
-            playersFoundSlider.maxValue = Settings.Instance.totalPlayerCount;
+            playersFoundSlider.maxValue = Client.MonoBehaviours.Settings.Instance.totalPlayerCount;
             playersFoundSlider.value = 0f;
             transform.FindChildComponent<ITextMeshProUGUIAdapter>("Slider/PlayersFoundText");
 

@@ -113,7 +113,7 @@ namespace Client.MainMenu.UI
 				mainMenuManager.lobbyNetwork.Logout();
 				settingsObject.SetActive(false);
 
-				Main.LoadMainMenu();
+				Main.LoadMainMenu(false, false);
 			}
 		}
 
@@ -469,7 +469,7 @@ namespace Client.MainMenu.UI
 			if (Input.GetKeyDown(KeyCode.L))
 			{
 				mainMenuManager.lobbyNetwork.Logout();
-				Main.LoadMainMenu();
+				Main.LoadMainMenu(false, false);
 			}
 
 			if (mainMenuManager.lobbyNetwork.NetworkStatus == LobbyNetworkStatus.Connected && mainMenuManager.lobbyNetwork.IsAuthorized)

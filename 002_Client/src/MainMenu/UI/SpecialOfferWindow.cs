@@ -282,7 +282,7 @@ namespace Client.MainMenu.UI
                 textObj.FontStyles = fontStyle;
                 textObj.Color = Color.gray;
 
-                var charItemsSettings = Settings.Instance.charCustomizationItems;
+                var charItemsSettings = Client.MonoBehaviours.Settings.Instance.charCustomizationItems;
                 for (int i = 0; i < charItemsSettings.Count; ++i)
                 {
                     if (charItemsSettings.items[i].name == vGoodName)
@@ -290,7 +290,7 @@ namespace Client.MainMenu.UI
                         // Only skin items carry a compensation value. For parachutes and unmatched
                         // names the strike-through still shows, but with 0, and the caller then
                         // treats the item as a reward.
-                        if (charItemsSettings.items[i] is CharCustomization.SkinItemData skin)
+                        if (charItemsSettings.items[i] is Client.Lobby.CharCustomization.SkinItemData skin)
                         {
                             result = skin.compensation;
                             break;

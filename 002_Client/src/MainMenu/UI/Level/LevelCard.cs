@@ -87,7 +87,7 @@ namespace Client.MainMenu.UI.Level
             bool isRewardAvailable = profileLevelInfo.IsRewardAvailable(targetLevel);
             bool isMaxLevel = targetLevel == levelsInfo.MaxLevel;
 
-            levelObj.Set(CharacterType.BigGuy, levelInfo.level);
+            levelObj.Set(Game.CharacterType.BigGuy, levelInfo.level);
             expLabel.Text = levelInfo.expRequirement.ToString();
             levelLabel.Text = LocalizationManager.GetFormat("levelCardLevelNum", levelInfo.level.ToString());
 

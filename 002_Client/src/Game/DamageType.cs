@@ -1,0 +1,6 @@
+namespace Client.Game
+{
+    public enum DamageType
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Client.Game
+{
+    internal class GrenadeManager
+    {
+        internal class Trajectory
+        {
+        }
+    }
+}

@@ -1,0 +1,48 @@
+using UnityEngine;
+
+namespace Client.Game.Items
+{
+    /// <summary>
+    /// A loot item's object on the ground: its rarity ring and the pickup progress shown on it.
+    /// </summary>
+    public class Item : MonoBehaviour
+    {
+        [SerializeField] private Renderer[] particleRenderers = new Renderer[0];
+        [SerializeField] private Material particleMaterial;
+
+        internal Rarity Rarity { get; private set; }
+        internal float Progress { get; private set; }
+
+        /// <summary>
+        /// Puts the ring's own material back on its renderers (stealth may have swapped it).
+        /// </summary>
+        public void ResetParticleMaterial()
+        {
+            if (particleMaterial == null)
+            {
+                return;
+            }
+
+            foreach (Renderer r in particleRenderers)
+            {
+                if (r != null)
+                {
+                    r.material = particleMaterial;
+                }
+            }
+        }
+
+        public void SetRarity(Rarity rarity)
+        {
+            Rarity = rarity;
+        }
+
+        /// <summary>
+        /// The pickup progress from 0 to 1.
+        /// </summary>
+        public void SetProgress(float progress)
+        {
+            Progress = Mathf.Clamp01(progress);
+        }
+    }
+}

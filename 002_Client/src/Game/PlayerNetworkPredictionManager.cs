@@ -1,0 +1,6 @@
+namespace Client.Game
+{
+    internal class PlayerNetworkPredictionManager
+    {
+    }
+}
