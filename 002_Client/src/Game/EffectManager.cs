@@ -8,7 +8,7 @@ namespace Client.Game
     /// The game's visual effects: particle effects emitted at a point or along a line, the
     /// buff effects kept in pools by buff type, one-shot effects by name, and the floating
     /// damage and heal labels. Effects are loaded from Resources/Prefabs/Effects; a missing
-    /// prefab emits nothing.
+    /// prefab shows nothing.
     /// </summary>
     internal class EffectManager
     {
@@ -35,37 +35,16 @@ namespace Client.Game
             public AudioSource audioSource;
         }
 
-        /// <summary>
-        /// A floating label: the text shown, where, and when it disappears.
-        /// </summary>
-        internal struct Label
-        {
-            public string text;
-            public Vector3 position;
-            public Color color;
-            public float endTime;
-        }
-
-        private const float LabelTime = 1f;
+        private const float EffectTime = 1f;
 
         private readonly Dictionary<BuffType, Stack<Effect>> buffEffectPools = new Dictionary<BuffType, Stack<Effect>>();
-        private readonly List<Label> labels = new List<Label>();
 
         /// <summary>
-        /// The labels still shown.
+        /// An effect at the point, its particle systems emitting count particles.
         /// </summary>
-        internal IList<Label> Labels
-        {
-            get
-            {
-                labels.RemoveAll(l => l.endTime < Time.time);
-                return labels;
-            }
-        }
-
         internal void Emit(EffectType type, Vector3 position, Quaternion rotation, int count)
         {
-            Spawn("Prefabs/Effects/" + type, position, rotation, LabelTime);
+            EmitParticles(Spawn("Prefabs/Effects/" + type, position, rotation, EffectTime), count);
         }
 
         /// <summary>
@@ -75,11 +54,13 @@ namespace Client.Game
         {
             Vector3 direction = to - from;
             Quaternion rotation = direction.sqrMagnitude > 0f ? Quaternion.LookRotation(direction) : Quaternion.identity;
-            Transform effect = Spawn("Prefabs/Effects/" + type, from, rotation, LabelTime);
+            Transform effect = Spawn("Prefabs/Effects/" + type, from, rotation, EffectTime);
             if (effect != null)
             {
                 effect.localScale = new Vector3(1f, 1f, distance);
             }
+
+            EmitParticles(effect, count);
         }
 
         /// <summary>
@@ -92,7 +73,7 @@ namespace Client.Game
                 return;
             }
 
-            Spawn("Prefabs/Effects/Impacts/" + name, position, rotation, LabelTime);
+            Spawn("Prefabs/Effects/Impacts/" + name, position, rotation, EffectTime);
         }
 
         /// <summary>
@@ -178,29 +159,54 @@ namespace Client.Game
         }
 
         /// <summary>
-        /// A damage label at the victim, red for a critical hit.
+        /// A damage label at the victim (the critical one for a critical hit), flying away from
+        /// the shooter.
         /// </summary>
         internal void CreateDamageLabel(Vector3 from, Vector3 to, int damage, bool isCritical)
         {
-            AddLabel(damage.ToString(), to, isCritical ? Color.red : Color.white);
+            Vector3 away = to - from;
+            away.y = 0f;
+            CreateLabel(isCritical ? "CriticalDamage" : "Damage", "-" + damage, to,
+                away.sqrMagnitude > 0f ? Quaternion.LookRotation(away) : Quaternion.identity);
         }
 
         internal void CreateHealingLabel(Vector3 position, int amount)
         {
-            AddLabel("+" + amount, position, Color.green);
+            CreateLabel("Heal", "+" + amount, position, Quaternion.identity);
         }
 
         /// <summary>
-        /// The label of a damage-over-time tick (bleed, burn).
+        /// The label of a damage-over-time tick (bleed, burn, the zone).
         /// </summary>
         internal void CreateDotLabel(Vector3 position, int amount)
         {
-            AddLabel(amount.ToString(), position, Color.yellow);
+            CreateLabel("Dot", "-" + amount, position, Quaternion.identity);
         }
 
-        private void AddLabel(string text, Vector3 position, Color color)
+        /// <summary>
+        /// A floating label of the kind (Resources/Prefabs/Effects/Labels) showing the text: the
+        /// label object is named by its text.
+        /// </summary>
+        private static void CreateLabel(string kind, string text, Vector3 position, Quaternion rotation)
         {
-            labels.Add(new Label { text = text, position = position, color = color, endTime = Time.time + LabelTime });
+            Transform label = Spawn("Prefabs/Effects/Labels/" + kind, position, rotation, EffectTime);
+            if (label != null)
+            {
+                label.name = text;
+            }
+        }
+
+        private static void EmitParticles(Transform effect, int count)
+        {
+            if (effect == null)
+            {
+                return;
+            }
+
+            foreach (ParticleSystem particles in effect.GetComponentsInChildren<ParticleSystem>())
+            {
+                particles.Emit(count);
+            }
         }
 
         private static Transform Spawn(string path, Vector3 position, Quaternion rotation, float lifetime)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Client.Game.Airdrop;
+using Client.Game.Attributes;
 using Client.Game.Buffs;
 using Client.Game.Chest;
 using Client.Game.Evaluation;
@@ -30,14 +31,14 @@ namespace Client.Game
         }
 
         /// <summary>
-        /// Shooter id of a hit that no avatar made (the zone, a fall, an explosion).
-        /// </summary>
-        internal const int EnvironmentShooterId = -4;
-
-        /// <summary>
         /// Weapon id of a finishing hit.
         /// </summary>
         internal const int FinishingWeaponId = -6;
+
+        /// <summary>
+        /// How far the aim laser reaches for a weapon without a range.
+        /// </summary>
+        private const float DefaultLaserRange = 30f;
 
         internal readonly GameMode gameMode;
         internal readonly RandomXoroshiro random = new RandomXoroshiro();
@@ -175,9 +176,12 @@ namespace Client.Game
                 }
             }
 
+            // A step that fails (its scene object is missing) stays first and is tried again on
+            // the next call.
             if (LoadingSteps.Count > 0)
             {
-                LoadingSteps.Dequeue()(this);
+                LoadingSteps.Peek()(this);
+                LoadingSteps.Dequeue();
             }
 
             if (LoadingSteps.Count == 0)
@@ -226,21 +230,22 @@ namespace Client.Game
             consumablesManger = new ConsumablesManager(this);
             grenadeManager = new GrenadeManager(this);
             mineManager = new MineManager(this);
-            VehicleManager = new VehicleManager(this);
             ZoneInfoProcessor = new ZoneInfoProcessor(this, MapOffset);
             ChestManager = new ChestManager(this);
         }
 
         /// <summary>
-        /// The parts that find their objects in the game scene: the HUD, the input, the bots and
-        /// the airdrops.
+        /// The parts that find their objects in the game scene or load its prefabs: the
+        /// vehicles, the HUD, the input, the bots and the airdrops.
         /// </summary>
         private void LoadSceneManagers()
         {
-            HUD = new HUDView(this);
-            inputManager = new InputManager(this);
-            BotManager = new BotManager(this);
-            AirdropManager = new AirdropManager(this);
+            // Each part is made once; a retry after a failure goes on from the one that failed.
+            VehicleManager = VehicleManager ?? new VehicleManager(this);
+            HUD = HUD ?? new HUDView(this);
+            inputManager = inputManager ?? new InputManager(this);
+            BotManager = BotManager ?? new BotManager(this);
+            AirdropManager = AirdropManager ?? new AirdropManager(this);
         }
 
         internal virtual void Stop()
@@ -260,7 +265,9 @@ namespace Client.Game
 
             fpsEvaluator.Frame(Time.unscaledTime);
             inputManager.Update();
+            UpdateLaser();
             AvatarManager.Update();
+            FogOfWarManager.Update();
             BotManager.Update();
             consumablesManger.Update();
             grenadeManager.Update();
@@ -286,6 +293,30 @@ namespace Client.Game
         }
 
         /// <summary>
+        /// Whether this game applies the damage to players itself; where a server does (the
+        /// multiplayer game), the health it sends is the truth.
+        /// </summary>
+        protected virtual bool AppliesPlayerDamage { get { return false; } }
+
+        /// <summary>
+        /// Casts the laser from the local avatar's weapon along its shot direction, as far as the
+        /// weapon reaches.
+        /// </summary>
+        private void UpdateLaser()
+        {
+            AvatarController avatar = AvatarManager.LocalAvatar;
+            if (avatar == null || avatar.primaryWeapon == null || avatar.primaryWeapon.bulletSpawn == null)
+            {
+                return;
+            }
+
+            ItemData weapon = Settings.Instance.itemSettings.GetItem(avatar.primaryWeapon.ItemId);
+            float range = weapon != null ? BaseValue(weapon, AttributeType.WeaponRange) : 0f;
+            Vector3 direction = avatar.ShotDirection.sqrMagnitude > 0f ? avatar.ShotDirection : avatar.LookDirection;
+            Laser.Update(avatar.primaryWeapon.bulletSpawn.position, direction, range > 0f ? range : DefaultLaserRange);
+        }
+
+        /// <summary>
         /// A shot hit a player's avatar: the shield takes the damage first, then the armour, then
         /// the health. A buff of the weapon is applied to a survivor; at zero health the avatar
         /// goes down on its knees when the knee state is on, otherwise it dies.
@@ -293,7 +324,7 @@ namespace Client.Game
         internal virtual void RequestHitPlayer(int shooterId, int victimInstance, int weaponId, int damage, bool buffApplied)
         {
             AvatarController victim = AvatarManager.GetAvatar(victimInstance);
-            if (victim == null || victim.IsBot)
+            if (!AppliesPlayerDamage || victim == null || victim.IsBot)
             {
                 return;
             }
@@ -302,47 +333,106 @@ namespace Client.Game
         }
 
         /// <summary>
-        /// The local avatar picks up a loot instance: a weapon is equipped in its slot (the one it
-        /// replaces is dropped), anything else goes to the inventory. Returns the item id, or -1
-        /// when there is no such instance or no local avatar.
+        /// The local avatar picks up a loot instance, by the rule the bots follow too: a weapon
+        /// brings three clips of ammunition for its base item (one clip when the avatar already
+        /// has that base item); when it is not a variant of a weapon in hand it is equipped in a
+        /// free weapon slot, or in the slot the HUD chose, and the weapon there is dropped.
+        /// Armour adds to the armour; anything else goes to the inventory. Returns the item id,
+        /// or -1 when there is no such instance or no local avatar; pickedUpCount is the new count
+        /// of a non-weapon item (0 for a weapon: the HUD counts its ammunition).
         /// </summary>
         internal virtual int RequestItemPickup(int instanceId, out int pickedUpCount)
         {
             pickedUpCount = 0;
             AvatarController avatar = AvatarManager.LocalAvatar;
             LootManager.ItemInstance instance = LootManager.GetLootInstance(instanceId);
-            if (avatar == null || instance == null)
+            if (avatar == null || instance == null || instance.itemData == null)
             {
                 return -1;
             }
 
             int itemId = instance.itemId;
-            ItemData data = Settings.Instance.itemSettings.Items[itemId].data;
-            pickedUpCount = Mathf.Max(1, instance.count);
+            ItemData data = instance.itemData;
             LootManager.RemoveLootInstance(instanceId);
 
-            if (data.slot == SlotType.PrimaryWeapon || data.slot == SlotType.MeleeWeapon ||
-                data.slot == SlotType.Drone)
+            var weapon = data as WeaponItemData;
+            if (weapon != null && data.slot == SlotType.PrimaryWeapon)
             {
-                int replaced = avatar.Equipment.EquipItem(itemId, EquipmentSlotType.None);
-                if (replaced >= 0 && replaced != ItemManager.knifeItemId)
-                {
-                    RequestItemDrop(replaced, instance.position);
-                }
+                PickUpWeapon(avatar, itemId, weapon, instance.position);
             }
             else if (data.slot == SlotType.Armor)
             {
-                RequestGiveArmor(Mathf.Max(1, instance.count));
+                RequestGiveArmor(Mathf.Max(1, (int)BaseValue(data, AttributeType.ArmorAmount)) * instance.count);
             }
             else
             {
                 int count;
                 avatar.Inventory.TryGetValue(itemId, out count);
-                avatar.Inventory[itemId] = count + pickedUpCount;
+                pickedUpCount = count + instance.count;
+                avatar.Inventory[itemId] = pickedUpCount;
             }
 
             avatar.CalculateAttributes();
             return itemId;
+        }
+
+        private void PickUpWeapon(AvatarController avatar, int itemId, WeaponItemData weapon, Vector3 position)
+        {
+            ItemSettings.ItemInfo[] items = Settings.Instance.itemSettings.Items;
+            int baseItem = items[itemId].baseItem;
+            int ammo = weapon.GetAmmoInClip();
+            int reserve;
+            avatar.Inventory[baseItem] = avatar.Inventory.TryGetValue(baseItem, out reserve) ? reserve + ammo : 3 * ammo;
+
+            int primary = avatar.Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon);
+            int secondary = avatar.Equipment.PeekItem(EquipmentSlotType.SecondaryWeapon);
+            if ((primary >= 0 && items[primary].baseItem == baseItem) ||
+                (secondary >= 0 && items[secondary].baseItem == baseItem))
+            {
+                return;
+            }
+
+            EquipmentSlotType slot;
+            if (primary < 0)
+            {
+                slot = EquipmentSlotType.PrimaryWeapon;
+            }
+            else if (secondary < 0)
+            {
+                slot = EquipmentSlotType.SecondaryWeapon;
+            }
+            else
+            {
+                // The left slot holds the primary weapon when the character carries it on the left.
+                slot = LootManager.PickupSlotLeft == avatar.character.isPrimaryOnLeft
+                    ? EquipmentSlotType.PrimaryWeapon
+                    : EquipmentSlotType.SecondaryWeapon;
+            }
+
+            int replaced = avatar.Equipment.EquipItem(itemId, slot);
+            if (replaced >= 0)
+            {
+                RequestItemDrop(replaced, position, true);
+            }
+
+            avatar.CalculateAttributes();
+            avatar.ResetWeapon(false);
+        }
+
+        private static float BaseValue(ItemData data, AttributeType type)
+        {
+            if (data.baseAttributeValues != null)
+            {
+                foreach (AttributeValue value in data.baseAttributeValues)
+                {
+                    if (value.attributeType == type)
+                    {
+                        return value.value;
+                    }
+                }
+            }
+
+            return 0f;
         }
 
         /// <summary>

@@ -405,7 +405,7 @@ namespace Client.Game
                     break;
                 case AvatarController.State.UsingConsumable:
                     vehicleButtonObject.SetActive(false);
-                    gameManager.AvatarManager.LocalAvatar.CalculateVelocityByInput(Vector3.zero);
+                    gameManager.AvatarManager.LocalAvatar.CalculateVelocityByInput(Vector3.zero, false);
                     var ic = (ConsumableItemData)Settings.Instance.itemSettings.Items[gameManager.AvatarManager.LocalAvatar.chosenConsumable].data;
                     // Interruptible items stop as soon as the move stick is touched.
                     if (ic.Interruptible)

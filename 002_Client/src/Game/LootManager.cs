@@ -68,7 +68,8 @@ namespace Client.Game
         }
 
         /// <summary>
-        /// True when a picked-up weapon should go to the slot shown on the left.
+        /// Whether a weapon picked up with both weapon slots full replaces the weapon shown on
+        /// the left (else the one on the right), as the HUD's slot buttons choose.
         /// </summary>
         internal bool PickupSlotLeft { get; private set; }
 

@@ -9,6 +9,7 @@ using Client.MonoBehaviours;
 using Client.Network;
 using Client.Network.Game;
 using Client.Network.Lobby;
+using Client.UI.Behaviours;
 using UnityEngine;
 
 namespace Client.Game
@@ -963,7 +964,7 @@ namespace Client.Game
                             Settings.Instance.itemSettings.Items[AvatarManager.LocalAvatar.passiveSkills[j]].data as PassiveSkill;
                         if (item != null)
                         {
-                            if (item.condition == PassiveSkill.Condition.Kill && item.localBuffType != BuffType.None)
+                            if (item.condition == PassiveSkill.Condition.Kill && item.localBuffType != LocalBuffType.None)
                             {
                                 AvatarManager.LocalAvatar.AddLocalBuff(item.localBuffType);
                             }

@@ -9,7 +9,7 @@ namespace Client.MonoBehaviours
     /// <summary>
     /// The fields of an item of the settings file, of every kind of item at once: the engine
     /// cannot read items (engine objects) inline, so the file holds these and ItemSettings copies
-    /// the ones that the item's class has onto a new item.
+    /// the ones that the item's class has (same name, same type) onto a new item.
     /// </summary>
     [Serializable]
     public class ItemFields
@@ -44,6 +44,7 @@ namespace Client.MonoBehaviours
         public float ReachDistance;
         public bool Projectile;
         public bool Interruptible;
+        public bool IgnoreStun;
         public bool Dash;
         public bool Roll;
         public bool Skill;

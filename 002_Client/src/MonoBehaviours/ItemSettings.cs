@@ -1,13 +1,13 @@
 using System;
+using System.Reflection;
 using Client.Game.Items;
-using UnityEngine;
 
 namespace Client.MonoBehaviours
 {
     /// <summary>
     /// The item table: an item's id is its index. Each entry of the file names its kind (Item,
     /// Weapon, Consumable, PassiveSkill, Modifier), its base item (the item whose ammunition and
-    /// inventory count it shares; its own id when -1) and its fields. Init builds the items.
+    /// inventory count it shares; its own id when -1), its fields and its chances in chests. Init builds the items.
     /// easyModeItems are the ids of the easy game's starting loot.
     /// </summary>
     [Serializable]
@@ -20,6 +20,17 @@ namespace Client.MonoBehaviours
         {
             public ItemData data;
             public int baseItem;
+            public ChestDropSettings[] chestDropSettings;
+        }
+
+        /// <summary>
+        /// The weight of an item among the loot of a chest of the rarity.
+        /// </summary>
+        [Serializable]
+        public class ChestDropSettings
+        {
+            public Rarity rarity;
+            public float chance;
         }
 
         /// <summary>
@@ -31,6 +42,7 @@ namespace Client.MonoBehaviours
             public string kind = "Item";
             public int baseItem = -1;
             public ItemFields fields = new ItemFields();
+            public ChestDropSettings[] chestDropSettings = new ChestDropSettings[0];
         }
 
         public ItemEntry[] items = new ItemEntry[0];
@@ -52,7 +64,8 @@ namespace Client.MonoBehaviours
                 infos[i] = new ItemInfo
                 {
                     data = CreateItem(entry.kind, entry.fields),
-                    baseItem = entry.baseItem >= 0 ? entry.baseItem : i
+                    baseItem = entry.baseItem >= 0 ? entry.baseItem : i,
+                    chestDropSettings = entry.chestDropSettings ?? new ChestDropSettings[0]
                 };
             }
         }
@@ -105,7 +118,16 @@ namespace Client.MonoBehaviours
 
             if (fields != null)
             {
-                JsonUtility.FromJsonOverwrite(JsonUtility.ToJson(fields), item);
+                // Each public field of the item takes the value of the field of the same name.
+                foreach (FieldInfo field in item.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+                {
+                    FieldInfo source = typeof(ItemFields).GetField(field.Name, BindingFlags.Instance | BindingFlags.Public);
+                    if (source != null && source.FieldType == field.FieldType)
+                    {
+                        field.SetValue(item, source.GetValue(fields));
+                    }
+                }
+
                 item.name = fields.name;
             }
 

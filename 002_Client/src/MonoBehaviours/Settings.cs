@@ -131,7 +131,7 @@ namespace Client.MonoBehaviours
             }
 
             settings.itemSettings.Init();
-            settings.charCustomizationItems.Init();
+            settings.charCustomizationItems.Init(settings.itemSettings);
             return settings;
         }
     }

@@ -17,6 +17,8 @@ namespace Client.MonoBehaviours
         public float maxRandomBushEffectTime = 8f;
         public float stealthEnemyDirectCheckTime = 0.5f;
         public float maxStealthEnemyDirectCheckDistance = 15f;
+        public float decreaseStealthPointsCountPerSecByMove = 5f;
+        public float decreaseStealthPointsCountPerSecByEnemyDirect = 20f;
         public float maxAutoAimAngleMultiplierInStealthMode = 0.5f;
         public float autoAimDensityMultiplierInStealthMode = 0.5f;
     }

@@ -635,7 +635,7 @@ namespace Client.Game.HUD
 			// avatar, during the Invalid and Parachute states, or on the match-finished screen.
 			var disable = DialogIsVisible
 			              || localAvatar == null
-			              || (localAvatar.CurrentState == AvatarController.State.Invalid)
+			              || (localAvatar.CurrentState == AvatarController.State.None)
 			              || (localAvatar.CurrentState == AvatarController.State.Parachute)
 			              || matchFinishedScreen.IsVisible;
 
@@ -903,7 +903,7 @@ namespace Client.Game.HUD
 					if(statsBg.gameObject.activeSelf == finishing_state)
 					{
 						statsBg.gameObject.SetActive(!finishing_state);
-						if (gameManager.gameMode == GameManager.GameMode.Multiplayer)
+						if (gameManager.gameMode == GameManager.GameMode.Normal)
 						{
 							if(finishing_state)
 								minimap.Disable();
@@ -943,7 +943,7 @@ namespace Client.Game.HUD
 			else
 				consumables.Show();
 
-			PlayerHPProgressbarHidden = localAvatar.CurrentState == AvatarController.State.Invalid
+			PlayerHPProgressbarHidden = localAvatar.CurrentState == AvatarController.State.None
 										|| localAvatar.CurrentState == AvatarController.State.Finishing;
 			VehicleHPProgressbarHidden = localAvatar.CurrentState != AvatarController.State.InVehicle;
 
@@ -1006,7 +1006,7 @@ namespace Client.Game.HUD
 				// stops holding the primary weapon; it must be re-enabled through
 				// UpdateAimSettings.
 				if (localAvatar.CurrentState != AvatarController.State.Foot
-					|| localAvatar.CurWeaponType != EquipmentSlotType.PrimaryWeapon) this.aimEnabled = false;
+					|| localAvatar.CurWeaponType != AvatarController.WeaponType.Shoot) this.aimEnabled = false;
 			}
 		}
 
@@ -1046,7 +1046,7 @@ namespace Client.Game.HUD
 
 				if (!avatar.isLocalAvatar &&
 					avatar.character.IsVisibleForCameras &&
-					avatar.CurrentState != AvatarController.State.Invalid &&
+					avatar.CurrentState != AvatarController.State.None &&
 					avatar.CurrentState != AvatarController.State.Finishing &&
 					avatar.CurrentState != AvatarController.State.Knee)
 				{

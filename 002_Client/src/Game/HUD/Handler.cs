@@ -8,6 +8,8 @@ namespace Client.Game.HUD
     /// Touch handler of a consumable or skill button: reports press, drag, release and hold to
     /// the callbacks that Consumables sets. A press that the press callback rejects is ignored
     /// until the next press; a drag further than maxDistance from the press point drops the press.
+    /// While pressed, Direction and Magnitude tell where the drag stands from the press point
+    /// (Magnitude 1 at maxDistance) and DirectionDelta how far it moved in the last frame.
     /// </summary>
     internal class Handler : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, IDragHandler
     {
@@ -31,6 +33,16 @@ namespace Client.Game.HUD
         private bool holdSent;
         private float pressTime;
         private Vector2 pressPosition;
+        private Vector2 dragPosition;
+        private Vector2 frameDelta;
+
+        public bool Pressed { get { return pressed; } }
+
+        public Vector2 DirectionDelta { get; private set; }
+
+        public Vector2 Direction { get { return pressed ? (dragPosition - pressPosition).normalized : Vector2.zero; } }
+
+        public float Magnitude { get { return pressed ? Mathf.Clamp01((dragPosition - pressPosition).magnitude / maxDistance) : 0f; } }
 
         public void SetPressCallback(Func<bool> callback)
         {
@@ -62,6 +74,8 @@ namespace Client.Game.HUD
             holdSent = false;
             pressTime = Time.time;
             pressPosition = eventData.position;
+            dragPosition = eventData.position;
+            frameDelta = Vector2.zero;
         }
 
         public void OnDrag(PointerEventData eventData)
@@ -75,6 +89,8 @@ namespace Client.Game.HUD
                 return;
             }
 
+            dragPosition = eventData.position;
+            frameDelta += eventData.delta;
             if (onDrag != null)
                 onDrag(eventData.position);
         }
@@ -89,6 +105,9 @@ namespace Client.Game.HUD
 
         private void Update()
         {
+            DirectionDelta = frameDelta;
+            frameDelta = Vector2.zero;
+
             // The hold fires once per press, after holdTime of the press being kept.
             if (pressed && !holdSent && Time.time - pressTime >= holdTime)
             {

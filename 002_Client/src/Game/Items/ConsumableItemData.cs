@@ -4,8 +4,8 @@ namespace Client.Game.Items
 {
     /// <summary>
     /// A consumable or skill item: how it is aimed and used (Time seconds to use, Cooldown
-    /// between uses), what it does where it lands (effect, radius, health change, duration) and
-    /// what its use costs in stealth.
+    /// between uses), what it does where it lands (effect, radius, health change, duration),
+    /// what its use costs in stealth, and whether it can be used while stunned (IgnoreStun).
     /// </summary>
     public class ConsumableItemData : ItemData
     {
@@ -21,6 +21,7 @@ namespace Client.Game.Items
         public float ReachDistance;
         public bool Projectile;
         public bool Interruptible;
+        public bool IgnoreStun;
         public bool Dash;
         public bool Roll;
         public bool Skill;

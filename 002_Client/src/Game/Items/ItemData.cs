@@ -1,15 +1,24 @@
+using Client.Game.Attributes;
+using Client.Game.Buffs;
+
 namespace Client.Game.Items
 {
     /// <summary>
-    /// A game item of the item table: its slot and the buff it gives (ticks of buffPeriod
-    /// seconds, amount per tick up to buffMaxAmount).
+    /// A game item of the item table: its slot, its rarity, the buff it gives (ticks of
+    /// buffPeriod seconds, amount per tick up to buffMaxAmount) and the attribute values and
+    /// modifiers it adds to its holder.
     /// </summary>
-    public partial class ItemData : UnityEngine.Object
+    public class ItemData : UnityEngine.Object
     {
         public SlotType slot;
+        public Rarity rarity;
+        public BuffType buff;
         public int buffTicks;
         public float buffPeriod;
         public float buffAmount;
         public float buffMaxAmount;
+        public AttributeValue[] baseAttributeValues;
+        public AttributeValue[] relativeModifiers;
+        public AttributeValue[] absoluteModifiers;
     }
 }

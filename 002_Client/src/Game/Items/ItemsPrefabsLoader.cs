@@ -1,5 +1,6 @@
 using UnityEngine;
 using Client.MonoBehaviours;
+using Client.UI;
 
 namespace Client.Game.Items
 {

@@ -1,10 +1,13 @@
+using Client.Game.Buffs;
+
 namespace Client.Game.Items
 {
     /// <summary>
-    /// A passive skill item: what triggers it (condition), what it does beyond its buff (action)
-    /// and how long it waits before it can trigger again (Cooldown, seconds).
+    /// A passive skill item: what triggers it (condition), what it does beyond its buff (action),
+    /// how long it waits before it can trigger again (Cooldown, seconds) and the local
+    /// buff it keeps on its holder (localBuffType).
     /// </summary>
-    public partial class PassiveSkill : ItemData
+    public class PassiveSkill : ItemData
     {
         public enum Condition
         {
@@ -25,5 +28,6 @@ namespace Client.Game.Items
         public Condition condition;
         public Action action;
         public float Cooldown;
+        public LocalBuffType localBuffType;
     }
 }

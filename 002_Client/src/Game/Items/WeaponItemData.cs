@@ -13,5 +13,24 @@ namespace Client.Game.Items
         public FinishingAnimWeapon finishingWeaponType;
         public float shotStealthPointDecrease;
         public float reloadStealthPointDecrease;
+
+        /// <summary>
+        /// The rounds a full clip holds: the weapon's base WeaponAmmoInClip value.
+        /// </summary>
+        public int GetAmmoInClip()
+        {
+            if (baseAttributeValues != null)
+            {
+                foreach (AttributeValue value in baseAttributeValues)
+                {
+                    if (value.attributeType == AttributeType.WeaponAmmoInClip)
+                    {
+                        return (int)value.value;
+                    }
+                }
+            }
+
+            return 0;
+        }
     }
 }

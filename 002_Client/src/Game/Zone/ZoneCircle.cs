@@ -4,8 +4,7 @@ namespace Client.Game.Zone
 {
     /// <summary>
     /// Draws the current zone's border and the next (safe) zone's on the ground with the scene's
-    /// line renderers "ZoneCircle/Current" and "ZoneCircle/Next"; without them it only keeps the
-    /// points.
+    /// line renderers "ZoneCircle/Current" and "ZoneCircle/Next"; without them it draws nothing.
     /// </summary>
     internal class ZoneCircle
     {
@@ -30,16 +29,6 @@ namespace Client.Game.Zone
                 nextLine = next != null ? next.GetComponent<LineRenderer>() : null;
             }
         }
-
-        /// <summary>
-        /// The border of the current zone, in world space.
-        /// </summary>
-        internal Vector3[] CurrentPoints { get { return currentPoints; } }
-
-        /// <summary>
-        /// The border of the next zone, in world space.
-        /// </summary>
-        internal Vector3[] NextPoints { get { return nextPoints; } }
 
         internal void Update(ZoneInfo zoneInfo)
         {
