@@ -8,12 +8,12 @@ using UnityEngine;
 
 /// <summary>
 /// Brings the networks up: the GameSparks lobby and the real-time game network over a
-/// GameSparksRTUnity session on this object, and hands them to Main (see
-/// GameSparksInitializer.main.cs). Each frame it runs the lobby's analytics and the game
+/// GameSparksRTUnity session on this object, and hands them to Main once every component of the
+/// scene has woken. Each frame it runs the lobby's analytics and the game
 /// network's ping, and once a second it turns the packet and byte counters into the per-second
 /// figures that the debug overlay shows.
 /// </summary>
-public partial class GameSparksInitializer : MonoBehaviour
+public class GameSparksInitializer : MonoBehaviour
 {
     /// <summary>
     /// The stack whose state Main's LobbyNetworkManager downloads; empty means none.
@@ -84,13 +84,8 @@ public partial class GameSparksInitializer : MonoBehaviour
     /// </summary>
     private void Start()
     {
-        InitNetworkInterfaces();
+        Client.Main.InitNetworkInterfaces(lobbyNetwork, gameNetwork, stateServerStack);
     }
-
-    /// <summary>
-    /// Hands the networks to Main.InitNetworkInterfaces; written beside Main's cluster.
-    /// </summary>
-    partial void InitNetworkInterfaces();
 
     private void Update()
     {

@@ -3938,8 +3938,9 @@ namespace Client.Game
                 if (weaponState != WeaponState.Reloading)
                     return weaponStateProgress;
                 int key = Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon);
-                // The lookup key here is the primary weapon id itself. When Clips has no entry for
-                // it, progress is reported as complete.
+                // The lookup key is the primary weapon's base item, as Clips is keyed. When Clips has
+                // no entry for it, progress is reported as complete.
+                if (key >= 0) key = Settings.Instance.itemSettings.Items[key].baseItem;
                 if (!Clips.ContainsKey(key))
                     return 1f;
                 int clip = (int) attributes.GetCalculatedValue(AttributeType.WeaponAmmoInClip);

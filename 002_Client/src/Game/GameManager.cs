@@ -76,7 +76,8 @@ namespace Client.Game
         internal World World { get; private set; }
 
         /// <summary>
-        /// Offset of the map's origin in the scene; network positions are relative to it.
+        /// Offset of the map's origin in the scene, its left-bottom corner; network positions and
+        /// zone centres are relative to it (ZoneInfoProcessor measures the player from that corner).
         /// </summary>
         internal Vector3 MapOffset { get; private set; }
 
@@ -192,23 +193,29 @@ namespace Client.Game
         }
 
         /// <summary>
-        /// Reads the map's bounds and offset from the scene object "World" when it is there.
+        /// Reads the map's bounds from the scene object "World" when it is there (its position is
+        /// the map's centre, its scale the map's size); the map's origin is the bounds' left-bottom
+        /// corner.
         /// </summary>
         private void LoadWorld()
         {
+            float height = 0f;
             GameObject worldObject = GameObject.Find("World");
             if (worldObject != null)
             {
-                MapOffset = worldObject.transform.position;
+                Vector3 center = worldObject.transform.position;
                 Vector3 size = worldObject.transform.localScale;
+                height = center.y;
                 World = new World
                 {
-                    left = MapOffset.x - size.x * 0.5f,
-                    right = MapOffset.x + size.x * 0.5f,
-                    bottom = MapOffset.z - size.z * 0.5f,
-                    top = MapOffset.z + size.z * 0.5f
+                    left = center.x - size.x * 0.5f,
+                    right = center.x + size.x * 0.5f,
+                    bottom = center.z - size.z * 0.5f,
+                    top = center.z + size.z * 0.5f
                 };
             }
+
+            MapOffset = new Vector3(World.left, height, World.bottom);
         }
 
         /// <summary>

@@ -432,8 +432,9 @@ namespace Client.Network.Lobby {
             VirtualGoodsInfo.Set(goods.ToArray());
 
             long? created = response.ScriptData != null ? response.ScriptData.GetLong("created") : null;
+            // Local time: the menu counts the special offer's days from it against DateTime.Now.
             if (created.HasValue) {
-                PlayerCreationTime = DateTimeOffset.FromUnixTimeMilliseconds(created.Value).UtcDateTime;
+                PlayerCreationTime = DateTimeOffset.FromUnixTimeMilliseconds(created.Value).LocalDateTime;
             }
 
             ProfileReceived = true;

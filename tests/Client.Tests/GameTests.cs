@@ -1,0 +1,311 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Client.Game;
+using Client.Game.Airdrop;
+using Client.Game.Zone;
+using Client.MonoBehaviours;
+using Client.Network;
+using Client.Network.Game;
+using GameSparks.Core;
+using GameSparks.RT;
+using UnityEngine;
+using Xunit;
+
+namespace Client.Tests
+{
+    /// <summary>
+    /// The game's managers as GameManager.Load makes them. The scene and its prefabs are not
+    /// here: Load makes the world and the managers that need no scene object, then stops at the
+    /// vehicles (no vehicle prefab), so each test builds the scene objects it needs in code.
+    /// </summary>
+    public class GameTests
+    {
+        private static int ItemId(string name)
+        {
+            return Settings.Instance.itemSettings.IndexOf(name);
+        }
+
+        /// <summary>
+        /// Runs Load's steps that need no prefab: the world (from a "World" object when there is
+        /// one) and the managers.
+        /// </summary>
+        private static T Loaded<T>(T game) where T : GameManager
+        {
+            game.Load();
+            game.Load();
+            Assert.NotNull(game.ZoneInfoProcessor);
+            Assert.False(game.InitComplete);
+            return game;
+        }
+
+        private static GameSparksInitializer ConnectedNetworks(string matchId)
+        {
+            GS.Reset();
+            var initializer = new GameObject("Networks").AddComponent<GameSparksInitializer>();
+            EngineLoop.RunFrame();
+            initializer.GameNetwork.Connect(new MatchInfo { matchId = matchId, host = "127.0.0.1", port = 1, accessToken = "token" });
+            EngineLoop.RunFrame();
+            return initializer;
+        }
+
+        private static MultiplayerGameManager Multiplayer(GameSparksInitializer networks, string matchId)
+        {
+            return new MultiplayerGameManager(networks.LobbyNetwork, networks.GameNetwork, new MatchInfo { matchId = matchId });
+        }
+
+        [Fact]
+        public void TheZoneWaitsThenStandsAndShrinksStepByStepToItsLastCircle()
+        {
+            EngineLoop.Reset();
+            try
+            {
+                Settings.Instance.zoneSettings = new ZoneSettings
+                {
+                    zoneFreezeTime = 10f,
+                    zoneSteps = new[]
+                    {
+                        new ZoneSettings.ZoneStep { radius = 100f, staticTime = 20f, dynamicTime = 10f, damage = 1 },
+                        new ZoneSettings.ZoneStep { radius = 40f, staticTime = 20f, dynamicTime = 10f, damage = 5 },
+                        new ZoneSettings.ZoneStep { radius = 10f, staticTime = 20f, dynamicTime = 10f, damage = 20 }
+                    }
+                };
+                // A 300 by 400 map centred at (1000, 2000): zone centres count from its left-bottom
+                // corner, and the first circle, half its diagonal, covers it.
+                var world = new GameObject("World");
+                world.transform.position = new Vector3(1000f, 0f, 2000f);
+                world.transform.localScale = new Vector3(300f, 1f, 400f);
+                var game = Loaded(new SinglePlayerGameManger(GameManager.GameMode.Tutorial));
+                Assert.Equal(new Vector3(850f, 0f, 1800f), game.MapOffset);
+                ZoneInfoProcessor zone = game.ZoneInfoProcessor;
+                zone.SetupZone(new List<Vector2> { new Vector2(150f, 200f), new Vector2(100f, 200f), new Vector2(100f, 180f) });
+
+                ZoneInfo info = zone.GetZoneInfo(5f);
+                Assert.Equal(ZoneState.Blue, info.state);
+                Assert.Equal(250f, info.curZone.radius, 3);
+                Assert.Equal(5f, info.remainingTime, 3);
+                Assert.Equal(0, info.damage);
+                Assert.False(zone.IsPointInZone(new Vector3(5000f, 0f, 5000f), info));
+
+                // Freeze 10 + static 20: at 20 the first step stands with 10 s left.
+                info = zone.GetZoneInfo(20f);
+                Assert.Equal(ZoneState.BlueRedStatic, info.state);
+                Assert.Equal(250f, info.curZone.radius, 3);
+                Assert.Equal(40f, info.nextZone.radius, 3);
+                Assert.Equal(10f, info.remainingTime, 3);
+                Assert.Equal(1, info.damage);
+                Assert.Equal(1, info.index);
+
+                // Half way through its 10 s shrink: radius and centre half way to the next circle.
+                info = zone.GetZoneInfo(35f);
+                Assert.Equal(ZoneState.BlueRedDynamic, info.state);
+                Assert.Equal(145f, info.curZone.radius, 3);
+                Assert.Equal(new Vector2(125f, 200f), info.curZone.center);
+                Assert.Equal(250f, info.prevZone.radius, 3);
+                Assert.Equal(5f, info.remainingTime, 3);
+                // The circle is in map coordinates: its centre is at 975, 2000 in the world.
+                Assert.True(zone.IsPointInZone(new Vector3(975f, 0f, 2000f + 150f), info));
+                Assert.False(zone.IsPointInZone(new Vector3(975f, 0f, 2000f + 140f), info));
+
+                info = zone.GetZoneInfo(65f);
+                Assert.Equal(ZoneState.BlueRedDynamic, info.state);
+                Assert.Equal(25f, info.curZone.radius, 3);
+                Assert.Equal(new Vector2(100f, 190f), info.curZone.center);
+                Assert.Equal(5, info.damage);
+                Assert.Equal(2, info.index);
+
+                // After the last shrink the zone stays at the last step and its time counts up.
+                info = zone.GetZoneInfo(100f);
+                Assert.Equal(ZoneState.ZoneLimited, info.state);
+                Assert.Equal(10f, info.curZone.radius, 3);
+                Assert.Equal(10f, info.nextZone.radius, 3);
+                Assert.Equal(20, info.damage);
+                Assert.Equal(30f, info.remainingTime, 3);
+
+                // The balance test turns the zone off: the map stays covered.
+                zone.disableZones = true;
+                Assert.Equal(ZoneState.Blue, zone.GetZoneInfo(1000f).state);
+            }
+            finally
+            {
+                Settings.Reload();
+            }
+        }
+
+        [Fact]
+        public void AirdropsOfOneMatchLandOnTheSamePointsOnEveryClientEachPointOnce()
+        {
+            EngineLoop.Reset();
+            var spawnPoints = new GameObject("AirdropSpawnPoints");
+            for (int i = 0; i < 5; i++)
+            {
+                var point = new GameObject("Point" + i);
+                point.transform.SetParent(spawnPoints.transform);
+                point.transform.position = new Vector3(i * 10f, 0f, 0f);
+            }
+
+            GameSparksInitializer networks = ConnectedNetworks("match-7");
+            MethodInfo choose = typeof(AirdropManager).GetMethod("GetRandomSpawnPoint", BindingFlags.Instance | BindingFlags.NonPublic);
+            Func<string, List<Vector3>> choices = matchId =>
+            {
+                // Made as GameManager.LoadSceneManagers makes it, on a game of that match.
+                var airdrops = new AirdropManager(Multiplayer(networks, matchId));
+                var points = new List<Vector3>();
+                for (int i = 0; i < 5; i++)
+                    points.Add((Vector3)choose.Invoke(airdrops, null));
+                return points;
+            };
+
+            List<Vector3> first = choices("match-7");
+            Assert.Equal(first, choices("match-7"));
+            Assert.NotEqual(first, choices("match-8"));
+            Assert.Equal(5, new HashSet<Vector3>(first).Count);
+
+            // Once every point is used the drop falls at the origin, with an error logged.
+            var airdropsOut = new AirdropManager(Multiplayer(networks, "match-7"));
+            for (int i = 0; i < 5; i++)
+                choose.Invoke(airdropsOut, null);
+            var errors = new List<string>();
+            Application.LogCallback log = (condition, stack, type) => { if (type == LogType.Error) errors.Add(condition); };
+            Application.logMessageReceived += log;
+            try
+            {
+                Assert.Equal(Vector3.zero, (Vector3)choose.Invoke(airdropsOut, null));
+            }
+            finally
+            {
+                Application.logMessageReceived -= log;
+            }
+
+            Assert.Contains("Could not get airdrop spawn point!", errors);
+        }
+
+        [Fact]
+        public void ADroppedItemLiesAsTheLocalPlayersLootAndFliesToItsPlaceOnAnArc()
+        {
+            EngineLoop.Reset();
+            var game = Loaded(new SinglePlayerGameManger(GameManager.GameMode.Tutorial));
+            int pistol = ItemId("Pistol");
+            int medkit = ItemId("Medkit");
+            var where = new Vector3(10f, 0f, 10f);
+
+            game.RequestItemDrop(pistol, where);
+            game.RequestItemDrop(medkit, where, true);
+            game.RequestItemDrop(-1, where);
+
+            // Instance ids are the local player's id times 500 plus a running number.
+            Assert.Equal(2, game.LootManager.items.Count);
+            LootManager.ItemInstance dropped = game.LootManager.GetLootInstance(500);
+            Assert.Equal(pistol, dropped.itemId);
+            Assert.Equal(where, dropped.position);
+            Assert.Equal(where, dropped.gameObject.transform.position);
+
+            LootManager.ItemInstance thrown = game.LootManager.GetLootInstance(501);
+            Assert.Equal(medkit, thrown.itemId);
+            Assert.Equal(1.5f, Vector3.Distance(where, thrown.position), 3);
+            Assert.Equal(where, thrown.gameObject.transform.position);
+            for (int i = 0; i < 9; i++)
+            {
+                EngineLoop.RunFrame();
+                game.LootManager.Update();
+            }
+
+            Assert.True(thrown.gameObject.transform.position.y > 1f);
+            for (int i = 0; i < 10; i++)
+            {
+                EngineLoop.RunFrame();
+                game.LootManager.Update();
+            }
+
+            Assert.Equal(thrown.position, thrown.gameObject.transform.position);
+
+            // Without a local avatar (it died) nothing is picked up and the loot stays.
+            int count;
+            Assert.Equal(-1, game.RequestItemPickup(500, out count));
+            Assert.Equal(0, count);
+            Assert.Same(dropped, game.LootManager.GetLootInstance(500));
+            Assert.Equal(-1, game.RequestItemPickup(777, out count));
+        }
+
+        [Fact]
+        public void ShotsWearAMineDownAndAnExplosionSetsOffTheMinesInItsRadius()
+        {
+            EngineLoop.Reset();
+            var game = Loaded(new SinglePlayerGameManger(GameManager.GameMode.Tutorial));
+            MineManager mines = game.mineManager;
+            MineManager.Mine near = mines.SetMine(new Vector3(0f, 0f, 0f), ItemId("Mine"), SinglePlayerGameManger.LocalPlayerId);
+            MineManager.Mine far = mines.SetMine(new Vector3(20f, 0f, 0f), ItemId("Mine"), SinglePlayerGameManger.LocalPlayerId);
+            Assert.Equal((SinglePlayerGameManger.LocalPlayerId << 16) | 1, far.id);
+
+            // A shot at the mine's object is a hit through the game's rule.
+            Assert.True(mines.ProcessHit(near.transform.gameObject, 5, 20f));
+            Assert.False(mines.ProcessHit(new GameObject("Wall"), 5, 20f));
+            Assert.Equal(MineManager.MineHealth - 20, near.health);
+
+            game.RequestExplosion(5, ItemId("Grenade"), new Vector3(1f, 0f, 0f), 4f, 40, 5, false);
+            Assert.Equal(MineManager.MineState.Exploded, near.state);
+            Assert.DoesNotContain(near, mines.mines);
+            Assert.Equal(MineManager.MineHealth, far.health);
+            Assert.Contains(far, mines.mines);
+        }
+
+        [Fact]
+        public void TheMultiplayerGameSendsAMineHitToTheServerAndSendsNoHitBeforeTheMatchStarts()
+        {
+            EngineLoop.Reset();
+            GameSparksInitializer networks = ConnectedNetworks("match-1");
+            var rt = networks.GetComponent<GameSparksRTUnity>();
+            var game = Loaded(Multiplayer(networks, "match-1"));
+            Assert.Equal(1, game.LocalClientId);
+            MineManager.Mine mine = game.mineManager.SetMine(Vector3.zero, ItemId("Mine"), 1);
+
+            // No hit on a player goes out before the match's init message.
+            int sent = rt.PacketsSent;
+            game.RequestHitPlayer(1, 2, ItemId("Pistol"), 30, false);
+            Assert.Equal(sent, rt.PacketsSent);
+
+            Assert.True(game.mineManager.ProcessHit(mine.transform.gameObject, 7, 20f));
+            Assert.Equal(sent + 1, rt.PacketsSent);
+            var packet = new IncomingPacket(rt.LastSentData, rt.LastSentData.Length, 1);
+            Assert.Equal(PacketKind.TurretHit, packet.Kind);
+            Assert.Equal(mine.id, packet.ReadInt());
+            Assert.Equal(7, packet.ReadInt());
+            Assert.Equal(20, packet.ReadInt());
+
+            // The server decides: the mine keeps its health here.
+            Assert.Equal(MineManager.MineHealth, mine.health);
+        }
+
+        [Fact]
+        public void BotsHitHarderAsPlayersDieOutAndNoneSpawnWithoutALocalPlayer()
+        {
+            EngineLoop.Reset();
+            new GameObject("BotWayPoints");
+            new GameObject("ChestSpawnPoints");
+            var game = Loaded(new SinglePlayerGameManger(GameManager.GameMode.Tutorial));
+            // Made as GameManager.LoadSceneManagers makes it.
+            var bots = new BotManager(game);
+            int total = Settings.Instance.totalPlayerCount;
+            float min = Settings.Instance.botSettings.botDamageMultiplierMin;
+            float max = Settings.Instance.botSettings.botDamageMultiplierMax;
+
+            game.alivePlayersCount = total;
+            Assert.Equal(min, bots.BotPowerMultiplier, 4);
+            // Half gone: a quarter of the way from the minimum to the maximum.
+            game.alivePlayersCount = total / 2;
+            float gone = 1f - (float)game.alivePlayersCount / total;
+            Assert.Equal(min + (max - min) * gone * gone, bots.BotPowerMultiplier, 4);
+            game.alivePlayersCount = 0;
+            Assert.Equal(max, bots.BotPowerMultiplier, 4);
+
+            bots.BotCount = SinglePlayerGameManger.TutorialBotCount;
+            for (int i = 0; i < 450; i++)
+            {
+                EngineLoop.RunFrame();
+                bots.Update();
+            }
+
+            Assert.Empty(bots.bots);
+        }
+    }
+}
