@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Debug graphs that NetworkGraph plots into. Each named graph keeps its latest points with the
-/// colour and screen rectangle it was last plotted with; nothing is drawn.
+/// Debug graphs that NetworkGraph plots into. Each named graph keeps its latest points; nothing
+/// is drawn, so the colour and screen rectangle of a plot are not kept.
 /// </summary>
 public class GraphManager : MonoBehaviour
 {
@@ -14,14 +14,7 @@ public class GraphManager : MonoBehaviour
 
     private const int MaxPoints = 100;
 
-    private class Series
-    {
-        public readonly Queue<float> points = new Queue<float>();
-        public Color color;
-        public Rect rect;
-    }
-
-    private readonly Dictionary<string, Series> graphs = new Dictionary<string, Series>();
+    private readonly Dictionary<string, Queue<float>> graphs = new Dictionary<string, Queue<float>>();
 
     private void Awake()
     {
@@ -44,19 +37,17 @@ public class GraphManager : MonoBehaviour
     /// </summary>
     public void Plot(string name, float value, Color color, Rect rect)
     {
-        Series series;
-        if (!graphs.TryGetValue(name, out series))
+        Queue<float> points;
+        if (!graphs.TryGetValue(name, out points))
         {
-            series = new Series();
-            graphs[name] = series;
+            points = new Queue<float>();
+            graphs[name] = points;
         }
 
-        series.color = color;
-        series.rect = rect;
-        series.points.Enqueue(value);
-        if (series.points.Count > MaxPoints)
+        points.Enqueue(value);
+        if (points.Count > MaxPoints)
         {
-            series.points.Dequeue();
+            points.Dequeue();
         }
     }
 

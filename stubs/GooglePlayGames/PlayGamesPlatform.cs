@@ -6,39 +6,24 @@ using UnityEngine.SocialPlatforms;
 
 namespace GooglePlayGames
 {
-    public class PlayGamesPlatform : ISocialPlatform
+    public class PlayGamesPlatform
     {
         private static PlayGamesPlatform instance;
 
-        private PlayGamesPlatform(PlayGamesClientConfiguration configuration)
-        {
-            Configuration = configuration;
-        }
-
         public static bool DebugLogEnabled { get; set; }
-
-        public static PlayGamesPlatform Instance
-        {
-            get
-            {
-                if (instance == null)
-                    instance = new PlayGamesPlatform(new PlayGamesClientConfiguration.Builder().Build());
-                return instance;
-            }
-        }
-
-        public PlayGamesClientConfiguration Configuration { get; }
 
         public ILocalUser localUser { get; } = new PlayGamesLocalUser();
 
         public static void InitializeInstance(PlayGamesClientConfiguration configuration)
         {
-            instance = new PlayGamesPlatform(configuration);
+            instance = new PlayGamesPlatform();
         }
 
         public static PlayGamesPlatform Activate()
         {
-            return Instance;
+            if (instance == null)
+                instance = new PlayGamesPlatform();
+            return instance;
         }
 
         /// <summary>Calls back at once with false: there is no account to sign in with.</summary>

@@ -6,15 +6,12 @@ namespace Vk
 {
     public static class VkSdk
     {
-        public static bool IsInitialized { get; private set; }
-
         public static bool IsLoggedIn => false;
 
         public static string AccessToken => null;
 
         public static void Init()
         {
-            IsInitialized = true;
         }
 
         /// <summary>Calls back at once with false: sign-in is refused.</summary>

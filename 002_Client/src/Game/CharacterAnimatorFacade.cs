@@ -26,17 +26,14 @@ namespace Client.Game
         }
 
         private Animator animator;
-        private float maxVelocity = 1f;
 
         internal bool Enabled
         {
-            get { return Animator.enabled; }
             set { Animator.enabled = value; }
         }
 
         internal bool ApplyRootMotion
         {
-            get { return Animator.applyRootMotion; }
             set { Animator.applyRootMotion = value; }
         }
 
@@ -45,12 +42,7 @@ namespace Client.Game
         /// </summary>
         internal float MaxVelocity
         {
-            get { return maxVelocity; }
-            set
-            {
-                maxVelocity = value;
-                Animator.SetFloat(AnimatorHashes.MoveAnimMultiplier, value);
-            }
+            set { Animator.SetFloat(AnimatorHashes.MoveAnimMultiplier, value); }
         }
 
         internal AvatarController.WeaponState WeaponState

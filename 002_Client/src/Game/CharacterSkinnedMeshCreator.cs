@@ -18,29 +18,26 @@ namespace Client.Game
         /// </summary>
         private const int CreatesPerFrame = 2;
 
+        /// <summary>
+        /// A queued skin request: the handle that RequestReplace takes.
+        /// </summary>
         internal interface ISkinnedMeshCreateOperation
         {
-            string SkinName { get; }
-            bool IsDone { get; }
         }
 
         private class Operation : ISkinnedMeshCreateOperation
         {
             public Transform root;
             public string skinName;
-            public bool isRagdoll;
             public bool isDone;
             public GameObject mesh;
-
-            public string SkinName { get { return skinName; } }
-            public bool IsDone { get { return isDone; } }
         }
 
         private static readonly Queue<Operation> pending = new Queue<Operation>();
 
         internal static ISkinnedMeshCreateOperation RequestCreate(Transform root, string skinName, bool isRagdoll)
         {
-            var operation = new Operation { root = root, skinName = skinName, isRagdoll = isRagdoll };
+            var operation = new Operation { root = root, skinName = skinName };
             pending.Enqueue(operation);
             return operation;
         }
@@ -57,7 +54,6 @@ namespace Client.Game
             }
 
             op.skinName = skinName;
-            op.isRagdoll = isRagdoll;
             if (op.isDone)
             {
                 op.isDone = false;

@@ -16,7 +16,6 @@ namespace Client.Game
 
         internal bool IsDroneActive
         {
-            get { return activeEffect != null && activeEffect.activeSelf; }
             set
             {
                 if (activeEffect != null)

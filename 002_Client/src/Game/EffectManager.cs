@@ -14,7 +14,6 @@ namespace Client.Game
     {
         internal enum EffectType
         {
-            None,
             Concrete,
             Dust,
             ShieldHit,

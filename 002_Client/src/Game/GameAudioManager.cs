@@ -8,8 +8,8 @@ namespace Client.Game
     /// <summary>
     /// The game's sounds that no single object owns: deaths, heals, hits by surface, pickups,
     /// explosions, the match result and the zone's alarms. Its sources live on one object of the
-    /// scene ("GameAudio"); the clips load from Resources/Audio/Game. zoneInfo is the zone the
-    /// ambient sound follows.
+    /// scene ("GameAudio"); the clips load from Resources/Audio/Game. zoneInfo is the last zone
+    /// that ZoneInfoProcessor handed it; no sound reads it.
     /// </summary>
     internal class GameAudioManager
     {

@@ -318,7 +318,7 @@ namespace Client.Game
             }
 
             ItemData weapon = Settings.Instance.itemSettings.GetItem(avatar.primaryWeapon.ItemId);
-            float range = weapon != null ? BaseValue(weapon, AttributeType.WeaponRange) : 0f;
+            float range = weapon != null ? weapon.GetBaseValue(AttributeType.WeaponRange) : 0f;
             Vector3 direction = avatar.ShotDirection.sqrMagnitude > 0f ? avatar.ShotDirection : avatar.LookDirection;
             Laser.Update(avatar.primaryWeapon.bulletSpawn.position, direction, range > 0f ? range : DefaultLaserRange);
         }
@@ -369,7 +369,7 @@ namespace Client.Game
             }
             else if (data.slot == SlotType.Armor)
             {
-                RequestGiveArmor(Mathf.Max(1, (int)BaseValue(data, AttributeType.ArmorAmount)) * instance.count);
+                RequestGiveArmor(Mathf.Max(1, (int)data.GetBaseValue(AttributeType.ArmorAmount)) * instance.count);
             }
             else
             {
@@ -424,22 +424,6 @@ namespace Client.Game
 
             avatar.CalculateAttributes();
             avatar.ResetWeapon(false);
-        }
-
-        private static float BaseValue(ItemData data, AttributeType type)
-        {
-            if (data.baseAttributeValues != null)
-            {
-                foreach (AttributeValue value in data.baseAttributeValues)
-                {
-                    if (value.attributeType == type)
-                    {
-                        return value.value;
-                    }
-                }
-            }
-
-            return 0f;
         }
 
         /// <summary>

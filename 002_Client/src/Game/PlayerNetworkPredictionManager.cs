@@ -22,7 +22,6 @@ namespace Client.Game
             public Vector3 direction;
             public Vector3 velocity;
             public Buttons buttons;
-            public AvatarController.State state;
             public bool hidden;
         }
 
@@ -53,7 +52,6 @@ namespace Client.Game
             entry.direction = direction;
             entry.velocity = velocity;
             entry.buttons = buttons;
-            entry.state = state;
             entry.hidden = hidden;
         }
 

@@ -21,8 +21,6 @@ namespace Client.MainMenu
 
         public bool Enabled { get; private set; }
 
-        public AnimationPose Pose { get; private set; }
-
         public Character3d(Transform root)
         {
             this.root = root;
@@ -98,13 +96,14 @@ namespace Client.MainMenu
 
         private void ApplyPose()
         {
+            AnimationPose pose;
             if (matchSearching)
-                Pose = AnimationPose.Preparation;
+                pose = AnimationPose.Preparation;
             else
-                Pose = unlocked ? AnimationPose.Unlocked : AnimationPose.Inspection;
+                pose = unlocked ? AnimationPose.Unlocked : AnimationPose.Inspection;
 
             if (animator != null)
-                animator.SetTrigger(Pose.ToString());
+                animator.SetTrigger(pose.ToString());
         }
     }
 }

@@ -5,7 +5,7 @@ using UnityEngine;
 namespace Client.MonoBehaviours
 {
     /// <summary>
-    /// A ground area that makes steps heard (gravel, water, dry leaves): an avatar whose
+    /// A ground area that makes steps heard (gravel): an avatar whose
     /// character enters its trigger gets its kind, and loses it on leaving.
     /// </summary>
     public class AudibilityZone : MonoBehaviour
@@ -14,9 +14,7 @@ namespace Client.MonoBehaviours
         public enum Kind
         {
             None = 0,
-            Gravel = 1,
-            Water = 1 << 1,
-            Leaves = 1 << 2
+            Gravel = 1
         }
 
         [SerializeField] private Kind kind = Kind.Gravel;

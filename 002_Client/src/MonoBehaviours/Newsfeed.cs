@@ -5,7 +5,7 @@ namespace Client.MonoBehaviours
 {
     /// <summary>
     /// The main menu's news feed: of its child items it shows those that the feed names and that
-    /// pass onFilterItem; clicks go to onClick.
+    /// pass onFilterItem.
     /// </summary>
     public class Newsfeed : MonoBehaviour
     {
@@ -13,13 +13,10 @@ namespace Client.MonoBehaviours
         public Action<NewsItem> onClick;
 
         /// <summary>
-        /// Time left of the special offer, for the offer's item to show.
+        /// Time left of the special offer; none of the feed's items shows it.
         /// </summary>
-        private TimeSpan specialOfferTimeLeft;
-
         public void SetSpecialOfferTime(TimeSpan timeLeft)
         {
-            specialOfferTimeLeft = timeLeft;
         }
 
         /// <summary>

@@ -29,7 +29,7 @@ namespace Client.Network {
         public WeeklyEventInfo    curWeeklyEventInfo;
         public WeeklyEventInfo    lastWeeklyEventInfo;
 
-        public ChestSlotsInfo ChestSlotsInfo { get; set; } = new ChestSlotsInfo();
+        public ChestSlotsInfo ChestSlotsInfo { get; } = new ChestSlotsInfo();
 
         /// <summary>
         /// An outside account (VK, Google Play) linked to this profile.

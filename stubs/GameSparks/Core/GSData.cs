@@ -9,11 +9,6 @@ namespace GameSparks.Core
     {
         private readonly Dictionary<string, object> data;
 
-        public GSData()
-        {
-            data = new Dictionary<string, object>();
-        }
-
         public GSData(IDictionary<string, object> values)
         {
             data = new Dictionary<string, object>(values);

@@ -24,10 +24,9 @@ namespace GameSparks.Core
         internal static bool SignedIn { get; private set; }
 
         /// <summary>Signs in the device's player, making a new record when there is none for this device.</summary>
-        internal static bool SignInDevice(string deviceId)
+        internal static void SignInDevice(string deviceId)
         {
-            bool newPlayer = Player == null || Player.DeviceId != deviceId;
-            if (newPlayer)
+            if (Player == null || Player.DeviceId != deviceId)
             {
                 Player = new PlayerRecord
                 {
@@ -38,7 +37,6 @@ namespace GameSparks.Core
                 };
             }
             SignIn();
-            return newPlayer;
         }
 
         internal static bool ResumeSession(string userId, string authToken)

@@ -1,7 +1,7 @@
 // Stand-in for GameSparks.RT.GameSparksRTUnity (GameSparks real-time SDK): a match session with no
 // other peer. Connect makes the local player the only peer (id 1) on the next frame; packets sent are
 // counted (PacketsSent, BytesSent, the last packet's bytes kept in LastSentData) and dropped, so none
-// ever arrives.
+// arrives but what a test's own call to DeliverPacketForTest hands over.
 using System;
 using UnityEngine;
 
@@ -59,6 +59,13 @@ namespace GameSparks.RT
             LastSentData = new byte[length];
             Array.Copy(data, LastSentData, length);
             return length;
+        }
+
+        /// <summary>For tests only: hands the given bytes to the session's packet listener, as a packet from peer sender arrives (only while ready).</summary>
+        public void DeliverPacketForTest(int opCode, int sender, byte[] data, int length)
+        {
+            if (!Ready) return;
+            onPacket?.Invoke(new RTPacket(opCode, sender, data, length));
         }
 
         private void Update()

@@ -2,7 +2,7 @@
 // folder named by the environment variable UNITY_PERSISTENT_DATA_PATH, else a folder under the temp
 // folder; made if missing), its log events, version and identifier (environment variables
 // UNITY_APPLICATION_VERSION / UNITY_APPLICATION_IDENTIFIER, else defaults), network reachability (from the
-// machine's network interfaces), Quit (through EngineLoop.Quit) and OpenURL (logged, nothing opened).
+// machine's network interfaces) and OpenURL (logged, nothing opened).
 using System;
 using System.IO;
 using System.Net.NetworkInformation;
@@ -38,16 +38,12 @@ namespace UnityEngine
 
         public static string identifier => Setting("UNITY_APPLICATION_IDENTIFIER", "com.example.client");
 
-        public static bool isPlaying => true;
-
         public static bool isEditor => false;
 
         public static int targetFrameRate { get; set; } = -1;
 
         public static NetworkReachability internetReachability =>
             NetworkInterface.GetIsNetworkAvailable() ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
-
-        public static void Quit() => EngineLoop.Quit();
 
         public static void OpenURL(string url) => Debug.Log("Application.OpenURL: " + url);
 

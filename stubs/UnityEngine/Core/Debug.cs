@@ -14,20 +14,11 @@ namespace UnityEngine
         private static readonly ConcurrentQueue<(string, string, LogType)> fromOtherThreads = new ConcurrentQueue<(string, string, LogType)>();
 
         public static void Log(object message) => Write(LogType.Log, ToText(message), null);
-        public static void Log(object message, Object context) => Log(message);
         public static void LogWarning(object message) => Write(LogType.Warning, ToText(message), null);
-        public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Write(LogType.Error, ToText(message), null);
-        public static void LogError(object message, Object context) => LogError(message);
-
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
-        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
-        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
 
         public static void LogException(Exception exception) =>
             Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "");
-
-        public static void LogException(Exception exception, Object context) => LogException(exception);
 
         private static string ToText(object message) => message == null ? "Null" : message.ToString();
 

@@ -90,16 +90,13 @@ namespace UnityEngine
                 child.gameObject.WakeHierarchy();
         }
 
-        /// <summary>Sends OnDisable to the enabled behaviours of this hierarchy and stops their coroutines.</summary>
+        /// <summary>Sends OnDisable to the enabled behaviours of this hierarchy.</summary>
         internal void SleepHierarchy()
         {
             foreach (Component c in ComponentsSnapshot())
             {
                 if (c is Behaviour b && !b.isDestroyed)
-                {
                     b.SendDisable();
-                    if (b is MonoBehaviour mb) mb.StopAllCoroutines();
-                }
             }
             foreach (Transform child in transform.ChildrenSnapshot())
                 if (child.gameObject.activeSelf)
@@ -121,9 +118,8 @@ namespace UnityEngine
                 return transform is RectTransform rt ? rt : ReplaceTransformWithRect();
 
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (t != null && GetComponent(t) == null)
-                        AddComponent(t);
+                if (req.m_Type0 != null && GetComponent(req.m_Type0) == null)
+                    AddComponent(req.m_Type0);
 
             var component = (Component)Activator.CreateInstance(componentType, true);
             component.gameObject = this;
@@ -182,8 +178,6 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>(bool includeInactive) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
 
-        public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
-
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
             if (includeInactive || activeInHierarchy)
@@ -208,8 +202,6 @@ namespace UnityEngine
                 list.Add((T)(object)c);
             return list.ToArray();
         }
-
-        public Component[] GetComponentsInChildren(Type type) => GetComponentsInChildren(type, false);
 
         public Component[] GetComponentsInChildren(Type type, bool includeInactive)
         {
@@ -287,10 +279,7 @@ namespace UnityEngine
             foreach (Transform child in transform.ChildrenSnapshot())
                 child.gameObject.MarkDestroyed();
             foreach (Component c in components)
-            {
-                if (c is MonoBehaviour mb) EngineLoop.ForgetBehaviour(mb);
                 c.isDestroyed = true;
-            }
             isDestroyed = true;
             live.RemoveAll(x => ReferenceEquals(x, this));
         }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.HeaderAttribute (Unity engine): an editor label over a field; kept, not used.
+// Stand-in for UnityEngine.HeaderAttribute (Unity engine): an editor label over a field; nothing to do here.
 using System;
 
 namespace UnityEngine
@@ -6,11 +6,8 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
     public sealed class HeaderAttribute : Attribute
     {
-        public readonly string header;
-
         public HeaderAttribute(string header)
         {
-            this.header = header;
         }
     }
 }

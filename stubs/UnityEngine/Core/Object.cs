@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Object (Unity engine): base of every engine object. Keeps Unity's null rule
 // (a destroyed object == null and tests false), names, instance ids, Destroy (deferred to the end of the
-// frame), DestroyImmediate, Instantiate (copies a GameObject with its children and components),
+// frame), Instantiate (copies a GameObject with its children and components),
 // DontDestroyOnLoad and FindObjectOfType over live objects.
 using System;
 using System.Collections.Generic;
@@ -36,8 +36,6 @@ namespace UnityEngine
             if (isDestroyed)
                 throw new MissingReferenceException("The object of type '" + GetType().Name + "' has been destroyed but you are still trying to access it.");
         }
-
-        public override string ToString() => isDestroyed ? "null" : name + " (" + GetType().FullName + ")";
 
         public override bool Equals(object other)
         {
@@ -75,17 +73,6 @@ namespace UnityEngine
             EngineLoop.ScheduleDestroy(obj, t);
         }
 
-        public static void DestroyImmediate(Object obj)
-        {
-            if (IsNull(obj)) return;
-            if (obj is Transform)
-            {
-                Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead.");
-                return;
-            }
-            obj.DestroyNow();
-        }
-
         /// <summary>Destroys at once: the GameObject variant sends OnDisable and OnDestroy first.</summary>
         internal virtual void DestroyNow()
         {
@@ -105,21 +92,6 @@ namespace UnityEngine
             go.keptOnLoad = true;
         }
 
-        // ---- instantiating ----
-
-        public static Object Instantiate(Object original) => InstantiateCore(original, null, false, null, null);
-
-        public static Object Instantiate(Object original, Transform parent) => InstantiateCore(original, parent, false, null, null);
-
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) =>
-            InstantiateCore(original, parent, instantiateInWorldSpace, null, null);
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) =>
-            InstantiateCore(original, null, true, position, rotation);
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) =>
-            InstantiateCore(original, parent, true, position, rotation);
-
         public static T Instantiate<T>(T original) where T : Object => (T)InstantiateCore(original, null, false, null, null);
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)InstantiateCore(original, parent, false, null, null);
@@ -129,9 +101,6 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
             (T)InstantiateCore(original, null, true, position, rotation);
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
-            (T)InstantiateCore(original, parent, true, position, rotation);
 
         private static Object InstantiateCore(Object original, Transform parent, bool worldStays, Vector3? position, Quaternion? rotation)
         {
@@ -191,8 +160,6 @@ namespace UnityEngine
                 list.Add((T)o);
             return list.ToArray();
         }
-
-        public static Object[] FindObjectsOfType(Type type) => new List<Object>(EnumerateLive(type)).ToArray();
 
         private static IEnumerable<Object> EnumerateLive(Type type)
         {

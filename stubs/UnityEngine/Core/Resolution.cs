@@ -1,12 +1,8 @@
-// Stand-in for UnityEngine.Resolution (Unity engine): a screen size and refresh rate.
+// Stand-in for UnityEngine.Resolution (Unity engine): a screen size; here its width.
 namespace UnityEngine
 {
     public struct Resolution
     {
         public int width { get; set; }
-        public int height { get; set; }
-        public int refreshRate { get; set; }
-
-        public override string ToString() => width + " x " + height + " @ " + refreshRate + "Hz";
     }
 }

@@ -1,26 +1,17 @@
-// Stand-in for UnityEngine.Screen (Unity engine): there is no display here; the screen has the size last
-// given to SetResolution (1280 x 720 at first) and keeps its sleep timeout.
+// Stand-in for UnityEngine.Screen (Unity engine): there is no display here; the screen is 1280 x 720 and
+// keeps its sleep timeout.
 namespace UnityEngine
 {
     public static class Screen
     {
-        public static int width { get; private set; } = 1280;
-        public static int height { get; private set; } = 720;
-        public static float dpi => 160f;
+        public static int width => 1280;
+        public static int height => 720;
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
 
-        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
-
-        public static void SetResolution(int width, int height, bool fullscreen)
-        {
-            Screen.width = width;
-            Screen.height = height;
-        }
+        public static Resolution currentResolution => new Resolution { width = width };
 
         internal static void ResetState()
         {
-            width = 1280;
-            height = 720;
             sleepTimeout = SleepTimeout.SystemSetting;
         }
     }

@@ -6,13 +6,5 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
     public sealed class SpaceAttribute : Attribute
     {
-        public readonly float height;
-
-        public SpaceAttribute() : this(8f) { }
-
-        public SpaceAttribute(float height)
-        {
-            this.height = height;
-        }
     }
 }

@@ -3,15 +3,13 @@ using UnityEngine;
 namespace Client.Game.Items
 {
     /// <summary>
-    /// A loot item's object on the ground: its rarity ring and the pickup progress shown on it.
+    /// A loot item's object on the ground and its rarity ring. The rarity and the pickup progress
+    /// that the loot code hands it show nowhere.
     /// </summary>
     public class Item : MonoBehaviour
     {
         [SerializeField] private Renderer[] particleRenderers = new Renderer[0];
         [SerializeField] private Material particleMaterial;
-
-        internal Rarity Rarity { get; private set; }
-        internal float Progress { get; private set; }
 
         /// <summary>
         /// Puts the ring's own material back on its renderers (stealth may have swapped it).
@@ -34,7 +32,6 @@ namespace Client.Game.Items
 
         public void SetRarity(Rarity rarity)
         {
-            Rarity = rarity;
         }
 
         /// <summary>
@@ -42,7 +39,6 @@ namespace Client.Game.Items
         /// </summary>
         public void SetProgress(float progress)
         {
-            Progress = Mathf.Clamp01(progress);
         }
     }
 }

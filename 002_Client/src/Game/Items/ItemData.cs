@@ -20,5 +20,24 @@ namespace Client.Game.Items
         public AttributeValue[] baseAttributeValues;
         public AttributeValue[] relativeModifiers;
         public AttributeValue[] absoluteModifiers;
+
+        /// <summary>
+        /// The item's base value of the attribute, 0 when it has none.
+        /// </summary>
+        public float GetBaseValue(AttributeType type)
+        {
+            if (baseAttributeValues != null)
+            {
+                foreach (AttributeValue value in baseAttributeValues)
+                {
+                    if (value.attributeType == type)
+                    {
+                        return value.value;
+                    }
+                }
+            }
+
+            return 0f;
+        }
     }
 }

@@ -19,18 +19,7 @@ namespace Client.Game.Items
         /// </summary>
         public int GetAmmoInClip()
         {
-            if (baseAttributeValues != null)
-            {
-                foreach (AttributeValue value in baseAttributeValues)
-                {
-                    if (value.attributeType == AttributeType.WeaponAmmoInClip)
-                    {
-                        return (int)value.value;
-                    }
-                }
-            }
-
-            return 0;
+            return (int)GetBaseValue(AttributeType.WeaponAmmoInClip);
         }
     }
 }

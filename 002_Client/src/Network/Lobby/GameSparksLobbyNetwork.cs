@@ -4,6 +4,7 @@ using System.Net;
 using Client.Analytics;
 using Client.Lobby;
 using Client.Lobby.CharLevel;
+using Client.Lobby.CustomNetworking;
 using Client.Network.Responses.Lobby;
 using GameSparks.Api.Messages;
 using GameSparks.Api.Requests;
@@ -25,7 +26,6 @@ namespace Client.Network.Lobby {
         private const string PlayedMatchCountKey = "LobbyPlayedMatchCount";
         private const string GoldCurrency = "GOLD";
         private const string SilverCurrency = "SILVER";
-        private const string TutorialMatchType = "TutorialMatch";
 
         private readonly ClientAnalytics analytics = new ClientAnalytics();
 
@@ -451,7 +451,7 @@ namespace Client.Network.Lobby {
 
             MatchInfo = new MatchInfo {
                 matchId = message.MatchId,
-                isTutorial = message.MatchShortCode == TutorialMatchType,
+                isTutorial = message.MatchShortCode == MatchTypes.TutorialMatch,
                 host = message.Host,
                 port = message.Port ?? 0,
                 accessToken = message.AccessToken

@@ -21,9 +21,9 @@ namespace GameSparks.Api.Requests
         {
             if (string.IsNullOrEmpty(deviceId))
                 return Failure("deviceId", "REQUIRED");
-            bool newPlayer = GameSparksServer.SignInDevice(deviceId);
+            GameSparksServer.SignInDevice(deviceId);
             var player = GameSparksServer.Player;
-            return new AuthenticationResponse { UserId = player.UserId, AuthToken = player.AuthToken, DisplayName = player.DisplayName, NewPlayer = newPlayer };
+            return new AuthenticationResponse { UserId = player.UserId, AuthToken = player.AuthToken };
         }
     }
 }

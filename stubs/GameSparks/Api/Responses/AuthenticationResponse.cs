@@ -5,7 +5,5 @@ namespace GameSparks.Api.Responses
     {
         public string UserId { get; set; }
         public string AuthToken { get; set; }
-        public string DisplayName { get; set; }
-        public bool? NewPlayer { get; set; }
     }
 }

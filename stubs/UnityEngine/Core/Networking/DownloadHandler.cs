@@ -7,11 +7,7 @@ namespace UnityEngine.Networking
     {
         private volatile byte[] received;
 
-        public byte[] data => received;
-
         public string text => received == null ? null : Encoding.UTF8.GetString(received);
-
-        public bool isDone => received != null;
 
         internal void SetData(byte[] bytes) => received = bytes;
 

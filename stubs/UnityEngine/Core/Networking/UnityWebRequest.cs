@@ -2,7 +2,6 @@
 // SendWebRequest starts the exchange in the background; the request is done when the HTTP task ends.
 // Transport failures and timeouts set isNetworkError; answers with status 400 or above set isHttpError.
 using System;
-using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
@@ -15,7 +14,6 @@ namespace UnityEngine.Networking
 
         private static readonly HttpClient Client = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
 
-        private readonly Dictionary<string, string> headers = new Dictionary<string, string>();
         private CancellationTokenSource cancellation;
         private UnityWebRequestAsyncOperation operation;
         private volatile bool done;
@@ -35,12 +33,9 @@ namespace UnityEngine.Networking
         public int timeout { get; set; }
         public DownloadHandler downloadHandler { get; set; }
         public long responseCode { get; private set; }
-        public string error { get; private set; }
         public bool isNetworkError { get; private set; }
         public bool isHttpError { get; private set; }
         public bool isDone => done;
-
-        public void SetRequestHeader(string name, string value) => headers[name] = value;
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
@@ -57,29 +52,22 @@ namespace UnityEngine.Networking
             try
             {
                 var message = new HttpRequestMessage(new HttpMethod(method), url);
-                foreach (var header in headers)
-                    message.Headers.TryAddWithoutValidation(header.Key, header.Value);
                 using (HttpResponseMessage response = await Client.SendAsync(message, token).ConfigureAwait(false))
                 {
                     byte[] body = await response.Content.ReadAsByteArrayAsync(token).ConfigureAwait(false);
                     responseCode = (long)response.StatusCode;
                     downloadHandler?.SetData(body);
                     if (responseCode >= 400)
-                    {
                         isHttpError = true;
-                        error = "HTTP/1.1 " + responseCode + " " + response.ReasonPhrase;
-                    }
                 }
             }
             catch (OperationCanceledException)
             {
                 isNetworkError = true;
-                error = "Request timeout";
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 isNetworkError = true;
-                error = e.InnerException?.Message ?? e.Message;
             }
             finally
             {

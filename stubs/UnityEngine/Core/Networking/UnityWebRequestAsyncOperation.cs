@@ -1,8 +1,8 @@
 // Stand-in for UnityEngine.Networking.UnityWebRequestAsyncOperation (Unity engine): the running send of a
-// UnityWebRequest; isDone once the HTTP exchange has finished (a coroutine may yield it).
+// UnityWebRequest; isDone once the HTTP exchange has finished.
 namespace UnityEngine.Networking
 {
-    public class UnityWebRequestAsyncOperation : AsyncOperation
+    public class UnityWebRequestAsyncOperation
     {
         internal UnityWebRequestAsyncOperation(UnityWebRequest request)
         {
@@ -11,6 +11,6 @@ namespace UnityEngine.Networking
 
         public UnityWebRequest webRequest { get; }
 
-        public override bool isDone => webRequest.isDone;
+        public bool isDone => webRequest.isDone;
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Serialization.FormerlySerializedAsAttribute (Unity engine): names the old name
-// of a saved field (scene data); kept, not used here.
+// of a saved field (scene data). Project files import its namespace; nothing here uses it.
 using System;
 
 namespace UnityEngine.Serialization
@@ -9,9 +9,6 @@ namespace UnityEngine.Serialization
     {
         public FormerlySerializedAsAttribute(string oldName)
         {
-            this.oldName = oldName;
         }
-
-        public string oldName { get; }
     }
 }

@@ -59,12 +59,6 @@ namespace UnityEngine.AI
             transform.position += offset;
         }
 
-        public bool Warp(Vector3 newPosition)
-        {
-            transform.position = newPosition;
-            return true;
-        }
-
         public void CompleteOffMeshLink()
         {
         }

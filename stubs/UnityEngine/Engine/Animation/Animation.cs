@@ -20,7 +20,7 @@ namespace UnityEngine
             {
                 if (!states.TryGetValue(name, out AnimationState state))
                 {
-                    state = new AnimationState(name, clip != null && clip.name == name ? clip : null);
+                    state = new AnimationState(clip != null && clip.name == name ? clip : null);
                     states[name] = state;
                 }
                 return state;

@@ -10,8 +10,6 @@ namespace UnityEngine
     {
         private Keyframe[] keyframes;
 
-        public AnimationCurve() : this(new Keyframe[0]) { }
-
         public AnimationCurve(params Keyframe[] keys)
         {
             this.keys = keys;

@@ -6,13 +6,11 @@ namespace UnityEngine
     {
         private readonly AnimationClip clip;
 
-        internal AnimationState(string name, AnimationClip clip)
+        internal AnimationState(AnimationClip clip)
         {
-            this.name = name;
             this.clip = clip;
         }
 
-        public string name { get; set; }
         public float speed { get; set; } = 1f;
         public float time { get; set; }
         public float length => clip != null ? clip.length : 0f;

@@ -4,8 +4,6 @@ namespace UnityEngine
 {
     public struct Keyframe
     {
-        public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
-
         public Keyframe(float time, float value, float inTangent, float outTangent)
         {
             this.time = time;

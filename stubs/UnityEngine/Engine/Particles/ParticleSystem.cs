@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.ParticleSystem (Unity engine): nothing is simulated or drawn. Play, Stop and Emit
-// are taken and isPlaying stays false. The main module keeps its start speed (5, the engine's default)
+// are taken. The main module keeps its start speed (5, the engine's default)
 // and start colour on the system, as the engine's module does.
 namespace UnityEngine
 {
@@ -7,8 +7,6 @@ namespace UnityEngine
     {
         private MinMaxCurve startSpeed = new MinMaxCurve(5f);
         private MinMaxGradient startColor = new MinMaxGradient(Color.white);
-
-        public bool isPlaying => false;
 
         public MainModule main => new MainModule(this);
 
@@ -58,20 +56,13 @@ namespace UnityEngine
             }
 
             public float constant { get; set; }
-
-            public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
 
         public struct MinMaxGradient
         {
             public MinMaxGradient(Color color)
             {
-                this.color = color;
             }
-
-            public Color color { get; set; }
-
-            public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
         }
 
         public struct EmitParams

@@ -5,9 +5,6 @@ namespace UnityEngine
     [System.Flags]
     public enum CollisionFlags
     {
-        None = 0,
-        Sides = 1,
-        Above = 2,
-        Below = 4
+        None = 0
     }
 }

@@ -19,17 +19,6 @@ namespace UnityEngine
             Array.Copy(table, layerNames, table.Length);
         }
 
-        private int mask;
-
-        public int value
-        {
-            get { return mask; }
-            set { mask = value; }
-        }
-
-        public static implicit operator int(LayerMask mask) => mask.mask;
-        public static implicit operator LayerMask(int value) => new LayerMask { mask = value };
-
         public static int NameToLayer(string layerName)
         {
             if (string.IsNullOrEmpty(layerName)) return -1;
@@ -37,9 +26,6 @@ namespace UnityEngine
                 if (layerNames[i] == layerName) return i;
             return -1;
         }
-
-        public static string LayerToName(int layer) =>
-            layer >= 0 && layer < layerNames.Length ? layerNames[layer] ?? "" : "";
 
         public static int GetMask(params string[] layerNames)
         {

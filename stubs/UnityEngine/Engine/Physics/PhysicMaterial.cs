@@ -3,7 +3,5 @@ namespace UnityEngine
 {
     public class PhysicMaterial : Object
     {
-        public PhysicMaterial() { }
-        public PhysicMaterial(string name) { this.name = name; }
     }
 }

@@ -1,14 +1,12 @@
 // Stand-in for UnityEngine.Rigidbody (Unity engine): a body that physics would move. Nothing is simulated;
-// it keeps what it is told: velocity, kinematic flag, mass, centre of mass. AddForce changes the velocity
-// as the force mode says (Force and Acceleration over one fixed step); rotation is the transform's
-// and MovePosition sets the transform's position.
+// it keeps what it is told: velocity, kinematic flag, centre of mass. AddForce (an impulse) changes the
+// velocity; rotation is the transform's.
 namespace UnityEngine
 {
     public class Rigidbody : Component
     {
         public Vector3 velocity { get; set; }
         public bool isKinematic { get; set; }
-        public float mass { get; set; } = 1f;
         public Vector3 centerOfMass { get; set; }
 
         public Quaternion rotation
@@ -17,18 +15,11 @@ namespace UnityEngine
             set { transform.rotation = value; }
         }
 
-        public void MovePosition(Vector3 position) => transform.position = position;
-
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
+        /// <summary>Only impulses are given here: the velocity changes by the force over the mass (the engine's default, 1).</summary>
+        public void AddForce(Vector3 force, ForceMode mode)
         {
             if (isKinematic) return;
-            switch (mode)
-            {
-                case ForceMode.Force: velocity += force / mass * Time.fixedDeltaTime; break;
-                case ForceMode.Acceleration: velocity += force * Time.fixedDeltaTime; break;
-                case ForceMode.Impulse: velocity += force / mass; break;
-                case ForceMode.VelocityChange: velocity += force; break;
-            }
+            velocity += force;
         }
     }
 }

@@ -1,17 +1,13 @@
 // Stand-in for UnityEngine.Camera (Unity engine): renders nothing here. Camera.main is the first enabled
 // camera of an active object tagged "MainCamera". WorldToScreenPoint is computed for real from the camera's
 // transform and a plain perspective projection (vertical field of view, the screen's aspect): x and y in
-// pixels from the bottom left, z the distance in front of the camera. Command buffers added are kept per event.
-using System.Collections.Generic;
+// pixels from the bottom left, z the distance in front of the camera. Command buffers added are taken.
 using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
     public class Camera : Behaviour
     {
-        private readonly Dictionary<CameraEvent, List<CommandBuffer>> commandBuffers =
-            new Dictionary<CameraEvent, List<CommandBuffer>>();
-
         public static Camera main
         {
             get
@@ -29,21 +25,8 @@ namespace UnityEngine
         public int pixelHeight => Screen.height;
         public float aspect => pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f;
 
-        public int commandBufferCount
-        {
-            get
-            {
-                int count = 0;
-                foreach (List<CommandBuffer> list in commandBuffers.Values) count += list.Count;
-                return count;
-            }
-        }
-
         public void AddCommandBuffer(CameraEvent evt, CommandBuffer buffer)
         {
-            if (!commandBuffers.TryGetValue(evt, out List<CommandBuffer> list))
-                commandBuffers[evt] = list = new List<CommandBuffer>();
-            list.Add(buffer);
         }
 
         public Vector3 WorldToScreenPoint(Vector3 position)

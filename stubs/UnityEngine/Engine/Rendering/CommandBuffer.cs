@@ -4,8 +4,6 @@ namespace UnityEngine.Rendering
 {
     public class CommandBuffer
     {
-        public string name { get; set; } = "";
-
         public void SetRenderTarget(RenderTexture rt)
         {
         }

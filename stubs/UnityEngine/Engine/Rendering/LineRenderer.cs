@@ -23,7 +23,5 @@ namespace UnityEngine
             if (positions == null) throw new ArgumentNullException(nameof(positions));
             Array.Copy(positions, points, Math.Min(positions.Length, points.Length));
         }
-
-        public Vector3 GetPosition(int index) => points[index];
     }
 }

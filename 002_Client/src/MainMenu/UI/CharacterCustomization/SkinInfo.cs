@@ -5,17 +5,13 @@ using UnityEngine;
 namespace Client.MainMenu.UI.CharacterCustomization
 {
     /// <summary>
-    /// Shows which skin the chosen character will wear in the match.
+    /// The place on the match search screen for the skin the chosen character will wear in the
+    /// match. No skin picture ships, so SetSkinData has nothing to show.
     /// </summary>
     public class SkinInfo : MonoBehaviour
     {
-        private SkinItemData skinData;
-        private CharacterType characterType;
-
         public void SetSkinData(SkinItemData skinItemData, CharacterType characterType)
         {
-            skinData = skinItemData;
-            this.characterType = characterType;
         }
     }
 }

@@ -6,16 +6,9 @@ namespace Client.Network.Lobby.Skills {
     public class SkillSet {
         public const int DefaultSlotsCount = 3;
 
-        private readonly Skill[] slots;
+        private readonly Skill[] slots = new Skill[DefaultSlotsCount];
 
         public int Version { get; private set; }
-
-        public SkillSet() : this(DefaultSlotsCount) {
-        }
-
-        public SkillSet(int slotsCount) {
-            slots = new Skill[slotsCount];
-        }
 
         public int SlotsCount {
             get { return slots.Length; }

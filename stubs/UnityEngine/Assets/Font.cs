@@ -1,7 +1,0 @@
-// Stand-in for UnityEngine.Font (Unity engine): a font asset that Text.font holds.
-namespace UnityEngine
-{
-    public partial class Font : Object
-    {
-    }
-}
