@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Reflection;
 using Client.Game;
 using Client.Game.Airdrop;
+using Client.Game.Buffs;
+using Client.Game.Items;
 using Client.Game.Zone;
 using Client.MonoBehaviours;
 using Client.Network;
@@ -52,6 +54,21 @@ namespace Client.Tests
         private static MultiplayerGameManager Multiplayer(GameSparksInitializer networks, string matchId)
         {
             return new MultiplayerGameManager(networks.LobbyNetwork, networks.GameNetwork, new MatchInfo { matchId = matchId });
+        }
+
+        /// <summary>
+        /// An avatar in the match under the id, as AvatarManager.AddAvatar adds and initializes it
+        /// (AddAvatar's constructor call needs the Character prefab).
+        /// </summary>
+        private static AvatarController InMatch(GameManager game, int id)
+        {
+            AvatarController avatar = Unbuilt.Avatar(game, Vector3.zero);
+            Unbuilt.Set(avatar, "<id>k__BackingField", id, "<peerId>k__BackingField", id);
+            game.AvatarManager.avatars.Add(avatar);
+            Unbuilt.Get<Dictionary<int, AvatarController>>(game.AvatarManager, "avatarsById")[id] = avatar;
+            // As Initialize ends.
+            avatar.CalculateAttributes();
+            return avatar;
         }
 
         [Fact]
@@ -225,6 +242,71 @@ namespace Client.Tests
             Assert.Equal(0, count);
             Assert.Same(dropped, game.LootManager.GetLootInstance(500));
             Assert.Equal(-1, game.RequestItemPickup(777, out count));
+        }
+
+        [Fact]
+        public void AHitTakesTheArmourFirstThenTheHealthAndAHitBelowZeroPutsThePlayerOnItsKnees()
+        {
+            EngineLoop.Reset();
+            var game = Loaded(new SinglePlayerGameManger(GameManager.GameMode.Tutorial));
+            AvatarController player = InMatch(game, SinglePlayerGameManger.LocalPlayerId);
+            game.AvatarManager.SetLocalAvatar(player);
+            player.Health = 100;
+            player.Armor = 20;
+            int bot = BotManager.BotAvatarIdOffset;
+            int pistol = ItemId("Pistol");
+
+            game.RequestHitPlayer(bot, player.id, pistol, 30, false);
+            Assert.Equal(0, player.Armor);
+            Assert.Equal(90, player.Health);
+
+            // Knee health counts from the death threshold: the player kneels with all of it.
+            var knee = Settings.Instance.kneeStateSettings;
+            game.RequestHitPlayer(bot, player.id, pistol, 95, false);
+            Assert.Equal(AvatarController.State.Knee, player.CurrentState);
+            Assert.True(player.HasKneeStateBuff);
+            Assert.Equal(Mathf.Abs(knee.deathHealth), player.Health);
+            Assert.Equal(knee.kneeStateTicks, player.GetBuffInfo(BuffType.KneeStateRegen).remainingTicks);
+
+            // On its knees the armour no longer shields it.
+            player.Armor = 10;
+            game.RequestHitPlayer(bot, player.id, pistol, 20, false);
+            Assert.Equal(10, player.Armor);
+            Assert.Equal(Mathf.Abs(knee.deathHealth) - 20, player.Health);
+            Assert.Equal(AvatarController.State.Knee, player.CurrentState);
+        }
+
+        [Fact]
+        public void ThePickedUpLootLeavesTheGroundAndStacksInTheInventoryAVariantOfTheWeaponInHandAsOneClip()
+        {
+            EngineLoop.Reset();
+            var game = Loaded(new SinglePlayerGameManger(GameManager.GameMode.Tutorial));
+            AvatarController player = InMatch(game, SinglePlayerGameManger.LocalPlayerId);
+            int medkit = ItemId("Medkit");
+            int pistol = ItemId("Pistol");
+            int betterPistol = ItemId("Pistol_Uncommon");
+            player.Equipment.EquipItem(ItemId("Knife"), EquipmentSlotType.None);
+            player.Equipment.EquipItem(pistol, EquipmentSlotType.None);
+            player.Inventory[medkit] = 1;
+            player.Inventory[pistol] = 10;
+            game.AvatarManager.SetLocalAvatar(player);
+            game.LootManager.SetItem(700, medkit, Vector3.zero);
+            game.LootManager.SetItem(701, betterPistol, Vector3.zero);
+
+            int count;
+            Assert.Equal(medkit, game.RequestItemPickup(700, out count));
+            Assert.Equal(2, count);
+            Assert.Equal(2, player.Inventory[medkit]);
+            Assert.Null(game.LootManager.GetLootInstance(700));
+
+            // The better pistol is a pistol in hand: its clip goes to the pistol's reserve, the
+            // pistol stays in hand.
+            Assert.Equal(betterPistol, game.RequestItemPickup(701, out count));
+            Assert.Equal(0, count);
+            Assert.Null(game.LootManager.GetLootInstance(701));
+            int clip = ((WeaponItemData)Settings.Instance.itemSettings.GetItem(betterPistol)).GetAmmoInClip();
+            Assert.Equal(10 + clip, player.Inventory[pistol]);
+            Assert.Equal(pistol, player.Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon));
         }
 
         [Fact]

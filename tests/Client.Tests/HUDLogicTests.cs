@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using Client.Game;
 using Client.Game.Attributes;
 using Client.Game.HUD;
@@ -29,43 +28,6 @@ namespace Client.Tests
     /// </summary>
     public class HUDLogicTests
     {
-        /// <summary>
-        /// Makes an object without running its constructor and sets the named fields ("name",
-        /// value, ...); <see cref="Fresh"/> stands for a new instance of the field's type, as its
-        /// initializer would make.
-        /// </summary>
-        private static class Unbuilt
-        {
-            internal static readonly object Fresh = new object();
-
-            internal static T Make<T>(params object[] fieldsAndValues)
-            {
-                return (T)Make(typeof(T), fieldsAndValues);
-            }
-
-            internal static object Make(Type type, params object[] fieldsAndValues)
-            {
-                object obj = RuntimeHelpers.GetUninitializedObject(type);
-                Set(obj, fieldsAndValues);
-                return obj;
-            }
-
-            internal static void Set(object obj, params object[] fieldsAndValues)
-            {
-                for (int i = 0; i < fieldsAndValues.Length; i += 2)
-                {
-                    string name = (string)fieldsAndValues[i];
-                    FieldInfo field = null;
-                    for (Type t = obj.GetType(); field == null && t != null; t = t.BaseType)
-                        field = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                    if (field == null)
-                        throw new MissingFieldException(obj.GetType().Name, name);
-                    object value = fieldsAndValues[i + 1];
-                    field.SetValue(obj, value == Fresh ? Activator.CreateInstance(field.FieldType, true) : value);
-                }
-            }
-        }
-
         /// <summary>Ticks the observers and then the HUD parts each frame, in HUDView.Update's order.</summary>
         private class HudFrames : MonoBehaviour, Client.UI.IObservable<IUpdatable>
         {
@@ -102,18 +64,6 @@ namespace Client.Tests
             return game;
         }
 
-        /// <summary>An avatar as the HUD reads it: its character object, equipment, ammunition and attributes.</summary>
-        private static AvatarController Avatar(Vector3 position, params int[] equippedItems)
-        {
-            var character = new GameObject("Player").AddComponent<Character>();
-            character.transform.position = position;
-            var equipment = new Equipment();
-            foreach (int item in equippedItems)
-                equipment.EquipItem(item, EquipmentSlotType.None);
-            return Unbuilt.Make<AvatarController>("character", character, "Equipment", equipment,
-                "Clips", Unbuilt.Fresh, "Inventory", Unbuilt.Fresh, "attributes", Unbuilt.Fresh);
-        }
-
         private static int Item(string name) => Settings.Instance.itemSettings.IndexOf(name);
 
         private static GameObject Child(GameObject parent, string name, params Type[] components)
@@ -135,7 +85,7 @@ namespace Client.Tests
             var farCommon = loot.SetItem(2, Item("Pistol"), new Vector3(0f, 0f, 3f));
             var nearCommon = loot.SetItem(3, Item("AssaultRifle"), new Vector3(1f, 0f, 0f));
             var uncommon = loot.SetItem(4, Item("Shotgun_Uncommon"), new Vector3(20f, 0f, 0f));
-            game.AvatarManager.SetLocalAvatar(Avatar(new Vector3(0f, 0f, 0.5f)));
+            game.AvatarManager.SetLocalAvatar(Unbuilt.Avatar(game, new Vector3(0f, 0f, 0.5f)));
             // The comparer is made from the game, as PickUpLootViewManager makes it from the HUD's.
             var comparer = new LocalAvatarItemsComparer(game);
 
@@ -184,7 +134,7 @@ namespace Client.Tests
             var game = LoadedGame();
             // A variant of a weapon: its clip is kept under its base item.
             int pistol = Item("Pistol_Uncommon");
-            var avatar = Avatar(Vector3.zero, Item("Knife"), pistol);
+            var avatar = Unbuilt.Avatar(game, Vector3.zero, Item("Knife"), pistol);
             avatar.Clips[Settings.Instance.itemSettings.Items[pistol].baseItem] = 0;
             // The weapon's attributes as the avatar works them out: no reload amount means the whole clip at once.
             avatar.attributes.AddModifiers(Settings.Instance.itemSettings.GetItem(pistol));
@@ -268,7 +218,7 @@ namespace Client.Tests
             int uzi = Item("Uzi_Rare");
             int uziAmmo = Settings.Instance.itemSettings.Items[uzi].baseItem;
             int clipSize = ((WeaponItemData)Settings.Instance.itemSettings.GetItem(uzi)).GetAmmoInClip();
-            var avatar = Avatar(Vector3.zero, knife, uzi);
+            var avatar = Unbuilt.Avatar(game, Vector3.zero, knife, uzi);
             avatar.Clips[uziAmmo] = 5;
             avatar.Inventory[uziAmmo] = 60;
             game.AvatarManager.SetLocalAvatar(avatar);
