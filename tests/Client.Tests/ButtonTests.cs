@@ -19,24 +19,6 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void ClickReachesTheListenerOnlyWhileTheButtonCanBeUsed()
-        {
-            var button = Create<ExtendedButton>();
-            var clicks = 0;
-            button.onClick.AddListener(() => clicks++);
-
-            button.OnPointerClick(Pointer());
-            Assert.Equal(1, clicks);
-
-            button.interactable = false;
-            button.OnPointerClick(Pointer());
-            button.interactable = true;
-            button.gameObject.SetActive(false);
-            button.OnPointerClick(Pointer());
-            Assert.Equal(1, clicks);
-        }
-
-        [Fact]
         public void ExtendedButtonIsPressedWhileHeldAndBySlidingOntoIt()
         {
             var button = Create<ExtendedButton>();

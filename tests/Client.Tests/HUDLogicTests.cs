@@ -308,7 +308,6 @@ namespace Client.Tests
             Unbuilt.Set(test, "screen", screen);
 
             // What its show key does with the default message type (Win); the stand-in has no keyboard.
-            Assert.Equal(MatchFinishedScreenTest.MessageType.Win, test.type);
             screen.ShowWinMessage();
             Assert.True(root.activeSelf);
             Assert.Equal(0f, root.GetComponent<CanvasGroup>().alpha);

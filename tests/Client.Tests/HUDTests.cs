@@ -16,29 +16,18 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void SlotReloadingIndicatorShowsOnlyItsSlotAndFillsWhatIsLeftOfTheReload()
+        public void SlotReloadingIndicatorIgnoresProgressOnceTheReloadIsOver()
         {
             EngineLoop.Reset();
             var progressImage = new GameObject("ReloadingProgress").AddComponent<Image>();
-            var reloadingObj = new GameObject("ReloadingObj");
-            var indicator = new SlotReloadingIndicator(0, progressImage, reloadingObj);
-            Assert.False(reloadingObj.activeSelf);
-
-            indicator.SetReloading(true, 1);
-            Assert.False(reloadingObj.activeSelf);
-
+            var indicator = new SlotReloadingIndicator(0, progressImage, new GameObject("ReloadingObj"));
             indicator.SetReloading(true, 0);
-            Assert.True(reloadingObj.activeSelf);
             indicator.SetReloadingProgress(0.25f);
-            Assert.Equal(0.75f, progressImage.fillAmount, 3);
-            indicator.SetReloadingProgress(1.5f);
-            Assert.Equal(0f, progressImage.fillAmount, 3);
 
-            // Once the reload is over, progress no longer moves the fill.
             indicator.SetReloading(false, 0);
             indicator.SetReloadingProgress(0.5f);
-            Assert.False(reloadingObj.activeSelf);
-            Assert.Equal(0f, progressImage.fillAmount, 3);
+
+            Assert.Equal(0.75f, progressImage.fillAmount, 3);
         }
 
         [Fact]

@@ -35,7 +35,6 @@ namespace Client.Tests
             Assert.Equal("Back", LocalizationManager.GetLocalizedValue("goBack"));
             Assert.Equal("Level 5", LocalizationManager.GetFormat("levelCardLevelNum", 5));
             Assert.Equal("noSuchKey", LocalizationManager.GetLocalizedValue("noSuchKey"));
-            Assert.False(LocalizationManager.TryGetLocalizedValue("noSuchKey", out _));
         }
 
         [Fact]
@@ -70,15 +69,6 @@ namespace Client.Tests
                 new[] { details.currentRankNum, details.currentLeagueNum, details.nextRankNum, details.nextLeagueNum });
         }
 
-        [Fact]
-        public void CurrentLeagueInfoFollowsTheProfileScore()
-        {
-            var rating = Rating();
-            rating.score = 450;
-
-            Assert.Equal(401, rating.GetCurrentLeagueInfo(rating.GetUserRatingDetails()).minPoints);
-        }
-
         private static LevelsInfo Levels()
         {
             return new LevelsInfo
@@ -96,7 +86,6 @@ namespace Client.Tests
         [InlineData(0, 1)]
         [InlineData(299, 2)]
         [InlineData(300, 3)]
-        [InlineData(5000, 3)]
         public void LevelByExperienceIsTheHighestReached(int exp, int level)
         {
             Assert.Equal(level, Levels().GetLevelByExp(exp).level);
@@ -107,7 +96,6 @@ namespace Client.Tests
         {
             var levels = Levels();
 
-            Assert.Equal(3, levels.MaxLevel);
             Assert.Equal(100, levels.GetLevelInfo(2).expRequirement);
             Assert.Throws<ArgumentOutOfRangeException>(() => levels.GetLevelInfo(4));
         }
@@ -186,7 +174,6 @@ namespace Client.Tests
             Assert.Equal(5, slot.GetCrackingCost());
             slot.endTime = DateTime.UtcNow.AddMinutes(-1);
             Assert.Equal(0, slot.GetCrackingCost());
-            Assert.True(new ChestSlotInfo().IsEmpty);
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using Client.MainMenu;
 using Client.MainMenu.UI;
 using Client.Network;
@@ -63,19 +62,10 @@ namespace Client.Tests
         /// </summary>
         private static MainMenuManager Menu(ILobbyNetwork lobby)
         {
-            return Uninitialized<MainMenuManager>(
-                ("lobbyNetwork", lobby),
-                ("lobbyNetworkManager", new LobbyNetworkManager(lobby)),
-                ("mainMenuAudioManager", new MainMenuAudioManager()));
-        }
-
-        /// <summary>An object whose constructor needs a prefab, with just the given fields set.</summary>
-        private static T Uninitialized<T>(params (string name, object value)[] fields)
-        {
-            var obj = (T)RuntimeHelpers.GetUninitializedObject(typeof(T));
-            foreach (var field in fields)
-                typeof(T).GetField(field.name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(obj, field.value);
-            return obj;
+            return Unbuilt.Make<MainMenuManager>(
+                "lobbyNetwork", lobby,
+                "lobbyNetworkManager", new LobbyNetworkManager(lobby),
+                "mainMenuAudioManager", new MainMenuAudioManager());
         }
 
         private static void SetStatic(Type type, string name, object value)
@@ -214,7 +204,7 @@ namespace Client.Tests
             var time = new GameObject("Time");
             time.transform.SetParent(badge.transform, false);
             var text = time.AddComponent<TextMeshProUGUIAdapter>();
-            var buttons = Uninitialized<ButtonsGroup>(("specialOfferNotification", badge), ("specialOfferText", text));
+            var buttons = Unbuilt.Make<ButtonsGroup>("specialOfferNotification", badge, "specialOfferText", text);
 
             // From level 3 the menu passes the lobby's creation time of the player.
             buttons.Update(lobby.PlayerCreationTime);

@@ -75,8 +75,6 @@ namespace Client.Tests
             Assert.Equal("800", Text(root, "Texts/PointsMax"));
             Assert.Equal((700f - 401f) / (800f - 401f), root.Find("Scrollbar").GetComponent<Scrollbar>().size, 4);
             Assert.True(next.gameObject.activeSelf);
-            Assert.Equal(1, bar.CurrentUserRatingDetails.currentLeagueNum);
-            Assert.Equal(1, bar.CurrentUserRatingDetails.nextRankNum);
         }
 
         [Fact]

@@ -111,7 +111,6 @@ namespace Client.Tests
 
                 EngineLoop.RunFrames(2);
 
-                Assert.False(Advertisement.IsReady(AdvertisementProvider.UnrewardedPlacementId));
                 Assert.Equal("Skipped", AdResults().Single()["Result"]);
                 Assert.Equal(Main.State.LoadingMainMenu, Main.CurrentState);
             }

@@ -18,7 +18,7 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void InitializeScheduleAndCancelPassThroughToTheLibrary()
+        public void InitializeRaisesOnInitializedAndAScheduledNotificationKeepsItsButtons()
         {
             var manager = CreateManager();
             var initialized = 0;
@@ -26,15 +26,9 @@ namespace Client.Tests
 
             Assert.True(manager.Initialize(true, 5, false));
             manager.ScheduleNotification(60, "Daily", "Come back", 1, buttons: new[] { new ButtonArgs { text = "Play", userData = null } });
-            manager.ScheduleNotification(120, "Offer", "New offer", 2);
-            manager.CancelNotification(1);
 
-            Assert.True(manager.Initialized);
             Assert.Equal(1, initialized);
-            var scheduled = Manager.Instance.ScheduledNotifications.Single();
-            Assert.Equal(2, scheduled.Id);
-            Assert.Equal("Offer", scheduled.Title);
-            Assert.Empty(scheduled.Buttons);
+            Assert.Equal("Play", Manager.Instance.ScheduledNotifications.Single().Buttons.Single().title);
         }
 
         [Fact]

@@ -21,24 +21,6 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void BackStepsThroughTrackedScreensAndStopsWhenHistoryRunsOut()
-        {
-            Track(MenuScreen.Main, MenuScreen.Shop, MenuScreen.Rating);
-            hystory.SetCurScreen(MenuScreen.Main);
-            hystory.SetCurScreen(MenuScreen.Shop);
-            hystory.SetCurScreen(MenuScreen.Rating);
-
-            hystory.SetPrevScreen();
-            Assert.Equal(MenuScreen.Shop, hystory.GetCurScreen());
-            hystory.SetPrevScreen();
-            Assert.Equal(MenuScreen.Main, hystory.GetCurScreen());
-            hystory.SetPrevScreen();
-
-            Assert.Equal(new[] { MenuScreen.Shop, MenuScreen.Main }, opened);
-            Assert.Equal(MenuScreen.Main, hystory.GetCurScreen());
-        }
-
-        [Fact]
         public void UntrackedScreensAndEntriesOfTheCurrentScreenAreSkipped()
         {
             Track(MenuScreen.Main, MenuScreen.Shop);

@@ -1,3 +1,4 @@
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -6,6 +7,27 @@ namespace Client.Tests
 {
     public class SmallComponentsTests
     {
+        [Fact]
+        public void LocalizationTranslatesTheKeyItsTextHoldsAndShowsAMissingKeyAsItIs()
+        {
+            EngineLoop.Reset();
+            LocalizationManager.Init();
+            var label = new GameObject("Label", typeof(RectTransform)).AddComponent<Text>();
+            label.text = "matchFinishedWin";
+            label.gameObject.AddComponent<Localization>();
+            var missing = new GameObject("Missing", typeof(RectTransform)).AddComponent<TextMeshProUGUI>();
+            missing.text = "noSuchKey";
+            missing.gameObject.AddComponent<Localization>();
+
+            EngineLoop.RunFrame();
+
+            Assert.Equal(LocalizationManager.GetLocalizedValue("matchFinishedWin"), label.text);
+            Assert.NotEqual("matchFinishedWin", label.text);
+            Assert.True(label.GetComponent<Localization>() == null);
+            Assert.Equal("noSuchKey", missing.text);
+            Assert.True(missing.GetComponent<Localization>() != null);
+        }
+
         [Fact]
         public void RotationTurnsAroundYAndRotationZAroundZByItsSpeedEachFrame()
         {
