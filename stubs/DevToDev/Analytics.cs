@@ -19,9 +19,6 @@ namespace DevToDev
         }
 
         public static bool Initialized { get; private set; }
-        public static string AppId { get; private set; }
-        public static string SecretKey { get; private set; }
-        public static bool ActiveLog { get; private set; }
 
         public static ActiveUser ActiveUser { get; } = new ActiveUser();
 
@@ -37,13 +34,11 @@ namespace DevToDev
 
         public static void SetActiveLog(bool active)
         {
-            ActiveLog = active;
+            Console.WriteLine("[devtodev] SetActiveLog " + active);
         }
 
         public static void Initialize(string appId, string secretKey)
         {
-            AppId = appId;
-            SecretKey = secretKey;
             Initialized = true;
             Console.WriteLine("[devtodev] Initialize " + appId);
         }
@@ -121,9 +116,6 @@ namespace DevToDev
             ActiveUser.Clear();
             userId = null;
             Initialized = false;
-            AppId = null;
-            SecretKey = null;
-            ActiveLog = false;
         }
 
         private static Dictionary<string, object> Describe(LocationEventParams eventParams)

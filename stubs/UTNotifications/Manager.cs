@@ -23,9 +23,6 @@ namespace UTNotifications
         public event Action<IList<ReceivedNotification>> OnNotificationsReceived;
 
         public bool Initialized { get; private set; }
-        public bool WillHandleReceivedNotifications { get; private set; }
-        public int StartId { get; private set; }
-        public bool IncrementalId { get; private set; }
 
         /// <summary>The posted notifications still shown, in posting order (a copy).</summary>
         public IList<Notification> PostedNotifications
@@ -47,9 +44,6 @@ namespace UTNotifications
 
         public bool Initialize(bool willHandleReceivedNotifications, int startId, bool incrementalId)
         {
-            WillHandleReceivedNotifications = willHandleReceivedNotifications;
-            StartId = startId;
-            IncrementalId = incrementalId;
             Initialized = true;
             Console.WriteLine("[UTNotifications] Initialize");
             OnInitialized?.Invoke();
@@ -150,12 +144,6 @@ namespace UTNotifications
         public void Receive(IList<ReceivedNotification> notifications)
         {
             OnNotificationsReceived?.Invoke(notifications);
-        }
-
-        /// <summary>For tests: raises OnNotificationClicked with the given notification.</summary>
-        public void Click(ReceivedNotification notification)
-        {
-            OnNotificationClicked?.Invoke(notification);
         }
 
         private void Schedule(DateTime triggerTime, int intervalSeconds, string title, string text, int id, IDictionary<string, string> userData, string notificationProfile, int badgeNumber, ICollection<Button> buttons)

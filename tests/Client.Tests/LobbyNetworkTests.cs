@@ -18,7 +18,7 @@ namespace Client.Tests
     public class LobbyNetworkTests
     {
         /// <summary>The scene's network object: its settings are filled before it wakes, as the engine does.</summary>
-        private static ILobbyNetwork CreateLobby(string settingsJson = "{}")
+        internal static GameSparksInitializer CreateNetworks(string settingsJson = "{}")
         {
             EngineLoop.Reset();
             GS.Reset();
@@ -29,7 +29,12 @@ namespace Client.Tests
             var initializer = go.AddComponent<GameSparksInitializer>();
             JsonUtility.FromJsonOverwrite(settingsJson, initializer);
             go.SetActive(true);
-            return initializer.LobbyNetwork;
+            return initializer;
+        }
+
+        private static ILobbyNetwork CreateLobby(string settingsJson = "{}")
+        {
+            return CreateNetworks(settingsJson).LobbyNetwork;
         }
 
         [Fact]
