@@ -15,19 +15,19 @@ namespace Client.MainMenu
         readonly ILobbyNetwork lobbyNetwork;
         bool requiredUpdate;
         bool waitStackRecheck;
-        UnityWebRequestAsyncOperation stateDownloadAsyncOperation;
+        UnityWebRequestAsyncOperation? stateDownloadAsyncOperation;
         bool disableDelayOnFirstMessage;
         bool wasNotAuthorized = true;
 
         const float resetServerStateTimeout = 60f;
         float nextResetServerStateTime;
 
-        Text stateText;
-        GameObject errorCanvasObject;
-        GameObject errorWindowObject;
-        Text errorWindowText;
-        Text errorWindowText2;
-        GameObject buttonObject;
+        Text? stateText;
+        GameObject? errorCanvasObject;
+        GameObject? errorWindowObject;
+        Text? errorWindowText;
+        Text? errorWindowText2;
+        GameObject? buttonObject;
 
         float disconnectTimeElapsed;
 
@@ -80,10 +80,10 @@ namespace Client.MainMenu
                 disconnectTimeElapsed = 0;
                 disableDelayOnFirstMessage = false;
                 CreateWindow(false);
-                errorWindowText.text = LocalizationManager.GetLocalizedValue("networkConnectionNotReachable");
-                errorWindowText2.text = "";
-                stateText.text = "";
-                buttonObject.SetActive(false);
+                errorWindowText!.text = LocalizationManager.GetLocalizedValue("networkConnectionNotReachable");
+                errorWindowText2!.text = "";
+                stateText!.text = "";
+                buttonObject!.SetActive(false);
             }
             else
             {
@@ -132,11 +132,11 @@ namespace Client.MainMenu
                                 if (Application.version != state.version)
                                 {
                                     CreateWindow(true);
-                                    errorWindowObject.SetActive(true);
-                                    errorWindowText2.text = LocalizationManager.GetLocalizedValue("requiredUpdate");
-                                    errorWindowText.text = "";
-                                    stateText.text = "";
-                                    buttonObject.SetActive(true);
+                                    errorWindowObject!.SetActive(true);
+                                    errorWindowText2!.text = LocalizationManager.GetLocalizedValue("requiredUpdate");
+                                    errorWindowText!.text = "";
+                                    stateText!.text = "";
+                                    buttonObject!.SetActive(true);
                                     buttonObject.transform.GetComponentInChildren<Text>().text =
                                         LocalizationManager.GetLocalizedValue("updateButton");
                                     requiredUpdate = true;
@@ -151,11 +151,11 @@ namespace Client.MainMenu
                                             : "Unknown");
 
                                     CreateWindow(false);
-                                    errorWindowObject.SetActive(true);
-                                    errorWindowText2.text = LocalizationManager.GetLocalizedValue(localizedKey);
-                                    errorWindowText.text = "";
-                                    stateText.text = "";
-                                    buttonObject.SetActive(true);
+                                    errorWindowObject!.SetActive(true);
+                                    errorWindowText2!.text = LocalizationManager.GetLocalizedValue(localizedKey);
+                                    errorWindowText!.text = "";
+                                    stateText!.text = "";
+                                    buttonObject!.SetActive(true);
                                     waitStackRecheck = true;
                                     return;
                                 }
@@ -172,10 +172,10 @@ namespace Client.MainMenu
                     CreateWindow(false);
                     if (disconnectTimeElapsed > 30)
                     {
-                        errorWindowObject.SetActive(true);
-                        buttonObject.SetActive(true);
-                        stateText.text = "";
-                        errorWindowText.text = "";
+                        errorWindowObject!.SetActive(true);
+                        buttonObject!.SetActive(true);
+                        stateText!.text = "";
+                        errorWindowText!.text = "";
                         string key;
                         if (!ExternalServiceAvailableChecker.IsAvailable)
                         {
@@ -189,12 +189,12 @@ namespace Client.MainMenu
                         {
                             key = "serverNotReachable";
                         }
-                        errorWindowText2.text = LocalizationManager.GetLocalizedValue(key);
+                        errorWindowText2!.text = LocalizationManager.GetLocalizedValue(key);
                     }
                     else
                     {
-                        buttonObject.SetActive(false);
-                        errorWindowText2.text = "";
+                        buttonObject!.SetActive(false);
+                        errorWindowText2!.text = "";
                         string key;
                         if (!ExternalServiceAvailableChecker.IsAvailable)
                         {
@@ -211,14 +211,14 @@ namespace Client.MainMenu
                         string text = LocalizationManager.GetFormat(key, (int) disconnectTimeElapsed);
                         if (wasNotAuthorized)
                         {
-                            errorWindowObject.SetActive(false);
-                            stateText.text = text;
+                            errorWindowObject!.SetActive(false);
+                            stateText!.text = text;
                         }
                         else
                         {
-                            errorWindowObject.SetActive(true);
-                            errorWindowText.text = text;
-                            stateText.text = "";
+                            errorWindowObject!.SetActive(true);
+                            errorWindowText!.text = text;
+                            stateText!.text = "";
                         }
                     }
                 }
@@ -230,12 +230,12 @@ namespace Client.MainMenu
             if (errorCanvasObject == null)
             {
                 errorCanvasObject = Object.Instantiate<GameObject>(Resources.Load<GameObject>("Prefabs/UI/LobbyConnectionCanvas"));
-                stateText = errorCanvasObject.transform.Find<Text>("StateText");
+                stateText = errorCanvasObject!.transform.Find<Text>("StateText");
                 errorWindowObject = errorCanvasObject.transform.Find("Window").gameObject;
                 errorWindowText = errorWindowObject.transform.Find<Text>("Border/Text");
                 errorWindowText2 = errorWindowObject.transform.Find<Text>("Border/Text2");
                 buttonObject = errorWindowObject.transform.Find("Border/ReconnectButton").gameObject;
-                buttonObject.GetComponent<Button>().onClick.AddListener(ButtonClick);
+                buttonObject!.GetComponent<Button>().onClick.AddListener(ButtonClick);
                 errorCanvasObject.transform.Find("AdditionalInfoObj").gameObject.SetActive(versionCheckError);
             }
         }
