@@ -128,16 +128,18 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void SkillSystemListsPassiveSkillItemsByCode()
+        public void SkillsAndCustomizationItemsComeFromTheShippedSettings()
         {
-            var items = new Client.Game.Items.ItemData[] { new Client.Game.Items.ItemData { name = "Rifle" }, new Client.Game.Items.PassiveSkill { name = "Medic" } };
+            Client.MonoBehaviours.Settings.Reload();
 
-            SkillSystem.Init(items);
+            SkillSystem.Init();
+            CustomizationItemsInfo.Init();
 
-            var medic = SkillSystem.passiveSkills["skill_Medic"];
-            Assert.Equal(1, medic.itemId);
-            Assert.Equal("Medic", medic.Name);
-            Assert.Single(SkillSystem.skills);
+            var items = Client.MonoBehaviours.Settings.Instance.itemSettings;
+            Assert.Equal(items.IndexOf("Medic"), SkillSystem.passiveSkills["skill_Medic"].itemId);
+            Assert.Equal(items.IndexOf("ExtraHealth"), SkillSystem.passiveSkills["skill_ExtraHealth"].itemId);
+            Assert.False(SkillSystem.skills.ContainsKey("skill_Knife"));
+            Assert.Equal("BaseScoutSkin", CustomizationItemsInfo.GetBaseSkinItem(CharacterType.Scout).name);
         }
 
         [Fact]

@@ -1,7 +1,13 @@
+using System;
+using Client.Game;
+using Client.Game.Items;
 using Client.Lobby;
+using Client.Lobby.CharCustomization;
 using Client.Lobby.CharLevel;
 using Client.MainMenu.UI;
+using Client.MainMenu.UI.CharacterCustomization;
 using Client.MainMenu.UI.Level;
+using Client.MonoBehaviours;
 using Client.UI;
 using GameClient.UI.MainMenu;
 using UnityEngine;
@@ -10,7 +16,7 @@ using Xunit;
 
 namespace Client.Tests
 {
-    /// <summary>The menu views' arithmetic that runs without their prefabs: the league bar and the head's level block.</summary>
+    /// <summary>The menu views that run without their prefabs: the league bar, the head's level block, the news feed's special offer time and the match search screen's skin.</summary>
     public class MainMenuViewsTests
     {
         private static Transform Node(Transform parent, string path)
@@ -131,6 +137,41 @@ namespace Client.Tests
 
             Assert.Equal("420", Text(root, "ExpText"));
             Assert.Equal(1f, root.Find("ExpSlider").GetComponent<Slider>().value);
+        }
+
+        [Fact]
+        public void NewsfeedShowsTheSpecialOfferTimeOnTheItemThatOpensTheOffer()
+        {
+            EngineLoop.Reset();
+            LocalizationManager.Init();
+            var root = new GameObject("Newsfeed").transform;
+            Add<NewsItem>(root, "Offer").clickAction = NewsItem.ClickAction.OpenSpecialOffer;
+            Add<TextMeshProUGUIAdapter>(root, "Offer/Time");
+            Add<NewsItem>(root, "Group");
+
+            root.gameObject.AddComponent<Newsfeed>().SetSpecialOfferTime(new TimeSpan(2, 5, 30, 0));
+
+            Assert.Equal("2 d 5 h 30 min", Text(root, "Offer/Time"));
+        }
+
+        [Fact]
+        public void SkinInfoShowsTheCharacterTheSkinAndAnIconForEachSkillItGives()
+        {
+            EngineLoop.Reset();
+            LocalizationManager.Init();
+            var root = new GameObject("SkinInfo").transform;
+            Add<TextMeshProUGUIAdapter>(root, "CharacterName");
+            Add<TextMeshProUGUIAdapter>(root, "SkinName");
+            Add<Image>(root, "Skills/Skill1");
+            Add<Image>(root, "Skills/Skill2");
+            var skin = new SkinItemData { name = "BaseScoutSkin", skills = new[] { new ConsumableItemData { name = "Roll" } } };
+
+            root.gameObject.AddComponent<SkinInfo>().SetSkinData(skin, CharacterType.Scout);
+
+            Assert.Equal("charNameScout", Text(root, "CharacterName"));
+            Assert.Equal("classNameBaseScoutSkin", Text(root, "SkinName"));
+            Assert.True(root.Find("Skills/Skill1").gameObject.activeSelf);
+            Assert.False(root.Find("Skills/Skill2").gameObject.activeSelf);
         }
     }
 }

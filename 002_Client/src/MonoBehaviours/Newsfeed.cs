@@ -1,4 +1,5 @@
 using System;
+using Client.UI;
 using UnityEngine;
 
 namespace Client.MonoBehaviours
@@ -13,10 +14,16 @@ namespace Client.MonoBehaviours
         public Action<NewsItem> onClick;
 
         /// <summary>
-        /// Time left of the special offer; none of the feed's items shows it.
+        /// Shows the special offer's time left on the items that open the special offer (their
+        /// "Time" text).
         /// </summary>
         public void SetSpecialOfferTime(TimeSpan timeLeft)
         {
+            foreach (var item in GetComponentsInChildren<NewsItem>(true))
+            {
+                if (item.clickAction == NewsItem.ClickAction.OpenSpecialOffer)
+                    item.transform.Find<ITextMeshProUGUIAdapter>("Time").Text = LocalizationManager.GetFormat("special_offer_timer_dhm", timeLeft.Days, timeLeft.Hours, timeLeft.Minutes);
+            }
         }
 
         /// <summary>

@@ -1,18 +1,16 @@
 using System;
 using Client.Game;
-using UnityEngine;
+using Client.MonoBehaviours;
 
 namespace Client.Lobby.CharCustomization {
     /// <summary>
-    /// The table of customization items, loaded once by Init from the game's resources.
+    /// The table of customization items, taken once by Init from the game's settings.
     /// </summary>
     public static class CustomizationItemsInfo {
-        public const string ResourcesPath = "CharCustomization";
-
         private static ItemData[] items = new ItemData[0];
 
         public static void Init() {
-            items = Resources.LoadAll<ItemData>(ResourcesPath);
+            items = Settings.Instance.charCustomizationItems.items.ToArray();
         }
 
         /// <summary>

@@ -1,22 +1,22 @@
+using System;
 using System.Collections.Generic;
 using Client.Game.Items;
-using UnityEngine;
+using Client.MonoBehaviours;
 
 namespace Client.Network.Lobby.Skills {
     /// <summary>
     /// The skills the lobby offers, by code ("skill_" + item name). Init builds them from the
-    /// game's item table: each passive skill item becomes a passive skill whose itemId is its
+    /// game's item table (the settings' itemSettings): each passive skill item becomes a passive skill whose itemId is its
     /// index in the table. The lobby network fills in counts, costs and equipped flags.
     /// </summary>
     public static class SkillSystem {
-        public const string ResourcesPath = "Items";
         public const string CodePrefix = "skill_";
 
         public static readonly Dictionary<string, Skill> skills = new Dictionary<string, Skill>();
         public static readonly Dictionary<string, Skill> passiveSkills = new Dictionary<string, Skill>();
 
         public static void Init() {
-            Init(Resources.LoadAll<ItemData>(ResourcesPath));
+            Init(Array.ConvertAll(Settings.Instance.itemSettings.Items, info => info.data));
         }
 
         public static void Init(ItemData[] items) {
