@@ -1,13 +1,20 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Client.Analytics;
+using Client.Game;
+using Client.Game.Items;
+using Client.MainMenu;
 using Client.Network;
 using Client.Network.Lobby;
+using Client.Network.Lobby.Skills;
 using Client.Network.Responses.Lobby;
 using GameSparks.Core;
+using GooglePlayBilling;
+using Newtonsoft.Json;
 using UnityEngine;
 using Xunit;
 using DevToDevSdk = DevToDev.Analytics;
@@ -58,6 +65,101 @@ namespace Client.Tests
             lobby.OnChestSlotsUpdated += () => updates++;
             lobby.UpdateProfile();
             Assert.Equal(1, updates);
+        }
+
+        /// <summary>Script data as a server script would write it.</summary>
+        private static GSData ScriptData(string json)
+        {
+            return new GSData(JsonConvert.DeserializeObject<Dictionary<string, object>>(json));
+        }
+
+        [Fact]
+        public void TheProfilesPartsAreReadFromThePlayersScriptData()
+        {
+            var lobby = CreateLobby();
+            lobby.LoginGuest(null);
+            SkillSystem.Init(new ItemData[] { new PassiveSkill { name = "Medic" } });
+            GS.SetScriptDataForTest(ScriptData(@"{'levelInfo':{'level':3,'experience':420,'version':2,'availableLevelRewards':[2]},
+                'passiveSkillSet':[null,'skill_Medic'],
+                'chestSlotsInfo':{'Slots':[{'SlotNum':0,'chest':{'name':'WoodenChest','crackingTime':60}}],'lastInvolvedSlotNum':0},
+                'ratingSystemInfo':{'score':150,'ranksInfo':[{'leagues':[{'minPoints':0},{'minPoints':100}]}]}}"), false);
+            int ratingUpdates = 0;
+            lobby.OnRatingSystemInfoUpdated += () => ratingUpdates++;
+
+            lobby.UpdateProfile();
+
+            Profile profile = lobby.LocalProfile;
+            Assert.Equal(3, profile.levelInfo.level);
+            Assert.True(profile.levelInfo.IsRewardAvailable(2));
+            Assert.Null(profile.passiveSkillSet.GetSkill(0));
+            Assert.Equal("skill_Medic", profile.passiveSkillSet.GetSkill(1).Code);
+            Assert.Equal("WoodenChest", profile.ChestSlotsInfo.GetLastOneInvolved().chest.name);
+            Assert.Equal(1, profile.ratingSystemInfo.GetUserRatingDetails().currentLeagueNum);
+            Assert.Equal(1, ratingUpdates);
+        }
+
+        [Fact]
+        public void AFreshGuestsProfilePartsAreEmptyAndNotNull()
+        {
+            var lobby = CreateLobby();
+            lobby.LoginGuest(null);
+            Profile profile = lobby.LocalProfile;
+
+            Assert.Equal(1, profile.levelInfo.level);
+            Assert.Empty(profile.levelInfo.availableLevelRewards);
+            Assert.Equal(SkillSet.DefaultSlotsCount, profile.passiveSkillSet.EmptySlotsCount);
+            Assert.Empty(profile.ChestSlotsInfo.Slots);
+            Assert.Null(profile.charactersInfo.GetCharacterInfo(CharacterType.BigGuy));
+            Assert.False(profile.customizationInfo.GetItem(CharacterType.BigGuy, Client.Lobby.CharCustomization.ItemType.Skin).initialized);
+            Assert.Equal(0, profile.ratingSystemInfo.GetCurrentLeagueInfo(profile.ratingSystemInfo.GetUserRatingDetails()).minPoints);
+            Assert.Equal(0, lobby.LevelsInfo.MaxLevel);
+            Assert.Empty(lobby.GeneralNewsfeed);
+        }
+
+        [Fact]
+        public void AnAnswersDataIsReadFromItsScriptData()
+        {
+            var lobby = CreateLobby();
+            lobby.LoginGuest(null);
+            LinkAccountResponse link = null;
+            BuyVirtualGoodResponse purchase = null;
+
+            GS.SetScriptDataForTest(ScriptData("{'result':3,'existsAccountName':'Hunter','existsAccountLevel':7,'login':'hunter','password':'pw'}"), true);
+            lobby.LinkGooglePlayAccountRequest("code", LinkAccountMode.UseOther, response => link = response);
+            GS.SetScriptDataForTest(ScriptData("{'rewardInfo':{'VGoods':[{'name':'WoodenChest','quantity':1}]}}"), true);
+            lobby.BuyVirtualGood("chest_pack", response => purchase = response);
+
+            Assert.False(link.HasError);
+            Assert.Equal(LinkAccountResponse.Result.ReturnedOtherAccount, link.result);
+            Assert.Equal("Hunter", link.existsAccountName);
+            Assert.Equal(7, link.existsAccountLevel);
+            Assert.Equal("hunter", link.login);
+            Assert.Equal("WoodenChest", purchase.rewardInfo.VGoods.Single().name);
+        }
+
+        [Fact]
+        public void TheStoreProductsAreAskedForAgainOnceTheLobbyIsAuthorized()
+        {
+            var lobby = CreateLobby();
+            BillingClient.Reset();
+            var manager = new GooglePurchaseManager(Unbuilt.Make<MainMenuManager>("lobbyNetwork", lobby));
+            var asked = new List<string>();
+            Application.LogCallback log = (condition, stackTrace, type) => asked.Add(condition);
+            Application.logMessageReceived += log;
+            try
+            {
+                Assert.True(manager.IsInitialized);
+                Assert.Empty(asked);
+
+                lobby.LoginGuest(null);
+                Assert.True(manager.IsInitialized);
+            }
+            finally
+            {
+                Application.logMessageReceived -= log;
+            }
+            // The stand-in has no catalogue: the second asking is refused as not found, not as unauthorized.
+            Assert.Contains(asked, message => message.StartsWith("Virtual goods of Silver") && message.Contains("NOT_FOUND"));
         }
 
         [Fact]

@@ -8,7 +8,7 @@ namespace Client.Lobby
     [Serializable]
     public class ChestSlotsInfo
     {
-        public ChestSlotInfo[] Slots;
+        public ChestSlotInfo[] Slots = new ChestSlotInfo[0];
         /// <summary>
         /// SlotNum of the slot that took the last chest; -1 when none did.
         /// </summary>

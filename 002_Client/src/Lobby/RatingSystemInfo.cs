@@ -15,7 +15,7 @@ namespace Client.Lobby
         public const string accessItemName = "rating_access";
 
         public float score;
-        public RankInfo[] ranksInfo;
+        public RankInfo[] ranksInfo = new RankInfo[0];
 
         /// <summary>
         /// Where a score stands: its rank and league, and the rank and league that follow. At the
@@ -65,8 +65,13 @@ namespace Client.Lobby
             return details;
         }
 
+        /// <summary>
+        /// An empty league while the server has sent no ranks.
+        /// </summary>
         public LeagueInfo GetCurrentLeagueInfo(UserRatingDetails details)
         {
+            if (ranksInfo.Length == 0)
+                return new LeagueInfo();
             return ranksInfo[details.currentRankNum].leagues[details.currentLeagueNum];
         }
     }

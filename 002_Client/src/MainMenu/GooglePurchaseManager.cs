@@ -32,10 +32,24 @@ namespace Client.MainMenu
 
         /// <summary>
         /// True once the store is connected and the products of every category have been queried.
+        /// A category still empty is asked for again while the lobby is authorized: the first asking
+        /// comes before sign-in, which the lobby refuses.
         /// </summary>
         internal bool IsInitialized
         {
-            get { return BillingClient.IsConnected && categories.Count == categoryNames.Length; }
+            get
+            {
+                if (BillingClient.IsConnected && mainMenuManager.lobbyNetwork.IsAuthorized)
+                {
+                    foreach (var category in categoryNames)
+                    {
+                        GoogleProduct[] products;
+                        if (!categories.TryGetValue(category, out products) || products.Length == 0)
+                            QueryCategory(category);
+                    }
+                }
+                return BillingClient.IsConnected && categories.Count == categoryNames.Length;
+            }
         }
 
         internal GooglePurchaseManager(MainMenuManager mainMenuManager)

@@ -39,6 +39,23 @@ namespace GameSparks.Core
             return Available && GameSparksServer.ResumeSession(userId, authToken);
         }
 
+        /// <summary>
+        /// Test only: the backend has no scripts, so it writes no script data. This sets the signed-in
+        /// player's script data (answered with the account details), or with nextAnswer the script
+        /// data of the next answer to an event or purchase, which that answer then carries instead of
+        /// its error.
+        /// </summary>
+        public static void SetScriptDataForTest(GSData scriptData, bool nextAnswer)
+        {
+            if (nextAnswer)
+            {
+                GameSparksServer.NextAnswerScriptData = scriptData;
+                return;
+            }
+            foreach (var pair in scriptData.BaseData)
+                GameSparksServer.Player.ScriptData[pair.Key] = pair.Value;
+        }
+
         /// <summary>A fresh start: not available, no proxy, and the backend forgets its player.</summary>
         public static void Reset()
         {

@@ -18,10 +18,14 @@ namespace GameSparks.Core
             public readonly Dictionary<string, object> Currencies = new Dictionary<string, object>();
             public readonly Dictionary<string, object> VirtualGoods = new Dictionary<string, object>();
             public readonly Dictionary<string, object> ExternalIds = new Dictionary<string, object>();
+            public readonly Dictionary<string, object> ScriptData = new Dictionary<string, object>();
         }
 
         internal static PlayerRecord Player { get; private set; }
         internal static bool SignedIn { get; private set; }
+
+        /// <summary>The script data of the next answer to an event or purchase; set only by a test (GS.SetScriptDataForTest).</summary>
+        internal static GSData NextAnswerScriptData { get; set; }
 
         /// <summary>Signs in the device's player, making a new record when there is none for this device.</summary>
         internal static void SignInDevice(string deviceId)
@@ -57,6 +61,7 @@ namespace GameSparks.Core
         {
             Player = null;
             SignedIn = false;
+            NextAnswerScriptData = null;
         }
 
         internal static GSData Error(string field, string code)

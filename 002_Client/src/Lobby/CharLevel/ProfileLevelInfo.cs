@@ -3,14 +3,15 @@ using System;
 namespace Client.Lobby.CharLevel {
     /// <summary>
     /// The player's level, total experience and the levels whose reward is still to be taken.
-    /// version changes whenever the server sends new level data.
+    /// version changes whenever the server sends new level data. A value, so that its version
+    /// reads 0 before any is handed in.
     /// </summary>
     [Serializable]
-    public class ProfileLevelInfo {
-        public ushort   level = 1;
+    public struct ProfileLevelInfo {
+        public ushort   level;
         public int      experience;
         public ushort   version;
-        public ushort[] availableLevelRewards = new ushort[0];
+        public ushort[] availableLevelRewards;
 
         public bool IsRewardAvailable(int level) {
             if (availableLevelRewards == null)

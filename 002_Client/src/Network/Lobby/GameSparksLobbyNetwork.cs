@@ -1,11 +1,16 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using Client.Analytics;
+using Client.Game;
 using Client.Lobby;
+using Client.Lobby.CharCustomization;
 using Client.Lobby.CharLevel;
 using Client.Lobby.CustomNetworking;
+using Client.Network.Lobby.Skills;
 using Client.Network.Responses.Lobby;
+using GameSparks.Api;
 using GameSparks.Api.Messages;
 using GameSparks.Api.Requests;
 using GameSparks.Core;
@@ -16,16 +21,18 @@ using AuthenticationResponse = GameSparks.Api.Responses.AuthenticationResponse;
 namespace Client.Network.Lobby {
     /// <summary>
     /// The lobby connection over GameSparks: sign-in, the profile from the account details, and
-    /// the game's requests as GameSparks events whose scripts hold the rules. A failed request
-    /// reaches its callback with the errors as the response's error. Analytics go out through a
-    /// ClientAnalytics with the services that AnalyticsSettings selects.
+    /// the game's requests as GameSparks events whose scripts hold the rules. The game's data comes
+    /// in the script data: the profile's parts in the account details', each answer's data in its
+    /// own, read with JsonUtility. A failed request reaches its callback with the errors as the
+    /// response's error. Analytics go out through a ClientAnalytics with the services that
+    /// AnalyticsSettings selects.
     /// </summary>
     public class GameSparksLobbyNetwork : ILobbyNetwork {
         private const string DeviceIdKey = "LobbyDeviceId";
         private const string SessionNumKey = "LobbySessionNum";
         private const string PlayedMatchCountKey = "LobbyPlayedMatchCount";
-        private const string GoldCurrency = "GOLD";
-        private const string SilverCurrency = "SILVER";
+        private const string GoldCurrency = "Gold";
+        private const string SilverCurrency = "Silver";
 
         private readonly ClientAnalytics analytics = new ClientAnalytics();
 
@@ -51,7 +58,7 @@ namespace Client.Network.Lobby {
         public string[] GeneralNewsfeed {get; private set;}
 
         /// <summary>
-        /// Set when the server sends a match result; the lobby's server sends none here.
+        /// Set when the server sends a match result.
         /// </summary>
         public MatchResultInfo  MatchResultInfo  {get; private set;}
         public VirtualGoodsInfo VirtualGoodsInfo {get; private set;}
@@ -193,7 +200,8 @@ namespace Client.Network.Lobby {
         }
 
         /// <summary>
-        /// Fills LocalProfile from the account details and raises OnChestSlotsUpdated.
+        /// Fills LocalProfile from the account details and raises OnChestSlotsUpdated, and the events
+        /// of the parts that the details carry.
         /// </summary>
         public void UpdateProfile() {
             RequestingProfileStatus = RequestingProfileStatus.InProgress;
@@ -201,8 +209,8 @@ namespace Client.Network.Lobby {
         }
 
         public void UpdateWeeklyEventInfo() {
-            SendEvent("GetWeeklyEventInfo", null, error => {
-                if (error == null && OnWeeklyEventInfoUpdate != null) {
+            SendEvent("GetWeeklyEventInfo", null, response => {
+                if (!response.HasErrors && OnWeeklyEventInfoUpdate != null) {
                     OnWeeklyEventInfoUpdate();
                 }
             });
@@ -275,33 +283,36 @@ namespace Client.Network.Lobby {
         }
 
         public void PlayerStatsRequest(Action<PlayerStatsResponse> callback) {
-            SendEvent("PlayerStats", null, error => Answer(callback, new PlayerStatsResponse { error = error }));
+            SendEvent("PlayerStats", null, response => Answer(callback, Read<PlayerStatsResponse>(response)));
         }
 
         public void WeeklyEventSignUpRequest(Action<WeeklyEventSignUpResponse> callback) {
-            SendEvent("WeeklyEventSignUp", null, error => Answer(callback, new WeeklyEventSignUpResponse { error = error }));
+            SendEvent("WeeklyEventSignUp", null, response => Answer(callback, Read<WeeklyEventSignUpResponse>(response)));
         }
 
         public void GetWeeklyEventRewardRequest(Action<GetWeeklyEventRewardResponse> callback) {
-            SendEvent("GetWeeklyEventReward", null, error => Answer(callback, new GetWeeklyEventRewardResponse { error = error }));
+            SendEvent("GetWeeklyEventReward", null, response => Answer(callback, Read<GetWeeklyEventRewardResponse>(response)));
         }
 
         public void SelectCharacterTypeRequest(Client.Game.CharacterType characterType, Action<SelectCharacterTypeResponse> callback) {
             SendEvent("SelectCharacterType", request => request.SetEventAttribute("characterType", (long)characterType),
-                error => Answer(callback, new SelectCharacterTypeResponse { error = error }));
+                response => Answer(callback, Read<SelectCharacterTypeResponse>(response)));
         }
 
         public void OpenChestRequest(int slot, bool forcibly, Action<OpenChestResponse> callback) {
             SendEvent("OpenChest", request => request.SetEventAttribute("slot", slot).SetEventAttribute("forcibly", forcibly ? 1 : 0),
-                error => Answer(callback, new OpenChestResponse {
-                    error = error,
-                    status = error == null ? OpenChestResponse.Status.Success : OpenChestResponse.Status.UnknownError
-                }));
+                response => {
+                    OpenChestResponse answer = Read<OpenChestResponse>(response);
+                    if (answer.HasError) {
+                        answer.status = OpenChestResponse.Status.UnknownError;
+                    }
+                    Answer(callback, answer);
+                });
         }
 
         public void SetSkillSlot(Skills.Skill skill, int slotIndex, Action<SkillResponse> callback) {
             SendEvent("SetSkillSlot", request => request.SetEventAttribute("skill", skill.Code).SetEventAttribute("slot", slotIndex),
-                error => Answer(callback, new SkillResponse { error = error }));
+                response => Answer(callback, Read<SkillResponse>(response)));
         }
 
         /// <summary>
@@ -315,10 +326,12 @@ namespace Client.Network.Lobby {
                 } else {
                     foreach (GSData good in response.VirtualGoods) {
                         GSData costs = good.GetGSData("currencyCosts");
+                        GSData properties = good.GetGSData("propertySet");
                         goods.Add(new VirtualGood {
                             code = good.GetString("shortCode"),
                             name = good.GetString("name"),
                             description = good.GetString("description"),
+                            content = properties != null ? JsonUtility.FromJson<VirtualGood>(properties.JSON).content : new RewardInfo.VirtualGood[0],
                             costGold = costs != null ? costs.GetInt(GoldCurrency) ?? 0 : 0,
                             costSilver = costs != null ? costs.GetInt(SilverCurrency) ?? 0 : 0
                         });
@@ -341,7 +354,7 @@ namespace Client.Network.Lobby {
         public void SetCharCustomizationItem(Client.Game.CharacterType characterType, Client.Lobby.CharCustomization.ItemData item, Action<SetCharCustomizationItemResponse> callback) {
             SendEvent("SetCharCustomizationItem",
                 request => request.SetEventAttribute("characterType", (long)characterType).SetEventAttribute("itemType", (long)item.type).SetEventAttribute("item", item.name),
-                error => Answer(callback, new SetCharCustomizationItemResponse { error = error }));
+                response => Answer(callback, Read<SetCharCustomizationItemResponse>(response)));
         }
 
         public void GetLevelUpReward(int level) {
@@ -359,7 +372,7 @@ namespace Client.Network.Lobby {
         public void ReceiveGoogleProductRequest(string signature, string signedData, int compensation, Action<ReceiveGoogleProductResponse> callback) {
             SendEvent("ReceiveGoogleProduct",
                 request => request.SetEventAttribute("signature", signature).SetEventAttribute("signedData", signedData).SetEventAttribute("compensation", compensation),
-                error => Answer(callback, new ReceiveGoogleProductResponse { error = error }));
+                response => Answer(callback, Read<ReceiveGoogleProductResponse>(response)));
         }
 
         public void BuyGameSparksVirtualGood(string shortCode, string currency) {
@@ -425,22 +438,92 @@ namespace Client.Network.Lobby {
             }
             profile.linkedAccounts = linkedAccounts.ToArray();
 
-            var goods = new List<VirtualGoodInfo>();
-            foreach (KeyValuePair<string, object> good in response.VirtualGoods.BaseData) {
-                goods.Add(new VirtualGoodInfo { name = good.Key, possessionAmount = Convert.ToInt32(good.Value) });
-            }
-            VirtualGoodsInfo.Set(goods.ToArray());
+            GSData scriptData = response.ScriptData ?? new GSData(new Dictionary<string, object>());
+            var data = JsonUtility.FromJson<ProfileData>(scriptData.JSON);
+            Func<string, bool> has = scriptData.BaseData.ContainsKey;
 
-            long? created = response.ScriptData != null ? response.ScriptData.GetLong("created") : null;
+            // The catalogue's goods with their costs, and the held ones with their amounts.
+            var goods = data.virtualGoods.ToDictionary(good => good.name);
+            foreach (KeyValuePair<string, object> held in response.VirtualGoods.BaseData) {
+                VirtualGoodInfo good;
+                goods.TryGetValue(held.Key, out good);
+                good.name = held.Key;
+                good.possessionAmount = Convert.ToInt32(held.Value);
+                goods[held.Key] = good;
+            }
+            VirtualGoodsInfo.Set(goods.Values.ToArray());
+
             // Local time: the menu counts the special offer's days from it against DateTime.Now.
-            if (created.HasValue) {
-                PlayerCreationTime = DateTimeOffset.FromUnixTimeMilliseconds(created.Value).LocalDateTime;
+            if (has("created")) {
+                PlayerCreationTime = DateTimeOffset.FromUnixTimeMilliseconds(data.created).LocalDateTime;
+            }
+            if (has("curCharacterType")) {
+                profile.curCharacterType = data.curCharacterType;
+            }
+            if (has("levelInfo")) {
+                profile.levelInfo = data.levelInfo;
+            }
+            if (has("activeSkillSet")) {
+                SetSkills(profile.activeSkillSet, data.activeSkillSet);
+            }
+            if (has("passiveSkillSet")) {
+                SetSkills(profile.passiveSkillSet, data.passiveSkillSet);
+            }
+            if (has("chestSlotsInfo")) {
+                profile.ChestSlotsInfo = data.chestSlotsInfo;
+            }
+            if (has("charactersInfo")) {
+                profile.charactersInfo = new CharactersInfo(data.charactersInfo);
+            }
+            if (has("customizationInfo")) {
+                profile.customizationInfo = new CharCustomizationInfo(data.customizationInfo.data);
+            }
+            if (has("ratingSystemInfo")) {
+                profile.ratingSystemInfo = data.ratingSystemInfo;
+            }
+            if (has("curWeeklyEventInfo")) {
+                profile.curWeeklyEventInfo = data.curWeeklyEventInfo;
+            }
+            if (has("lastWeeklyEventInfo")) {
+                profile.lastWeeklyEventInfo = data.lastWeeklyEventInfo;
+            }
+            if (has("levelsInfo")) {
+                LevelsInfo = data.levelsInfo;
+            }
+            if (has("generalNewsfeed")) {
+                GeneralNewsfeed = data.generalNewsfeed;
+            }
+            if (has("matchResultInfo")) {
+                MatchResultInfo = data.matchResultInfo;
             }
 
             ProfileReceived = true;
             RequestingProfileStatus = RequestingProfileStatus.Success;
             if (OnChestSlotsUpdated != null) {
                 OnChestSlotsUpdated();
+            }
+            if ((has("charactersInfo") || has("customizationInfo")) && OnCharactersInfoUpdated != null) {
+                OnCharactersInfoUpdated();
+            }
+            if (has("ratingSystemInfo") && OnRatingSystemInfoUpdated != null) {
+                OnRatingSystemInfoUpdated();
+            }
+            if (has("matchResultInfo") && OnMatchResultReceived != null) {
+                OnMatchResultReceived();
+            }
+        }
+
+        /// <summary>
+        /// Puts into each slot the skill whose code the server gives for it; a code that names no
+        /// skill, or no code, leaves the slot empty.
+        /// </summary>
+        private static void SetSkills(SkillSet skillSet, string[] codes) {
+            for (int slot = 0; slot < skillSet.SlotsCount; slot++) {
+                Skill skill = null;
+                if (slot < codes.Length && codes[slot] != null) {
+                    SkillSystem.skills.TryGetValue(codes[slot], out skill);
+                }
+                skillSet.SetSkill(slot, skill);
             }
         }
 
@@ -470,7 +553,7 @@ namespace Client.Network.Lobby {
         private void LinkAccount(Profile.LinkedAccount.LinkedAccountType type, string token, LinkAccountMode mode, Action<LinkAccountResponse> callback) {
             SendEvent("LinkAccount",
                 request => request.SetEventAttribute("type", type.ToString()).SetEventAttribute("token", token).SetEventAttribute("mode", (long)mode),
-                error => Answer(callback, new LinkAccountResponse { error = error }));
+                response => Answer(callback, Read<LinkAccountResponse>(response)));
         }
 
         /// <summary>
@@ -487,37 +570,70 @@ namespace Client.Network.Lobby {
                 } else {
                     UpdateProfile();
                 }
-                Answer(callback, new BuyVirtualGoodResponse { error = response.HasErrors ? response.Errors.JSON : null });
+                Answer(callback, Read<BuyVirtualGoodResponse>(response));
             });
         }
 
         /// <summary>
-        /// Runs an event script on the server; onAnswer gets null, or the errors when it failed.
-        /// An event that goes through refreshes the profile first.
+        /// Runs an event script on the server; onAnswer gets its answer. An event that goes through
+        /// refreshes the profile first.
         /// </summary>
-        private void SendEvent(string eventKey, Action<LogEventRequest> setAttributes, Action<string> onAnswer) {
+        private void SendEvent(string eventKey, Action<LogEventRequest> setAttributes, Action<GSResponse> onAnswer) {
             var request = new LogEventRequest().SetEventKey(eventKey);
             if (setAttributes != null) {
                 setAttributes(request);
             }
             request.Send(response => {
-                string error = null;
                 if (response.HasErrors) {
-                    error = response.Errors.JSON;
-                    Debug.LogWarning("Lobby event " + eventKey + " failed: " + error);
+                    Debug.LogWarning("Lobby event " + eventKey + " failed: " + response.Errors.JSON);
                 } else {
                     UpdateProfile();
                 }
                 if (onAnswer != null) {
-                    onAnswer(error);
+                    onAnswer(response);
                 }
             });
+        }
+
+        /// <summary>
+        /// The answer's data, read from its script data, with the errors when it failed.
+        /// </summary>
+        private static T Read<T>(GSResponse response) where T : Response, new() {
+            T answer = response.ScriptData != null ? JsonUtility.FromJson<T>(response.ScriptData.JSON) : new T();
+            if (response.HasErrors) {
+                answer.error = response.Errors.JSON;
+            }
+            return answer;
         }
 
         private static void Answer<T>(Action<T> callback, T response) where T : Response {
             if (callback != null) {
                 callback(response);
             }
+        }
+
+        /// <summary>
+        /// The profile's parts as the account details' script data carries them, each under the
+        /// name of its field; a part that the data lacks keeps what the profile holds.
+        /// virtualGoods lists the catalogue's goods with their costs.
+        /// </summary>
+        [Serializable]
+        private class ProfileData {
+            public long created;
+            public CharacterType curCharacterType;
+            public ProfileLevelInfo levelInfo;
+            public string[] activeSkillSet;
+            public string[] passiveSkillSet;
+            public ChestSlotsInfo chestSlotsInfo;
+            public _CharactersInfo charactersInfo;
+            public CustomizationInfo customizationInfo;
+            public RatingSystemInfo ratingSystemInfo;
+            public WeeklyEventInfo curWeeklyEventInfo;
+            public WeeklyEventInfo lastWeeklyEventInfo;
+            public LevelsInfo levelsInfo;
+            public string[] generalNewsfeed;
+            public MatchResultInfo matchResultInfo;
+            public VirtualGoodInfo[] virtualGoods = new VirtualGoodInfo[0];
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for GameSparks.Api.Requests.AccountDetailsRequest (GameSparks SDK): answers the signed-in
-// player's record.
+// player's record, its script data with the record's creation time.
 using System;
 using System.Collections.Generic;
 using GameSparks.Api.Responses;
@@ -12,7 +12,8 @@ namespace GameSparks.Api.Requests
         protected override AccountDetailsResponse Answer()
         {
             var player = GameSparksServer.Player;
-            long created = new DateTimeOffset(player.Created).ToUnixTimeMilliseconds();
+            var scriptData = new Dictionary<string, object>(player.ScriptData);
+            scriptData["created"] = new DateTimeOffset(player.Created).ToUnixTimeMilliseconds();
             return new AccountDetailsResponse
             {
                 UserId = player.UserId,
@@ -20,7 +21,7 @@ namespace GameSparks.Api.Requests
                 Currencies = new GSData(player.Currencies),
                 VirtualGoods = new GSData(player.VirtualGoods),
                 ExternalIds = new GSData(player.ExternalIds),
-                ScriptData = new GSData(new Dictionary<string, object> { { "created", created } })
+                ScriptData = new GSData(scriptData)
             };
         }
     }
