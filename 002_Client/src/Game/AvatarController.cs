@@ -652,6 +652,7 @@ namespace Client.Game
                 LeaveFromVehicle();
 
             CurrentState = AvatarController.State.Dead;
+            avatarManager.gameManager.OnAvatarDeath(this);
             characterController.enabled = false;
             character.transform.Find("HitCollider").gameObject.SetActive(false);
             character.transform.Find("HitColliderKnee").gameObject.SetActive(false);

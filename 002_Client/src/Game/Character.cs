@@ -68,5 +68,13 @@ namespace Client.Game
                 return list.ToArray();
             }
         }
+
+        /// <summary>
+        /// The melee swing's animation event: the blade strikes what the swing gathered.
+        /// </summary>
+        private void MeleeHit()
+        {
+            avatar.ProcessMeleeHit();
+        }
     }
 }

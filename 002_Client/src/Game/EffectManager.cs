@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Client.Game.Buffs;
+using TMPro;
 using UnityEngine;
 
 namespace Client.Game
@@ -183,15 +184,14 @@ namespace Client.Game
         }
 
         /// <summary>
-        /// A floating label of the kind (Resources/Prefabs/Effects/Labels) showing the text: the
-        /// label object is named by its text.
+        /// A floating label of the kind (Resources/Prefabs/Effects/Labels) showing the text.
         /// </summary>
         private static void CreateLabel(string kind, string text, Vector3 position, Quaternion rotation)
         {
             Transform label = Spawn("Prefabs/Effects/Labels/" + kind, position, rotation, EffectTime);
             if (label != null)
             {
-                label.name = text;
+                label.GetComponentInChildren<TMP_Text>().text = text;
             }
         }
 

@@ -153,8 +153,8 @@ namespace Client.Game
         }
 
         /// <summary>
-        /// Runs one loading step a call: first the managers that every game has, then the steps
-        /// the subclass queued. InitComplete is set once the queue is empty.
+        /// Runs one loading step a call: first the managers that every game has and the map's
+        /// chests, then the steps the subclass queued. InitComplete is set once the queue is empty.
         /// </summary>
         internal void Load()
         {
@@ -170,6 +170,7 @@ namespace Client.Game
                 LoadingSteps.Clear();
                 LoadingSteps.Enqueue(gm => gm.LoadWorld());
                 LoadingSteps.Enqueue(gm => gm.LoadManagers());
+                LoadingSteps.Enqueue(gm => gm.ChestManager.ResetChests());
                 LoadingSteps.Enqueue(gm => gm.LoadSceneManagers());
                 while (own.Count > 0)
                 {
@@ -706,12 +707,19 @@ namespace Client.Game
             {
                 victim.buffs[(int)BuffType.KneeStateRegen].isActive = false;
                 victim.OnDeath(GetDeathShotImpulse(shooter, victim, damage, Vector3.zero));
-                alivePlayersCount = Mathf.Max(0, alivePlayersCount - 1);
                 if (victim == AvatarManager.LocalAvatar)
                 {
                     OnLocalAvatarDeath(shooterId);
                 }
             }
+        }
+
+        /// <summary>
+        /// An avatar died (AvatarController.OnDeath calls this once a death). Where a server
+        /// counts the players alive (the multiplayer game), nothing is done here.
+        /// </summary>
+        internal virtual void OnAvatarDeath(AvatarController avatar)
+        {
         }
 
         /// <summary>

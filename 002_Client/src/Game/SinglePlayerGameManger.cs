@@ -12,7 +12,8 @@ namespace Client.Game
     /// and the BalanceTest (the local player against standing bots placed by the scene's BotTest
     /// objects, zone off). The game's rules run here alone: what the multiplayer game would send
     /// (hits of grenades and mines, heals) is applied at once, and what its server would do for
-    /// the local player is done here: its buffs tick and the zone hurts it once a second.
+    /// the local player is done here: its buffs tick, the zone hurts it once a second, and it
+    /// wins as the last one alive.
     /// </summary>
     internal class SinglePlayerGameManger : GameManager
     {
@@ -20,7 +21,6 @@ namespace Client.Game
         internal const int TutorialBotCount = 3;
 
         private readonly float[] buffTimes = new float[(int)BuffType.Count];
-        private int appliedConsumeIndex;
         private int testBotCount;
         private float zoneDamageTime;
 
@@ -43,7 +43,6 @@ namespace Client.Game
                 return;
             }
 
-            ApplyHeal();
             ApplyPendingDamage();
             TickLocalBuffs();
             ApplyZoneDamage();
@@ -143,24 +142,19 @@ namespace Client.Game
         }
 
         /// <summary>
-        /// A medkit that the local player used heals it by the item's health plus its heal bonus.
+        /// The local avatar's own use of a consumable is complete (AvatarController reports it
+        /// once, when the use ends; an interrupted use is not reported; the multiplayer game sends
+        /// it to analytics): a medkit heals it by the item's health plus its heal bonus.
         /// </summary>
-        private void ApplyHeal()
+        internal override void SendAnalyticsUseConsumable(ConsumableItemData consumable)
         {
             AvatarController avatar = AvatarManager.LocalAvatar;
-            if (avatar == null || appliedConsumeIndex >= consumablesManger.consumeIndex || avatar.pendingConsumable < 0)
+            if (avatar == null || consumable.effect != ConsumableEffect.Healing)
             {
                 return;
             }
 
-            appliedConsumeIndex = consumablesManger.consumeIndex;
-            var item = Settings.Instance.itemSettings.GetItem(avatar.pendingConsumable >> 16) as ConsumableItemData;
-            if (item == null || item.effect != ConsumableEffect.Healing)
-            {
-                return;
-            }
-
-            int amount = (int)item.EffectHealth;
+            int amount = (int)consumable.EffectHealth;
             amount += (int)(avatar.attributes.GetCalculatedValue(AttributeType.RelativeTakenHealBonus) * 0.01f * amount);
             avatar.Health = Mathf.Clamp(avatar.Health + Mathf.Max(0, amount), 0, avatar.MaxHealth);
         }
@@ -267,6 +261,21 @@ namespace Client.Game
             if (zone.damage > 0 && ZoneInfoProcessor.IsPointInZone(avatar.character.transform.position, zone))
             {
                 ApplyDamage((int)Network.Game.DamageSource.Zone, avatar, -1, zone.damage, false);
+            }
+        }
+
+        /// <summary>
+        /// Every death (a bot's, and the local player's by a hit, a mine or the zone) leaves one
+        /// player fewer alive; the local player alive as the last one wins.
+        /// </summary>
+        internal override void OnAvatarDeath(AvatarController avatar)
+        {
+            alivePlayersCount = Mathf.Max(0, alivePlayersCount - 1);
+            AvatarController local = AvatarManager.LocalAvatar;
+            if (alivePlayersCount == 1 && local != null && avatar != local && HUD != null && HUD.matchFinishedScreen != null)
+            {
+                HUD.matchFinishedScreen.ShowWinMessage();
+                GameAudioManager.PlayWin();
             }
         }
 

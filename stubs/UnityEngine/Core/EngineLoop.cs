@@ -76,6 +76,7 @@ namespace UnityEngine
             Debug.ResetState();
             Screen.ResetState();
             SceneManagement.SceneManager.ResetState();
+            UnityStandardAssets.CrossPlatformInput.CrossPlatformInputManager.ResetState();
         }
 
         /// <summary>Sends OnApplicationQuit to the live behaviours and saves PlayerPrefs, as the engine does on quit.</summary>

@@ -3,8 +3,8 @@ using UnityEngine;
 namespace Client.Game.Items
 {
     /// <summary>
-    /// A loot item's object on the ground and its rarity ring. The rarity and the pickup progress
-    /// that the loot code hands it show nowhere.
+    /// A loot item's object on the ground and its rarity ring; the ring shows the pickup progress.
+    /// The rarity that the loot code hands it shows nowhere.
     /// </summary>
     public class Item : MonoBehaviour
     {
@@ -39,6 +39,10 @@ namespace Client.Game.Items
         /// </summary>
         public void SetProgress(float progress)
         {
+            if (particleMaterial != null)
+            {
+                particleMaterial.SetFloat("_Progress", progress);
+            }
         }
     }
 }
