@@ -9,6 +9,8 @@ using Client.Game.Zone;
 using Client.MonoBehaviours;
 using Client.Network;
 using Client.Network.Game;
+using Client.UI;
+using UnityStandardAssets.CrossPlatformInput;
 using GameSparks.Core;
 using GameSparks.RT;
 using UnityEngine;
@@ -388,6 +390,173 @@ namespace Client.Tests
             }
 
             Assert.Empty(bots.bots);
+        }
+
+        [Fact]
+        public void TheKnifeSwingsAnimationEventHurtsTheAvatarTheSwingGathered()
+        {
+            EngineLoop.Reset();
+            var game = Loaded(new SinglePlayerGameManger(GameManager.GameMode.Tutorial));
+            AvatarController player = InMatch(game, SinglePlayerGameManger.LocalPlayerId);
+            game.AvatarManager.SetLocalAvatar(player);
+            player.character.center = player.character.transform;
+            player.character.transform.position = new Vector3(0f, 0f, 1f);
+            player.Health = 100;
+            AvatarController bot = InMatch(game, BotManager.BotAvatarIdOffset);
+            bot.character.center = bot.character.transform;
+            bot.Equipment.EquipItem(ItemId("Knife"), EquipmentSlotType.None);
+            bot.CalculateAttributes();
+            // The player's hit collider in front, as the swing's sphere query would have gathered it
+            // (the physics stand-in finds nothing).
+            var hitCollider = new GameObject("HitCollider").AddComponent<Collider>();
+            hitCollider.transform.SetParent(player.character.transform, false);
+            Unbuilt.Set(bot, "savedMeleeHitColliders", new List<Collider> { hitCollider });
+
+            // The swing's animation event, as the engine calls it on the animated character.
+            typeof(Character).GetMethod("MeleeHit", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(bot.character, null);
+
+            // The knife's 35, or 150% of it on a critical hit.
+            Assert.Contains(player.Health, new[] { 100 - 35, 100 - 52 });
+        }
+
+        [Fact]
+        public void LoadingPlacesAChestOnEachSpawnPointOfTheEasyGame()
+        {
+            EngineLoop.Reset();
+            var points = new GameObject("ChestSpawnPoints");
+            for (int i = 0; i < 4; i++)
+                new GameObject("Point" + i).transform.SetParent(points.transform, false);
+            foreach (Rarity rarity in new[] { Rarity.Common, Rarity.Uncommon, Rarity.Rare })
+            {
+                var prefab = new GameObject(rarity.ToString());
+                var progress = new GameObject("Progress").AddComponent<MeshRenderer>();
+                progress.material = new Material(Shader.Find("Standard"));
+                progress.transform.SetParent(prefab.transform, false);
+                Resources.AddAssetForTest("Prefabs/Chest/" + rarity, prefab);
+            }
+
+            var game = Loaded(new SinglePlayerGameManger(GameManager.GameMode.Tutorial));
+            Assert.Empty(game.ChestManager.chests);
+            game.Load();
+            Assert.Equal(4, game.ChestManager.chests.Count);
+        }
+
+        [Fact]
+        public void AMedkitHealsOnceWhenTheLocalPlayersOwnUseOfItIsComplete()
+        {
+            EngineLoop.Reset();
+            var game = Loaded(new SinglePlayerGameManger(GameManager.GameMode.Tutorial));
+            AvatarController player = InMatch(game, SinglePlayerGameManger.LocalPlayerId);
+            game.AvatarManager.SetLocalAvatar(player);
+            player.character.head = player.character.transform;
+            int medkit = ItemId("Medkit");
+            player.Inventory[medkit] = 1;
+            player.chosenConsumable = medkit;
+            player.Health = 40;
+
+            // The use starts: no heal yet.
+            game.consumablesManger.Consume(player);
+            Assert.Equal(AvatarController.State.UsingConsumable, player.CurrentState);
+            Assert.Equal(40, player.Health);
+
+            // The avatar reports its use complete, once: the medkit's 50.
+            game.SendAnalyticsUseConsumable((ConsumableItemData)Settings.Instance.itemSettings.GetItem(medkit));
+            Assert.Equal(90, player.Health);
+            game.SendAnalyticsUseConsumable((ConsumableItemData)Settings.Instance.itemSettings.GetItem(ItemId("Grenade")));
+            Assert.Equal(90, player.Health);
+        }
+
+        [Fact]
+        public void PickedUpArmourGivesTheItemsAmountUpToTheMaximum()
+        {
+            EngineLoop.Reset();
+            var game = Loaded(new SinglePlayerGameManger(GameManager.GameMode.Tutorial));
+            AvatarController player = InMatch(game, SinglePlayerGameManger.LocalPlayerId);
+            game.AvatarManager.SetLocalAvatar(player);
+            int armor = ItemId("Armor");
+            for (int i = 0; i < 3; i++)
+                game.LootManager.SetItem(700 + i, armor, Vector3.zero);
+
+            int count;
+            Assert.Equal(armor, game.RequestItemPickup(700, out count));
+            Assert.Equal(25, player.Armor);
+            game.RequestItemPickup(701, out count);
+            game.RequestItemPickup(702, out count);
+            Assert.Equal(player.MaxArmor, player.Armor);
+        }
+
+        [Fact]
+        public void TheSinglePlayerGameShowsTheWinWhenTheLastBotDies()
+        {
+            EngineLoop.Reset();
+            new GameObject("BotWayPoints");
+            new GameObject("ChestSpawnPoints");
+            var game = Loaded(new SinglePlayerGameManger(GameManager.GameMode.Tutorial));
+            var screenRoot = new GameObject("MatchFinishedScreen", typeof(CanvasGroup));
+            screenRoot.SetActive(false);
+            Func<ITextMeshProUGUIAdapter> label = () =>
+                new GameObject("Label", typeof(TMPro.TextMeshProUGUI), typeof(TextMeshProUGUIAdapter)).GetComponent<ITextMeshProUGUIAdapter>();
+            ITextMeshProUGUIAdapter message = label();
+            var screen = Unbuilt.Make<Client.Game.HUD.MatchFinished.MatchFinishedScreen>("root", screenRoot,
+                "canvasGroup", screenRoot.GetComponent<CanvasGroup>(), "messageLabel", message, "placeLabel", label());
+            // The bots' manager and the HUD as LoadSceneManagers makes them (the HUD's prefab is not here).
+            Unbuilt.Set(game, "<BotManager>k__BackingField", new BotManager(game),
+                "<HUD>k__BackingField", Unbuilt.Make<Client.Game.HUD.HUDView>("matchFinishedScreen", screen));
+            AvatarController player = InMatch(game, SinglePlayerGameManger.LocalPlayerId);
+            game.AvatarManager.SetLocalAvatar(player);
+            game.alivePlayersCount = 3;
+
+            for (int id = BotManager.BotAvatarIdOffset; id < BotManager.BotAvatarIdOffset + 2; id++)
+            {
+                Assert.False(screenRoot.activeSelf);
+                AvatarController bot = InMatch(game, id);
+                bot.IsBot = true;
+                Unbuilt.Set(bot, "<peerId>k__BackingField", player.id,
+                    "characterController", bot.character.gameObject.AddComponent<CharacterController>());
+                new GameObject("HitCollider").transform.SetParent(bot.character.transform, false);
+                new GameObject("HitColliderKnee").transform.SetParent(bot.character.transform, false);
+                // The player's finishing blow on the bot (a finished bot leaves no ragdoll, which is not here).
+                bot.PlayFinishingDeath(CharacterType.BigGuy, FinishingAnimWeapon.Unique, 1f);
+                game.RequestFinishingHit(player.id, bot.id);
+                Assert.Equal(AvatarController.State.Dead, bot.CurrentState);
+            }
+
+            Assert.Equal(1, game.alivePlayersCount);
+            Assert.True(screenRoot.activeSelf);
+            Assert.Equal(LocalizationManager.GetLocalizedValue("matchFinishedWin"), message.Text);
+        }
+
+        [Fact]
+        public void ThePressOfTheRollButtonStartsARollInThatFrame()
+        {
+            EngineLoop.Reset();
+            var game = Loaded(new SinglePlayerGameManger(GameManager.GameMode.Tutorial));
+            AvatarController player = InMatch(game, SinglePlayerGameManger.LocalPlayerId);
+            game.AvatarManager.SetLocalAvatar(player);
+            player.character.center = player.character.transform;
+            // The HUD parts that the input reads, built in code (the HUD's prefab is not here).
+            Func<Type, Component> part = type => new GameObject(type.Name, typeof(RectTransform), type).GetComponent(type);
+            var moveJoystick = (Joystick)part(typeof(Joystick));
+            var hud = Unbuilt.Make<Client.Game.HUD.HUDView>("moveJoystick", moveJoystick, "shootJoystick", part(typeof(Joystick)),
+                "sprintButton", part(typeof(Client.Game.HUD.SprintButton)), "knifeButton", part(typeof(PressableButton)),
+                "dialogAnimation", part(typeof(Animation)), "settings", Unbuilt.Make<Client.Game.HUD.SettingsWindow>("window", new GameObject()),
+                "shotProgressIndicator", Unbuilt.Make<Client.Game.HUD.ShotProgressIndicator>("canvasGroup", part(typeof(CanvasGroup))),
+                "autoShotProgressImage", part(typeof(UnityEngine.UI.Image)), "consumables", Unbuilt.Make<Client.Game.HUD.Consumables>());
+            Unbuilt.Set(game, "<HUD>k__BackingField", hud, "<VehicleManager>k__BackingField",
+                Unbuilt.Make<Client.Game.Vehicle.VehicleManager>("vehicles", Unbuilt.Fresh));
+            var input = Unbuilt.Make<InputManager>("gameManager", game, "moveJoystick", moveJoystick, "consumables", hud.consumables,
+                "sprintButtonGroup", part(typeof(CanvasGroup)), "vehicleButtonObject", new GameObject(), "cameraTransform", new GameObject().transform);
+            var roll = new GameObject("Roll").AddComponent<ButtonHandler>();
+            roll.Name = "Roll";
+
+            input.Update();
+            Assert.Equal(AvatarController.State.Foot, player.CurrentState);
+
+            // The pointer's press on the button, then the game's frame.
+            roll.SetDownState();
+            input.Update();
+            Assert.Equal(AvatarController.State.UsingConsumable, player.CurrentState);
+            Assert.Equal(game.ItemManager.RollItemId, player.chosenConsumable);
         }
     }
 }

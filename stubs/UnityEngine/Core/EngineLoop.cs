@@ -76,6 +76,7 @@ namespace UnityEngine
             Debug.ResetState();
             Screen.ResetState();
             SceneManagement.SceneManager.ResetState();
+            Resources.ResetState();
             UnityStandardAssets.CrossPlatformInput.CrossPlatformInputManager.ResetState();
         }
 

@@ -1,10 +1,19 @@
 // Stand-in for UnityEngine.Resources (Unity engine): no assets ship with this build, so every load finds
-// nothing (null, or an empty array).
+// nothing (null, or an empty array), but what a test's own call to AddAssetForTest put under a path.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public static class Resources
     {
-        public static T Load<T>(string path) where T : Object => null;
+        private static readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
+
+        public static T Load<T>(string path) where T : Object => assets.TryGetValue(path, out Object asset) ? asset as T : null;
         public static T[] LoadAll<T>(string path) where T : Object => new T[0];
+
+        /// <summary>Test-only: Load finds the object under the path, as if it shipped as an asset there.</summary>
+        public static void AddAssetForTest(string path, Object asset) => assets[path] = asset;
+
+        internal static void ResetState() => assets.Clear();
     }
 }
