@@ -35,13 +35,17 @@ namespace Client.Game.Items
         }
 
         /// <summary>
-        /// The pickup progress from 0 to 1.
+        /// The pickup progress from 0 to 1, on the ring's material (its renderers' own copies, as the
+        /// engine hands them out).
         /// </summary>
         public void SetProgress(float progress)
         {
-            if (particleMaterial != null)
+            foreach (Renderer r in particleRenderers)
             {
-                particleMaterial.SetFloat("_Progress", progress);
+                if (r != null)
+                {
+                    r.material.SetFloat("_Progress", progress);
+                }
             }
         }
     }
