@@ -3,8 +3,8 @@ using UnityEngine;
 namespace Client.Game.Items
 {
     /// <summary>
-    /// A loot item's object on the ground and its rarity ring. The rarity and the pickup progress
-    /// that the loot code hands it show nowhere.
+    /// A loot item's object on the ground and its rarity ring; the ring shows the pickup progress.
+    /// The rarity that the loot code hands it shows nowhere.
     /// </summary>
     public class Item : MonoBehaviour
     {
@@ -35,10 +35,18 @@ namespace Client.Game.Items
         }
 
         /// <summary>
-        /// The pickup progress from 0 to 1.
+        /// The pickup progress from 0 to 1, on the ring's material (its renderers' own copies, as the
+        /// engine hands them out).
         /// </summary>
         public void SetProgress(float progress)
         {
+            foreach (Renderer r in particleRenderers)
+            {
+                if (r != null)
+                {
+                    r.material.SetFloat("_Progress", progress);
+                }
+            }
         }
     }
 }
