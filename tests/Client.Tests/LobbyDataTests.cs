@@ -139,6 +139,9 @@ namespace Client.Tests
             Assert.Equal(items.IndexOf("Medic"), SkillSystem.passiveSkills["skill_Medic"].itemId);
             Assert.Equal(items.IndexOf("ExtraHealth"), SkillSystem.passiveSkills["skill_ExtraHealth"].itemId);
             Assert.False(SkillSystem.skills.ContainsKey("skill_Knife"));
+            Assert.Equal(SkillType.Active, SkillSystem.skills["skill_Turret"].type);
+            Assert.Equal(items.IndexOf("Turret"), SkillSystem.skills["skill_Turret"].itemId);
+            Assert.False(SkillSystem.passiveSkills.ContainsKey("skill_Turret"));
             Assert.Equal("BaseScoutSkin", CustomizationItemsInfo.GetBaseSkinItem(CharacterType.Scout).name);
         }
 

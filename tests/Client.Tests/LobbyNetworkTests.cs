@@ -99,6 +99,30 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void EachSkillsCountCostAndEquippedFlagComeFromTheProfile()
+        {
+            var lobby = CreateLobby();
+            lobby.LoginGuest(null);
+            SkillSystem.Init(new ItemData[] {
+                new PassiveSkill { name = "Medic" }, new PassiveSkill { name = "ExtraHealth" },
+                new ConsumableItemData { name = "Turret", Skill = true } });
+            GS.SetVirtualGoodForTest("skill_Medic", 2);
+            GS.SetScriptDataForTest(ScriptData(@"{'activeSkillSet':['skill_Turret'], 'passiveSkillSet':['skill_Medic'],
+                'virtualGoods':[{'name':'skill_Medic','softCurrencyCost':150}]}"), false);
+
+            lobby.UpdateProfile();
+
+            Assert.Equal(SkillType.Active, lobby.LocalProfile.activeSkillSet.GetSkill(0).type);
+            Skill medic = SkillSystem.skills["skill_Medic"];
+            Assert.Equal(2, medic.count);
+            Assert.Equal(150, medic.cost);
+            Assert.True(medic.isEquipped);
+            Assert.True(SkillSystem.skills["skill_Turret"].isEquipped);
+            Assert.Equal(0, SkillSystem.skills["skill_ExtraHealth"].count);
+            Assert.False(SkillSystem.skills["skill_ExtraHealth"].isEquipped);
+        }
+
+        [Fact]
         public void AFreshGuestsProfilePartsAreEmptyAndNotNull()
         {
             var lobby = CreateLobby();

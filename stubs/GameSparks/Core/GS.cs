@@ -56,6 +56,15 @@ namespace GameSparks.Core
                 GameSparksServer.Player.ScriptData[pair.Key] = pair.Value;
         }
 
+        /// <summary>
+        /// Test only: the backend has no catalogue, so nothing can be bought. This sets how many of a
+        /// good the signed-in player holds, as the account details answer them.
+        /// </summary>
+        public static void SetVirtualGoodForTest(string shortCode, int amount)
+        {
+            GameSparksServer.Player.VirtualGoods[shortCode] = amount;
+        }
+
         /// <summary>A fresh start: not available, no proxy, and the backend forgets its player.</summary>
         public static void Reset()
         {

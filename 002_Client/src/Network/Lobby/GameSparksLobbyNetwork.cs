@@ -469,6 +469,12 @@ namespace Client.Network.Lobby {
             if (has("passiveSkillSet")) {
                 SetSkills(profile.passiveSkillSet, data.passiveSkillSet);
             }
+            foreach (Skill skill in SkillSystem.skills.Values) {
+                VirtualGoodInfo good = VirtualGoodsInfo.GetVirtualGoodInfo(skill.Code);
+                skill.count = good.possessionAmount;
+                skill.cost = good.softCurrencyCost;
+                skill.isEquipped = profile.activeSkillSet.HasSkill(skill) || profile.passiveSkillSet.HasSkill(skill);
+            }
             if (has("chestSlotsInfo")) {
                 profile.ChestSlotsInfo = data.chestSlotsInfo;
             }

@@ -6,8 +6,9 @@ using Client.MonoBehaviours;
 namespace Client.Network.Lobby.Skills {
     /// <summary>
     /// The skills the lobby offers, by code ("skill_" + item name). Init builds them from the
-    /// game's item table (the settings' itemSettings): each passive skill item becomes a passive skill whose itemId is its
-    /// index in the table. The lobby network fills in counts, costs and equipped flags.
+    /// game's item table (the settings' itemSettings): each passive skill item becomes a passive skill, and each
+    /// consumable marked Skill an active one (in skills only); a skill's itemId is its index in the table. The lobby
+    /// network fills in counts, costs and equipped flags each time it reads the profile.
     /// </summary>
     public static class SkillSystem {
         public const string CodePrefix = "skill_";
@@ -27,6 +28,11 @@ namespace Client.Network.Lobby.Skills {
                     var skill = new Skill(CodePrefix + items[i].name, items[i].name, SkillType.Passive, i);
                     skills[skill.Code] = skill;
                     passiveSkills[skill.Code] = skill;
+                }
+                var consumable = items[i] as ConsumableItemData;
+                if (consumable != null && consumable.Skill) {
+                    var skill = new Skill(CodePrefix + items[i].name, items[i].name, SkillType.Active, i);
+                    skills[skill.Code] = skill;
                 }
             }
         }
