@@ -453,11 +453,18 @@ namespace Client.Tests
             player.Inventory[medkit] = 1;
             player.chosenConsumable = medkit;
             player.Health = 40;
+            // The HUD's use progress bar, hidden (the HUD's prefab is not here).
+            var bar = new GameObject("ConsumeProgress");
+            bar.SetActive(false);
+            var progress = Unbuilt.Make<Client.Game.HUD.ConsumeProgress>("gameObject", bar, "progress", bar.transform);
+            Unbuilt.Set(game, "<HUD>k__BackingField", Unbuilt.Make<Client.Game.HUD.HUDView>("consumeProgress", progress));
 
-            // The use starts: no heal yet.
+            // The use starts: no heal yet, its progress bar shows.
             game.consumablesManger.Consume(player);
             Assert.Equal(AvatarController.State.UsingConsumable, player.CurrentState);
             Assert.Equal(40, player.Health);
+            progress.Update();
+            Assert.True(bar.activeSelf);
 
             // The avatar reports its use complete, once: the medkit's 50.
             game.SendAnalyticsUseConsumable((ConsumableItemData)Settings.Instance.itemSettings.GetItem(medkit));
@@ -557,6 +564,107 @@ namespace Client.Tests
             input.Update();
             Assert.Equal(AvatarController.State.UsingConsumable, player.CurrentState);
             Assert.Equal(game.ItemManager.RollItemId, player.chosenConsumable);
+        }
+
+        [Fact]
+        public void TheItemSlotsShowTheLocalPlayersItemsAndThePressOfOneAimsItAndItsDisposeDropsIt()
+        {
+            EngineLoop.Reset();
+            new GameObject("BotWayPoints");
+            new GameObject("ChestSpawnPoints");
+            new GameObject("Camera", typeof(Camera)).tag = "MainCamera";
+            int grenade = ItemId("Grenade");
+            int medkit = ItemId("Medkit");
+            var grenadeIcon = new Sprite();
+            Resources.AddAssetForTest("Sprites/Items/Consumables/Grenade", grenadeIcon);
+            // The prefabs that the HUD's item slots and the input load, with the parts they read.
+            Func<string, Transform, Type[], GameObject> part = (name, parent, types) =>
+            {
+                var obj = new GameObject(name, types);
+                obj.transform.SetParent(parent, false);
+                return obj;
+            };
+            Type[] text = { typeof(TMPro.TextMeshProUGUI), typeof(TextMeshProUGUIAdapter) };
+            Func<Transform, GameObject> slot = parent =>
+            {
+                GameObject obj = part("Slot", parent, new[] { typeof(RectTransform), typeof(Client.Game.HUD.Handler), typeof(ButtonHandler) });
+                foreach (string image in new[] { "Icon", "IconTop", "SkillCircle", "Circle", "Cooldown" })
+                    part(image, obj.transform, new[] { typeof(UnityEngine.UI.Image) });
+                part("Text", obj.transform, text);
+                part("Text", obj.transform.Find("Cooldown"), text);
+                return obj;
+            };
+            var slots = new GameObject("Consumables");
+            foreach (string name in new[] { "AllSlotsTakenObj", "Consumables", "Skills", "Cancel", "Dispose" })
+                part(name, slots.transform, Type.EmptyTypes);
+            slot(slots.transform.Find("Consumables"));
+            slot(slots.transform.Find("Consumables"));
+            slot(slots.transform).name = "RollButton";
+            slots.transform.Find("Dispose").position = new Vector3(100f, 0f, 0f);
+            Resources.AddAssetForTest("Prefabs/UI/HUD/Consumables", slots.transform);
+            foreach (string name in new[] { "Zone", "RocketZone", "Circle" })
+            {
+                var prefab = new GameObject(name, typeof(MeshRenderer));
+                part("model", prefab.transform, new[] { typeof(MeshRenderer) });
+                Resources.AddAssetForTest("Prefabs/" + name, prefab.transform);
+            }
+            Resources.AddAssetForTest("Prefabs/Trajectory", new GameObject("Trajectory").AddComponent<LineRenderer>());
+            var canvas = new GameObject("GameCanvas").AddComponent<Canvas>();
+            part("VehicleButton", canvas.transform, new[] { typeof(UnityEngine.UI.Button) });
+            part("SprintToggle", part("Buttons", canvas.transform, Type.EmptyTypes).transform, new[] { typeof(CanvasGroup) });
+
+            var game = Loaded(new SinglePlayerGameManger(GameManager.GameMode.Tutorial));
+            var hud = Unbuilt.Make<Client.Game.HUD.HUDView>("gameManager", game, "canvas", canvas,
+                "description", new GameObject().AddComponent<Client.Game.HUD.Description>());
+            Unbuilt.Set(hud, "consumables", new Client.Game.HUD.Consumables(hud));
+            Unbuilt.Set(game, "<HUD>k__BackingField", hud, "<VehicleManager>k__BackingField",
+                Unbuilt.Make<Client.Game.Vehicle.VehicleManager>("vehicles", Unbuilt.Fresh));
+            // The chests, then the scene's parts: the HUD given above, the input made with its aim.
+            game.Load();
+            game.Load();
+            Assert.NotNull(game.inputManager);
+            AvatarController player = InMatch(game, SinglePlayerGameManger.LocalPlayerId);
+            game.AvatarManager.SetLocalAvatar(player);
+            // A frame's refresh of the slots, as GameManager.Update runs it before the HUD's update
+            // (the rest of the frame needs the scene and the HUD's prefab).
+            MethodInfo refresh = typeof(GameManager).GetMethod("UpdateConsumableSlots", BindingFlags.Instance | BindingFlags.NonPublic);
+            Action frame = () =>
+            {
+                refresh.Invoke(game, null);
+                hud.consumables.Update();
+            };
+            Transform grenadeSlot = canvas.transform.GetChild(2).Find("Consumables").GetChild(0);
+            Transform medkitSlot = canvas.transform.GetChild(2).Find("Consumables").GetChild(1);
+
+            int count;
+            game.LootManager.SetItem(700, grenade, Vector3.zero);
+            game.LootManager.SetItem(701, medkit, Vector3.zero);
+            game.RequestItemPickup(700, out count);
+            frame();
+            Assert.True(grenadeSlot.gameObject.activeSelf);
+            Assert.Same(grenadeIcon, grenadeSlot.Find("Icon").GetComponent<UnityEngine.UI.Image>().sprite);
+            Assert.Equal("1", grenadeSlot.Find("Text").GetComponent<TextMeshProUGUIAdapter>().Text);
+            Assert.False(medkitSlot.gameObject.activeSelf);
+            game.RequestItemPickup(701, out count);
+            frame();
+            Assert.True(medkitSlot.gameObject.activeSelf);
+            Assert.Equal("1", medkitSlot.Find("Text").GetComponent<TextMeshProUGUIAdapter>().Text);
+
+            // The press of the grenade's slot aims the grenade; dragged onto the dispose area and
+            // released, it is dropped.
+            Func<float, UnityEngine.EventSystems.PointerEventData> pointer = x =>
+                new UnityEngine.EventSystems.PointerEventData(null) { position = new Vector2(x, 0f) };
+            var handler = grenadeSlot.GetComponent<Client.Game.HUD.Handler>();
+            handler.OnPointerDown(pointer(0f));
+            Assert.Equal(grenade, player.chosenConsumable);
+            Assert.Equal(AvatarController.WeaponType.Consumable, player.CurWeaponType);
+            handler.OnDrag(pointer(100f));
+            handler.OnPointerUp(pointer(100f));
+            Assert.False(player.Inventory.ContainsKey(grenade));
+            Assert.Equal(grenade, game.LootManager.GetLootInstance(game.LocalClientId * 500).itemId);
+            frame();
+            Assert.False(grenadeSlot.gameObject.activeSelf);
+            Assert.True(medkitSlot.gameObject.activeSelf);
         }
     }
 }

@@ -54,6 +54,11 @@ namespace Client.Game
 
             targets.Remove(avatar.id);
             avatar.UseConsumable(gameManager.GameTime + data.Time);
+            if (avatar.isLocalAvatar)
+            {
+                gameManager.HUD.consumeProgress.SetProgress(data.Time, data.Time);
+            }
+
             avatar.pendingConsumable = (itemId << 16) | avatar.consumableUsageIndex;
             return true;
         }

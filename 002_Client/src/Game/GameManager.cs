@@ -251,6 +251,8 @@ namespace Client.Game
             // Each part is made once; a retry after a failure goes on from the one that failed.
             VehicleManager = VehicleManager ?? new VehicleManager(this);
             HUD = HUD ?? new HUDView(this);
+            HUD.consumables.useConsumable = ChooseConsumable;
+            HUD.consumables.dispose = DisposeConsumable;
             inputManager = inputManager ?? new InputManager(this);
             BotManager = BotManager ?? new BotManager(this);
             AirdropManager = AirdropManager ?? new AirdropManager(this);
@@ -287,7 +289,54 @@ namespace Client.Game
             ChestManager.Update();
             AudibilityManager.Update();
             NotificationManager.Update();
+            UpdateConsumableSlots();
             HUD.Update();
+        }
+
+        /// <summary>
+        /// Refreshes the HUD's item slots from the local avatar's inventory, by the protocol of
+        /// Consumables: its consumables and skills, its passive items; the other slots empty.
+        /// </summary>
+        private void UpdateConsumableSlots()
+        {
+            HUD.consumables.UpdateVersion();
+            if (AvatarManager.LocalAvatar != null)
+            {
+                foreach (KeyValuePair<int, int> item in AvatarManager.LocalAvatar.Inventory)
+                {
+                    SlotType slot = Settings.Instance.itemSettings.Items[item.Key].data.slot;
+                    if (slot == SlotType.Consumables)
+                    {
+                        HUD.consumables.SetConsumableAmount(item.Key, item.Value);
+                    }
+                    else if (slot == SlotType.PassiveConsumables)
+                    {
+                        HUD.consumables.SetPassiveConsumable(item.Key);
+                    }
+                }
+            }
+
+            HUD.consumables.Clear();
+        }
+
+        /// <summary>
+        /// The press of an item's slot: the local avatar aims and uses the item (InputManager).
+        /// </summary>
+        private void ChooseConsumable(int itemId)
+        {
+            AvatarManager.LocalAvatar.chosenConsumable = itemId;
+            AvatarManager.LocalAvatar.CurWeaponType = AvatarController.WeaponType.Consumable;
+        }
+
+        /// <summary>
+        /// An item's slot dropped on the dispose area: the item leaves the local avatar's
+        /// inventory and is dropped by it.
+        /// </summary>
+        private void DisposeConsumable(int itemId)
+        {
+            AvatarController avatar = AvatarManager.LocalAvatar;
+            avatar.Inventory.Remove(itemId);
+            RequestItemDrop(itemId, avatar.character.transform.position, true);
         }
 
         internal virtual void LateUpdate()

@@ -17,9 +17,9 @@ namespace Client.Game
     {
         /// <summary>
         /// A parabola from startPosition along direction: at distance s its height above the
-        /// start is a·s² + b·s; it ends at distance.
+        /// start is a·s² + b·s; it ends at distance. A value: a launched projectile keeps its own.
         /// </summary>
-        internal class Trajectory
+        internal struct Trajectory
         {
             public Vector3 startPosition;
             public Vector3 direction;
