@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using Client.Analytics;
@@ -12,7 +13,9 @@ using Client.Network;
 using Client.Network.Lobby;
 using Client.Network.Lobby.Skills;
 using Client.Network.Responses.Lobby;
+using GameSparks.Api.Messages;
 using GameSparks.Core;
+using GameSparks.RT;
 using GooglePlayBilling;
 using Newtonsoft.Json;
 using UnityEngine;
@@ -214,6 +217,47 @@ namespace Client.Tests
 
             lobby.ResetMatchMakingStatus();
             Assert.Equal(MatchMakingStatus.Inactive, lobby.MatchMakingStatus);
+        }
+
+        [Fact]
+        public void TheMatchFoundNamesEachPlayerOfTheMatchWithTheDataOfTheirSearch()
+        {
+            var networks = CreateNetworks();
+            var lobby = networks.LobbyNetwork;
+            lobby.LoginGuest(null);
+            SkillSystem.Init(new ItemData[] { new PassiveSkill { name = "Medic" } });
+            GS.SetScriptDataForTest(ScriptData(@"{'curCharacterType':2,'passiveSkillSet':['skill_Medic'],
+                'customizationInfo':{'data':{'characters':[{},{},{'items':['ScoutDesertSkin']}]}}}"), false);
+            lobby.UpdateProfile();
+            var found = new MatchFoundMessage
+            {
+                MatchId = "m1", MatchShortCode = "DeathMatch", Host = "127.0.0.1", Port = 1, AccessToken = "token",
+                Participants = new[]
+                {
+                    new MatchFoundMessage._Participant { PeerId = 1, DisplayName = "Guest", ParticipantData = ScriptData(
+                        "{'characterType':2,'skin':'ScoutDesertSkin','level':1,'activeSkillSet':[null,null,null],'passiveSkillSet':['skill_Medic',null,null]}") },
+                    new MatchFoundMessage._Participant { PeerId = 2, DisplayName = "Hunter", ParticipantData = ScriptData(
+                        "{'characterType':3,'level':4,'activeSkillSet':[],'passiveSkillSet':[]}") }
+                }
+            };
+            // A backend with a pool answers the search with the match found instead.
+            MatchNotFoundMessage.Listener = notFound => MatchFoundMessage.Listener(found);
+
+            lobby.StartMatchMaking("DeathMatch");
+            networks.GameNetwork.Connect(lobby.MatchInfo);
+            EngineLoop.RunFrame();
+            var rt = networks.GetComponent<GameSparksRTUnity>();
+            ((System.Action<int>)typeof(GameSparksRTUnity).GetField("onPlayerConnect", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(rt))(2);
+
+            Assert.Equal(MatchMakingStatus.MatchFound, lobby.MatchMakingStatus);
+            PlayerInfo local = networks.GameNetwork.MatchPlayers.Single(p => p.peerId == networks.GameNetwork.LocalPlayer);
+            PlayerInfo other = networks.GameNetwork.MatchPlayers.Single(p => p.peerId == 2);
+            Assert.Equal("Guest", local.name);
+            Assert.Equal(CharacterType.Scout, local.characterType);
+            Assert.Equal("ScoutDesertSkin", local.skin);
+            Assert.Equal("skill_Medic", local.passiveSkillSet.GetSkill(0).Code);
+            Assert.Equal("Hunter", other.name);
+            Assert.Equal(CharacterType.Bandit, other.characterType);
         }
 
         [Fact]

@@ -1,9 +1,10 @@
 using System;
+using System.Collections.Generic;
 
 namespace Client.Network {
     /// <summary>
-    /// The match that matchmaking found: its id, whether it is the tutorial match, and where the
-    /// game network connects for it.
+    /// The match that matchmaking found: its id, whether it is the tutorial match, where the
+    /// game network connects for it, and its players as the match found names them.
     /// </summary>
     [Serializable]
     public class MatchInfo {
@@ -15,5 +16,6 @@ namespace Client.Network {
         public string host;
         public int    port;
         public string accessToken;
+        public List<PlayerInfo> players = new List<PlayerInfo>();
     }
 }

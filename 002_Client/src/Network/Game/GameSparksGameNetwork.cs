@@ -156,7 +156,7 @@ namespace Client.Network.Game {
         }
 
         private void OnPlayerConnect(int peerId) {
-            var player = new PlayerInfo { peerId = peerId };
+            var player = MatchInfo.players.Find(p => p.peerId == peerId) ?? new PlayerInfo { peerId = peerId };
             players.RemoveAll(p => p.peerId == peerId);
             players.Add(player);
             if (onPlayerConnect != null) {

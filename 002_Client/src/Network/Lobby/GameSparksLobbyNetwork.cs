@@ -225,7 +225,17 @@ namespace Client.Network.Lobby {
             MatchInfo = null;
             MatchMakingStatus = MatchMakingStatus.InProgress;
             long skill = LocalProfile.ratingSystemInfo != null ? (long)LocalProfile.ratingSystemInfo.score : 0;
-            new MatchmakingRequest().SetMatchShortCode(matchType).SetSkill(skill).Send(response => {
+            Profile profile = LocalProfile;
+            Func<SkillSet, string[]> codes = set => Enumerable.Range(0, set.SlotsCount).Select(slot => set.GetSkill(slot) != null ? set.GetSkill(slot).Code : null).ToArray();
+            var participantData = new GSRequestData(new Dictionary<string, object> {
+                { "characterType", (long)profile.curCharacterType },
+                { "skin", profile.customizationInfo.GetItem(profile.curCharacterType, ItemType.Skin).name },
+                { "parachute", profile.customizationInfo.GetItem(profile.curCharacterType, ItemType.Parachute).name },
+                { "level", (long)profile.levelInfo.level },
+                { "activeSkillSet", codes(profile.activeSkillSet) },
+                { "passiveSkillSet", codes(profile.passiveSkillSet) }
+            });
+            new MatchmakingRequest().SetMatchShortCode(matchType).SetSkill(skill).SetParticipantData(participantData).Send(response => {
                 if (response.HasErrors) {
                     Debug.LogWarning("Matchmaking failed: " + response.Errors.JSON);
                     MatchMakingStatus = MatchMakingStatus.Failed;
@@ -539,6 +549,20 @@ namespace Client.Network.Lobby {
                 port = message.Port ?? 0,
                 accessToken = message.AccessToken
             };
+            foreach (MatchFoundMessage._Participant participant in message.Participants) {
+                var data = JsonUtility.FromJson<ParticipantData>(participant.ParticipantData.JSON);
+                var player = new PlayerInfo {
+                    peerId = participant.PeerId ?? 0,
+                    name = participant.DisplayName,
+                    level = data.level,
+                    characterType = data.characterType,
+                    skin = data.skin,
+                    parachute = data.parachute
+                };
+                SetSkills(player.activeSkillSet, data.activeSkillSet);
+                SetSkills(player.passiveSkillSet, data.passiveSkillSet);
+                MatchInfo.players.Add(player);
+            }
             MatchInCurrentSessionCount++;
             PlayerPrefs.SetInt(PlayedMatchCountKey, PlayedMatchCount + 1);
             MatchMakingStatus = MatchMakingStatus.MatchFound;
@@ -610,6 +634,19 @@ namespace Client.Network.Lobby {
             if (callback != null) {
                 callback(response);
             }
+        }
+
+        /// <summary>
+        /// What a match needs of a participant's profile, as StartMatchMaking sends it.
+        /// </summary>
+        [Serializable]
+        private class ParticipantData {
+            public CharacterType characterType;
+            public string skin;
+            public string parachute;
+            public int level;
+            public string[] activeSkillSet;
+            public string[] passiveSkillSet;
         }
 
         /// <summary>

@@ -1,7 +1,9 @@
 // Stand-in for GameSparks.Api.Messages.MatchFoundMessage (GameSparks SDK): a search found a match and
-// where its real-time session is; Listener receives it. The in-process backend has no pool, so it
-// never sends one.
+// where its real-time session is, with its participants (peer id, display name and the participant
+// data of their search); Listener receives it. The in-process backend has no pool, so it never sends one.
 using System;
+using System.Collections.Generic;
+using GameSparks.Core;
 
 namespace GameSparks.Api.Messages
 {
@@ -14,5 +16,13 @@ namespace GameSparks.Api.Messages
         public string Host { get; set; }
         public int? Port { get; set; }
         public string AccessToken { get; set; }
+        public IEnumerable<_Participant> Participants { get; set; }
+
+        public class _Participant
+        {
+            public int? PeerId { get; set; }
+            public string DisplayName { get; set; }
+            public GSData ParticipantData { get; set; }
+        }
     }
 }

@@ -1,8 +1,9 @@
 // Stand-in for GameSparks.Api.Requests.MatchmakingRequest (GameSparks SDK): the search is taken, and
 // as the backend has no pool of players it then sends MatchNotFoundMessage. Action "cancel" stops a
-// search.
+// search. The searcher's participant data is taken; with no pool, no match carries it.
 using GameSparks.Api.Messages;
 using GameSparks.Api.Responses;
+using GameSparks.Core;
 
 namespace GameSparks.Api.Requests
 {
@@ -18,6 +19,11 @@ namespace GameSparks.Api.Requests
         }
 
         public MatchmakingRequest SetSkill(long value)
+        {
+            return this;
+        }
+
+        public MatchmakingRequest SetParticipantData(GSRequestData value)
         {
             return this;
         }
