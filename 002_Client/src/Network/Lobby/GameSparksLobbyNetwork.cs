@@ -226,7 +226,8 @@ namespace Client.Network.Lobby {
             MatchMakingStatus = MatchMakingStatus.InProgress;
             long skill = LocalProfile.ratingSystemInfo != null ? (long)LocalProfile.ratingSystemInfo.score : 0;
             Profile profile = LocalProfile;
-            Func<SkillSet, string[]> codes = set => Enumerable.Range(0, set.SlotsCount).Select(slot => set.GetSkill(slot) != null ? set.GetSkill(slot).Code : null).ToArray();
+            Func<SkillSet, string[]> codes = set => Enumerable.Range(0, set.SlotsCount).Select(set.GetSkill)
+                .Select(slotSkill => slotSkill != null ? slotSkill.Code : null).ToArray();
             var participantData = new GSRequestData(new Dictionary<string, object> {
                 { "characterType", (long)profile.curCharacterType },
                 { "skin", profile.customizationInfo.GetItem(profile.curCharacterType, ItemType.Skin).name },
