@@ -9,6 +9,7 @@ using Client.Game.Zone;
 using Client.MonoBehaviours;
 using Client.Network;
 using Client.Network.Game;
+using Client.Network.Lobby.Skills;
 using Client.UI;
 using UnityStandardAssets.CrossPlatformInput;
 using GameSparks.Core;
@@ -665,6 +666,31 @@ namespace Client.Tests
             frame();
             Assert.False(grenadeSlot.gameObject.activeSelf);
             Assert.True(medkitSlot.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void AnAvatarWhoseActiveSetHasEmptySlotsSpawnsWithTheSkillItHolds()
+        {
+            EngineLoop.Reset();
+            // A blank Scout prefab with the parts that the avatar's constructor finds, and the
+            // prefabs that it makes beside it.
+            var prefab = new GameObject("Scout", typeof(UnityEngine.AI.NavMeshAgent), typeof(CharacterAnimatorFacade)).AddComponent<Character>();
+            foreach (string name in new[] { "HitCollider", "HitColliderKnee", "LaserHitCollider" })
+                new GameObject(name).transform.SetParent(prefab.transform, false);
+            prefab.weapon = prefab.weaponBagOnBackLeft = prefab.weaponBagOnBackRight = prefab.transform;
+            Resources.AddAssetForTest("Prefabs/Characters/Scout", prefab);
+            Resources.AddAssetForTest("Prefabs/CharacterVisibilityChecker", new GameObject("Checker").AddComponent<VisibleBehaviour>());
+            foreach (string sound in new[] { "Invisible/Enter", "Invisible/Exit", "NonInvisible/Enter" })
+                Resources.AddAssetForTest("Prefabs/Audio/Game/Environment/StealthZone/" + sound, new GameObject(sound, typeof(AudioSource)));
+            var game = Loaded(new SinglePlayerGameManger(GameManager.GameMode.Tutorial));
+            int turret = ItemId("Turret");
+            var activeSkills = new SkillSet();
+            activeSkills.SetSkill(1, new Skill("skill_Turret", "Turret", SkillType.Active, turret));
+
+            AvatarController avatar = game.AvatarManager.AddAvatar(7, SinglePlayerGameManger.LocalPlayerId, CharacterType.Scout,
+                activeSkills, new SkillSet());
+            Assert.Same(avatar, game.AvatarManager.GetAvatar(7));
+            Assert.Equal(1, avatar.Inventory[turret]);
         }
     }
 }

@@ -442,7 +442,9 @@ namespace Client.Game
                 for (int i = 0; i < activeSkills.SlotsCount; i++)
                 {
                     Skill skill = activeSkills.GetSkill(i);
-                    // Active skill slots are not checked for null.
+                    // Empty slots are skipped.
+                    if (skill == null)
+                        continue;
                     if (skill.type != SkillType.Active)
                     {
                         Debug.LogWarning("Not active skill in active skill set!");

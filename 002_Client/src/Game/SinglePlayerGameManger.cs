@@ -62,8 +62,7 @@ namespace Client.Game
             player.lives = 1;
 
             Vector3 spawn = FindSpawnPoint();
-            // The local player has no lobby profile here, so no active skills (their empty slots
-            // would not be skipped).
+            // The local player has no lobby profile here, so no active skills.
             AvatarController avatar = AvatarManager.AddAvatar(LocalPlayerId, LocalPlayerId, player.characterType,
                 null, player.passiveSkillSet);
             avatar.character.transform.position = spawn;
