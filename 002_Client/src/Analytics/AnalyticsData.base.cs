@@ -35,8 +35,8 @@ namespace Client.Analytics
 			string msg = ("EventName: " + Name);
 			foreach (var param in Params)
 			{
-				// Throws NullReferenceException if any parameter value is null.
-				msg = string.Format("{0}\nParamName: {1}, value: {2}", msg, param.Key, param.Value.ToString());
+				// Null parameter values are printed as "null".
+				msg = string.Format("{0}\nParamName: {1}, value: {2}", msg, param.Key, param.Value == null ? "null" : param.Value.ToString());
 			}
 
 			return msg;
