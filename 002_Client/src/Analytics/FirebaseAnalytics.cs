@@ -55,15 +55,13 @@ namespace Client.Analytics
             };
             InvokeOnDependencyAvailable(() => FirebaseSdk.LogEvent(FirebaseSdk.EventEcommercePurchase, parameters));
 
-            parameters = new Parameter[]
+            var spendParameters = new Parameter[]
             {
                 new Parameter(FirebaseSdk.ParameterItemName, purchaseId),
                 new Parameter(FirebaseSdk.ParameterVirtualCurrencyName, purchaseCurrency),
                 new Parameter(FirebaseSdk.ParameterValue, purchasePrice * purchaseAmount)
             };
-            // This event is logged straight away without going through the queue, so it can reach
-            // the SDK before Firebase is ready.
-            FirebaseSdk.LogEvent(FirebaseSdk.EventSpendVirtualCurrency, parameters);
+            InvokeOnDependencyAvailable(() => FirebaseSdk.LogEvent(FirebaseSdk.EventSpendVirtualCurrency, spendParameters));
         }
 
         public void IncUserDataVal(Dictionary<string, object> data) { }
