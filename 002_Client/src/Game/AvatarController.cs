@@ -703,6 +703,7 @@ namespace Client.Game
             CurrentState = AvatarController.State.Foot;
             ResetZonesInfluence();
             stealthAvatarZoneInvisibleIds.Clear(false);
+            stealthAvatarZones.Clear(false);
             character.transform.gameObject.SetActive(true);
             lastRotation = character.transform.rotation.eulerAngles.y;
             delayBeforeRandomBushEffect = Random.Range(Settings.Instance.stealthSettings.minRandomBushEffectTime, Settings.Instance.stealthSettings.maxRandomBushEffectTime);
@@ -923,7 +924,7 @@ namespace Client.Game
                         break;
                 }
 
-                velocity -= decrease + velocityDelta;
+                velocity -= decrease;
             }
             if (inAim)
                 velocity *= 0.7f;
@@ -1256,12 +1257,13 @@ namespace Client.Game
             
             // The state change is detected against the state at the end of the previous update.
             bool isStateChange = !(prevState == CurrentState);
+            State stateBeforeUpdate = prevState;
             prevState = CurrentState;
 
             Audible = ((Velocity != Vector3.zero && AudibilityZone != Client.MonoBehaviours.AudibilityZone.Kind.None) ||
                       (Buttons & Buttons.Fire) != 0) && !buffs[(int) BuffType.Invisibility].isActive;
 
-            if (isStateChange && prevState == State.Knee && currentState == State.Foot)
+            if (isLocalAvatar && isStateChange && stateBeforeUpdate == State.Knee && currentState == State.Foot)
                 avatarManager.gameManager.LocalPlayerStandup();
 
             // A kneeling avatar uses the lower hit collider. The swap happens only on state
@@ -2801,7 +2803,7 @@ namespace Client.Game
             {
                 if (triggered && !primaryWeapon.shotLoopAudioSource.isPlaying)
                     primaryWeapon.shotLoopAudioSource.Play();
-                else
+                else if (!triggered)
                     primaryWeapon.shotLoopAudioSource.Stop();
             }
 
