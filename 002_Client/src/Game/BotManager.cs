@@ -447,7 +447,7 @@ namespace Client.Game
             {
                 foreach (BotController bot in bots)
                 {
-                    if (bot.aloneTimer >= 10)
+                    if (bot.aloneTimer >= 10 && !bot.deathProcessed && bot.avatarController.Health > 0)
                     {
                         if (UnityEngine.Random.value < 0.5f)
                         {
@@ -1701,7 +1701,7 @@ namespace Client.Game
                     {
                         if (r > 8 * 8 && r < 60 * 60 && bpr < zoneRadius)
                         {
-                            if (r >= 30 ||
+                            if (r >= 30 * 30 ||
                                 Physics.Linecast(playerPos + new Vector3(0, 1, 0), point + new Vector3(0, 1, 0),
                                     1))
                             {
