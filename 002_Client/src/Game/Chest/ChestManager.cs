@@ -297,7 +297,7 @@ namespace Client.Game.Chest
                 // Traps are capped at badChestAmount per reset and each chest has that same
                 // fraction as its chance, so fewer than the cap are usual.
                 var isBad = badChestAmount > 0 &&
-                      UnityEngine.Random.value <= Settings.Instance.chestLootSettings.badChestAmount;
+                      gameManager.random.NextFloat() <= Settings.Instance.chestLootSettings.badChestAmount;
                 if (isBad)
                     badChestAmount--;
 
