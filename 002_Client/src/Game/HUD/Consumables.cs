@@ -799,7 +799,7 @@ namespace Client.Game.HUD
             {
                 var slot = slots[i];
 
-                if (slot.itemId == itemId)
+                if (slot.amount != 0 && slot.itemId == itemId)
                 {
                     slot.version = version;
                     return;
