@@ -136,11 +136,11 @@ namespace Client.Game.HUD
             var trueSize = Mathf.Max(1, ((RectTransform)transform).rect.width);
 
             var blockCountFull = maxHealthPoints / (float)healthPerBlock;
-            // More than ten blocks are merged to exactly ten by widening each block to a tenth of
-            // the maximum.
+            // More than ten blocks are merged to at most ten by widening each block to a tenth of
+            // the maximum, rounded up.
             if (blockCountFull > 10)
             {
-                SetBlocks(maxHealthPoints, maxHealthPoints / 10);
+                SetBlocks(maxHealthPoints, (maxHealthPoints + 9) / 10);
                 return;
             }
 
@@ -155,7 +155,7 @@ namespace Client.Game.HUD
             // Time per unit of width, so a full-bar drain would take maxAnimTime.
             var maxTimeOfOneHealthPoint = 1f / size * maxAnimTime;
             var blockWidthFull = healthPerBlock * blockWidth;
-            var blockTimeFull = blockCountFloor * maxTimeOfOneHealthPoint;
+            var blockTimeFull = blockWidthFull * maxTimeOfOneHealthPoint;
 
             pointsPerBlock = 1f / blockCountFull;
 
