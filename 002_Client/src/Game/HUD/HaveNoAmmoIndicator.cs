@@ -32,7 +32,7 @@ namespace Client.Game.HUD
 
                 // Keeps the warning visible for targetLockedDelay after losing the target, so
                 // short lock losses do not make it flicker.
-                if (!needShow && visible && targetNotLockedTimer < targetLockedDelay)
+                if (!needShow && visible && !localAvatar.TargetLocked && targetNotLockedTimer < targetLockedDelay)
                 {
                     needShow = true;
                 }
