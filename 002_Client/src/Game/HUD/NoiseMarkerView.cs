@@ -82,6 +82,11 @@ namespace Client.Game.HUD
                 markerIndex++;
             }
 
+            for (; markerIndex < markers.Count; markerIndex++)
+            {
+                markers[markerIndex].root.SetActive(false);
+            }
+
             // Adds markers for extra noises of this group. They start with _Attenuation at 1 and
             // take their place from the next frame.
             for (int noiseIndex = markers.Count; noiseIndex < gameManager.AudibilityManager.noises.Count; noiseIndex++)
