@@ -488,7 +488,7 @@ namespace Client.Game
                     // shortens the roll to that distance.
                     if (Physics.SphereCast(direction + new Vector3(0, 0.7f, 0),
                             0.3f, forceDirection,
-                            out RaycastHit hit, cit.ReachDistance, 1))
+                            out RaycastHit hit, reachDistance, 1))
                     {
                         reachDistance = hit.distance;
                     }
@@ -526,8 +526,8 @@ namespace Client.Game
             }
             else
             {
-                // Ray starts half a unit ahead of the muzzle along the shot. Only the first buffer
-                // entry is examined.
+                // Ray starts half a unit ahead of the muzzle along the shot. Only the nearest hit
+                // is examined.
                 int count = Physics.RaycastNonAlloc(localAvatar.primaryWeapon.bulletSpawn.position + localAvatar.ShotDirection * 0.5f, 
                     localAvatar.ShotDirection, 
                     PhysicsUtility.raycastHitBuffer, 
@@ -539,7 +539,16 @@ namespace Client.Game
                 }
                 else
                 {
-                    BulletReceiver receiver = PhysicsUtility.raycastHitBuffer[0].transform.GetComponent<BulletReceiver>();
+                    int nearest = 0;
+                    for (int i = 1; i < count; i++)
+                    {
+                        if (PhysicsUtility.raycastHitBuffer[i].distance < PhysicsUtility.raycastHitBuffer[nearest].distance)
+                        {
+                            nearest = i;
+                        }
+                    }
+
+                    BulletReceiver receiver = PhysicsUtility.raycastHitBuffer[nearest].transform.GetComponent<BulletReceiver>();
                     if (receiver == null || !receiver.autoShoot)
                     {
                         autoShotTimeProgress = 0f;
@@ -1291,9 +1300,8 @@ namespace Client.Game
                             }
                             else
                             {
-                                Vector3 direction = gameManager.AvatarManager.LocalAvatar.character.transform.forward;
                                 Vector3 vector, toTarget;
-                                bool target_ = BestTarget(new Vector2(direction.x, direction.z),
+                                bool target_ = BestTarget(gameManager.AvatarManager.LocalAvatar.character.center.position,
                                     gameManager.AvatarManager.LocalAvatarId, out vector, out toTarget);
                                 if (target_)
                                 {
@@ -1610,7 +1618,7 @@ namespace Client.Game
                 // starts at the feet rather than the centre.
                 if (Physics.SphereCast(start,
                         0.5f, consumableTrajectory.direction,
-                        out RaycastHit hit, cid.ReachDistance, trajectoryLayerMask))
+                        out RaycastHit hit, distance, trajectoryLayerMask))
                 {
                     end = hit.point;
                     distance = hit.distance;
