@@ -25,8 +25,11 @@ namespace Client.Game.Items
             // Lifts the rarity ring 0.1 above the item's origin.
             effect.transform.position += new Vector3(0, 0.1f, 0);
             var item = gameObject.GetComponent<Item>();
-            item.ResetParticleMaterial(); // Material can be change after deactivate, so need to reset it;
-            item.SetRarity(rarity);
+            if (item != null)
+            {
+                item.ResetParticleMaterial(); // Material can be change after deactivate, so need to reset it;
+                item.SetRarity(rarity);
+            }
             return gameObject;
         }
     }
