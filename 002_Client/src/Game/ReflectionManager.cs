@@ -24,7 +24,7 @@ namespace Client.Game
 			
 			cb = new CommandBuffer();
 			// The buffer is attached once here and replayed every frame after opaque geometry.
-			// SetReflectableObject only appends commands to it.
+			// SetReflectableObject replaces the commands in it.
 			Camera.main.AddCommandBuffer(CameraEvent.AfterForwardOpaque, cb);
 		}
 
@@ -43,8 +43,9 @@ namespace Client.Game
 
 			this.renderer = renderer;
 		
-			// Each call appends another full set of commands to the same buffer. Nothing here
-			// clears the commands from earlier calls.
+			// Each call clears the commands from earlier calls and then records a full set of
+			// commands into the same buffer.
+			cb.Clear();
 			cb.SetRenderTarget(reflectionTexture);
 			cb.ClearRenderTarget(true, true, Color.blue);
 			cb.Blit(sky, reflectionTexture);

@@ -4,6 +4,10 @@ namespace UnityEngine.Rendering
 {
     public class CommandBuffer
     {
+        public void Clear()
+        {
+        }
+
         public void SetRenderTarget(RenderTexture rt)
         {
         }
