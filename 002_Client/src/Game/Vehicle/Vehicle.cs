@@ -264,10 +264,10 @@ namespace Client.Game.Vehicle
 						for (var i = 0; i < damagePoints.Length; i++)
 						{
 							// Damage grows with squared speed. It is applied once for each damage
-							// point per tick, and the bot explosion is centred on the vehicle
-							// centre every time.
+							// point per tick, and each bot explosion is centred on that damage
+							// point.
 							vehicleManager.gameManager.RequestExplosion(driverId, -3, damagePoints[i].position, Settings.Instance.vehicleSettings.crushRadius, (int) (velocitySqr * Settings.Instance.vehicleSettings.crushDamageFactor), 0, false);
-							vehicleManager.gameManager.BotManager.ExplodeBots(driverId, center.position, Settings.Instance.vehicleSettings.crushRadius, (int) (velocitySqr * Settings.Instance.vehicleSettings.crushDamageFactor), BuffType.None, 0f, 0f, 0, 0f);
+							vehicleManager.gameManager.BotManager.ExplodeBots(driverId, damagePoints[i].position, Settings.Instance.vehicleSettings.crushRadius, (int) (velocitySqr * Settings.Instance.vehicleSettings.crushDamageFactor), BuffType.None, 0f, 0f, 0, 0f);
 						}
 					}
 				}
