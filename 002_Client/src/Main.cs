@@ -701,7 +701,13 @@ namespace Client
 
             if (currentState == State.Game)
             {
-                if (!mgm.IsReady && Time.time - startWaitTime >= initMatchTimeout)
+                if (mgm.InitMessageRecieved && !connected)
+                {
+                    connected = true;
+                    startWaitTime = Time.time;
+                }
+
+                if (connected && !mgm.IsReady && Time.time - startWaitTime >= initMatchTimeout)
                 {
                     Debug.LogWarning("Init match timeout!");
                     // This reuses StartMatchTimeout; the analytics event still tells the cases
