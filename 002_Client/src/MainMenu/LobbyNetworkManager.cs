@@ -107,9 +107,23 @@ namespace Client.MainMenu
                             }
                             else
                             {
-                                var state =
-                                    JsonUtility.FromJson<State>(stateDownloadAsyncOperation.webRequest.downloadHandler
-                                        .text);
+                                State? state = null;
+                                try
+                                {
+                                    state =
+                                        JsonUtility.FromJson<State>(stateDownloadAsyncOperation.webRequest.downloadHandler
+                                            .text);
+                                }
+                                catch (System.ArgumentException)
+                                {
+                                }
+
+                                if (state == null)
+                                {
+                                    stateDownloadAsyncOperation.webRequest.Dispose();
+                                    stateDownloadAsyncOperation = null;
+                                    return;
+                                }
                                 if (!string.IsNullOrEmpty(state.lobbyProxyIpAddress) && IPAddress.TryParse(state.lobbyProxyIpAddress, out var newIp))
                                 {
                                     Main.currentLobbyProxyIp = newIp;

@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.JsonUtility (Unity engine): hands on to Newtonsoft.Json, reading and writing
 // the fields the engine saves (public fields and [SerializeField] private fields, not properties). A field
 // holding an engine object is written as {"instanceID": id} and read back from the live objects.
-// FromJsonOverwrite fills an existing object, a component included.
+// FromJsonOverwrite fills an existing object, a component included. Text that does not parse throws an
+// ArgumentException, as the engine's parser does.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -41,7 +42,14 @@ namespace UnityEngine
             if (typeof(Object).IsAssignableFrom(type))
                 throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
             if (string.IsNullOrEmpty(json)) return null;
-            return JsonConvert.DeserializeObject(json, type, Settings);
+            try
+            {
+                return JsonConvert.DeserializeObject(json, type, Settings);
+            }
+            catch (JsonException e)
+            {
+                throw new ArgumentException("JSON parse error: " + e.Message, e);
+            }
         }
 
         public static void FromJsonOverwrite(string json, object objectToOverwrite)
