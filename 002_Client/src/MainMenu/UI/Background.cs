@@ -87,6 +87,7 @@ namespace Client.MainMenu.UI
             // The step is taken from the target's own lerp, and the same amount is subtracted from
             // every other image, so the fade-in and fade-outs stay in step.
             float diff = Mathf.Lerp(alphaOld, 1, Time.deltaTime * changeSpeed) - alphaOld;
+            diff = Mathf.Max(diff, 1f / 255f);
 
             for (int i = 0; i < backgrounds.Length; i++)
             {
@@ -95,7 +96,7 @@ namespace Client.MainMenu.UI
                 int sign = i == currentType ? 1 : -1;
 
                 float newAlpha = Mathf.Clamp01(alpha + sign * diff);
-                image.color = new Color32(255, 255, 255, (byte)(255 * newAlpha));
+                image.color = new Color32(255, 255, 255, (byte)Mathf.RoundToInt(255 * newAlpha));
 
                 // Images that reach zero alpha are deactivated so hidden backgrounds cost nothing
                 // to render.
@@ -111,8 +112,9 @@ namespace Client.MainMenu.UI
                 return;
 
             float alpha = Mathf.Lerp(blackRect.color.a, blackRectOpacity, Time.deltaTime * changeSpeed);
-            blackRect.color = new Color32(0, 0, 0, (byte)(255 * alpha));
-            // Storing alpha as a byte snaps values below 1/255 to exactly zero, which lets the
+            alpha = Mathf.MoveTowards(blackRect.color.a, blackRectOpacity, Mathf.Max(Mathf.Abs(alpha - blackRect.color.a), 1f / 255f));
+            blackRect.color = new Color32(0, 0, 0, (byte)Mathf.RoundToInt(255 * alpha));
+            // Storing alpha as a byte snaps values near zero to exactly zero, which lets the
             // fade end and the overlay be turned off.
             if (blackRect.color.a == 0)
                 blackRect.gameObject.SetActive(false);
