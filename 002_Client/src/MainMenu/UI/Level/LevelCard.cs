@@ -146,6 +146,7 @@ namespace Client.MainMenu.UI.Level
         {
             expLabel = expLabelObj.GetComponent<ITextMeshProUGUIAdapter>();
             levelLabel = levelLabelObj.GetComponent<ITextMeshProUGUIAdapter>();
+            buttonText = button.GetComponentInChildren<ITextMeshProUGUIAdapter>();
 
             if (curExpLabelObjects != null)
             {
@@ -179,7 +180,7 @@ namespace Client.MainMenu.UI.Level
                 }
 
             });
-            // buttonText is assigned here, so a Set call before Start would find it null.
+            // buttonText is also assigned in FindLabels, so a Set call before Start still finds it.
             buttonText = button.GetComponentInChildren<ITextMeshProUGUIAdapter>();
         }
 
