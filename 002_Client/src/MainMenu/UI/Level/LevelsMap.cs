@@ -110,9 +110,9 @@ namespace Client.MainMenu.UI.Level
             levelCardObjects[0].RectTransform.GetWorldCorners(corners);
             float prefabScreenHalfWidth = (corners[3].x - corners[0].x) * 0.5f;
             posLimitLeft -= prefabScreenHalfWidth;
-            // The right limit is widened by a whole card width because card pivots sit on their
-            // right edge.
-            posLimitRight += prefabScreenHalfWidth * 2f;
+            // The right limit is widened by half a card width because card pivots sit at their
+            // centre.
+            posLimitRight += prefabScreenHalfWidth;
         }
 
         private void InitScrollRect()
@@ -227,9 +227,9 @@ namespace Client.MainMenu.UI.Level
                 var instRT = levelCardObjects[i].RectTransform;
                 instRT.anchorMin = new Vector2(0f, 0.5f);
                 instRT.anchorMax = new Vector2(0f, 0.5f);
-                // The pivot is on the right edge while anchoredPosition is the card centre from
-                // GetPosByElementNum, so the card is shifted half a width left of that value.
-                instRT.pivot = new Vector2(1f, 0.5f);
+                // The pivot is at the card centre, matching the centre position from
+                // GetPosByElementNum.
+                instRT.pivot = new Vector2(0.5f, 0.5f);
                 float posX = GetPosByElementNum(i);
                 instRT.anchoredPosition = new Vector2(posX, instRT.anchoredPosition.y);
 
