@@ -45,7 +45,7 @@ namespace Client.MainMenu.UI.Level
             levelsMap.SetLevelsInfo(levelsInfo, profileLevelInfo, vGoodsInfo);
             // Scrolling is locked at level 2 while rewards are still unclaimed, and is allowed in
             // every other case.
-            levelsMap.SetScrollEnabled(profileLevelInfo.level != 2 || profileLevelInfo.availableLevelRewards.Length == 0);
+            levelsMap.SetScrollEnabled(profileLevelInfo.level != 2 || profileLevelInfo.availableLevelRewards == null || profileLevelInfo.availableLevelRewards.Length == 0);
         }
 
         /// <summary>
