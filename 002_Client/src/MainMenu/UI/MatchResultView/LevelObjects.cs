@@ -124,10 +124,12 @@ namespace Client.MainMenu.UI.MatchResultView
         /// </summary>
         public void Skip()
         {
-            // Nothing in this loop stops at max level, so it relies on expToApply reaching 0.
+            // Stops once expToApply reaches 0 or max level is reached.
             while (expToApply != 0)
             {
                 Set(profileLevelInfo, levelsInfo, (int)expToApply);
+                if (maxLevelReached)
+                    break;
                 progressbar.ApplyInstantly();
                 CalculateExp();
             }
@@ -136,7 +138,8 @@ namespace Client.MainMenu.UI.MatchResultView
             // Jumps the show animation to its end so the window appears at once.
             animInfo.animation[animInfo.showAnimName].normalizedTime = 1;
 
-            SetExpLabels();
+            if (!maxLevelReached)
+                SetExpLabels();
         }
 
         public int ReceivedLevelsCount { get { return receivedLevels.Count; } }
