@@ -72,12 +72,12 @@ namespace Client.MainMenu.UI.PassiveSkills
                     // если в слот выпал скилл которого нет в скилл сетке, переносим его
                     var rndSkill = skillSlots[i].CurrentSkill;
                     // Keeps the slot's previous suggestion if it is still free and owned, or if
-                    // nothing owned is left to suggest. Peek and Dequeue throw on an empty queue,
-                    // so the queue must hold a skill for every empty slot reached.
+                    // nothing owned is left to suggest. With the queue used up, a slot without
+                    // such a suggestion is left empty.
                     if (rndSkill != null && !rndSkill.isEquipped && !skillSet.HasSkill(rndSkill)
-                        && (rndSkill.count > 0 || randomSkills.Peek().count <= 0))
+                        && (rndSkill.count > 0 || randomSkills.Count == 0 || randomSkills.Peek().count <= 0))
                         skill = rndSkill;
-                    else
+                    else if (randomSkills.Count > 0)
                         skill = randomSkills.Dequeue();
                 }
 
