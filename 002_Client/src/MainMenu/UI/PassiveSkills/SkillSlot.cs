@@ -75,10 +75,10 @@ namespace Client.MainMenu.UI.PassiveSkills
             if (counterBg)
 		        counterBg.gameObject.SetActive(skill != null);
 
-            // CurrentSkill is not cleared here, so a slot set to null still reports its last skill
-            // on click.
+            // CurrentSkill is cleared here, so a slot set to null reports no skill on click.
             if (skill == null)
             {
+                CurrentSkill = null;
                 icon.Color = Color.clear;
                 SetCountLabel(string.Empty);
                 return;
