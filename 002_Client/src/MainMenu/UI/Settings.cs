@@ -213,6 +213,7 @@ namespace Client.MainMenu.UI
 						if (!loginResponse.HasError)
 							mainMenuManager.lobbyNetwork.UpdateProfile();
 					});
+					return;
 				}
 				else
 				{
