@@ -342,6 +342,12 @@ namespace Client.MainMenu.UI
                 if(i < createdVirtualProductItems.Count)
                 {
                     product = createdVirtualProductItems[i];
+                    int reusedIndex = i;
+                    product.itemObject.GetComponent<Button>().onClick.RemoveAllListeners();
+                    product.itemObject.GetComponent<Button>().onClick.AddListener(() =>
+                    {
+                        SelectVirtualProduct(reusedIndex);
+                    });
                 }
                 else
                 {
@@ -378,11 +384,13 @@ namespace Client.MainMenu.UI
                 {
                     product.priceText.Text = good.costSilver + " " + LocalizationManager.GetLocalizedValue("currencyNameSilver");
                     product.costSilver = good.costSilver;
+                    product.costGold = 0;
                 }
                 else
                 {
                     product.priceText.Text = good.costGold + " " + LocalizationManager.GetLocalizedValue("currencyNameGold");
                     product.costGold = good.costGold;
+                    product.costSilver = 0;
                 }
                 product.priceBtn.SetActive(false);
                 product.priceObj.SetActive(true);
