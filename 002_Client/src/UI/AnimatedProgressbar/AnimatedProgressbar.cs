@@ -105,9 +105,9 @@ namespace Client.UI.AnimatedProgressbar
 			else if(value > rightBorder)
 				value = rightBorder;
 			var diff = rightBorder - leftBorder;
-			// Example: range 10..20, value 15 gives 0.5. An equal range divides 0 by 0 and yields
-			// NaN, which Clamp01 does not remove.
-			value = (value - leftBorder) / diff;
+			// Example: range 10..20, value 15 gives 0.5. An equal range counts as full, since the
+			// value already sits on the right border.
+			value = diff > 0 ? (value - leftBorder) / diff : 1f;
 			Set(value);
 		}
 
