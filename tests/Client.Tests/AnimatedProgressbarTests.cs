@@ -19,7 +19,7 @@ namespace Client.Tests
             typeof(AnimatedProgressbar).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 
         /// <summary>A bar as its prefab holds it: a 200 wide fill zone with the fill and diff images, a linear curve.</summary>
-        private static (AnimatedProgressbar bar, RectTransform fill, RectTransform diff) CreateBar(Mode mode)
+        internal static (AnimatedProgressbar bar, RectTransform fill, RectTransform diff) CreateBar(Mode mode)
         {
             EngineLoop.Reset();
             EngineLoop.FrameStep = 0.25f;
