@@ -275,6 +275,45 @@ namespace Client.Tests
             Assert.False(find("PrimaryWeaponButton/ReloadLabel").activeSelf);
         }
 
+        /// <summary>An HP bar as its prefab holds it: 300 wide, its blocks made from a bar in a layout, started.</summary>
+        private static (HPBar bar, Transform blocks) StartedHPBar()
+        {
+            var (block, _, _) = AnimatedProgressbarTests.CreateBar(Client.UI.AnimatedProgressbar.Mode.DiffDecrease);
+            var root = new GameObject("HPBar", typeof(RectTransform));
+            ((RectTransform)root.transform).sizeDelta = new Vector2(300f, 20f);
+            root.SetActive(false);
+            var blocks = Child(root, "Blocks", typeof(RectTransform), typeof(HorizontalLayout));
+            var bar = root.AddComponent<HPBar>();
+            Unbuilt.Set(bar, "blockPrefab", block, "blocksLayout", blocks.GetComponent<HorizontalLayout>());
+            root.SetActive(true);
+            EngineLoop.RunFrame();
+            return (bar, blocks.transform);
+        }
+
+        [Fact]
+        public void HPBarMergesAMaximumOfMoreThanTenBlocksIntoTen()
+        {
+            var (bar, blocks) = StartedHPBar();
+
+            bar.SetHealth(505, 505);                        // 10.1 blocks of 50
+
+            Assert.Equal(10, blocks.childCount);
+        }
+
+        [Fact]
+        public void HPBarGivesEachFullBlockItsShareOfTheDrainTimeAndThePartBlockTheRest()
+        {
+            var (bar, blocks) = StartedHPBar();
+
+            bar.SetHealth(130, 130);                        // 2.6 blocks of 50, 3 s for the whole bar
+
+            Func<int, float> time = i => blocks.GetChild(i).GetComponent<Client.UI.AnimatedProgressbar.AnimatedProgressbar>().maxAnimTime;
+            Assert.Equal(3, blocks.childCount);
+            Assert.Equal(3f * 50 / 130, time(0), 3);
+            Assert.Equal(3f * 50 / 130, time(1), 3);
+            Assert.Equal(3f * 30 / 130, time(2), 3);
+        }
+
         [Fact]
         public void MatchFinishedScreenTestLoadsTheTextsAndFadesTheShownScreenInEachFrame()
         {
