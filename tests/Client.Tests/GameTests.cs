@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Client.Game;
 using Client.Game.Airdrop;
@@ -313,6 +314,19 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void AnAvatarOnFootCarryingMoreThanItsStrengthIsSlowedByTheExcessInPercent()
+        {
+            EngineLoop.Reset();
+            var game = Loaded(new SinglePlayerGameManger(GameManager.GameMode.Tutorial));
+            AvatarController player = InMatch(game, SinglePlayerGameManger.LocalPlayerId);
+            Assert.Equal(5f, player.GetModifiedVelocityAttribute(), 3);
+
+            // Its character has no strength: a weight of 60 takes 60% of its speed.
+            player.attributes.AddBaseAttributeValue(Client.Game.Attributes.AttributeType.Weight, 60f);
+            Assert.Equal(2f, player.GetModifiedVelocityAttribute(), 3);
+        }
+
+        [Fact]
         public void ShotsWearAMineDownAndAnExplosionSetsOffTheMinesInItsRadius()
         {
             EngineLoop.Reset();
@@ -440,6 +454,36 @@ namespace Client.Tests
             Assert.Empty(game.ChestManager.chests);
             game.Load();
             Assert.Equal(4, game.ChestManager.chests.Count);
+        }
+
+        [Fact]
+        public void ClientsOfOneMatchAgreeWhichChestsAreTraps()
+        {
+            EngineLoop.Reset();
+            var points = new GameObject("ChestSpawnPoints");
+            for (int i = 0; i < 40; i++)
+                new GameObject("Point" + i).transform.SetParent(points.transform, false);
+            foreach (Rarity rarity in new[] { Rarity.Common, Rarity.Uncommon, Rarity.Rare, Rarity.Epic, Rarity.Legendary })
+            {
+                var prefab = new GameObject(rarity.ToString());
+                var progress = new GameObject("Progress").AddComponent<MeshRenderer>();
+                progress.material = new Material(Shader.Find("Standard"));
+                progress.transform.SetParent(prefab.transform, false);
+                Resources.AddAssetForTest("Prefabs/Chest/" + rarity, prefab);
+            }
+            GameSparksInitializer networks = ConnectedNetworks("match-42");
+            // Each client's engine generator has its own state.
+            Func<int, List<int>> traps = engineSeed =>
+            {
+                UnityEngine.Random.InitState(engineSeed);
+                var game = Loaded(Multiplayer(networks, "match-42"));
+                game.Load();
+                return game.ChestManager.chests.Values.Where(chest => chest.isBad).Select(chest => chest.id).OrderBy(id => id).ToList();
+            };
+
+            List<int> first = traps(1);
+            Assert.NotEmpty(first);
+            Assert.Equal(first, traps(2));
         }
 
         [Fact]
@@ -666,6 +710,50 @@ namespace Client.Tests
             frame();
             Assert.False(grenadeSlot.gameObject.activeSelf);
             Assert.True(medkitSlot.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void APassiveItemShowsInItsSkillSlotWhileTheLocalPlayerHasItAndAgainOnceItIsBack()
+        {
+            EngineLoop.Reset();
+            // The prefab of the HUD's item slots with one skill slot and the roll button.
+            var slots = new GameObject("Consumables");
+            foreach (string name in new[] { "AllSlotsTakenObj", "Consumables", "Skills", "Cancel", "Dispose" })
+                new GameObject(name).transform.SetParent(slots.transform, false);
+            foreach (Transform parent in new[] { slots.transform.Find("Skills"), slots.transform })
+            {
+                var slot = new GameObject(parent == slots.transform ? "RollButton" : "Slot",
+                    typeof(RectTransform), typeof(Client.Game.HUD.Handler), typeof(ButtonHandler));
+                slot.transform.SetParent(parent, false);
+                foreach (string image in new[] { "Icon", "SkillCircle", "Circle", "Cooldown" })
+                    new GameObject(image, typeof(UnityEngine.UI.Image)).transform.SetParent(slot.transform, false);
+                foreach (Transform textParent in new[] { slot.transform, slot.transform.Find("Cooldown") })
+                    new GameObject("Text", typeof(TMPro.TextMeshProUGUI), typeof(TextMeshProUGUIAdapter)).transform.SetParent(textParent, false);
+            }
+            Resources.AddAssetForTest("Prefabs/UI/HUD/Consumables", slots.transform);
+            var canvas = new GameObject("GameCanvas").AddComponent<Canvas>();
+            var game = Loaded(new SinglePlayerGameManger(GameManager.GameMode.Tutorial));
+            var hud = Unbuilt.Make<Client.Game.HUD.HUDView>("gameManager", game, "canvas", canvas);
+            Unbuilt.Set(hud, "consumables", new Client.Game.HUD.Consumables(hud));
+            Unbuilt.Set(game, "<HUD>k__BackingField", hud);
+            AvatarController player = InMatch(game, SinglePlayerGameManger.LocalPlayerId);
+            game.AvatarManager.SetLocalAvatar(player);
+            MethodInfo refresh = typeof(GameManager).GetMethod("UpdateConsumableSlots", BindingFlags.Instance | BindingFlags.NonPublic);
+            Transform skillSlot = canvas.transform.GetChild(0).Find("Skills").GetChild(0);
+            int medic = ItemId("Medic");
+
+            foreach (bool has in new[] { true, false, true })
+            {
+                if (has)
+                    player.Inventory[medic] = 1;
+                else
+                    player.Inventory.Remove(medic);
+                // A frame's refresh of the slots, then the HUD's update of them.
+                refresh.Invoke(game, null);
+                hud.consumables.Update();
+                Assert.Equal(has, skillSlot.gameObject.activeSelf);
+                Assert.Equal(has, skillSlot.Find("Icon").GetComponent<UnityEngine.UI.Image>().enabled);
+            }
         }
 
         [Fact]
