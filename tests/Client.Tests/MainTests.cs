@@ -7,6 +7,7 @@ using System.Net.Http;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Client.Advertisements;
+using Client.Game;
 using Client.MainMenu;
 using Client.MainMenu.UI;
 using Client.Network;
@@ -134,6 +135,28 @@ namespace Client.Tests
                 var refused = Assert.Throws<Exception>(() => Main.LoadMainMenu(false, false));
                 Assert.Contains("LoadMainMenu allowed from", refused.Message);
                 Assert.Equal(Main.State.LoadingMainMenu, Main.CurrentState);
+            }
+        }
+
+        [Fact]
+        public void AMatchStillWaitingForItsInitMessageIsKeptPastTenSeconds()
+        {
+            using (new FreshStart())
+            {
+                GameObject root = FreshStart.BuildRoot();
+                EngineLoop.RunFrame();
+                var networks = root.GetComponent<GameSparksInitializer>();
+                var game = new MultiplayerGameManager(networks.LobbyNetwork, networks.GameNetwork, new MatchInfo { matchId = "match-1" });
+                game.Load();
+                game.Load();
+                Unbuilt.Set(root.GetComponent<Main>(), "gameType", Main.GameType.Multiplayer, "gameManager", game,
+                    "currentState", Main.State.Game, "startWaitTime", Time.time);
+                EngineLoop.FrameStep = 0.5f;
+
+                EngineLoop.RunFrames(30);
+
+                Assert.Equal(Main.State.Game, Main.CurrentState);
+                Assert.Equal(Main.ValidatMatchStatus.Default, Main.MatchValidationStatus);
             }
         }
     }
