@@ -19,6 +19,7 @@ using GameSparks.RT;
 using GooglePlayBilling;
 using Newtonsoft.Json;
 using UnityEngine;
+using UnityEngine.Networking;
 using Xunit;
 using DevToDevSdk = DevToDev.Analytics;
 using FirebaseSdk = Firebase.Analytics.FirebaseAnalytics;
@@ -334,6 +335,43 @@ namespace Client.Tests
 
                 serverThread.Join(2000);
                 Assert.Equal(new IPEndPoint(IPAddress.Loopback, 5678), GS.Proxy);
+            }
+        }
+
+        [Theory]
+        [InlineData("")]
+        [InlineData("<html><body>Bad Gateway</body></html>")]
+        public void AStateAnswerThatIsNotJsonIsDroppedSoTheStateIsAskedForAgain(string body)
+        {
+            using (new FreshStart())
+            using (var server = new HttpListener())
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                server.Prefixes.Add($"http://127.0.0.1:{port}/");
+                server.Start();
+                server.GetContextAsync().ContinueWith(context =>
+                {
+                    byte[] bytes = Encoding.UTF8.GetBytes(body);
+                    context.Result.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    context.Result.Response.Close();
+                });
+                GameObject root = FreshStart.BuildRoot();
+                var networks = root.GetComponent<GameSparksInitializer>();
+                JsonUtility.FromJsonOverwrite("{\"stateServerStack\":\"test\"}", networks);
+                EngineLoop.RunFrame();
+                var manager = new LobbyNetworkManager(networks.LobbyNetwork);
+                manager.ResetReceivedServerState();
+                UnityWebRequestAsyncOperation operation = UnityWebRequest.Get($"http://127.0.0.1:{port}/test/state/").SendWebRequest();
+                Unbuilt.Set(manager, "stateDownloadAsyncOperation", operation);
+                Assert.True(SpinWait.SpinUntil(() => operation.isDone, 5000));
+                Assert.Equal(200, operation.webRequest.responseCode);
+
+                manager.Update();
+
+                Assert.Null(Unbuilt.Get<UnityWebRequestAsyncOperation>(manager, "stateDownloadAsyncOperation"));
             }
         }
     }
