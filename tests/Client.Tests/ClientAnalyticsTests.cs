@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Threading;
 using Client.Analytics;
+using Firebase;
 using Xunit;
 using DevToDevSdk = DevToDev.Analytics;
 using FirebaseSdk = Firebase.Analytics.FirebaseAnalytics;
@@ -44,6 +45,30 @@ namespace Client.Tests
             Assert.Contains(FirebaseSdk.EventLevelEnd, firebase);
             Assert.Contains(FirebaseSdk.EventSpendVirtualCurrency, firebase);
             Assert.False(analytics.ProgressionStarted);
+        }
+
+        [Fact]
+        public void APurchaseWaitsForTheFirebaseCheckAndEachOfItsEventsKeepsItsOwnParameters()
+        {
+            FirebaseSdk.Reset();
+            var firebase = Unbuilt.Make<FirebaseAnalytics>("queuedActions", Unbuilt.Fresh, "dependencyStatus", DependencyStatus.UnavailableOther);
+            var analytics = new ClientAnalytics();
+            analytics.AddClientAnalytics(firebase);
+
+            analytics.InAppPurchase("skin", "customization", 2, 50, "gold");
+            Assert.Empty(FirebaseSdk.LoggedEvents);
+
+            Unbuilt.Set(firebase, "dependencyStatus", DependencyStatus.Available);
+            analytics.SendEvent(new AnalyticsData("ShopOpened"));
+
+            var events = FirebaseSdk.LoggedEvents;
+            Assert.Equal(new[] { FirebaseSdk.EventEcommercePurchase, FirebaseSdk.EventSpendVirtualCurrency, "ShopOpened" }, events.Select(e => e.Name));
+            var purchase = events[0].Parameters.ToDictionary(p => p.Name, p => p.Value);
+            Assert.Equal("skin", purchase[FirebaseSdk.ParameterTransactionId]);
+            Assert.Equal(50L, purchase[FirebaseSdk.ParameterValue]);
+            var spend = events[1].Parameters.ToDictionary(p => p.Name, p => p.Value);
+            Assert.Equal("skin", spend[FirebaseSdk.ParameterItemName]);
+            Assert.Equal(100L, spend[FirebaseSdk.ParameterValue]);
         }
 
         [Fact]
