@@ -93,5 +93,14 @@ namespace Client.Tests
             bar.SetAndPlayInstantly(10f, 20f, 30f);
             Assert.Equal(1f, bar.Value, 3);
         }
+
+        [Fact]
+        public void ARangeWithEqualBordersCountsAsFull()
+        {
+            var (bar, fill, _) = CreateBar(Mode.DiffDecrease);
+            bar.SetAndPlayInstantly(10f, 10f, 10f);
+            Assert.Equal(1f, bar.Value);
+            Assert.Equal(200f, fill.sizeDelta.x, 3);
+        }
     }
 }
