@@ -19,7 +19,7 @@ namespace Client.Tests
             typeof(AnimatedProgressbar).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 
         /// <summary>A bar as its prefab holds it: a 200 wide fill zone with the fill and diff images, a linear curve.</summary>
-        private static (AnimatedProgressbar bar, RectTransform fill, RectTransform diff) CreateBar(Mode mode)
+        internal static (AnimatedProgressbar bar, RectTransform fill, RectTransform diff) CreateBar(Mode mode)
         {
             EngineLoop.Reset();
             EngineLoop.FrameStep = 0.25f;
@@ -92,6 +92,15 @@ namespace Client.Tests
             Assert.Equal(0.5f, bar.Value, 3);
             bar.SetAndPlayInstantly(10f, 20f, 30f);
             Assert.Equal(1f, bar.Value, 3);
+        }
+
+        [Fact]
+        public void ARangeWithEqualBordersCountsAsFull()
+        {
+            var (bar, fill, _) = CreateBar(Mode.DiffDecrease);
+            bar.SetAndPlayInstantly(10f, 10f, 10f);
+            Assert.Equal(1f, bar.Value);
+            Assert.Equal(200f, fill.sizeDelta.x, 3);
         }
     }
 }
