@@ -181,8 +181,8 @@ namespace Client.Game.HUD.WeaponSlots
             {
                 secondarySlotItemId = meleeItemId;
             }
-            // Maps equipment slots to on-screen slots: the current weapon always goes to the
-            // primary HUD slot.
+            // Maps equipment slots to on-screen slots: the current weapon (the equipment primary)
+            // goes to the primary HUD slot while isPrimaryOnLeft, else to the secondary one.
             int primaryItemId = localAvatar.character.isPrimaryOnLeft ? primarySlotItemId : secondarySlotItemId;
             int secondaryItemId = localAvatar.character.isPrimaryOnLeft ? secondarySlotItemId : primarySlotItemId;
 
