@@ -744,7 +744,7 @@ namespace Client.Game
                 if (health <= 0)
                 {
                     Vector3 velocity = packet.ReadVector3();
-                    int killerPeerId = (int)velocity.y;
+                    int killerWeaponId = (int)velocity.y;
                     velocity.y = 0;
                     if (avatar != null)
                     {
@@ -753,11 +753,11 @@ namespace Client.Game
 
                     if (peerId == AvatarManager.LocalAvatarId)
                     {
-                        analyticsSender.SetKillerWeaponId(killerPeerId);
+                        analyticsSender.SetKillerWeaponId(killerWeaponId);
                     }
                     else if (AvatarManager.LocalAvatarId != -1)
                     {
-                        analyticsSender.SetLastHitWeaponId(peerId, killerPeerId);
+                        analyticsSender.SetLastHitWeaponId(peerId, killerWeaponId);
                     }
                 }
                 else
