@@ -477,14 +477,14 @@ namespace Client.Game
 
         private void OnBotState(IIncomingPacket packet)
         {
-            int killerPeerId = packet.Sender;
-            if (killerPeerId == LocalClientId)
+            int ownerPeerId = packet.Sender;
+            if (ownerPeerId == LocalClientId)
             {
                 return;
             }
-            AvatarController killerController = AvatarManager.GetAvatar(killerPeerId);
-            if (killerController == null || killerController.Health <= 0 ||
-                killerController.CurrentState == AvatarController.State.None)
+            AvatarController ownerController = AvatarManager.GetAvatar(ownerPeerId);
+            if (ownerController == null || ownerController.Health <= 0 ||
+                ownerController.CurrentState == AvatarController.State.None)
             {
                 return;
             }
@@ -497,71 +497,71 @@ namespace Client.Game
             Buttons buttons = (Buttons)((setInfo >> 10) & 0x3);
             CharacterType characterType = (CharacterType)((setInfo >> 8) & 0x3);
 
-            int victimPeerId = packet.ReadInt();
-            AvatarController victimController = AvatarManager.GetAvatar(victimPeerId);
-            if (victimController == null)
+            int botId = packet.ReadInt();
+            AvatarController botController = AvatarManager.GetAvatar(botId);
+            if (botController == null)
             {
-                victimController = BotManager.InitRemoteBot(victimPeerId, killerPeerId, characterType);
-                victimController.IsBot = true;
-                victimController.isRemoteBot = true;
+                botController = BotManager.InitRemoteBot(botId, ownerPeerId, characterType);
+                botController.IsBot = true;
+                botController.isRemoteBot = true;
             }
-            if (victimController != null && health > 0)
+            if (botController != null && health > 0)
             {
-                victimController.lastReceivedTime = GameTime;
+                botController.lastReceivedTime = GameTime;
 
                 int itemHash = packet.ReadInt();
-                if (victimController.Equipment.itemHash != itemHash)
+                if (botController.Equipment.itemHash != itemHash)
                 {
                     int primaryWeaponId = (itemHash & 0xff) - 1;
                     int secondaryWeaponId = ((itemHash >> 24) & 0xff) - 1;
-                    if (primaryWeaponId == victimController.Equipment.PeekItem(EquipmentSlotType.SecondaryWeapon) &&
-                        secondaryWeaponId == victimController.Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon))
+                    if (primaryWeaponId == botController.Equipment.PeekItem(EquipmentSlotType.SecondaryWeapon) &&
+                        secondaryWeaponId == botController.Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon))
                     {
-                        if (victimController.CurWeaponState == AvatarController.WeaponState.Ready)
+                        if (botController.CurWeaponState == AvatarController.WeaponState.Ready)
                         {
-                            victimController.Equipment.EquipFromHash(itemHash);
-                            victimController.CalculateAttributes();
-                            victimController.ResetWeapon(false);
-                            victimController.character.isPrimaryOnLeft = !victimController.character.isPrimaryOnLeft;
+                            botController.Equipment.EquipFromHash(itemHash);
+                            botController.CalculateAttributes();
+                            botController.ResetWeapon(false);
+                            botController.character.isPrimaryOnLeft = !botController.character.isPrimaryOnLeft;
                         }
-                        else if (victimController.CurWeaponState == AvatarController.WeaponState.SwitchPreparation)
+                        else if (botController.CurWeaponState == AvatarController.WeaponState.SwitchPreparation)
                         {
-                            victimController.Equipment.EquipFromHash(itemHash);
-                            victimController.CalculateAttributes();
-                            victimController.ResetWeapon(false);
-                            victimController.CurWeaponState = AvatarController.WeaponState.SwitchPreparation;
-                            victimController.character.isPrimaryOnLeft = !victimController.character.isPrimaryOnLeft;
+                            botController.Equipment.EquipFromHash(itemHash);
+                            botController.CalculateAttributes();
+                            botController.ResetWeapon(false);
+                            botController.CurWeaponState = AvatarController.WeaponState.SwitchPreparation;
+                            botController.character.isPrimaryOnLeft = !botController.character.isPrimaryOnLeft;
                         }
-                        else if (victimController.CurWeaponState != AvatarController.WeaponState.SwitchDisarment)
+                        else if (botController.CurWeaponState != AvatarController.WeaponState.SwitchDisarment)
                         {
-                            victimController.SwitchWeapon();
+                            botController.SwitchWeapon();
                         }
                     }
                     else
                     {
-                        victimController.Equipment.EquipFromHash(itemHash);
-                        victimController.CalculateAttributes();
-                        victimController.ResetWeapon(false);
+                        botController.Equipment.EquipFromHash(itemHash);
+                        botController.CalculateAttributes();
+                        botController.ResetWeapon(false);
                     }
                 }
 
                 if (state == AvatarController.State.Foot || state == AvatarController.State.Knee)
                 {
-                    if (victimController.CurrentState == AvatarController.State.InVehicle)
+                    if (botController.CurrentState == AvatarController.State.InVehicle)
                     {
                         Debug.LogError("Why the hell is he in the truck?");
-                        victimController.LeaveFromVehicle();
+                        botController.LeaveFromVehicle();
                     }
 
                     if (state == AvatarController.State.Knee &&
-                        victimController.CurrentState != AvatarController.State.Finishing)
+                        botController.CurrentState != AvatarController.State.Finishing)
                     {
-                        victimController.SetKneeState();
+                        botController.SetKneeState();
                             
                     }
                     else
                     {
-                        victimController.RiseFromKnees();
+                        botController.RiseFromKnees();
                     }
 
                     Vector3 position = PacketTemplates.ReadWorldPosition(packet, MapOffset);
@@ -573,10 +573,10 @@ namespace Client.Game
                         (AvatarController.WeaponState)(byte)((setInfo2 >> 17) & 0x7);
                     bool hidden = ((setInfo2 >> 16) & 0x1) == 1;
 
-                    playerNetworkPredictionManager.UpdateAvatarNetworkData(victimPeerId, time,
+                    playerNetworkPredictionManager.UpdateAvatarNetworkData(botId, time,
                         position, direction, velocity, buttons, state, hidden);
 
-                    victimController.SetRemoteWeaponState(remoteWeaponState);
+                    botController.SetRemoteWeaponState(remoteWeaponState);
                 }
                 else if (state == AvatarController.State.InVehicle)
                 {
@@ -584,9 +584,9 @@ namespace Client.Game
                 }
                 else if (state == AvatarController.State.UsingConsumable)
                 {
-                    if (victimController.CurrentState == AvatarController.State.InVehicle)
+                    if (botController.CurrentState == AvatarController.State.InVehicle)
                     {
-                        victimController.LeaveFromVehicle();
+                        botController.LeaveFromVehicle();
                     }
 
                     Vector3 position = PacketTemplates.ReadWorldPosition(packet, MapOffset);
@@ -594,68 +594,68 @@ namespace Client.Game
                     Vector3 direction = GetDirectionFrom16BitAngle(packet.ReadInt());
 
                     bool hidden = (((packet.ReadInt() >> 16) & 0x1) == 1);
-                    playerNetworkPredictionManager.UpdateAvatarNetworkData(victimPeerId, time,
+                    playerNetworkPredictionManager.UpdateAvatarNetworkData(botId, time,
                         position, direction, velocity, buttons, state, hidden);
                     
                     int consumableToUse = packet.ReadInt();
                     float endTime = packet.ReadFloat();
                     byte usageIndex = (byte) packet.ReadInt();
-                    if (victimController.CurrentState != AvatarController.State.UsingConsumable &&
-                        victimController.consumableUsageIndex != usageIndex)
+                    if (botController.CurrentState != AvatarController.State.UsingConsumable &&
+                        botController.consumableUsageIndex != usageIndex)
                     {
-                        victimController.chosenConsumable = consumableToUse;
-                        victimController.UseConsumable(endTime);
-                        victimController.consumableUsageIndex = usageIndex;
+                        botController.chosenConsumable = consumableToUse;
+                        botController.UseConsumable(endTime);
+                        botController.consumableUsageIndex = usageIndex;
                     }
                 }
                 else if (state == AvatarController.State.Gush)
                 {
-                    if (victimController.CurrentState == AvatarController.State.InVehicle)
+                    if (botController.CurrentState == AvatarController.State.InVehicle)
                     {
                         Debug.LogError("Why the hell is he in the truck?");
-                        victimController.LeaveFromVehicle();
+                        botController.LeaveFromVehicle();
                     }
 
                     Vector3 position = PacketTemplates.ReadWorldPosition(packet, MapOffset);
                     Vector3 velocity = packet.ReadVector3();
                     Vector3 direction = GetDirectionFrom16BitAngle(packet.ReadInt());
-                    playerNetworkPredictionManager.UpdateAvatarNetworkData(victimPeerId, time,
+                    playerNetworkPredictionManager.UpdateAvatarNetworkData(botId, time,
                         position, direction, velocity, buttons, state, false);
                     
                     int consumableToUse = packet.ReadInt();
                     float endTime = packet.ReadFloat();
 
-                    if (victimController.CurrentState != AvatarController.State.Gush && victimController.consumableInApply != consumableToUse)
+                    if (botController.CurrentState != AvatarController.State.Gush && botController.consumableInApply != consumableToUse)
                     {
-                        victimController.ApplyGush(consumableToUse, endTime);
+                        botController.ApplyGush(consumableToUse, endTime);
                     }
                 }
                 else if (state == AvatarController.State.Stunned || state == AvatarController.State.Parachute)
                 {
-                    if (victimController.CurrentState == AvatarController.State.InVehicle)
+                    if (botController.CurrentState == AvatarController.State.InVehicle)
                     {
                         Debug.LogError("Why the hell is he in the truck?");
-                        victimController.LeaveFromVehicle();
+                        botController.LeaveFromVehicle();
                     }
 
                     Vector3 position = PacketTemplates.ReadWorldPosition(packet, MapOffset);
                     Vector3 direction = GetDirectionFrom16BitAngle(packet.ReadInt());
-                    playerNetworkPredictionManager.UpdateAvatarNetworkData(victimPeerId, time,
+                    playerNetworkPredictionManager.UpdateAvatarNetworkData(botId, time,
                         position, direction, Vector3.zero, buttons, state, false);
                 }
                 else if (state == AvatarController.State.Dash || state == AvatarController.State.Roll)
                 {
-                    if (victimController.CurrentState == AvatarController.State.InVehicle)
+                    if (botController.CurrentState == AvatarController.State.InVehicle)
                     {
                         Debug.LogError("Why the hell is he in the truck?");
-                        victimController.LeaveFromVehicle();
+                        botController.LeaveFromVehicle();
                     }
                     
                     Vector3 position = PacketTemplates.ReadWorldPosition(packet, MapOffset);
                     Vector3 direction = GetDirectionFrom16BitAngle(packet.ReadInt());
                         
                     bool hidden = (((packet.ReadInt() >> 16) & 0x1) == 1);
-                    playerNetworkPredictionManager.UpdateAvatarNetworkData(victimPeerId, time,
+                    playerNetworkPredictionManager.UpdateAvatarNetworkData(botId, time,
                         position, direction, Vector3.zero, buttons, state, hidden);
                 }
                 else if (state == AvatarController.State.Finishing)
@@ -667,12 +667,12 @@ namespace Client.Game
                 int bleedDuration = buffSetInfo & 0xff;
                 int burnDuration = (buffSetInfo >> 8) & 0xff;
                 int stunDuration = (buffSetInfo >> 16) & 0xff;
-                victimController.SetBuffDuration(BuffType.Bleed, bleedDuration, 1f, 1f);
-                victimController.SetBuffDuration(BuffType.Burn, burnDuration, 1f, 1f);
-                victimController.SetBuffDuration(BuffType.Stun, stunDuration, 1f, 1f);
+                botController.SetBuffDuration(BuffType.Bleed, bleedDuration, 1f, 1f);
+                botController.SetBuffDuration(BuffType.Burn, burnDuration, 1f, 1f);
+                botController.SetBuffDuration(BuffType.Stun, stunDuration, 1f, 1f);
             }
 
-            victimController.Health = health;
+            botController.Health = health;
         }
 
         private void OnRemoteBotHit(IIncomingPacket packet)
