@@ -942,7 +942,7 @@ namespace Client.Game
                 int setInfo = packet.ReadInt();
                 int victimPeerId = ((setInfo >> 20) & 0x3ff) - 10;
                 int killerPeerId = ((setInfo >> 8) & 0x3ff) - 10;
-                int assistantCount = setInfo & 0xff;
+                int aliveCount = setInfo & 0xff;
 
                 if (i < lastReceivedPacketDeathLog)
                 {
@@ -1002,7 +1002,7 @@ namespace Client.Game
 
                 if (victimPeerId == gameNetwork.LocalPlayer && !localGameOver)
                 {
-                    if (!(newLogCount > 1 && assistantCount <= 1 && i == total - 1))
+                    if (!(newLogCount > 1 && aliveCount <= 1 && i == total - 1))
                     {
                         AnalyticsSender.MatchFinishReason matchFinishReason = AnalyticsSender.MatchFinishReason.DeathByPlayer;
 
@@ -1011,7 +1011,7 @@ namespace Client.Game
                             DamageSource deathReason = (DamageSource)killerPeerId;
 
                             CameraController.DeathCamMode = true;
-                            HUD.matchFinishedScreen.ShowLoseMessage(deathReason, assistantCount + 1);
+                            HUD.matchFinishedScreen.ShowLoseMessage(deathReason, aliveCount + 1);
                             localGameOver = true;
 
                             switch (deathReason)
@@ -1036,14 +1036,14 @@ namespace Client.Game
                         else if (killerPeerId == victimPeerId)
                         {
                             CameraController.DeathCamMode = true;
-                            HUD.matchFinishedScreen.ShowSuicideMessage(assistantCount + 1);
+                            HUD.matchFinishedScreen.ShowSuicideMessage(aliveCount + 1);
                             localGameOver = true;
                             matchFinishReason = AnalyticsSender.MatchFinishReason.DeathBySuicide;
                         }
                         else
                         {
                             CameraController.DeathCamMode = true;
-                            HUD.matchFinishedScreen.ShowLoseMessage(killerName, assistantCount + 1);
+                            HUD.matchFinishedScreen.ShowLoseMessage(killerName, aliveCount + 1);
                             localGameOver = true;
                             if (killerIsBot)
                             {
@@ -1051,11 +1051,11 @@ namespace Client.Game
                             }
                         }
                         GameAudioManager.PlayLose();
-                        analyticsSender.SetMatchFinished(assistantCount + 1, matchFinishReason);
+                        analyticsSender.SetMatchFinished(aliveCount + 1, matchFinishReason);
                     }
                 }
 
-                if (i == total - 1 && assistantCount <= 1 && !localGameOver)
+                if (i == total - 1 && aliveCount <= 1 && !localGameOver)
                 {
                     HUD.matchFinishedScreen.ShowWinMessage();
                     localGameOver = true;
