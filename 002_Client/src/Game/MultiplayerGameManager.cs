@@ -721,9 +721,9 @@ namespace Client.Game
             {
                 int setInfo = packet.ReadInt();
                 int peerId = (setInfo >> 24) & 0xff;
-                int kills = (setInfo >> 16) & 0xff;
-                int assistants = (setInfo >> 8) & 0xff;
-                int lives = setInfo & 0xff;
+                int botDeathLogAck = (setInfo >> 16) & 0xff;
+                int kills = (setInfo >> 8) & 0xff;
+                int botCount = setInfo & 0xff;
 
                 setInfo = packet.ReadInt();
                 int health = (setInfo >> 20) & 0xfff;
@@ -732,8 +732,8 @@ namespace Client.Game
 
                 if (peerId == LocalClientId)
                 {
-                    BotManager.BotCount = lives;
-                    lastAcknowledgedBotDeathLog = kills;
+                    BotManager.BotCount = botCount;
+                    lastAcknowledgedBotDeathLog = botDeathLogAck;
                 }
 
                 AvatarController avatar = AvatarManager.GetAvatar(peerId);
@@ -819,7 +819,7 @@ namespace Client.Game
                 PlayerInfo playerInfo = gameNetwork.MatchPlayers.FirstOrDefault(mp => mp.peerId == peerId);
                 if (playerInfo != null)
                 {
-                    playerInfo.kills = assistants;
+                    playerInfo.kills = kills;
                     playerInfo.deaths = health > 0 ? 0 : 1;
                     playerInfo.lives = health > 0 ? 1 : 0;
                 }
