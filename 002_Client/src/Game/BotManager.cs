@@ -2463,13 +2463,13 @@ namespace Client.Game
             dlog += " myDangerAmount: " + myDangerAmount;
             dlog += " dangerAmount: " + dangerAmount;
 
-            float wantRetreatChance = 1;
+            float fightChance = 1;
 
             // Zone damage that would leave 80 HP or less gives a chance of 0.
             if (estimatedZoneDamage + 80 > myHealth)
             {
                 dlog += " Зона может меня убить";
-                wantRetreatChance = 0;
+                fightChance = 0;
             }
             else if (enemiesHealth > 0)
             {
@@ -2480,12 +2480,12 @@ namespace Client.Game
                 dlog += " timeToKillEnemies: " + timeToKillEnemies;
                 
                 // y = -1.6666666 x + 1.3333334 линейный спад
-                wantRetreatChance = Mathf.Clamp01(
+                fightChance = Mathf.Clamp01(
                     -1.6666666f * (timeToKillEnemies / (timeToKillMe + timeToKillEnemies)) + 1.3333334f);
 
                 if (timeToKillEnemies < 0.5f)
                 {
-                    wantRetreatChance = 1;
+                    fightChance = 1;
                 }
             }
 
@@ -2497,16 +2497,16 @@ namespace Client.Game
             // probability and 1 otherwise. Before that it is kept at 0.35 or above.
             if (gameManager.GameTime > 180)
             {
-                wantRetreatChance = wantRetreatChance < 0.05f
+                fightChance = fightChance < 0.05f
                     ? (UnityEngine.Random.value <= 0.15f ? 0 : 1)
                     : 1;
             }
             else
             {
-                wantRetreatChance = Mathf.Clamp(wantRetreatChance, 0.35f, 1);
+                fightChance = Mathf.Clamp(fightChance, 0.35f, 1);
             }
 
-            bool wantRetreat = rnd <= wantRetreatChance;
+            bool wantFight = rnd <= fightChance;
 
             float distanceToLocalAvatar = 999;
 
@@ -2522,7 +2522,7 @@ namespace Client.Game
             {
                 bot.strategy = BotStrategy.Ambush;
             }
-            else if (!wantRetreat)
+            else if (!wantFight)
             {
                 // A bot that fails the roll retreats when it sees someone and the player is within
                 // 17 units. Otherwise it goes looting.
@@ -2540,7 +2540,7 @@ namespace Client.Game
             {
                 if (!hasMain && !hasSecondary)
                 {
-                    if (wantRetreatChance > 0.8f)
+                    if (fightChance > 0.8f)
                     {
                         if (gameManager.IsEasyMode)
                         {
