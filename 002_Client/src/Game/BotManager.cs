@@ -729,7 +729,7 @@ namespace Client.Game
                     {
                         Vector3 myPos = gameManager.AvatarManager.LocalAvatar.character.transform.position;
 
-                        bool anyNear = true;
+                        bool noneNear = true;
 
                         foreach (AvatarController avatar in gameManager.AvatarManager.avatars)
                         {
@@ -737,13 +737,13 @@ namespace Client.Game
                             {
                                 if (((avatar.character.transform.position - myPos).sqrMagnitude < 225))
                                 {
-                                    anyNear = false;
+                                    noneNear = false;
                                     break;
                                 }
                             }
                         }
 
-                        if (anyNear)
+                        if (noneNear)
                         {
                             int c = botBushPoints.Count;
 
@@ -1659,7 +1659,7 @@ namespace Client.Game
                     // from other avatars.
                     if (r > 8 * 8 && bpr < zoneRadius * 0.8f && bpr > zoneInfo.nextZone.radius * 0.15f)
                     {
-                        bool near = true;
+                        bool noneNear = true;
 
                         if (r >= 30 * 30 ||
                             Physics.Linecast(playerPos + new Vector3(0, gameManager.AvatarManager.LocalAvatar.EyeHeight, 0),
@@ -1671,13 +1671,13 @@ namespace Client.Game
                                 {
                                     if (((point - avatar.character.transform.position).magnitude < 35))
                                     {
-                                        near = false;
+                                        noneNear = false;
                                         break;
                                     }
                                 }
                             }
 
-                            if (near)
+                            if (noneNear)
                             {
                                 spawnPointsBuffer.Add(point);
                             }
