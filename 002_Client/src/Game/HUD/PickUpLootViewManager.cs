@@ -269,7 +269,7 @@ namespace Client.Game.HUD
             int instanceId = itemInstance.instanceId;
             int newTotalItemQuantity;
 
-            int baseItemId = hud.gameManager.RequestItemPickup(instanceId, out newTotalItemQuantity);
+            int itemId = hud.gameManager.RequestItemPickup(instanceId, out newTotalItemQuantity);
 
             var itemData = itemInstance.itemData;
             int itemQuantity = newTotalItemQuantity;
@@ -282,14 +282,14 @@ namespace Client.Game.HUD
                 itemQuantity = 0;
                 if (localAvatar != null)
                 {
-                    int baseItem = Settings.Instance.itemSettings.Items[baseItemId].baseItem;
+                    int baseItem = Settings.Instance.itemSettings.Items[itemId].baseItem;
                     if (localAvatar.Inventory.ContainsKey(baseItem))
                         itemQuantity += localAvatar.Inventory[baseItem];
                     if (localAvatar.Clips.ContainsKey(baseItem))
                         itemQuantity += localAvatar.Clips[baseItem];
                 }
             }
-            hud.gameManager.GameAudioManager.PlayItemPickup(baseItemId);
+            hud.gameManager.GameAudioManager.PlayItemPickup(itemId);
             var message = new PickUpMessageObject.MessageParams
             {
                 name = itemInstance.gameObject.name,
