@@ -467,7 +467,7 @@ namespace Client.Game
                 if (gameManager.AvatarManager.LocalAvatar.CurrentState == AvatarController.State.Foot)
                 {
                     var cit = Settings.Instance.itemSettings.Items[gameManager.ItemManager.RollItemId].data as ConsumableItemData;
-                    Vector3 direction = gameManager.AvatarManager.LocalAvatar.character.center.transform.position;
+                    Vector3 origin = gameManager.AvatarManager.LocalAvatar.character.center.transform.position;
                     Vector3 forceDirection = targetDirection;
                     // Under 0.1 of stick input, the roll goes where the avatar already faces.
                     if (forceDirection.magnitude < 0.1f)
@@ -486,7 +486,7 @@ namespace Client.Game
 
                     // Raised 0.7 with radius 0.3 against layer mask 1 (the Default layer). A hit
                     // shortens the roll to that distance.
-                    if (Physics.SphereCast(direction + new Vector3(0, 0.7f, 0),
+                    if (Physics.SphereCast(origin + new Vector3(0, 0.7f, 0),
                             0.3f, forceDirection,
                             out RaycastHit hit, reachDistance, 1))
                     {
