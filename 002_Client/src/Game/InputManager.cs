@@ -1675,9 +1675,8 @@ namespace Client.Game
             Vector3 cameraDirectionHorizontal = gameManager.CameraController.DirectionHorizontal;
             cameraDirectionHorizontal.y = 0;
             cameraDirectionHorizontal.Normalize();
-            // Holds squared distance, not an angle. Nearest wins, and float.MaxValue means nothing
-            // was found.
-            float autoAimAngleMin = float.MaxValue;
+            // Nearest wins, and float.MaxValue means nothing was found.
+            float bestDistanceSqr = float.MaxValue;
             bestAimDirection = Vector3.zero;
             bestTarget = Vector3.zero;
             bool bestIsVehicle = false;
@@ -1706,9 +1705,9 @@ namespace Client.Game
                             {
                                 Vector3 target = pair.Value.center.position;
                                 float distance = target.SqrDistance(localPlayerCenter);
-                                if (distance < autoAimAngleMin)
+                                if (distance < bestDistanceSqr)
                                 {
-                                    autoAimAngleMin = distance;
+                                    bestDistanceSqr = distance;
                                     bestAimDirection = target - localPlayerCenter;
                                     bestTarget = target;
                                     bestIsVehicle = true;
@@ -1749,7 +1748,7 @@ namespace Client.Game
                                 bool alive = avatar.CurrentState != AvatarController.State.Knee;
                                 // A standing avatar always beats a downed one. Among equals, the
                                 // nearer wins.
-                                if (distance < autoAimAngleMin && bestIsAlive == alive ||
+                                if (distance < bestDistanceSqr && bestIsAlive == alive ||
                                     !bestIsAlive && alive)
                                 {
                                     float dist = Mathf.Sqrt(distance);
@@ -1761,7 +1760,7 @@ namespace Client.Game
                                         if (!Physics.Raycast(localPlayerCenter - direction, direction, dist + 1f,
                                             LayerMaskAuto()))
                                         {
-                                            autoAimAngleMin = distance;
+                                            bestDistanceSqr = distance;
                                             bestAimDirection = target - localPlayerCenter;
                                             bestTarget = target;
                                             bestIsAlive = alive;
@@ -1791,7 +1790,7 @@ namespace Client.Game
                             if (Vector3.Angle(cameraDirectionHorizontal, direction) <= autoAimMaxAngle)
                             {
                                 float distance = direction.sqrMagnitude;
-                                if (distance < autoAimAngleMin)
+                                if (distance < bestDistanceSqr)
                                 {
                                     float dist = Mathf.Sqrt(distance);
                                     direction /= dist;
@@ -1800,7 +1799,7 @@ namespace Client.Game
                                         if (!Physics.Raycast(localPlayerCenter - direction, direction, dist + 1f,
                                             LayerMaskAuto()))
                                         {
-                                            autoAimAngleMin = distance;
+                                            bestDistanceSqr = distance;
                                             bestAimDirection = target - localPlayerCenter;
                                             bestTarget = target;
                                         }
@@ -1812,7 +1811,7 @@ namespace Client.Game
                 }
             }
 
-            return autoAimAngleMin != float.MaxValue;
+            return bestDistanceSqr != float.MaxValue;
         }
         
         
@@ -1822,7 +1821,7 @@ namespace Client.Game
         /// </summary>
         internal bool BestTargetWithoutCam(Vector3 localPlayerCenter, int localPlayerId, out Vector3 bestAimDirection, out Vector3 bestTarget, Vector3? aimDirection = null, bool isAuto = false, bool invisible = false)
         {
-            float autoAimAngleMin = float.MaxValue;
+            float bestDistanceSqr = float.MaxValue;
             bestAimDirection = Vector3.zero;
             bestTarget = Vector3.zero;
             bool bestIsVehicle = false;
@@ -1841,9 +1840,9 @@ namespace Client.Game
                         {
                             Vector3 target = pair.Value.center.position;
                             float distance = target.SqrDistance(localPlayerCenter);
-                            if (distance < autoAimAngleMin)
+                            if (distance < bestDistanceSqr)
                             {
-                                autoAimAngleMin = distance;
+                                bestDistanceSqr = distance;
                                 bestAimDirection = target - localPlayerCenter;
                                 bestTarget = target;
                                 bestIsVehicle = true;
@@ -1869,7 +1868,7 @@ namespace Client.Game
                             Vector3 target = avatar.character.center.position;
                             Vector3 direction = target - localPlayerCenter;
                             float distance = direction.sqrMagnitude;
-                            if (distance < autoAimAngleMin)
+                            if (distance < bestDistanceSqr)
                             {
                                 float dist = Mathf.Sqrt(distance);
                                 direction /= dist;
@@ -1878,7 +1877,7 @@ namespace Client.Game
                                     if (!Physics.Raycast(localPlayerCenter - direction, direction, dist + 1f,
                                         LayerMaskAuto()))
                                     {
-                                        autoAimAngleMin = distance;
+                                        bestDistanceSqr = distance;
                                         bestAimDirection = target - localPlayerCenter;
                                         bestTarget = target;
                                     }
@@ -1899,7 +1898,7 @@ namespace Client.Game
                             Vector3 direction = target - localPlayerCenter;
                          
                             float distance = direction.sqrMagnitude;
-                            if (distance < autoAimAngleMin)
+                            if (distance < bestDistanceSqr)
                             {
                                 float dist = Mathf.Sqrt(distance);
                                 direction /= dist;
@@ -1908,7 +1907,7 @@ namespace Client.Game
                                     if (!Physics.Raycast(localPlayerCenter - direction, direction, dist + 1f,
                                         LayerMaskAuto()))
                                     {
-                                        autoAimAngleMin = distance;
+                                        bestDistanceSqr = distance;
                                         bestAimDirection = target - localPlayerCenter;
                                         bestTarget = target;
                                     }
@@ -1919,7 +1918,7 @@ namespace Client.Game
                 }
             }
 
-            return autoAimAngleMin != float.MaxValue;
+            return bestDistanceSqr != float.MaxValue;
         }
 
         private void Vehicle()
