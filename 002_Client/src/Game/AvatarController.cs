@@ -2648,7 +2648,7 @@ namespace Client.Game
                 Vector3 tracerStart, direction;
                 float spread, range;
 
-                Vector3 bulletSpawnPosition, bulletEndPosition;
+                Vector3 tracerEnd, bulletEndPosition;
                 if (Visible || isLocalAvatar)
                 {
                     Vector3 muzzlePos = primaryWeapon.bulletSpawn.position;
@@ -2682,7 +2682,7 @@ namespace Client.Game
                 if (avatarManager.RaycastAvatarSphere(primaryWeapon.bulletSpawn.position + direction * 0.5f, direction,
                         out RaycastHit hit, out GameObject cur, range))
                 {
-                    bulletSpawnPosition = hit.point;
+                    tracerEnd = hit.point;
                     bulletEndPosition = hit.point;
                     Quaternion rotation = Quaternion.LookRotation(hit.normal);
 
@@ -2711,13 +2711,13 @@ namespace Client.Game
                 }
                 else
                 {
-                    bulletSpawnPosition = primaryWeapon.bulletSpawn.position + direction * 40;
+                    tracerEnd = primaryWeapon.bulletSpawn.position + direction * 40;
                 }
 
                 if (Visible || isLocalAvatar)
                 {
                     float distance = hit.distance;
-                    effectManager.Emit(primaryWeapon.tracerEffect, tracerStart, bulletSpawnPosition, 1,
+                    effectManager.Emit(primaryWeapon.tracerEffect, tracerStart, tracerEnd, 1,
                         distance);
                 }
                 else
@@ -2865,7 +2865,7 @@ namespace Client.Game
                         }
 
                         direction = CalculateBulletDirection(direction, spread + recoilController.Recoil);
-                        Vector3 bulletSpawnPosition;
+                        Vector3 tracerEnd;
                         float distanceTraveled = range;
                         Vector3 pos = primaryWeapon.bulletSpawn.position + direction * 0.5f;
                         if (Physics.Raycast(pos, direction, out RaycastHit hit, range, hitMask) && !poofBot)
@@ -2875,7 +2875,7 @@ namespace Client.Game
                             if (br != null)
                                 br.OnAvatarBulletReceived?.Invoke(this);
 
-                            bulletSpawnPosition = hit.point;
+                            tracerEnd = hit.point;
                             Vector3 bulletEndPosition = hit.point;
                             Quaternion rotation = Quaternion.LookRotation(hit.normal);
 
@@ -2949,7 +2949,7 @@ namespace Client.Game
                                                 out _, false, false))
                                             {
                                                 distanceTraveled = hitAvatarSphere.distance;
-                                                bulletSpawnPosition = hitAvatarSphere.point;
+                                                tracerEnd = hitAvatarSphere.point;
                                                 pm = hitAvatarSphere.collider.sharedMaterial;
                                                 break;
                                             }
@@ -2959,13 +2959,13 @@ namespace Client.Game
 
                                 avatarManager.gameManager.GameAudioManager.PlayHitSound(pm == null ? null : pm.name, hit.point, false);
                                 if (pm != null)
-                                    effectManager.EmitFromPool(pm.name, bulletSpawnPosition,
+                                    effectManager.EmitFromPool(pm.name, tracerEnd,
                                         primaryWeapon.bulletSpawn.rotation);
                             }
                         }
                         else
                         {
-                            bulletSpawnPosition = primaryWeapon.bulletSpawn.position + direction * 40;
+                            tracerEnd = primaryWeapon.bulletSpawn.position + direction * 40;
                             if (target != null)
                             {
                                 int shotCounter = 0;
@@ -2989,11 +2989,11 @@ namespace Client.Game
                                             out _, false, false))
                                         {
                                             distanceTraveled = hitAvatarSphere.distance;
-                                            bulletSpawnPosition = hitAvatarSphere.point;
+                                            tracerEnd = hitAvatarSphere.point;
                                             PhysicMaterial pm = hitAvatarSphere.collider.sharedMaterial;
                                             avatarManager.gameManager.GameAudioManager.PlayHitSound(pm == null ? null : pm.name, hit.point, false);
                                             if (pm != null)
-                                                effectManager.EmitFromPool(pm.name, bulletSpawnPosition,
+                                                effectManager.EmitFromPool(pm.name, tracerEnd,
                                                     primaryWeapon.bulletSpawn.rotation);
                                             break;
                                         }
@@ -3002,7 +3002,7 @@ namespace Client.Game
                             }
                         }
 
-                        effectManager.Emit(primaryWeapon.tracerEffect, tracerStart, bulletSpawnPosition,
+                        effectManager.Emit(primaryWeapon.tracerEffect, tracerStart, tracerEnd,
                                 1, distanceTraveled);
 
                         recoilController.AddRecoil(attributes.GetCalculatedValue(AttributeType.WeaponRecoil));
@@ -3055,13 +3055,13 @@ namespace Client.Game
         public void Shoot(int weaponId, int damage, float range, Vector3 bulletSpawnPosition, HitType hitType)
         {
             Vector3 direction = ShotDirection;
-            Vector3 bulletSpawnPosition1;
+            Vector3 tracerEnd;
             EffectManager effectManager = avatarManager.gameManager.EffectManager;
             if (isLocalAvatar)
                 avatarManager.gameManager.CameraController.UpdateLastMoveTime();
             if (Physics.SphereCast(bulletSpawnPosition, 1f, direction, out RaycastHit hit, range, hitMask))
             {
-                bulletSpawnPosition1 = hit.point;
+                tracerEnd = hit.point;
                 Vector3 bulletEndPosition = hit.point;
                 Quaternion rotation = Quaternion.LookRotation(hit.normal);
                 var hitResult = ProcessHit(hit, bulletEndPosition, direction, rotation, weaponId, damage, 1f, true, out _);
@@ -3078,19 +3078,19 @@ namespace Client.Game
                 }
             }
             else
-                bulletSpawnPosition1 = bulletSpawnPosition + direction * 40;
+                tracerEnd = bulletSpawnPosition + direction * 40;
 
             if (hitType == HitType.Weapon)
             {
                 if (Visible || isLocalAvatar)
                 {
                     float distance = hit.distance;
-                    effectManager.Emit(EffectManager.EffectType.Tracer, bulletSpawnPosition, bulletSpawnPosition1,
+                    effectManager.Emit(EffectManager.EffectType.Tracer, bulletSpawnPosition, tracerEnd,
                         1,
                         distance);
                     effectManager.Emit(EffectManager.EffectType.TracerGlow,
                         bulletSpawnPosition - new Vector3(0f, 1.5f, 0f),
-                        bulletSpawnPosition1,
+                        tracerEnd,
                         1, distance);
                 }
             }
