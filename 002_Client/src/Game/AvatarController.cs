@@ -3545,20 +3545,20 @@ namespace Client.Game
         {
             int id = Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon);
             int baseItem = Settings.Instance.itemSettings.Items[id].baseItem;
-            int clipSize = (int) attributes.GetCalculatedValue(AttributeType.ReloadAmmoAmount);
-            int clipRoom = (int) attributes.GetCalculatedValue(AttributeType.WeaponAmmoInClip);
+            int reloadStep = (int) attributes.GetCalculatedValue(AttributeType.ReloadAmmoAmount);
+            int clipCapacity = (int) attributes.GetCalculatedValue(AttributeType.WeaponAmmoInClip);
             currentShot = 0;
             // The clip grows by one reload step, capped at its capacity. For example, capacity 30,
             // step 30 and 12 loaded gives 30.
-            Clips[baseItem] = Mathf.Min(clipRoom, Clips[baseItem] + clipSize);
+            Clips[baseItem] = Mathf.Min(clipCapacity, Clips[baseItem] + reloadStep);
             primaryWeapon.PlayLoadBulletsSound();
-            if (Inventory.ContainsKey(baseItem) && Inventory[baseItem] >= clipSize)
-                Inventory[baseItem] -= clipSize;
+            if (Inventory.ContainsKey(baseItem) && Inventory[baseItem] >= reloadStep)
+                Inventory[baseItem] -= reloadStep;
             else
                 Debug.LogWarning("no clips in inventory");
             // Reloading stops when the clip is full or the reserve cannot pay another step.
             // Otherwise the timer restarts for another step, unless a target is locked.
-            if (Clips[baseItem] == clipRoom || Inventory[baseItem] < clipSize)
+            if (Clips[baseItem] == clipCapacity || Inventory[baseItem] < reloadStep)
             {
                 CurWeaponState = WeaponState.Ready;
                 primaryWeapon.PlayReloadingFinished();
