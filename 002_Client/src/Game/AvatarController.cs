@@ -809,13 +809,12 @@ namespace Client.Game
                 invisible |= (int) flag;
             else
                 invisible &= ~(int) flag;
-            // Despite its name, this is true when the avatar should be drawn. For the local
-            // avatar, the Skill flag is masked out so the player still sees their own character
-            // and weapon while the skill hides them from others.
-            bool invisibleChanged = (isLocalAvatar ? (invisible & ~(int) InvisibleFlags.Skill) : invisible) == 0;
-            primaryWeapon.IsVisible = weaponVisible && invisibleChanged;
+            // For the local avatar, the Skill flag is masked out so the player still sees their own
+            // character and weapon while the skill hides them from others.
+            bool isDrawn = (isLocalAvatar ? (invisible & ~(int) InvisibleFlags.Skill) : invisible) == 0;
+            primaryWeapon.IsVisible = weaponVisible && isDrawn;
             if (secondaryWeapon != null)
-                secondaryWeapon.IsVisible = weaponVisible && invisibleChanged;
+                secondaryWeapon.IsVisible = weaponVisible && isDrawn;
             character.weaponBagOnBackLeft.gameObject.SetActive(primaryWeapon.IsVisible);
             character.weaponBagOnBackRight.gameObject.SetActive(primaryWeapon.IsVisible);
             // Renderers and buff particles are toggled only when the flag mask actually changes.
@@ -823,9 +822,9 @@ namespace Client.Game
             if (prevInvisible != invisible)
             {
                 foreach (Renderer r in renderers)
-                    r.enabled = invisibleChanged;
+                    r.enabled = isDrawn;
 
-                if (invisibleChanged)
+                if (isDrawn)
                     EnableBuffEffects();
                 else
                     DisableBuffEffects(!isLocalAvatar);
@@ -2098,8 +2097,8 @@ namespace Client.Game
             primaryWeapon = avatarManager.PopWeapon(weaponId);
             primaryWeapon.transform.SetParent(character.weapon, false);
             primaryWeapon.gameObject.SetActive(true);
-            bool invisibleChanged = (isLocalAvatar ? (invisible & ~(int) InvisibleFlags.Skill) : invisible) == 0;
-            primaryWeapon.IsVisible = weaponVisible && invisibleChanged;
+            bool isDrawn = (isLocalAvatar ? (invisible & ~(int) InvisibleFlags.Skill) : invisible) == 0;
+            primaryWeapon.IsVisible = weaponVisible && isDrawn;
             character.weaponBagOnBackLeft.gameObject.SetActive(primaryWeapon.IsVisible);
             character.weaponBagOnBackRight.gameObject.SetActive(primaryWeapon.IsVisible);
             character.currentWeapon = primaryWeapon;
@@ -2126,8 +2125,8 @@ namespace Client.Game
             secondaryWeapon = avatarManager.PopWeapon(weaponId);
             secondaryWeapon.gameObject.SetActive(true);
             secondaryWeapon.transform.SetParent(character.weapon, false);
-            bool invisibleChanged = (isLocalAvatar ? (invisible & ~(int) InvisibleFlags.Skill) : invisible) == 0;
-            secondaryWeapon.IsVisible = weaponVisible && invisibleChanged;
+            bool isDrawn = (isLocalAvatar ? (invisible & ~(int) InvisibleFlags.Skill) : invisible) == 0;
+            secondaryWeapon.IsVisible = weaponVisible && isDrawn;
             character.weaponBagOnBackLeft.gameObject.SetActive(secondaryWeapon.IsVisible);
             character.weaponBagOnBackRight.gameObject.SetActive(secondaryWeapon.IsVisible);
             character.secondaryWeapon = secondaryWeapon;
@@ -3416,9 +3415,9 @@ namespace Client.Game
         {
             dashEndTime = endTime;
             DashEndPosition = endPosition;
-            bool invisibleChanged = (isLocalAvatar ? (invisible & ~(int) InvisibleFlags.Skill) : invisible) == 0;
+            bool isDrawn = (isLocalAvatar ? (invisible & ~(int) InvisibleFlags.Skill) : invisible) == 0;
             // The dash effect starts once per dash, only while visible and alive.
-            if (CurrentState != State.Dash && CurrentState != State.Dead && invisibleChanged)
+            if (CurrentState != State.Dash && CurrentState != State.Dead && isDrawn)
                 avatarManager.gameManager.EffectManager.CreateEffect("Dash", character.effectTransform,
                     endTime - avatarManager.gameManager.GameTime);
             CurrentState = State.Dash;
