@@ -84,14 +84,14 @@ namespace Client.Game.Attributes
 			{
 				foreach (var modifier in data.relativeModifiers)
 				{
-					AddRelativeMultiplier(modifier.attributeType, modifier.value / 100f * multiplier);
+					AddRelativeModifier(modifier.attributeType, modifier.value / 100f * multiplier);
 				}
 			}
 			if (data.absoluteModifiers != null && data.absoluteModifiers.Length != 0)
 			{
 				foreach (var modifier in data.absoluteModifiers)
 				{
-					AddAbsoluteMultiplier(modifier.attributeType, modifier.value * multiplier);
+					AddAbsoluteModifier(modifier.attributeType, modifier.value * multiplier);
 				}
 			}
 		}
@@ -114,14 +114,14 @@ namespace Client.Game.Attributes
 			{
 				foreach (var modifier in data.relativeModifiers)
 				{
-					RemoveRelativeMultiplier(modifier.attributeType, modifier.value / 100);
+					RemoveRelativeModifier(modifier.attributeType, modifier.value / 100);
 				}
 			}
 			if (data.absoluteModifiers != null && data.absoluteModifiers.Length != 0)
 			{
 				foreach (var modifier in data.absoluteModifiers)
 				{
-					RemoveAbsoluteMultiplier(modifier.attributeType, modifier.value);
+					RemoveAbsoluteModifier(modifier.attributeType, modifier.value);
 				}
 			}
 		}
@@ -227,7 +227,7 @@ namespace Client.Game.Attributes
 		/// Requires an existing base entry for the type and throws otherwise. The value is already
 		/// a fraction at this point.
 		/// </summary>
-		private void AddRelativeMultiplier(AttributeType attributeType, float modifierValue)
+		private void AddRelativeModifier(AttributeType attributeType, float modifierValue)
 		{
 			if (!baseAttributes.TryGetValue(attributeType, out var baseValue))
 			{
@@ -249,7 +249,7 @@ namespace Client.Game.Attributes
 			resultAttributes[attributeType] = baseValue + (baseValue * relativeModifier) + absoluteModifier;
 		}
 
-		private void RemoveRelativeMultiplier(AttributeType attributeType, float modifierValue)
+		private void RemoveRelativeModifier(AttributeType attributeType, float modifierValue)
 		{
 			if (!baseAttributes.TryGetValue(attributeType, out var baseValue))
 			{
@@ -272,9 +272,9 @@ namespace Client.Game.Attributes
 		}
 
 		/// <summary>
-		/// Despite the name, this adds a flat amount applied after the relative scaling.
+		/// Adds a flat amount applied after the relative scaling.
 		/// </summary>
-		private void AddAbsoluteMultiplier(AttributeType attributeType, float modifierValue)
+		private void AddAbsoluteModifier(AttributeType attributeType, float modifierValue)
 		{
 			if (!baseAttributes.TryGetValue(attributeType, out var baseValue))
 			{
@@ -296,7 +296,7 @@ namespace Client.Game.Attributes
 			resultAttributes[attributeType] = baseValue + (baseValue * relativeModifier) + absoluteModifier;
 		}
 
-		private void RemoveAbsoluteMultiplier(AttributeType attributeType, float modifierValue)
+		private void RemoveAbsoluteModifier(AttributeType attributeType, float modifierValue)
 		{
 			if (!baseAttributes.TryGetValue(attributeType, out var baseValue))
 			{
