@@ -3242,7 +3242,7 @@ namespace Client.Game
 
             // Preferred fighting distance: 1.4 unarmed, 80% of weapon range with a primary, 11
             // while reloading. Weapons switch around 11 units, at most every 2 seconds.
-            float magicNumber = 1.4f;
+            float preferredDistance = 1.4f;
             bot.reactionTimer = GetReactionTime();
 
             int primaryWeaponId = bot.avatarController.Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon);
@@ -3252,7 +3252,7 @@ namespace Client.Game
             {
                 if (primaryWeaponId >= 0)
                 {
-                    magicNumber =
+                    preferredDistance =
                         bot.avatarController.attributes.GetCalculatedValue(AttributeType.WeaponRange) *
                         0.8f;
                 }
@@ -3263,17 +3263,17 @@ namespace Client.Game
 
                 if (bot.avatarController.CurWeaponState == AvatarController.WeaponState.Reloading)
                 {
-                    magicNumber = 11;
+                    preferredDistance = 11;
                 }
 
                 if (bot.switchTimer < 0 && secondaryWeaponId >= 0)
                 {
-                    if (magicNumber > 11 && distanceToTarget < 11)
+                    if (preferredDistance > 11 && distanceToTarget < 11)
                     {
                         bot.avatarController.SwitchWeapon();
                         bot.switchTimer = 2;
                     }
-                    else if (magicNumber < 11 && distanceToTarget > 11)
+                    else if (preferredDistance < 11 && distanceToTarget > 11)
                     {
                         bot.avatarController.SwitchWeapon();
                         bot.switchTimer = 2;
@@ -3285,13 +3285,13 @@ namespace Client.Game
             {
                 // Inside 0.75 to 1.25 times the preferred distance the bot only strafes. Closer it
                 // backs off; further it closes in.
-                if (distanceToTarget > magicNumber * 1.25f)
+                if (distanceToTarget > preferredDistance * 1.25f)
                 {
                     bot.offsetVector.x = toTarget.x;
                     bot.offsetVector.z = toTarget.z;
                     bot.offsetVector.Normalize();
                 }
-                else if (distanceToTarget < magicNumber * 0.75f)
+                else if (distanceToTarget < preferredDistance * 0.75f)
                 {
                     bot.offsetVector.x = -toTarget.x;
                     bot.offsetVector.z = -toTarget.z;
@@ -3445,7 +3445,7 @@ namespace Client.Game
 
             // A gap of more than 7 units beyond the preferred distance gives a 45% chance to roll.
             // Within 7 units no consumable is used.
-            if (distanceToTarget - magicNumber > 7 && UnityEngine.Random.value < 0.45f)
+            if (distanceToTarget - preferredDistance > 7 && UnityEngine.Random.value < 0.45f)
             {
                 bot.consumable = gameManager.ItemManager.RollItemId;
             }
