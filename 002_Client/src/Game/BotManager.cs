@@ -1796,7 +1796,7 @@ namespace Client.Game
                 }
             }
 
-            AvatarController prevHit = gameManager.AvatarManager.GetAvatar(shooterId);
+            AvatarController shooter = gameManager.AvatarManager.GetAvatar(shooterId);
 
             int botPrevHp = botAvatar.Health;
 
@@ -1809,15 +1809,15 @@ namespace Client.Game
                 BuffInfo shieldBuff = botAvatar.buffs[(byte)BuffType.Shield];
                 ItemModifier modifier = null;
 
-                if (prevHit != null)
+                if (shooter != null)
                 {
-                    if (prevHit.isLocalAvatar)
+                    if (shooter.isLocalAvatar)
                     {
-                        prevHit.DeathMark(botAvatar.id, weaponId);
+                        shooter.DeathMark(botAvatar.id, weaponId);
                     }
 
 
-                    if (prevHit.Modifiers.TryGetValue(weaponId, out modifier))
+                    if (shooter.Modifiers.TryGetValue(weaponId, out modifier))
                     {
                         damage *= modifier.relativeDamage;
                         damage += modifier.damage;
