@@ -253,12 +253,12 @@ namespace Client.Game.Airdrop
 			var seedRNG = default(RNGState);
 			RandomXoroshiro.Seed(ref seedRNG, seed);
 			var num = RandomXoroshiro.NextInt(ref seedRNG, availableCount) + minAirdropAvailableSpawnPoint;
-			var str = airdropSpawnPoints[num];
+			var spawnPoint = airdropSpawnPoints[num];
 			airdropSpawnPoints[num] = airdropSpawnPoints[minAirdropAvailableSpawnPoint];
-			airdropSpawnPoints[minAirdropAvailableSpawnPoint] = str;
+			airdropSpawnPoints[minAirdropAvailableSpawnPoint] = spawnPoint;
 			++minAirdropAvailableSpawnPoint;
 
-			return str;
+			return spawnPoint;
 		}
 
 		private void CreateAirdrop()
