@@ -60,9 +60,9 @@ namespace Client.Game.Chest
             animation = chestBox.GetComponent<Animation>();
             visibleBehaviour = chestBox.GetComponentInChildren<VisibleBehaviour>();
             // Each renderer's material is an instance, so later fading changes only this chest.
-            foreach (var meshRenderer in chestBox.GetComponentsInChildren<MeshFilter>())
+            foreach (var meshFilter in chestBox.GetComponentsInChildren<MeshFilter>())
             {
-                materials.Add(meshRenderer.GetComponent<MeshRenderer>().material);
+                materials.Add(meshFilter.GetComponent<MeshRenderer>().material);
             }
         }
 
