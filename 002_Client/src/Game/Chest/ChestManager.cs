@@ -45,8 +45,8 @@ namespace Client.Game.Chest
             this.gameManager = gameManager;
             for (var i = 0; i < Settings.Instance.itemSettings.Items.Length; i++)
             {
-                var items = Settings.Instance.itemSettings.Items[i];
-                foreach (var settings in items.chestDropSettings)
+                var itemInfo = Settings.Instance.itemSettings.Items[i];
+                foreach (var settings in itemInfo.chestDropSettings)
                 {
                     if (!this.chestDropInfo.ContainsKey(settings.rarity))
                         this.chestDropInfo[settings.rarity] = new List<ChestDropInfo>(32);
