@@ -23,10 +23,10 @@ namespace Client.Game.HUD
 
         internal ShotProgressIndicator(Canvas canvas)
         {
-            var hud = Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/HUD/ShotProgressImage"), canvas.transform, false);
-            canvasGroup = hud.GetComponent<CanvasGroup>();
+            var indicator = Object.Instantiate(Resources.Load<GameObject>("Prefabs/UI/HUD/ShotProgressImage"), canvas.transform, false);
+            canvasGroup = indicator.GetComponent<CanvasGroup>();
             canvasGroup.alpha = 0f;
-            rectTransform = (RectTransform)hud.transform;
+            rectTransform = (RectTransform)indicator.transform;
             upLine = (RectTransform)rectTransform.Find("Up").transform;
             downLine = (RectTransform)rectTransform.Find("Down").transform;
             leftLine = (RectTransform)rectTransform.Find("Left").transform;
