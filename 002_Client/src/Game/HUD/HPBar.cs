@@ -151,11 +151,11 @@ namespace Client.Game.HUD
             // matching part width.
             var size = trueSize - (blockCountRound - 1) * blocksLayout.Spacing;
             var oneHealthPoints = 1f / maxHealthPoints;
-            var blockWidth = oneHealthPoints * size;
+            var healthPointWidth = oneHealthPoints * size;
             // Time per unit of width, so a full-bar drain would take maxAnimTime.
-            var maxTimeOfOneHealthPoint = 1f / size * maxAnimTime;
-            var blockWidthFull = healthPerBlock * blockWidth;
-            var blockTimeFull = blockWidthFull * maxTimeOfOneHealthPoint;
+            var timePerWidthUnit = 1f / size * maxAnimTime;
+            var blockWidthFull = healthPerBlock * healthPointWidth;
+            var blockTimeFull = blockWidthFull * timePerWidthUnit;
 
             pointsPerBlock = 1f / blockCountFull;
 
@@ -168,9 +168,9 @@ namespace Client.Game.HUD
             if (blockCountFloor != blockCountRound)
             {
                 // The partial last block takes the width and time left after the full blocks.
-                var blockWidthHalf = size - blockWidthFull * blockCountFloor;
-                var blockTimeHalf = maxAnimTime - blockTimeFull * blockCountFloor;
-                Initialize(blockCountFloor, blockWidthHalf, blockTimeHalf);
+                var blockWidthPartial = size - blockWidthFull * blockCountFloor;
+                var blockTimePartial = maxAnimTime - blockTimeFull * blockCountFloor;
+                Initialize(blockCountFloor, blockWidthPartial, blockTimePartial);
             }
 
             blocksLayout.Rebuild();
