@@ -67,35 +67,35 @@ namespace Client.Game.HUD.WeaponSlots
             // return null and this throws during construction.
             Func<string, SlotObjects> findObjs = (slotNamePrefix) =>
             {
-                SlotObjects t = new SlotObjects();
+                SlotObjects slot = new SlotObjects();
 
-                t.slotTransform = transform.FindChildComponent<RectTransform>(slotNamePrefix + "WeaponButton");
-                t.slotButton = t.slotTransform.GetComponent<Button>();
-                t.ammoLabel = t.slotTransform.FindChildComponent<ITextMeshProUGUIAdapter>("Epic_Weapon_equip/Rectangle_glow_v1/Title/AmmoLabel");
-                t.reloadLabel = t.slotTransform.Find("Epic_Weapon_equip/Rectangle_glow_v1/Title/ReloadLabel").gameObject;
-                t.slotImage = t.slotTransform.FindChildComponent<Image>("Epic_Weapon_equip/Rectangle_glow_v1/WeaponImage");
-                t.slotSelectImage = t.slotTransform.FindChildComponent<Image>("Epic_Weapon_equip/Rectangle_glow_v1/SelectedImage");
-                t.titleImage = t.slotTransform.FindChildComponent<Image>("Epic_Weapon_equip/Rectangle_glow_v1/Title/TitleMask/TitleBack");
-                t.titleFakeImage = t.slotTransform.FindChildComponent<Image>("Epic_Weapon_equip/Rectangle_glow_v1/Title");
-                t.buttonEquipAnimator = t.slotTransform.FindChildComponent<Animator>("Epic_Weapon_equip");
-                t.buttonAnimationImage = t.slotTransform.FindChildComponent<Image>("Epic_Weapon_equip/Rectangle_glow_v1/Image");
-                t.buttonAnimationImage2 = t.slotTransform.FindChildComponent<Image>("Epic_Weapon_equip/Rectangle_glow_v2");
-                t.buttonAnimationMask = t.slotTransform.FindChildComponent<RectTransform>("Epic_Weapon_equip/Rectangle_glow_v1");
-                t.buttonParticles = t.slotTransform.GetComponentsInChildren<ParticleSystem>();
+                slot.slotTransform = transform.FindChildComponent<RectTransform>(slotNamePrefix + "WeaponButton");
+                slot.slotButton = slot.slotTransform.GetComponent<Button>();
+                slot.ammoLabel = slot.slotTransform.FindChildComponent<ITextMeshProUGUIAdapter>("Epic_Weapon_equip/Rectangle_glow_v1/Title/AmmoLabel");
+                slot.reloadLabel = slot.slotTransform.Find("Epic_Weapon_equip/Rectangle_glow_v1/Title/ReloadLabel").gameObject;
+                slot.slotImage = slot.slotTransform.FindChildComponent<Image>("Epic_Weapon_equip/Rectangle_glow_v1/WeaponImage");
+                slot.slotSelectImage = slot.slotTransform.FindChildComponent<Image>("Epic_Weapon_equip/Rectangle_glow_v1/SelectedImage");
+                slot.titleImage = slot.slotTransform.FindChildComponent<Image>("Epic_Weapon_equip/Rectangle_glow_v1/Title/TitleMask/TitleBack");
+                slot.titleFakeImage = slot.slotTransform.FindChildComponent<Image>("Epic_Weapon_equip/Rectangle_glow_v1/Title");
+                slot.buttonEquipAnimator = slot.slotTransform.FindChildComponent<Animator>("Epic_Weapon_equip");
+                slot.buttonAnimationImage = slot.slotTransform.FindChildComponent<Image>("Epic_Weapon_equip/Rectangle_glow_v1/Image");
+                slot.buttonAnimationImage2 = slot.slotTransform.FindChildComponent<Image>("Epic_Weapon_equip/Rectangle_glow_v2");
+                slot.buttonAnimationMask = slot.slotTransform.FindChildComponent<RectTransform>("Epic_Weapon_equip/Rectangle_glow_v1");
+                slot.buttonParticles = slot.slotTransform.GetComponentsInChildren<ParticleSystem>();
 
-                t.reloadingProgressImage = t.slotTransform.FindChildComponent<Image>("ReloadingProgress");
-                t.reloadingObjs = t.slotTransform.Find("ReloadingObj").gameObject;
+                slot.reloadingProgressImage = slot.slotTransform.FindChildComponent<Image>("ReloadingProgress");
+                slot.reloadingObjs = slot.slotTransform.Find("ReloadingObj").gameObject;
 
                 var slotRoot = transform.Find(slotNamePrefix + "WeaponDisabledIcon");
-                t.slotDisabledIcon = slotRoot.gameObject;
+                slot.slotDisabledIcon = slotRoot.gameObject;
 
-                t.swapWeaponButtonObject = transform.Find("Swap" + slotNamePrefix + "WeaponButton").gameObject;
+                slot.swapWeaponButtonObject = transform.Find("Swap" + slotNamePrefix + "WeaponButton").gameObject;
 
                 // Slots start hidden; Update shows them once a non-melee item is seen.
-                t.slotTransform.gameObject.SetActive(false);
-                t.swapWeaponButtonObject.SetActive(false);
+                slot.slotTransform.gameObject.SetActive(false);
+                slot.swapWeaponButtonObject.SetActive(false);
 
-                return t;
+                return slot;
             };
             primarySlotObjs = findObjs("Primary");
             secondarySlotObjs = findObjs("Secondary");
@@ -282,8 +282,8 @@ namespace Client.Game.HUD.WeaponSlots
         /// </summary>
         bool UpdateItemImage(int itemId, Button button, Image image, Image titleImage = null, Image fakeTitleImage = null, ParticleSystem[] ps = null, Image animationImage = null, Image animationImage2 = null)
         {
-            var slots = Settings.Instance.itemSettings.Items;
-            if (itemId < 0 || itemId > slots.Length - 1)
+            var items = Settings.Instance.itemSettings.Items;
+            if (itemId < 0 || itemId > items.Length - 1)
             {
                 if (image.enabled)
                 {
