@@ -510,18 +510,18 @@ namespace Client.Game.HUD
 
             var time = slot.cooldown - Time.time;
             // Progress runs 0 to 1, for example a 10 s cooldown with 4 s left gives 0.6.
-            var x = Mathf.Clamp01(1.0f - time / cooldown);
+            var progress = Mathf.Clamp01(1.0f - time / cooldown);
 
             if (slot.cooldownAnimation != null)
             {
                 slot.cooldownAnimation.Play();
                 // At 1 the clip goes back to its first frame, showing the ready pose rather than
                 // the last frame.
-                slot.cooldownAnimation["SkillReloading"].normalizedTime = x == 1f ? 0 : x;
+                slot.cooldownAnimation["SkillReloading"].normalizedTime = progress == 1f ? 0 : progress;
             }
             else
             {
-                slot.cooldownImage.fillAmount = x;
+                slot.cooldownImage.fillAmount = progress;
             }
 
             if (time > 0)
@@ -672,7 +672,7 @@ namespace Client.Game.HUD
         {
             var data = (ConsumableItemData)Settings.Instance.itemSettings.Items[itemId].data;
 
-            Slot tempSlot = null;
+            Slot freeSlot = null;
 
             // The item data must be ConsumableItemData or the cast throws; Skill picks the skill
             // row.
@@ -682,9 +682,9 @@ namespace Client.Game.HUD
             {
                 if (slots[i].amount == 0)
                 {
-                    if (tempSlot == null)
+                    if (freeSlot == null)
                     {
-                        tempSlot = slots[i];
+                        freeSlot = slots[i];
                     }
                 }
                 else if (slots[i].itemId == itemId)
@@ -726,61 +726,61 @@ namespace Client.Game.HUD
                 }
             }
 
-            if (amount > 0 && tempSlot != null)
+            if (amount > 0 && freeSlot != null)
             {
-                tempSlot.version = version;
-                tempSlot.itemId = itemId;
-                tempSlot.amount = amount;
-                tempSlot.text.Enabled = !data.Skill;
-                tempSlot.text.Text = tempSlot.amount.ToString();
-                tempSlot.icon.enabled = true;
+                freeSlot.version = version;
+                freeSlot.itemId = itemId;
+                freeSlot.amount = amount;
+                freeSlot.text.Enabled = !data.Skill;
+                freeSlot.text.Text = freeSlot.amount.ToString();
+                freeSlot.icon.enabled = true;
 
-                if (tempSlot.slotTakenImg)
+                if (freeSlot.slotTakenImg)
                 {
-                    tempSlot.slotTakenImg.CrossFadeAlpha(0, 0, true);
+                    freeSlot.slotTakenImg.CrossFadeAlpha(0, 0, true);
                 }
 
-                if (tempSlot.iconTop != null)
+                if (freeSlot.iconTop != null)
                 {
-                    tempSlot.iconTop.enabled = true;
+                    freeSlot.iconTop.enabled = true;
                 }
-                tempSlot.outline.gameObject.SetActive(true);
+                freeSlot.outline.gameObject.SetActive(true);
 
                 var baseIndex = Settings.Instance.itemSettings.Items[itemId].baseItem;
-                tempSlot.icon.sprite = sprites[baseIndex];
-                if (tempSlot.iconTop != null)
+                freeSlot.icon.sprite = sprites[baseIndex];
+                if (freeSlot.iconTop != null)
                 {
-                    tempSlot.iconTop.sprite = sprites[baseIndex];
+                    freeSlot.iconTop.sprite = sprites[baseIndex];
                 }
 
                 if (data.Skill)
                 {
-                    if (tempSlot.bevelImage != null)
+                    if (freeSlot.bevelImage != null)
                     {
-                        tempSlot.bevelImage.enabled = true;
+                        freeSlot.bevelImage.enabled = true;
                     }
-                    tempSlot.readyIconColor = new Color32(255, 159, 98, 255);
-                    tempSlot.cooldownIconColor = new Color32(255, 159, 98, 127);
+                    freeSlot.readyIconColor = new Color32(255, 159, 98, 255);
+                    freeSlot.cooldownIconColor = new Color32(255, 159, 98, 127);
                 }
                 else
                 {
-                    if (tempSlot.bevelImage != null)
+                    if (freeSlot.bevelImage != null)
                     {
-                        tempSlot.bevelImage.enabled = false;
+                        freeSlot.bevelImage.enabled = false;
                     }
 
-                    tempSlot.readyIconColor = new Color(1, 1, 1, 1);
-                    tempSlot.cooldownIconColor = new Color(1, 1, 1, 1);
+                    freeSlot.readyIconColor = new Color(1, 1, 1, 1);
+                    freeSlot.cooldownIconColor = new Color(1, 1, 1, 1);
                     // Color to Color32 turns alpha 1 into 255; alpha is then set explicitly, with
                     // 102 as the dimmed value.
-                    tempSlot.readyIconColor.a = 255;
-                    tempSlot.cooldownIconColor.a = 102;
+                    freeSlot.readyIconColor.a = 255;
+                    freeSlot.cooldownIconColor.a = 102;
                 }
 
-                tempSlot.icon.color = (Color)tempSlot.readyIconColor;
-                if (tempSlot.iconTop != null)
+                freeSlot.icon.color = (Color)freeSlot.readyIconColor;
+                if (freeSlot.iconTop != null)
                 {
-                    tempSlot.iconTop.color = (Color)tempSlot.readyIconColor;
+                    freeSlot.iconTop.color = (Color)freeSlot.readyIconColor;
                 }
             }
         }
@@ -791,7 +791,7 @@ namespace Client.Game.HUD
         /// </summary>
         internal void SetPassiveConsumable(int itemId)
         {
-            Slot tempSlot = null;
+            Slot freeSlot = null;
 
             var slots = skillSlots;
 
@@ -805,43 +805,43 @@ namespace Client.Game.HUD
                     return;
                 }
 
-                if (slot.amount == 0 && tempSlot == null)
+                if (slot.amount == 0 && freeSlot == null)
                 {
-                    tempSlot = slot;
+                    freeSlot = slot;
                 }
             }
 
-            if (tempSlot != null)
+            if (freeSlot != null)
             {
-                tempSlot.version = version;
-                tempSlot.itemId = itemId;
-                tempSlot.amount = 1;
-                tempSlot.outline.gameObject.SetActive(true);
+                freeSlot.version = version;
+                freeSlot.itemId = itemId;
+                freeSlot.amount = 1;
+                freeSlot.outline.gameObject.SetActive(true);
 
                 var baseIndex = Settings.Instance.itemSettings.Items[itemId].baseItem;
-                tempSlot.icon.sprite = sprites[baseIndex];
+                freeSlot.icon.sprite = sprites[baseIndex];
 
-                tempSlot.readyIconColor = new Color32(98, 194, 255, 255);
-                tempSlot.cooldownIconColor = new Color32(98, 194, 255, 127);
+                freeSlot.readyIconColor = new Color32(98, 194, 255, 255);
+                freeSlot.cooldownIconColor = new Color32(98, 194, 255, 127);
 
-                tempSlot.icon.color = (Color)tempSlot.readyIconColor;
-                if (tempSlot.iconTop != null)
+                freeSlot.icon.color = (Color)freeSlot.readyIconColor;
+                if (freeSlot.iconTop != null)
                 {
-                    tempSlot.iconTop.color = (Color)tempSlot.readyIconColor;
+                    freeSlot.iconTop.color = (Color)freeSlot.readyIconColor;
                 }
 
-                tempSlot.icon.enabled = true;
+                freeSlot.icon.enabled = true;
 
-                if (tempSlot.iconTop != null)
+                if (freeSlot.iconTop != null)
                 {
-                    tempSlot.iconTop.enabled = true;
+                    freeSlot.iconTop.enabled = true;
                 }
 
-                tempSlot.cooldownText.Enabled = false;
+                freeSlot.cooldownText.Enabled = false;
 
-                if (tempSlot.bevelImage != null)
+                if (freeSlot.bevelImage != null)
                 {
-                    tempSlot.bevelImage.enabled = false;
+                    freeSlot.bevelImage.enabled = false;
                 }
             }
         }
