@@ -1244,9 +1244,9 @@ namespace Client.Game
                     // active timer is pinned to full so the stacks do not expire while the avatar
                     // remains hidden.
                     AddLocalBuff(LocalBuffType.Ambush);
-                    LocalBuffInfo sv = LocalBuffs[(int) LocalBuffType.Ambush];
-                    if (sv != null)
-                        sv.activeTimer = sv.activeTime;
+                    LocalBuffInfo ambushState = LocalBuffs[(int) LocalBuffType.Ambush];
+                    if (ambushState != null)
+                        ambushState.activeTimer = ambushState.activeTime;
                 }
                 
             }
