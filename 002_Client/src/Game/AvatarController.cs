@@ -2168,11 +2168,11 @@ namespace Client.Game
             else
                 weaponId = Equipment.PeekItem(EquipmentSlotType.MeleeWeapon);
 
-            int ws = Equipment.PeekItem(EquipmentSlotType.SecondaryWeapon);
-            if (lastSecondaryWeaponId != ws)
+            int secondaryWeaponId = Equipment.PeekItem(EquipmentSlotType.SecondaryWeapon);
+            if (lastSecondaryWeaponId != secondaryWeaponId)
             {
-                if (ws >= 0)
-                    LoadSecondaryWeapon(ws);
+                if (secondaryWeaponId >= 0)
+                    LoadSecondaryWeapon(secondaryWeaponId);
                 else if (secondaryWeapon != null)
                 {
                     secondaryWeapon.transform.SetParent(null, false);
@@ -2183,7 +2183,7 @@ namespace Client.Game
                 }
             }
 
-            lastSecondaryWeaponId = ws;
+            lastSecondaryWeaponId = secondaryWeaponId;
 
             // With the same weapon already selected, nothing below runs, including the state
             // reset.
