@@ -3542,8 +3542,8 @@ namespace Client.Game
 
         private void ApplyReload()
         {
-            int id = Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon);
-            int baseItem = Settings.Instance.itemSettings.Items[id].baseItem;
+            int weaponId = Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon);
+            int baseItem = Settings.Instance.itemSettings.Items[weaponId].baseItem;
             int reloadStep = (int) attributes.GetCalculatedValue(AttributeType.ReloadAmmoAmount);
             int clipCapacity = (int) attributes.GetCalculatedValue(AttributeType.WeaponAmmoInClip);
             currentShot = 0;
@@ -3707,12 +3707,12 @@ namespace Client.Game
                 return;
             }
 
-            int id = Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon);
-            if (id < 0)
-                id = Equipment.PeekItem(EquipmentSlotType.MeleeWeapon);
-            WeaponItemData weaponData = Settings.Instance.itemSettings.GetItem(id) as WeaponItemData;
+            int weaponId = Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon);
+            if (weaponId < 0)
+                weaponId = Equipment.PeekItem(EquipmentSlotType.MeleeWeapon);
+            WeaponItemData weaponData = Settings.Instance.itemSettings.GetItem(weaponId) as WeaponItemData;
             if (weaponData == null)
-                Debug.LogError("Weapon = null, id: " + id);
+                Debug.LogError("Weapon = null, id: " + weaponId);
             FinishingAnimWeapon weaponType = weaponData.finishingWeaponType;
             finishingStateInfo.inited = true;
             finishingStateInfo.isKiller = true;
