@@ -3948,14 +3948,14 @@ namespace Client.Game
                 if (!Clips.ContainsKey(key))
                     return 1f;
                 int clip = (int) attributes.GetCalculatedValue(AttributeType.WeaponAmmoInClip);
-                int speedUp = (int) attributes.GetCalculatedValue(AttributeType.ReloadAmmoAmount);
+                int reloadStep = (int) attributes.GetCalculatedValue(AttributeType.ReloadAmmoAmount);
                 // Progress is reported as a fraction of the whole clip. The rounds already loaded
                 // are rounded down to a multiple of the per-step reload amount, and the current
                 // step's progress is added to that. For example, clip 6, step 1 and 3 loaded gives
                 // (3 + p) / 6.
                 float oneShotLength = clip == 0 ? 1f : 1.0f / clip;
-                int modulo = Clips[key] % speedUp;
-                return (Clips[key] - modulo + weaponStateProgress * speedUp) * oneShotLength;
+                int modulo = Clips[key] % reloadStep;
+                return (Clips[key] - modulo + weaponStateProgress * reloadStep) * oneShotLength;
             }
         }
 
@@ -3977,9 +3977,9 @@ namespace Client.Game
                 return false;
             }
             // The lookup goes through the item's base item, so variants share one modifier.
-            int mod = Settings.Instance.itemSettings.Items[itemId].baseItem;
+            int baseItem = Settings.Instance.itemSettings.Items[itemId].baseItem;
 
-            return Modifiers.TryGetValue(mod, out itemModifier);
+            return Modifiers.TryGetValue(baseItem, out itemModifier);
         }
     }
 }
