@@ -819,10 +819,10 @@ namespace Client.Game
                 gameManager.AvatarManager.LocalAvatar.Buttons &= ~Buttons.Seat;
             }
 
-            Vector3 xx = Vector3.zero;
+            Vector3 moveDirection = Vector3.zero;
             if (gameManager.HUD.DialogIsVisible || disableVelocityByInput)
             {
-                xx = Vector3.zero;
+                moveDirection = Vector3.zero;
             }
             else if (sprintLocked == 0 || sprintLocked == 3)
             {
@@ -832,25 +832,25 @@ namespace Client.Game
                 {
                     if (sprintLocked != 0)
                     {
-                        xx = gameManager.CameraController.DirectionHorizontal;
+                        moveDirection = gameManager.CameraController.DirectionHorizontal;
                     }
                 }
                 else
                 {
                     // Any directional input cancels state 3.
                     sprintLocked = 0;
-                    xx = targetDirection;
+                    moveDirection = targetDirection;
                 }
             }
             else
             {
                 // While sprint is locked the avatar always runs along the camera, ignoring the
                 // stick direction.
-                xx = gameManager.CameraController.DirectionHorizontal;
+                moveDirection = gameManager.CameraController.DirectionHorizontal;
             }
 
             gameManager.AvatarManager.LocalAvatar.CalculateVelocityByInput(
-                xx, sprintLocked > 0 && sprintLocked < 3 && !gameManager.AvatarManager.LocalAvatar.requiredStaminaRestore
+                moveDirection, sprintLocked > 0 && sprintLocked < 3 && !gameManager.AvatarManager.LocalAvatar.requiredStaminaRestore
                                      && gameManager.AvatarManager.LocalAvatar.stamina > 0);
         }
 
