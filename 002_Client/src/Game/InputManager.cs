@@ -984,46 +984,46 @@ namespace Client.Game
 
             Vector3 position = gameManager.AvatarManager.LocalAvatar.character.transform.position;
 
-                foreach (AvatarController bot in gameManager.AvatarManager.avatars)
+                foreach (AvatarController avatar in gameManager.AvatarManager.avatars)
                 {
-                    if (bot.isLocalAvatar)
+                    if (avatar.isLocalAvatar)
                     {
                         continue;
                     }
 
                     // Avatars in vehicles are never auto-aimed here.
-                    bool isAvatarAvailable = bot.Health > 0 && bot.Visible && bot.CurrentState!=AvatarController.State.InVehicle;
+                    bool isAvatarAvailable = avatar.Health > 0 && avatar.Visible && avatar.CurrentState!=AvatarController.State.InVehicle;
                     if (isAvatarAvailable)
                     {
-                        Vector3 botDirection = bot.character.transform.position - position;
-                        float distance = botDirection.magnitude;
+                        Vector3 avatarDirection = avatar.character.transform.position - position;
+                        float distance = avatarDirection.magnitude;
                         // Downed avatars within finishing range are left for melee, not aim.
-                        if (bot.CurrentState == AvatarController.State.Knee
+                        if (avatar.CurrentState == AvatarController.State.Knee
                             && distance <= Settings.Instance.kneeStateSettings.maxFinishingDistance)
                         {
                             continue;
                         }
 
-                        botDirection.Normalize();
+                        avatarDirection.Normalize();
                         RaycastHit hit;
                     if (distance <=
                         gameManager.AvatarManager.LocalAvatar.attributes.GetCalculatedValue(AttributeType
                             .WeaponRange)
-                        && !Physics.Raycast(position + new Vector3(0, gameManager.AvatarManager.LocalAvatar.EyeHeight, 0), botDirection,
+                        && !Physics.Raycast(position + new Vector3(0, gameManager.AvatarManager.LocalAvatar.EyeHeight, 0), avatarDirection,
                             out hit, distance,
                             1))
                         {
-                            botDirection.y = 0;
-                            botDirection.Normalize();
+                            avatarDirection.y = 0;
+                            avatarDirection.Normalize();
                             float autoAimMaxAngle;
-                            autoAimMaxAngle = bot.GetAvatarNewAutoAimMaxAngle();
+                            autoAimMaxAngle = avatar.GetAvatarNewAutoAimMaxAngle();
 
                             if (gameManager.AvatarManager.LocalAvatar.InStealthMode)
                             {
                                 autoAimMaxAngle *= Settings.Instance.stealthSettings.maxAutoAimAngleMultiplierInStealthMode;
                             }
 
-                            float angle = Vector3.Angle(cameraDirectionHorizontal, botDirection);
+                            float angle = Vector3.Angle(cameraDirectionHorizontal, avatarDirection);
                             // Angle-ordered search: each accepted target tightens the limit, so
                             // the smallest angle across turrets and avatars wins.
                             if (angle > autoAimAngleMin)
@@ -1049,7 +1049,7 @@ namespace Client.Game
                             }
 
                             float autoShootAngleMaxLocal;
-                            autoShootAngleMaxLocal =bot.GetAvatarNewAutoAimShootAngle();
+                            autoShootAngleMaxLocal =avatar.GetAvatarNewAutoAimShootAngle();
 
                             if (gameManager.AvatarManager.LocalAvatar.InStealthMode)
                             {
@@ -1066,13 +1066,13 @@ namespace Client.Game
 
                             autoAimAngleMin = angle;
                             targetLocked = true;
-                            bestAimDirection = botDirection;
+                            bestAimDirection = avatarDirection;
                             softLockTime = 0;
                             gameManager.AvatarManager.LocalAvatar.TurnSpeed =
                                 (Settings.Instance.playerSettings.autoAimSpeed);
                             gameManager.AvatarManager.LocalAvatar.TargetPosition =
-                                bot.character.center.position;
-                            gameManager.AvatarManager.LocalAvatar.TargetId = bot.id;
+                                avatar.character.center.position;
+                            gameManager.AvatarManager.LocalAvatar.TargetId = avatar.id;
                         }
                     }
                 }
