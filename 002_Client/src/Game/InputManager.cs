@@ -1086,7 +1086,7 @@ namespace Client.Game
                 rightPadPressed = targetLocked && autoAimAngleMin < autoShootAngleMax;
                 if (rightPadPressed)
                 {
-                    float hypotenuse = Vector3.Distance(
+                    float horizontalDistance = Vector3.Distance(
                         gameManager.AvatarManager.LocalAvatar.character.center.position,
                         new Vector3(gameManager.AvatarManager.LocalAvatar.TargetPosition.x,
                             gameManager.AvatarManager.LocalAvatar.character.center.position.y,
@@ -1095,7 +1095,7 @@ namespace Client.Game
                     // horizontal distance.
                     float angle = Mathf.Atan((gameManager.AvatarManager.LocalAvatar.TargetPosition.y -
                                               gameManager.AvatarManager.LocalAvatar.character.center.position.y) /
-                                             hypotenuse);
+                                             horizontalDistance);
                     Vector3 forward = cameraDirectionHorizontal;
                     // Pitch is stored as a fraction of 90° in y, and the horizontal part is
                     // halved. Example: 1 up over 2 across gives atan(0.5) = 0.464 rad, so y =
