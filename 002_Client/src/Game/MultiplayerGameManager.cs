@@ -208,7 +208,7 @@ namespace Client.Game
                     }
                 }
 
-                int sign = random.NextInt(0, spawnCount) + peerId;
+                int spawnIndex = random.NextInt(0, spawnCount) + peerId;
                 spawnCount = respawnPointsInZone.Count;
 
                 AvatarManager.SetLocalAvatar(avatarController);
@@ -228,7 +228,7 @@ namespace Client.Game
                 }
                 else
                 {
-                    avatarController.character.transform.position = respawnPointsInZone[sign % spawnCount].position +
+                    avatarController.character.transform.position = respawnPointsInZone[spawnIndex % spawnCount].position +
                         Vector3.up * 8;
                 }
                 
