@@ -1277,8 +1277,8 @@ namespace Client.Game
                         else
                         {
                             float powerCoefficient = (float)alivePlayersCount / Settings.Instance.totalPlayerCount;
-                            float randomBoost = Mathf.Lerp(1f, 0.2f, powerCoefficient);
-                            float realDamage = randomBoost * damage;
+                            float damageFactor = Mathf.Lerp(1f, 0.2f, powerCoefficient);
+                            float realDamage = damageFactor * damage;
                             PacketTemplates.SendBotHitPacket(gameNetwork, victimInstance, shooterId, (int)realDamage, 0,
                                 weaponId, buffApplied);
                         }
