@@ -1824,18 +1824,18 @@ namespace Client.Game
             {
                 return;
             }
-            int instanceOffset = LocalClientId * 500 + LootManager.instanceOffset++;
-            LootManager.SetItem(instanceOffset, itemId,
+            int instanceId = LocalClientId * 500 + LootManager.instanceOffset++;
+            LootManager.SetItem(instanceId, itemId,
                 position);
             if (applyParabolicTrajectory)
             {
-                LootManager.ApplyParabolicTrajectory(instanceOffset);
+                LootManager.ApplyParabolicTrajectory(instanceId);
             }
 
             IOutgoingPacket packet = gameNetwork.CreatePacket(PacketKind.LootState,
                 PacketDeliveryIntent.UnreliableSequenced, true);
             packet.WriteInt(0x10000 | (applyParabolicTrajectory ? 0x1 : 0));
-            packet.WriteInt((instanceOffset << 16) | itemId);
+            packet.WriteInt((instanceId << 16) | itemId);
             packet.WriteVector3(position);
             SendSecurePacket(packet);
         }
