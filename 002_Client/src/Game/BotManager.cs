@@ -1503,11 +1503,11 @@ namespace Client.Game
            
             for (int i = 0; i < skills.Length; i++)
             {
-                ConsumableItemData skin = skills[i];
+                ConsumableItemData skill = skills[i];
                 
-                if (gameManager.ItemManager.consumableItemsMap.ContainsKey(skin.name))
+                if (gameManager.ItemManager.consumableItemsMap.ContainsKey(skill.name))
                 {
-                    controller.avatarController.Inventory[gameManager.ItemManager.consumableItemsMap[skin.name]] =
+                    controller.avatarController.Inventory[gameManager.ItemManager.consumableItemsMap[skill.name]] =
                         Mathf.Max(0, UnityEngine.Random.Range(-2, 4));
                 }
 
