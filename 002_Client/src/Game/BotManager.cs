@@ -2371,12 +2371,12 @@ namespace Client.Game
                             bot.avatarController.EyeHeight, 0), 1);
 
                 int weaponId = avatarController.Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon);
-                bool hasMain2 = weaponId >= 0;
+                bool enemyHasMain = weaponId >= 0;
 
                 Vector3 vec = avatarController.character.transform.position -
                               bot.avatarController.character.transform.position;
 
-                float x = vec.magnitude;
+                float distance = vec.magnitude;
 
                 if (avatarController.CurrentState == AvatarController.State.Knee ||
                     avatarController.CurrentState == AvatarController.State.Finishing)
@@ -2393,9 +2393,9 @@ namespace Client.Game
                 // Потенциальная опасность при правильном наведением
                 if (wantAttack && noWall)
                 {
-                    if (!hasMain2)
+                    if (!enemyHasMain)
                     {
-                        dangerDelta += x < 2.5f ? 20 : 10;
+                        dangerDelta += distance < 2.5f ? 20 : 10;
                     }
                     else
                     {
@@ -2441,7 +2441,7 @@ namespace Client.Game
                 }
                 else
                 {
-                    dangerAmount += hasMain2 ? 20 : 2;
+                    dangerAmount += enemyHasMain ? 20 : 2;
                 }
 
                 enemiesHealth += avatarController.Health;
