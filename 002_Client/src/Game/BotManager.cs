@@ -3101,15 +3101,15 @@ namespace Client.Game
                     // health, +0.3 when it faces away, +0.25 when knocked down, +0.85 when
                     // attackable. Example: 9 units away at half health and attackable gives 0.4 +
                     // 0.25 + 0.85 = 1.5.
-                    float x = (18 - distance) / 18f * 0.8f;
-                    x += (1 - ((float) e.Health / (float) e.MaxHealth)) * 0.5f;
-                    x += faceCheck ? 0.3f : 0f;
-                    x += e.CurrentState == AvatarController.State.Knee ? 0.25f : 0;
-                    x += wantAttack ? 0.85f : 0f;
+                    float desire = (18 - distance) / 18f * 0.8f;
+                    desire += (1 - ((float) e.Health / (float) e.MaxHealth)) * 0.5f;
+                    desire += faceCheck ? 0.3f : 0f;
+                    desire += e.CurrentState == AvatarController.State.Knee ? 0.25f : 0;
+                    desire += wantAttack ? 0.85f : 0f;
 
-                    if (x > bestDesireFactor)
+                    if (desire > bestDesireFactor)
                     {
-                        bestDesireFactor = x;
+                        bestDesireFactor = desire;
                         bestEnemy = e;
                     }
                 }
