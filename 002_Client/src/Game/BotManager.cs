@@ -3183,10 +3183,10 @@ namespace Client.Game
                 }
             }
 
-            bool invisible2 = avatarController.InStealthMode;
-            bool wantAttack2 = !invisible2;
+            bool targetStealthed = avatarController.InStealthMode;
+            bool targetVisible = !targetStealthed;
 
-            if (invisible2)
+            if (targetStealthed)
             {
                 for (int i = 0; i < avatarController.stealthAvatarZoneInvisibleIds.Count; i++)
                 {
@@ -3194,7 +3194,7 @@ namespace Client.Game
 
                     if (bot.avatarController.InInvisibleZone(id))
                     {
-                        wantAttack2 = true;
+                        targetVisible = true;
                         break;
                     }
                 }
@@ -3207,7 +3207,7 @@ namespace Client.Game
                     bot.avatarController.character.transform.localPosition +
                     new Vector3(0, bot.avatarController.EyeHeight, 0), 1);
 
-                doShoot &= (wantAttack2 ||
+                doShoot &= (targetVisible ||
                             avatarController.Velocity.sqrMagnitude > 0.25f ||
                             avatarController.Buttons == Buttons.Fire ||
                             avatarController.Buttons == Buttons.Melee);
