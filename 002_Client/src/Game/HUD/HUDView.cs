@@ -50,7 +50,7 @@ namespace Client.Game.HUD
 
 		private readonly AirdropView airdropView;
 		private readonly StealthImage stealthImage;
-		public readonly PlayerZoneSchemеView zoneSchemeView;
+		public readonly PlayerZoneSchemeView zoneSchemeView;
 
 		public readonly Canvas canvas;
 		internal readonly CanvasGroup canvasGroup;
@@ -281,7 +281,7 @@ namespace Client.Game.HUD
 
 			kneeStateEnemiesUI = new KneeStateEnemiesUI(canvas);
 			activateButton = new ActivateButton(this);
-			zoneSchemeView = new PlayerZoneSchemеView(gameManager.CameraController, canvas.transform, this.alphaScaleConcealerBuilder);
+			zoneSchemeView = new PlayerZoneSchemeView(gameManager.CameraController, canvas.transform, this.alphaScaleConcealerBuilder);
 
 			respawnTimer = new RespawnTimer(this);
 

@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace Client.Game.HUD
 {    
-    internal class PlayerZoneSchemеView
+    internal class PlayerZoneSchemeView
     {
         private readonly IObjectConcealer concealer;
         
@@ -14,7 +14,7 @@ namespace Client.Game.HUD
         private CameraController camController;
         private ITextMeshProUGUIAdapter timeLabel;
 
-        public PlayerZoneSchemеView(CameraController cameraController,
+        public PlayerZoneSchemeView(CameraController cameraController,
                                     Transform canvasTransform,
                                     ConcealerBuilder concealerBuilder)
         {
