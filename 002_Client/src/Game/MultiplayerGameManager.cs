@@ -1264,7 +1264,7 @@ namespace Client.Game
 
                     if (botController.avatarController.peerId == AvatarManager.LocalAvatarId)
                     {
-                        if (weaponId == -6)
+                        if (weaponId == FinishingWeaponId)
                         {
                             PacketTemplates.SendBotHitPacket(gameNetwork, victimInstance, shooterId, damage, 1, weaponId, false);
                             return;
@@ -1913,7 +1913,7 @@ namespace Client.Game
                 return;
             }
 
-            if (victimController.CurrentState == AvatarController.State.Finishing && weaponId != -6)
+            if (victimController.CurrentState == AvatarController.State.Finishing && weaponId != FinishingWeaponId)
             {
                 return;
             }
@@ -1975,7 +1975,7 @@ namespace Client.Game
             {
                 int damage = Mathf.Abs(Settings.Instance.kneeStateSettings.deathHealth) + 
                              Settings.Instance.kneeStateSettings.kneeStateMaxHealth;
-                RequestHitBot(victimId, killerId, -6, damage, 1, false);
+                RequestHitBot(victimId, killerId, FinishingWeaponId, damage, 1, false);
             }
 
             AvatarController killer = AvatarManager.GetAvatar(killerId);
