@@ -176,7 +176,7 @@ namespace Client.Game
         public void AddKill(int victimId, bool isBot)
         {
             if (killedByLocalPlayer.TryGetValue(victimId, out var weaponId) &&
-                (weaponId > -1 || weaponId == -6))
+                (weaponId > -1 || weaponId == GameManager.FinishingWeaponId))
             {
                 SendPlayerKill(weaponId, isBot);
                 killedByLocalPlayer.Remove(victimId);
