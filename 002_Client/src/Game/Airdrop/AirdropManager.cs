@@ -271,18 +271,18 @@ namespace Client.Game.Airdrop
 		private void OnAirdropCollision(GameObject gameObject)
 		{
 			// The same request is used for both bots and players: the avatar's own id is passed as
-			// attacker, together with the values -5 and 500.
+			// attacker, together with the Airdrop weapon id and 500 damage.
 			var avatar = gameManager.AvatarManager.avatars.FirstOrDefault(a => a.character.gameObject == gameObject);
 
 			if (avatar != null)
 			{
 				if (avatar.IsBot)
 				{
-					gameManager.RequestHitBot(avatar.id, avatar.id, -5, 500, (int)DamageType.Explosion, false);
+					gameManager.RequestHitBot(avatar.id, avatar.id, (int)Network.Game.DamageSource.Airdrop, 500, (int)DamageType.Explosion, false);
 				}
 				else
 				{
-					gameManager.RequestHitPlayer(avatar.id, avatar.id, -5, 500, false);
+					gameManager.RequestHitPlayer(avatar.id, avatar.id, (int)Network.Game.DamageSource.Airdrop, 500, false);
 				}
 			}
 			else
