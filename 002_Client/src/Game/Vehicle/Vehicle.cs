@@ -266,7 +266,7 @@ namespace Client.Game.Vehicle
 							// Damage grows with squared speed. It is applied once for each damage
 							// point per tick, and each bot explosion is centred on that damage
 							// point.
-							vehicleManager.gameManager.RequestExplosion(driverId, -3, damagePoints[i].position, Settings.Instance.vehicleSettings.crushRadius, (int) (velocitySqr * Settings.Instance.vehicleSettings.crushDamageFactor), 0, false);
+							vehicleManager.gameManager.RequestExplosion(driverId, (int)Network.Game.DamageSource.Vehicle, damagePoints[i].position, Settings.Instance.vehicleSettings.crushRadius, (int) (velocitySqr * Settings.Instance.vehicleSettings.crushDamageFactor), 0, false);
 							vehicleManager.gameManager.BotManager.ExplodeBots(driverId, damagePoints[i].position, Settings.Instance.vehicleSettings.crushRadius, (int) (velocitySqr * Settings.Instance.vehicleSettings.crushDamageFactor), BuffType.None, 0f, 0f, 0, 0f);
 						}
 					}
