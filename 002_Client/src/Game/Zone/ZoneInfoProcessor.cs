@@ -212,7 +212,7 @@ namespace Client.Game.Zone
 							? 1000
 							: Mathf.CeilToInt(cachedZoneInfo.damage);
 						
-						gameManager.BotManager.HitBot(-1, botController.avatarController, -1, damage, false, true);
+						gameManager.BotManager.HitBot((int)Network.Game.DamageSource.Zone, botController.avatarController, -1, damage, false, true);
 					}
 				}
 
