@@ -733,7 +733,7 @@ namespace Client.Game
             ConfigureAnimator();
             weaponVisible = true;
             avatarStoppedTime = Time.time + Settings.Instance.kneeStateSettings.riseFromKneeTime;
-            buffs[13].isActive = false;
+            buffs[(int) BuffType.KneeStateRegen].isActive = false;
         }
 
         public bool TryCreateCorpse(Vector3 impulse)
@@ -1444,7 +1444,7 @@ namespace Client.Game
                                         pos.y = 0.1f;
                                         buffEffects[i].transform.position = pos;
                                     }
-                                    else if (i == 14)
+                                    else if (i == (int) BuffType.FinishingAdrenaline)
                                     {
                                         buffEffects[i].transform.SetParent(character.transform);
                                         buffEffects[i].transform.position = character.transform.position + Vector3.up * 0.2f;
