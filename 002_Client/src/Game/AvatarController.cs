@@ -207,8 +207,8 @@ namespace Client.Game
         private float lastWeaponOpacity;
         private AvatarController.State prevState;
 
-        internal List<BuffInfo> buffs = new List<BuffInfo>(16);
-        private EffectManager.Effect[] buffEffects = new EffectManager.Effect[16];
+        internal List<BuffInfo> buffs = new List<BuffInfo>((int) BuffType.Count);
+        private EffectManager.Effect[] buffEffects = new EffectManager.Effect[(int) BuffType.Count];
 
         private Drone drone;
         private Animator parachuteAnim;
@@ -299,11 +299,11 @@ namespace Client.Game
             prevState = CurrentState;
             // One BuffInfo per BuffType value is pre-created at index = type, so buffs can be
             // indexed by casting the enum. buffEffects uses the same 16 slots.
-            for (int i = 0; i < 16; i++)
+            for (int i = 0; i < (int) BuffType.Count; i++)
                 buffs.Add(new BuffInfo { buffType = (BuffType) i });
             // Five LocalBuffs slots are indexed by LocalBuffType and stay null until a passive
             // skill fills them.
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < (int) LocalBuffType.Count; i++)
                 LocalBuffs.Add(null);
 
             CharacterType = characterType;
