@@ -3211,7 +3211,7 @@ namespace Client.Game
                             avatarController.Velocity.sqrMagnitude > 0.25f ||
                             avatarController.Buttons == Buttons.Fire ||
                             avatarController.Buttons == Buttons.Melee);
-                doShoot &= !avatarController.buffs[5].isActive;
+                doShoot &= !avatarController.buffs[(int) BuffType.Invisibility].isActive;
             }
 
             // Between reaction ticks the bot only aims and fires. Movement planning waits for the
