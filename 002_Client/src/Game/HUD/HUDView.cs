@@ -1091,7 +1091,7 @@ namespace Client.Game.HUD
 						obj.gameObject.SetActive(true);
 
 					// Turret health is shown out of a fixed maximum of 50.
-					obj.SetHealth(mine.health, 50);
+					obj.SetHealth(mine.health, MineManager.MineHealth);
 
 					Vector3 screenPos = Camera.main.WorldToScreenPoint(mine.transform.position + new Vector3(0, 1f, 0)) / canvas.scaleFactor;
 
