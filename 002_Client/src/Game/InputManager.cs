@@ -395,7 +395,7 @@ namespace Client.Game
                             break;
                     }
 
-                    Vehicle.Vehicle vehicle = gameManager.VehicleManager.GetNearestVehicleInRange(localAvatar.character.transform.position, 3.5f);
+                    Vehicle.Vehicle vehicle = gameManager.VehicleManager.GetNearestVehicleInRange(localAvatar.character.transform.position, AvatarController.MaxVehicleEnterDistance);
                     vehicleButtonObject.SetActive(vehicle != null);
                 }
                     break;
