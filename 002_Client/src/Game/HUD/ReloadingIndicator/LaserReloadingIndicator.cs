@@ -26,8 +26,8 @@ namespace Client.Game.HUD.ReloadingIndicator
             tracker = new ObjectTrackerForUI(canvas, canvas.worldCamera);
             tracker.SetUITarget(rootTransform);
 
-            // Setting true first lets the SetReloading(false) call below go through and hide the
-            // freshly instantiated prefab.
+            // SetReloading compares with activeSelf, not isReloading, so the call below hides the
+            // prefab only if it was instantiated active.
             isReloading = true;//force update to false
             SetReloading(false, -1);
         }
