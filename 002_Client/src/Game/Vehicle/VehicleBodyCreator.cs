@@ -3,10 +3,9 @@ using UnityEngine;
 namespace Client.Game.Vehicle
 {
     /// <summary>
-    /// Makes the hit body of a vehicle part: Init copies its object, without its components'
-    /// behaviour, into a separate object on the "VehicleBody" layer whose ColliderParent points
-    /// back at the vehicle, so shots at the body hit the vehicle. The body shows and hides with
-    /// the vehicle.
+    /// Makes the body of a vehicle part: Init adds an empty child object on the
+    /// "VehicleBody" layer whose ColliderParent points at the root object. The body shows and
+    /// hides with the vehicle.
     /// </summary>
     public class VehicleBodyCreator : MonoBehaviour
     {
