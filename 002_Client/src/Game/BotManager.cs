@@ -400,8 +400,8 @@ namespace Client.Game
                     int detectedAvatarsCount = (GetDetectedAvatarsCount() -
                                                 gameManager.AvatarManager.LocalAvatar.seenAvatars.Count);
 
-                    // Before the late phase no more than three local bots exist at once. A deficit
-                    // beyond -1 stops spawning entirely.
+                    // Before the late phase no more than three local bots exist at once. A surplus
+                    // of more than one stops spawning entirely.
                     if (bots.Count > 2 || detectedAvatarsCount < -1)
                     {
                         break;
@@ -1969,9 +1969,9 @@ namespace Client.Game
                     bot.nearAvatars.Add(avatarController.id);
                 }
 
-                // Within 25 units an avatar counts as detected. It counts as attacking when the
-                // bot is not straight ahead of its look, and as visible within 20 units with clear
-                // line of sight.
+                // Within 25 units an avatar counts as detected. It counts as attacking unless it
+                // looks almost straight away from the bot, and as visible within 20 units with
+                // clear line of sight.
                 if (targetMagnitude < 25)
                 {
                     if (Vector3.Dot(vec.normalized, avatarController.LookDirection) < 0.8f)
@@ -2384,8 +2384,9 @@ namespace Client.Game
                     continue;
                 }
 
-                // An enemy counts as a full threat only when it faces the bot with no wall between
-                // them. Otherwise it adds 20 if armed and 2 if not.
+                // An enemy counts as a full threat only when it does not look almost straight away
+                // from the bot and no wall is between them. Otherwise it adds 20 if armed and 2 if
+                // not.
                 bool wantAttack = Vector3.Dot(vec.normalized, avatarController.LookDirection) < 0.9f;
 
                 float dangerDelta = 0;
@@ -3077,8 +3078,8 @@ namespace Client.Game
                     }
 
                     // An enemy is worth attacking when it is not stealthed (or shares a stealth
-                    // zone with the bot), or gives itself away by moving, firing or meleeing. Any
-                    // enemy with an active InvisibilityActive buff is skipped.
+                    // zone with the bot), or gives itself away by moving, firing or meleeing, and
+                    // has no active Invisibility buff.
                     bool wantAttack = true;
                     wantAttack &= (visible ||
                                    e.Velocity.sqrMagnitude > 0.25f ||
@@ -3098,7 +3099,7 @@ namespace Client.Game
                     }
 
                     // Desire score: up to 0.8 for closeness within 18 units, up to 0.5 for missing
-                    // health, +0.3 when it faces away, +0.25 when knocked down, +0.85 when
+                    // health, +0.3 when it faces the bot, +0.25 when knocked down, +0.85 when
                     // attackable. Example: 9 units away at half health and attackable gives 0.4 +
                     // 0.25 + 0.85 = 1.5.
                     float desire = (18 - distance) / 18f * 0.8f;
