@@ -307,7 +307,7 @@ namespace Client.Game
         }
 
         /// <summary>
-        /// Sends ZoneCrossed when the local player's zone type or the index of zone 0 changes.
+        /// Sends ZoneCrossed when the local player's zone type or the current zone index changes.
         /// Nothing is sent while dead or without an avatar, and the stored state is left unchanged
         /// then, so a change during that time is reported once the player is back.
         /// </summary>
@@ -320,8 +320,8 @@ namespace Client.Game
             }
 
             ZoneType zoneType = multiplayerGameManager.ZoneInfoProcessor.GetLocalPlayerZoneType();
-            // Only zone info 0 is compared; its index changing counts as a crossing even if the
-            // player's zone type did not change.
+            // GetZoneInfo(0) is the zone info now (time offset 0); its index changing counts as a
+            // crossing even if the player's zone type did not change.
             int zoneIndex = multiplayerGameManager.ZoneInfoProcessor.GetZoneInfo(0).index;
 
             if (playerZoneOnLastFrame == zoneType && lastCrossedZoneIndex == zoneIndex ||
