@@ -1310,8 +1310,8 @@ namespace Client.Game
             UpdateReadinessStatus();
             UpdatePlayerVelocity();
 
-            // The velocity modifier is rebuilt from the active buffs every frame. VelocityDown and
-            // VelocityRise are percentages, while PainLimit is a fraction.
+            // The velocity modifier is rebuilt from the active buffs every frame. Slow and Speed
+            // are percentages, while Injury is a fraction.
             velocityModifier.value = 0;
             
             if (buffs[(int) BuffType.Slow].isActive)
@@ -1342,8 +1342,8 @@ namespace Client.Game
             if (LocalBuffs[(int) LocalBuffType.Ambush] != null)
             {
                 posture = LocalBuffs[(int) LocalBuffType.Ambush];
-                // Ambush and FighterMood add amount * count percent of base bullet damage.
-                // FighterMood also adds protection at 0.6 times that rate.
+                // Ambush and Evolve add amount * count percent of base bullet damage.
+                // Evolve also adds protection at 0.6 times that rate.
                 if (LocalBuffs[(int) LocalBuffType.Ambush].count > 0)
                    value += posture.amount * posture.count * 0.01f;                               
             }                                
