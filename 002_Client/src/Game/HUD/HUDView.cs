@@ -632,7 +632,7 @@ namespace Client.Game.HUD
 		private void UpdateDisableGeneralCanvas(AvatarController localAvatar)
 		{
 			// The HUD is greyed out and blocks no input while a dialog shows, while there is no
-			// avatar, during the Invalid and Parachute states, or on the match-finished screen.
+			// avatar, during the None and Parachute states, or on the match-finished screen.
 			var disable = DialogIsVisible
 			              || localAvatar == null
 			              || (localAvatar.CurrentState == AvatarController.State.None)
@@ -898,7 +898,7 @@ namespace Client.Game.HUD
 					}
 													   
 					// The stats background and the minimap follow the same edge-triggered toggle.
-					// The minimap is touched only in Multiplayer, leaving other modes' minimap
+					// The minimap is touched only in Normal mode, leaving other modes' minimap
 					// settings alone.
 					if(statsBg.gameObject.activeSelf == finishing_state)
 					{

@@ -247,7 +247,7 @@ namespace Client.Game.Vehicle
 			lastDriverId = driverId;
 
 			// Only the simulating client applies crush damage: the local driver, or every client
-			// outside Standard mode.
+			// outside Normal mode.
 			if (vehicleManager.gameManager.AvatarManager.LocalAvatarId == driverId || vehicleManager.gameManager.gameMode != GameManager.GameMode.Normal)
 			{
 				IsEnabledLocalSimulation = true;
