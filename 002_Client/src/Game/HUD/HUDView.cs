@@ -276,7 +276,8 @@ namespace Client.Game.HUD
 			float shootJoystickWidth = ((RectTransform)shootJoystick.transform.Find("Origin")).rect.width;
 			// The shoot joystick uses the same ratio but keeps the full origin width as its reach.
 			shootJoystick.maxDistance = shootJoystickWidth * Screen.width / Screen.currentResolution.width;
-			// The dead zone is 15% of the reach, so a reach of 200 ignores drags shorter than 30.
+			// 15% of the reach in pixels (30 for a reach of 200); Joystick compares deadZone with the
+			// knob offset as a fraction of the reach.
 			shootJoystick.deadZone = shootJoystick.maxDistance * 0.15f;
 
 			kneeStateEnemiesUI = new KneeStateEnemiesUI(canvas);
