@@ -207,8 +207,8 @@ namespace Client.Game
         private float lastWeaponOpacity;
         private AvatarController.State prevState;
 
-        internal List<BuffInfo> buffs = new List<BuffInfo>(16);
-        private EffectManager.Effect[] buffEffects = new EffectManager.Effect[16];
+        internal List<BuffInfo> buffs = new List<BuffInfo>((int) BuffType.Count);
+        private EffectManager.Effect[] buffEffects = new EffectManager.Effect[(int) BuffType.Count];
 
         private Drone drone;
         private Animator parachuteAnim;
@@ -299,11 +299,11 @@ namespace Client.Game
             prevState = CurrentState;
             // One BuffInfo per BuffType value is pre-created at index = type, so buffs can be
             // indexed by casting the enum. buffEffects uses the same 16 slots.
-            for (int i = 0; i < 16; i++)
+            for (int i = 0; i < (int) BuffType.Count; i++)
                 buffs.Add(new BuffInfo { buffType = (BuffType) i });
             // Five LocalBuffs slots are indexed by LocalBuffType and stay null until a passive
             // skill fills them.
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < (int) LocalBuffType.Count; i++)
                 LocalBuffs.Add(null);
 
             CharacterType = characterType;
@@ -733,7 +733,7 @@ namespace Client.Game
             ConfigureAnimator();
             weaponVisible = true;
             avatarStoppedTime = Time.time + Settings.Instance.kneeStateSettings.riseFromKneeTime;
-            buffs[13].isActive = false;
+            buffs[(int) BuffType.KneeStateRegen].isActive = false;
         }
 
         public bool TryCreateCorpse(Vector3 impulse)
@@ -809,13 +809,12 @@ namespace Client.Game
                 invisible |= (int) flag;
             else
                 invisible &= ~(int) flag;
-            // Despite its name, this is true when the avatar should be drawn. For the local
-            // avatar, the Skill flag is masked out so the player still sees their own character
-            // and weapon while the skill hides them from others.
-            bool invisibleChanged = (isLocalAvatar ? (invisible & ~(int) InvisibleFlags.Skill) : invisible) == 0;
-            primaryWeapon.IsVisible = weaponVisible && invisibleChanged;
+            // For the local avatar, the Skill flag is masked out so the player still sees their own
+            // character and weapon while the skill hides them from others.
+            bool isDrawn = (isLocalAvatar ? (invisible & ~(int) InvisibleFlags.Skill) : invisible) == 0;
+            primaryWeapon.IsVisible = weaponVisible && isDrawn;
             if (secondaryWeapon != null)
-                secondaryWeapon.IsVisible = weaponVisible && invisibleChanged;
+                secondaryWeapon.IsVisible = weaponVisible && isDrawn;
             character.weaponBagOnBackLeft.gameObject.SetActive(primaryWeapon.IsVisible);
             character.weaponBagOnBackRight.gameObject.SetActive(primaryWeapon.IsVisible);
             // Renderers and buff particles are toggled only when the flag mask actually changes.
@@ -823,9 +822,9 @@ namespace Client.Game
             if (prevInvisible != invisible)
             {
                 foreach (Renderer r in renderers)
-                    r.enabled = invisibleChanged;
+                    r.enabled = isDrawn;
 
-                if (invisibleChanged)
+                if (isDrawn)
                     EnableBuffEffects();
                 else
                     DisableBuffEffects(!isLocalAvatar);
@@ -1245,9 +1244,9 @@ namespace Client.Game
                     // active timer is pinned to full so the stacks do not expire while the avatar
                     // remains hidden.
                     AddLocalBuff(LocalBuffType.Ambush);
-                    LocalBuffInfo sv = LocalBuffs[(int) LocalBuffType.Ambush];
-                    if (sv != null)
-                        sv.activeTimer = sv.activeTime;
+                    LocalBuffInfo ambushState = LocalBuffs[(int) LocalBuffType.Ambush];
+                    if (ambushState != null)
+                        ambushState.activeTimer = ambushState.activeTime;
                 }
                 
             }
@@ -1311,8 +1310,8 @@ namespace Client.Game
             UpdateReadinessStatus();
             UpdatePlayerVelocity();
 
-            // The velocity modifier is rebuilt from the active buffs every frame. VelocityDown and
-            // VelocityRise are percentages, while PainLimit is a fraction.
+            // The velocity modifier is rebuilt from the active buffs every frame. Slow and Speed
+            // are percentages, while Injury is a fraction.
             velocityModifier.value = 0;
             
             if (buffs[(int) BuffType.Slow].isActive)
@@ -1343,8 +1342,8 @@ namespace Client.Game
             if (LocalBuffs[(int) LocalBuffType.Ambush] != null)
             {
                 posture = LocalBuffs[(int) LocalBuffType.Ambush];
-                // Ambush and FighterMood add amount * count percent of base bullet damage.
-                // FighterMood also adds protection at 0.6 times that rate.
+                // Ambush and Evolve add amount * count percent of base bullet damage.
+                // Evolve also adds protection at 0.6 times that rate.
                 if (LocalBuffs[(int) LocalBuffType.Ambush].count > 0)
                    value += posture.amount * posture.count * 0.01f;                               
             }                                
@@ -1445,7 +1444,7 @@ namespace Client.Game
                                         pos.y = 0.1f;
                                         buffEffects[i].transform.position = pos;
                                     }
-                                    else if (i == 14)
+                                    else if (i == (int) BuffType.FinishingAdrenaline)
                                     {
                                         buffEffects[i].transform.SetParent(character.transform);
                                         buffEffects[i].transform.position = character.transform.position + Vector3.up * 0.2f;
@@ -2098,8 +2097,8 @@ namespace Client.Game
             primaryWeapon = avatarManager.PopWeapon(weaponId);
             primaryWeapon.transform.SetParent(character.weapon, false);
             primaryWeapon.gameObject.SetActive(true);
-            bool invisibleChanged = (isLocalAvatar ? (invisible & ~(int) InvisibleFlags.Skill) : invisible) == 0;
-            primaryWeapon.IsVisible = weaponVisible && invisibleChanged;
+            bool isDrawn = (isLocalAvatar ? (invisible & ~(int) InvisibleFlags.Skill) : invisible) == 0;
+            primaryWeapon.IsVisible = weaponVisible && isDrawn;
             character.weaponBagOnBackLeft.gameObject.SetActive(primaryWeapon.IsVisible);
             character.weaponBagOnBackRight.gameObject.SetActive(primaryWeapon.IsVisible);
             character.currentWeapon = primaryWeapon;
@@ -2126,8 +2125,8 @@ namespace Client.Game
             secondaryWeapon = avatarManager.PopWeapon(weaponId);
             secondaryWeapon.gameObject.SetActive(true);
             secondaryWeapon.transform.SetParent(character.weapon, false);
-            bool invisibleChanged = (isLocalAvatar ? (invisible & ~(int) InvisibleFlags.Skill) : invisible) == 0;
-            secondaryWeapon.IsVisible = weaponVisible && invisibleChanged;
+            bool isDrawn = (isLocalAvatar ? (invisible & ~(int) InvisibleFlags.Skill) : invisible) == 0;
+            secondaryWeapon.IsVisible = weaponVisible && isDrawn;
             character.weaponBagOnBackLeft.gameObject.SetActive(secondaryWeapon.IsVisible);
             character.weaponBagOnBackRight.gameObject.SetActive(secondaryWeapon.IsVisible);
             character.secondaryWeapon = secondaryWeapon;
@@ -2169,11 +2168,11 @@ namespace Client.Game
             else
                 weaponId = Equipment.PeekItem(EquipmentSlotType.MeleeWeapon);
 
-            int ws = Equipment.PeekItem(EquipmentSlotType.SecondaryWeapon);
-            if (lastSecondaryWeaponId != ws)
+            int secondaryWeaponId = Equipment.PeekItem(EquipmentSlotType.SecondaryWeapon);
+            if (lastSecondaryWeaponId != secondaryWeaponId)
             {
-                if (ws >= 0)
-                    LoadSecondaryWeapon(ws);
+                if (secondaryWeaponId >= 0)
+                    LoadSecondaryWeapon(secondaryWeaponId);
                 else if (secondaryWeapon != null)
                 {
                     secondaryWeapon.transform.SetParent(null, false);
@@ -2184,7 +2183,7 @@ namespace Client.Game
                 }
             }
 
-            lastSecondaryWeaponId = ws;
+            lastSecondaryWeaponId = secondaryWeaponId;
 
             // With the same weapon already selected, nothing below runs, including the state
             // reset.
@@ -2648,7 +2647,7 @@ namespace Client.Game
                 Vector3 tracerStart, direction;
                 float spread, range;
 
-                Vector3 bulletSpawnPosition, bulletEndPosition;
+                Vector3 tracerEnd, bulletEndPosition;
                 if (Visible || isLocalAvatar)
                 {
                     Vector3 muzzlePos = primaryWeapon.bulletSpawn.position;
@@ -2682,7 +2681,7 @@ namespace Client.Game
                 if (avatarManager.RaycastAvatarSphere(primaryWeapon.bulletSpawn.position + direction * 0.5f, direction,
                         out RaycastHit hit, out GameObject cur, range))
                 {
-                    bulletSpawnPosition = hit.point;
+                    tracerEnd = hit.point;
                     bulletEndPosition = hit.point;
                     Quaternion rotation = Quaternion.LookRotation(hit.normal);
 
@@ -2711,13 +2710,13 @@ namespace Client.Game
                 }
                 else
                 {
-                    bulletSpawnPosition = primaryWeapon.bulletSpawn.position + direction * 40;
+                    tracerEnd = primaryWeapon.bulletSpawn.position + direction * 40;
                 }
 
                 if (Visible || isLocalAvatar)
                 {
                     float distance = hit.distance;
-                    effectManager.Emit(primaryWeapon.tracerEffect, tracerStart, bulletSpawnPosition, 1,
+                    effectManager.Emit(primaryWeapon.tracerEffect, tracerStart, tracerEnd, 1,
                         distance);
                 }
                 else
@@ -2865,7 +2864,7 @@ namespace Client.Game
                         }
 
                         direction = CalculateBulletDirection(direction, spread + recoilController.Recoil);
-                        Vector3 bulletSpawnPosition;
+                        Vector3 tracerEnd;
                         float distanceTraveled = range;
                         Vector3 pos = primaryWeapon.bulletSpawn.position + direction * 0.5f;
                         if (Physics.Raycast(pos, direction, out RaycastHit hit, range, hitMask) && !poofBot)
@@ -2875,7 +2874,7 @@ namespace Client.Game
                             if (br != null)
                                 br.OnAvatarBulletReceived?.Invoke(this);
 
-                            bulletSpawnPosition = hit.point;
+                            tracerEnd = hit.point;
                             Vector3 bulletEndPosition = hit.point;
                             Quaternion rotation = Quaternion.LookRotation(hit.normal);
 
@@ -2949,7 +2948,7 @@ namespace Client.Game
                                                 out _, false, false))
                                             {
                                                 distanceTraveled = hitAvatarSphere.distance;
-                                                bulletSpawnPosition = hitAvatarSphere.point;
+                                                tracerEnd = hitAvatarSphere.point;
                                                 pm = hitAvatarSphere.collider.sharedMaterial;
                                                 break;
                                             }
@@ -2959,13 +2958,13 @@ namespace Client.Game
 
                                 avatarManager.gameManager.GameAudioManager.PlayHitSound(pm == null ? null : pm.name, hit.point, false);
                                 if (pm != null)
-                                    effectManager.EmitFromPool(pm.name, bulletSpawnPosition,
+                                    effectManager.EmitFromPool(pm.name, tracerEnd,
                                         primaryWeapon.bulletSpawn.rotation);
                             }
                         }
                         else
                         {
-                            bulletSpawnPosition = primaryWeapon.bulletSpawn.position + direction * 40;
+                            tracerEnd = primaryWeapon.bulletSpawn.position + direction * 40;
                             if (target != null)
                             {
                                 int shotCounter = 0;
@@ -2989,11 +2988,11 @@ namespace Client.Game
                                             out _, false, false))
                                         {
                                             distanceTraveled = hitAvatarSphere.distance;
-                                            bulletSpawnPosition = hitAvatarSphere.point;
+                                            tracerEnd = hitAvatarSphere.point;
                                             PhysicMaterial pm = hitAvatarSphere.collider.sharedMaterial;
                                             avatarManager.gameManager.GameAudioManager.PlayHitSound(pm == null ? null : pm.name, hit.point, false);
                                             if (pm != null)
-                                                effectManager.EmitFromPool(pm.name, bulletSpawnPosition,
+                                                effectManager.EmitFromPool(pm.name, tracerEnd,
                                                     primaryWeapon.bulletSpawn.rotation);
                                             break;
                                         }
@@ -3002,7 +3001,7 @@ namespace Client.Game
                             }
                         }
 
-                        effectManager.Emit(primaryWeapon.tracerEffect, tracerStart, bulletSpawnPosition,
+                        effectManager.Emit(primaryWeapon.tracerEffect, tracerStart, tracerEnd,
                                 1, distanceTraveled);
 
                         recoilController.AddRecoil(attributes.GetCalculatedValue(AttributeType.WeaponRecoil));
@@ -3055,13 +3054,13 @@ namespace Client.Game
         public void Shoot(int weaponId, int damage, float range, Vector3 bulletSpawnPosition, HitType hitType)
         {
             Vector3 direction = ShotDirection;
-            Vector3 bulletSpawnPosition1;
+            Vector3 tracerEnd;
             EffectManager effectManager = avatarManager.gameManager.EffectManager;
             if (isLocalAvatar)
                 avatarManager.gameManager.CameraController.UpdateLastMoveTime();
             if (Physics.SphereCast(bulletSpawnPosition, 1f, direction, out RaycastHit hit, range, hitMask))
             {
-                bulletSpawnPosition1 = hit.point;
+                tracerEnd = hit.point;
                 Vector3 bulletEndPosition = hit.point;
                 Quaternion rotation = Quaternion.LookRotation(hit.normal);
                 var hitResult = ProcessHit(hit, bulletEndPosition, direction, rotation, weaponId, damage, 1f, true, out _);
@@ -3078,19 +3077,19 @@ namespace Client.Game
                 }
             }
             else
-                bulletSpawnPosition1 = bulletSpawnPosition + direction * 40;
+                tracerEnd = bulletSpawnPosition + direction * 40;
 
             if (hitType == HitType.Weapon)
             {
                 if (Visible || isLocalAvatar)
                 {
                     float distance = hit.distance;
-                    effectManager.Emit(EffectManager.EffectType.Tracer, bulletSpawnPosition, bulletSpawnPosition1,
+                    effectManager.Emit(EffectManager.EffectType.Tracer, bulletSpawnPosition, tracerEnd,
                         1,
                         distance);
                     effectManager.Emit(EffectManager.EffectType.TracerGlow,
                         bulletSpawnPosition - new Vector3(0f, 1.5f, 0f),
-                        bulletSpawnPosition1,
+                        tracerEnd,
                         1, distance);
                 }
             }
@@ -3416,9 +3415,9 @@ namespace Client.Game
         {
             dashEndTime = endTime;
             DashEndPosition = endPosition;
-            bool invisibleChanged = (isLocalAvatar ? (invisible & ~(int) InvisibleFlags.Skill) : invisible) == 0;
+            bool isDrawn = (isLocalAvatar ? (invisible & ~(int) InvisibleFlags.Skill) : invisible) == 0;
             // The dash effect starts once per dash, only while visible and alive.
-            if (CurrentState != State.Dash && CurrentState != State.Dead && invisibleChanged)
+            if (CurrentState != State.Dash && CurrentState != State.Dead && isDrawn)
                 avatarManager.gameManager.EffectManager.CreateEffect("Dash", character.effectTransform,
                     endTime - avatarManager.gameManager.GameTime);
             CurrentState = State.Dash;
@@ -3543,22 +3542,22 @@ namespace Client.Game
 
         private void ApplyReload()
         {
-            int id = Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon);
-            int baseItem = Settings.Instance.itemSettings.Items[id].baseItem;
-            int clipSize = (int) attributes.GetCalculatedValue(AttributeType.ReloadAmmoAmount);
-            int clipRoom = (int) attributes.GetCalculatedValue(AttributeType.WeaponAmmoInClip);
+            int weaponId = Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon);
+            int baseItem = Settings.Instance.itemSettings.Items[weaponId].baseItem;
+            int reloadStep = (int) attributes.GetCalculatedValue(AttributeType.ReloadAmmoAmount);
+            int clipCapacity = (int) attributes.GetCalculatedValue(AttributeType.WeaponAmmoInClip);
             currentShot = 0;
             // The clip grows by one reload step, capped at its capacity. For example, capacity 30,
             // step 30 and 12 loaded gives 30.
-            Clips[baseItem] = Mathf.Min(clipRoom, Clips[baseItem] + clipSize);
+            Clips[baseItem] = Mathf.Min(clipCapacity, Clips[baseItem] + reloadStep);
             primaryWeapon.PlayLoadBulletsSound();
-            if (Inventory.ContainsKey(baseItem) && Inventory[baseItem] >= clipSize)
-                Inventory[baseItem] -= clipSize;
+            if (Inventory.ContainsKey(baseItem) && Inventory[baseItem] >= reloadStep)
+                Inventory[baseItem] -= reloadStep;
             else
                 Debug.LogWarning("no clips in inventory");
             // Reloading stops when the clip is full or the reserve cannot pay another step.
             // Otherwise the timer restarts for another step, unless a target is locked.
-            if (Clips[baseItem] == clipRoom || Inventory[baseItem] < clipSize)
+            if (Clips[baseItem] == clipCapacity || Inventory[baseItem] < reloadStep)
             {
                 CurWeaponState = WeaponState.Ready;
                 primaryWeapon.PlayReloadingFinished();
@@ -3708,12 +3707,12 @@ namespace Client.Game
                 return;
             }
 
-            int id = Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon);
-            if (id < 0)
-                id = Equipment.PeekItem(EquipmentSlotType.MeleeWeapon);
-            WeaponItemData weaponData = Settings.Instance.itemSettings.GetItem(id) as WeaponItemData;
+            int weaponId = Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon);
+            if (weaponId < 0)
+                weaponId = Equipment.PeekItem(EquipmentSlotType.MeleeWeapon);
+            WeaponItemData weaponData = Settings.Instance.itemSettings.GetItem(weaponId) as WeaponItemData;
             if (weaponData == null)
-                Debug.LogError("Weapon = null, id: " + id);
+                Debug.LogError("Weapon = null, id: " + weaponId);
             FinishingAnimWeapon weaponType = weaponData.finishingWeaponType;
             finishingStateInfo.inited = true;
             finishingStateInfo.isKiller = true;
@@ -3949,14 +3948,14 @@ namespace Client.Game
                 if (!Clips.ContainsKey(key))
                     return 1f;
                 int clip = (int) attributes.GetCalculatedValue(AttributeType.WeaponAmmoInClip);
-                int speedUp = (int) attributes.GetCalculatedValue(AttributeType.ReloadAmmoAmount);
+                int reloadStep = (int) attributes.GetCalculatedValue(AttributeType.ReloadAmmoAmount);
                 // Progress is reported as a fraction of the whole clip. The rounds already loaded
                 // are rounded down to a multiple of the per-step reload amount, and the current
                 // step's progress is added to that. For example, clip 6, step 1 and 3 loaded gives
                 // (3 + p) / 6.
                 float oneShotLength = clip == 0 ? 1f : 1.0f / clip;
-                int modulo = Clips[key] % speedUp;
-                return (Clips[key] - modulo + weaponStateProgress * speedUp) * oneShotLength;
+                int modulo = Clips[key] % reloadStep;
+                return (Clips[key] - modulo + weaponStateProgress * reloadStep) * oneShotLength;
             }
         }
 
@@ -3978,9 +3977,9 @@ namespace Client.Game
                 return false;
             }
             // The lookup goes through the item's base item, so variants share one modifier.
-            int mod = Settings.Instance.itemSettings.Items[itemId].baseItem;
+            int baseItem = Settings.Instance.itemSettings.Items[itemId].baseItem;
 
-            return Modifiers.TryGetValue(mod, out itemModifier);
+            return Modifiers.TryGetValue(baseItem, out itemModifier);
         }
     }
 }

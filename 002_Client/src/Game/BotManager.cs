@@ -400,8 +400,8 @@ namespace Client.Game
                     int detectedAvatarsCount = (GetDetectedAvatarsCount() -
                                                 gameManager.AvatarManager.LocalAvatar.seenAvatars.Count);
 
-                    // Before the late phase no more than three local bots exist at once. A deficit
-                    // beyond -1 stops spawning entirely.
+                    // Before the late phase no more than three local bots exist at once. A surplus
+                    // of more than one stops spawning entirely.
                     if (bots.Count > 2 || detectedAvatarsCount < -1)
                     {
                         break;
@@ -729,7 +729,7 @@ namespace Client.Game
                     {
                         Vector3 myPos = gameManager.AvatarManager.LocalAvatar.character.transform.position;
 
-                        bool anyNear = true;
+                        bool noneNear = true;
 
                         foreach (AvatarController avatar in gameManager.AvatarManager.avatars)
                         {
@@ -737,13 +737,13 @@ namespace Client.Game
                             {
                                 if (((avatar.character.transform.position - myPos).sqrMagnitude < 225))
                                 {
-                                    anyNear = false;
+                                    noneNear = false;
                                     break;
                                 }
                             }
                         }
 
-                        if (anyNear)
+                        if (noneNear)
                         {
                             int c = botBushPoints.Count;
 
@@ -1503,11 +1503,11 @@ namespace Client.Game
            
             for (int i = 0; i < skills.Length; i++)
             {
-                ConsumableItemData skin = skills[i];
+                ConsumableItemData skill = skills[i];
                 
-                if (gameManager.ItemManager.consumableItemsMap.ContainsKey(skin.name))
+                if (gameManager.ItemManager.consumableItemsMap.ContainsKey(skill.name))
                 {
-                    controller.avatarController.Inventory[gameManager.ItemManager.consumableItemsMap[skin.name]] =
+                    controller.avatarController.Inventory[gameManager.ItemManager.consumableItemsMap[skill.name]] =
                         Mathf.Max(0, UnityEngine.Random.Range(-2, 4));
                 }
 
@@ -1659,7 +1659,7 @@ namespace Client.Game
                     // from other avatars.
                     if (r > 8 * 8 && bpr < zoneRadius * 0.8f && bpr > zoneInfo.nextZone.radius * 0.15f)
                     {
-                        bool near = true;
+                        bool noneNear = true;
 
                         if (r >= 30 * 30 ||
                             Physics.Linecast(playerPos + new Vector3(0, gameManager.AvatarManager.LocalAvatar.EyeHeight, 0),
@@ -1671,13 +1671,13 @@ namespace Client.Game
                                 {
                                     if (((point - avatar.character.transform.position).magnitude < 35))
                                     {
-                                        near = false;
+                                        noneNear = false;
                                         break;
                                     }
                                 }
                             }
 
-                            if (near)
+                            if (noneNear)
                             {
                                 spawnPointsBuffer.Add(point);
                             }
@@ -1796,7 +1796,7 @@ namespace Client.Game
                 }
             }
 
-            AvatarController prevHit = gameManager.AvatarManager.GetAvatar(shooterId);
+            AvatarController shooter = gameManager.AvatarManager.GetAvatar(shooterId);
 
             int botPrevHp = botAvatar.Health;
 
@@ -1809,15 +1809,15 @@ namespace Client.Game
                 BuffInfo shieldBuff = botAvatar.buffs[(byte)BuffType.Shield];
                 ItemModifier modifier = null;
 
-                if (prevHit != null)
+                if (shooter != null)
                 {
-                    if (prevHit.isLocalAvatar)
+                    if (shooter.isLocalAvatar)
                     {
-                        prevHit.DeathMark(botAvatar.id, weaponId);
+                        shooter.DeathMark(botAvatar.id, weaponId);
                     }
 
 
-                    if (prevHit.Modifiers.TryGetValue(weaponId, out modifier))
+                    if (shooter.Modifiers.TryGetValue(weaponId, out modifier))
                     {
                         damage *= modifier.relativeDamage;
                         damage += modifier.damage;
@@ -1969,9 +1969,9 @@ namespace Client.Game
                     bot.nearAvatars.Add(avatarController.id);
                 }
 
-                // Within 25 units an avatar counts as detected. It counts as attacking when the
-                // bot is not straight ahead of its look, and as visible within 20 units with clear
-                // line of sight.
+                // Within 25 units an avatar counts as detected. It counts as attacking unless it
+                // looks almost straight away from the bot, and as visible within 20 units with
+                // clear line of sight.
                 if (targetMagnitude < 25)
                 {
                     if (Vector3.Dot(vec.normalized, avatarController.LookDirection) < 0.8f)
@@ -2371,12 +2371,12 @@ namespace Client.Game
                             bot.avatarController.EyeHeight, 0), 1);
 
                 int weaponId = avatarController.Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon);
-                bool hasMain2 = weaponId >= 0;
+                bool enemyHasMain = weaponId >= 0;
 
                 Vector3 vec = avatarController.character.transform.position -
                               bot.avatarController.character.transform.position;
 
-                float x = vec.magnitude;
+                float distance = vec.magnitude;
 
                 if (avatarController.CurrentState == AvatarController.State.Knee ||
                     avatarController.CurrentState == AvatarController.State.Finishing)
@@ -2384,8 +2384,9 @@ namespace Client.Game
                     continue;
                 }
 
-                // An enemy counts as a full threat only when it faces the bot with no wall between
-                // them. Otherwise it adds 20 if armed and 2 if not.
+                // An enemy counts as a full threat only when it does not look almost straight away
+                // from the bot and no wall is between them. Otherwise it adds 20 if armed and 2 if
+                // not.
                 bool wantAttack = Vector3.Dot(vec.normalized, avatarController.LookDirection) < 0.9f;
 
                 float dangerDelta = 0;
@@ -2393,9 +2394,9 @@ namespace Client.Game
                 // Потенциальная опасность при правильном наведением
                 if (wantAttack && noWall)
                 {
-                    if (!hasMain2)
+                    if (!enemyHasMain)
                     {
-                        dangerDelta += x < 2.5f ? 20 : 10;
+                        dangerDelta += distance < 2.5f ? 20 : 10;
                     }
                     else
                     {
@@ -2441,7 +2442,7 @@ namespace Client.Game
                 }
                 else
                 {
-                    dangerAmount += hasMain2 ? 20 : 2;
+                    dangerAmount += enemyHasMain ? 20 : 2;
                 }
 
                 enemiesHealth += avatarController.Health;
@@ -2463,13 +2464,13 @@ namespace Client.Game
             dlog += " myDangerAmount: " + myDangerAmount;
             dlog += " dangerAmount: " + dangerAmount;
 
-            float wantRetreatChance = 1;
+            float fightChance = 1;
 
             // Zone damage that would leave 80 HP or less gives a chance of 0.
             if (estimatedZoneDamage + 80 > myHealth)
             {
                 dlog += " Зона может меня убить";
-                wantRetreatChance = 0;
+                fightChance = 0;
             }
             else if (enemiesHealth > 0)
             {
@@ -2480,12 +2481,12 @@ namespace Client.Game
                 dlog += " timeToKillEnemies: " + timeToKillEnemies;
                 
                 // y = -1.6666666 x + 1.3333334 линейный спад
-                wantRetreatChance = Mathf.Clamp01(
+                fightChance = Mathf.Clamp01(
                     -1.6666666f * (timeToKillEnemies / (timeToKillMe + timeToKillEnemies)) + 1.3333334f);
 
                 if (timeToKillEnemies < 0.5f)
                 {
-                    wantRetreatChance = 1;
+                    fightChance = 1;
                 }
             }
 
@@ -2497,16 +2498,16 @@ namespace Client.Game
             // probability and 1 otherwise. Before that it is kept at 0.35 or above.
             if (gameManager.GameTime > 180)
             {
-                wantRetreatChance = wantRetreatChance < 0.05f
+                fightChance = fightChance < 0.05f
                     ? (UnityEngine.Random.value <= 0.15f ? 0 : 1)
                     : 1;
             }
             else
             {
-                wantRetreatChance = Mathf.Clamp(wantRetreatChance, 0.35f, 1);
+                fightChance = Mathf.Clamp(fightChance, 0.35f, 1);
             }
 
-            bool wantRetreat = rnd <= wantRetreatChance;
+            bool wantFight = rnd <= fightChance;
 
             float distanceToLocalAvatar = 999;
 
@@ -2522,7 +2523,7 @@ namespace Client.Game
             {
                 bot.strategy = BotStrategy.Ambush;
             }
-            else if (!wantRetreat)
+            else if (!wantFight)
             {
                 // A bot that fails the roll retreats when it sees someone and the player is within
                 // 17 units. Otherwise it goes looting.
@@ -2540,7 +2541,7 @@ namespace Client.Game
             {
                 if (!hasMain && !hasSecondary)
                 {
-                    if (wantRetreatChance > 0.8f)
+                    if (fightChance > 0.8f)
                     {
                         if (gameManager.IsEasyMode)
                         {
@@ -3077,8 +3078,8 @@ namespace Client.Game
                     }
 
                     // An enemy is worth attacking when it is not stealthed (or shares a stealth
-                    // zone with the bot), or gives itself away by moving, firing or meleeing. Any
-                    // enemy with an active InvisibilityActive buff is skipped.
+                    // zone with the bot), or gives itself away by moving, firing or meleeing, and
+                    // has no active Invisibility buff.
                     bool wantAttack = true;
                     wantAttack &= (visible ||
                                    e.Velocity.sqrMagnitude > 0.25f ||
@@ -3098,18 +3099,18 @@ namespace Client.Game
                     }
 
                     // Desire score: up to 0.8 for closeness within 18 units, up to 0.5 for missing
-                    // health, +0.3 when it faces away, +0.25 when knocked down, +0.85 when
+                    // health, +0.3 when it faces the bot, +0.25 when knocked down, +0.85 when
                     // attackable. Example: 9 units away at half health and attackable gives 0.4 +
                     // 0.25 + 0.85 = 1.5.
-                    float x = (18 - distance) / 18f * 0.8f;
-                    x += (1 - ((float) e.Health / (float) e.MaxHealth)) * 0.5f;
-                    x += faceCheck ? 0.3f : 0f;
-                    x += e.CurrentState == AvatarController.State.Knee ? 0.25f : 0;
-                    x += wantAttack ? 0.85f : 0f;
+                    float desire = (18 - distance) / 18f * 0.8f;
+                    desire += (1 - ((float) e.Health / (float) e.MaxHealth)) * 0.5f;
+                    desire += faceCheck ? 0.3f : 0f;
+                    desire += e.CurrentState == AvatarController.State.Knee ? 0.25f : 0;
+                    desire += wantAttack ? 0.85f : 0f;
 
-                    if (x > bestDesireFactor)
+                    if (desire > bestDesireFactor)
                     {
-                        bestDesireFactor = x;
+                        bestDesireFactor = desire;
                         bestEnemy = e;
                     }
                 }
@@ -3183,10 +3184,10 @@ namespace Client.Game
                 }
             }
 
-            bool invisible2 = avatarController.InStealthMode;
-            bool wantAttack2 = !invisible2;
+            bool targetStealthed = avatarController.InStealthMode;
+            bool targetVisible = !targetStealthed;
 
-            if (invisible2)
+            if (targetStealthed)
             {
                 for (int i = 0; i < avatarController.stealthAvatarZoneInvisibleIds.Count; i++)
                 {
@@ -3194,7 +3195,7 @@ namespace Client.Game
 
                     if (bot.avatarController.InInvisibleZone(id))
                     {
-                        wantAttack2 = true;
+                        targetVisible = true;
                         break;
                     }
                 }
@@ -3207,11 +3208,11 @@ namespace Client.Game
                     bot.avatarController.character.transform.localPosition +
                     new Vector3(0, bot.avatarController.EyeHeight, 0), 1);
 
-                doShoot &= (wantAttack2 ||
+                doShoot &= (targetVisible ||
                             avatarController.Velocity.sqrMagnitude > 0.25f ||
                             avatarController.Buttons == Buttons.Fire ||
                             avatarController.Buttons == Buttons.Melee);
-                doShoot &= !avatarController.buffs[5].isActive;
+                doShoot &= !avatarController.buffs[(int) BuffType.Invisibility].isActive;
             }
 
             // Between reaction ticks the bot only aims and fires. Movement planning waits for the
@@ -3242,7 +3243,7 @@ namespace Client.Game
 
             // Preferred fighting distance: 1.4 unarmed, 80% of weapon range with a primary, 11
             // while reloading. Weapons switch around 11 units, at most every 2 seconds.
-            float magicNumber = 1.4f;
+            float preferredDistance = 1.4f;
             bot.reactionTimer = GetReactionTime();
 
             int primaryWeaponId = bot.avatarController.Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon);
@@ -3252,7 +3253,7 @@ namespace Client.Game
             {
                 if (primaryWeaponId >= 0)
                 {
-                    magicNumber =
+                    preferredDistance =
                         bot.avatarController.attributes.GetCalculatedValue(AttributeType.WeaponRange) *
                         0.8f;
                 }
@@ -3263,17 +3264,17 @@ namespace Client.Game
 
                 if (bot.avatarController.CurWeaponState == AvatarController.WeaponState.Reloading)
                 {
-                    magicNumber = 11;
+                    preferredDistance = 11;
                 }
 
                 if (bot.switchTimer < 0 && secondaryWeaponId >= 0)
                 {
-                    if (magicNumber > 11 && distanceToTarget < 11)
+                    if (preferredDistance > 11 && distanceToTarget < 11)
                     {
                         bot.avatarController.SwitchWeapon();
                         bot.switchTimer = 2;
                     }
-                    else if (magicNumber < 11 && distanceToTarget > 11)
+                    else if (preferredDistance < 11 && distanceToTarget > 11)
                     {
                         bot.avatarController.SwitchWeapon();
                         bot.switchTimer = 2;
@@ -3285,13 +3286,13 @@ namespace Client.Game
             {
                 // Inside 0.75 to 1.25 times the preferred distance the bot only strafes. Closer it
                 // backs off; further it closes in.
-                if (distanceToTarget > magicNumber * 1.25f)
+                if (distanceToTarget > preferredDistance * 1.25f)
                 {
                     bot.offsetVector.x = toTarget.x;
                     bot.offsetVector.z = toTarget.z;
                     bot.offsetVector.Normalize();
                 }
-                else if (distanceToTarget < magicNumber * 0.75f)
+                else if (distanceToTarget < preferredDistance * 0.75f)
                 {
                     bot.offsetVector.x = -toTarget.x;
                     bot.offsetVector.z = -toTarget.z;
@@ -3445,7 +3446,7 @@ namespace Client.Game
 
             // A gap of more than 7 units beyond the preferred distance gives a 45% chance to roll.
             // Within 7 units no consumable is used.
-            if (distanceToTarget - magicNumber > 7 && UnityEngine.Random.value < 0.45f)
+            if (distanceToTarget - preferredDistance > 7 && UnityEngine.Random.value < 0.45f)
             {
                 bot.consumable = gameManager.ItemManager.RollItemId;
             }

@@ -395,7 +395,7 @@ namespace Client.Game
                             break;
                     }
 
-                    Vehicle.Vehicle vehicle = gameManager.VehicleManager.GetNearestVehicleInRange(localAvatar.character.transform.position, 3.5f);
+                    Vehicle.Vehicle vehicle = gameManager.VehicleManager.GetNearestVehicleInRange(localAvatar.character.transform.position, AvatarController.MaxVehicleEnterDistance);
                     vehicleButtonObject.SetActive(vehicle != null);
                 }
                     break;
@@ -467,7 +467,7 @@ namespace Client.Game
                 if (gameManager.AvatarManager.LocalAvatar.CurrentState == AvatarController.State.Foot)
                 {
                     var cit = Settings.Instance.itemSettings.Items[gameManager.ItemManager.RollItemId].data as ConsumableItemData;
-                    Vector3 direction = gameManager.AvatarManager.LocalAvatar.character.center.transform.position;
+                    Vector3 origin = gameManager.AvatarManager.LocalAvatar.character.center.transform.position;
                     Vector3 forceDirection = targetDirection;
                     // Under 0.1 of stick input, the roll goes where the avatar already faces.
                     if (forceDirection.magnitude < 0.1f)
@@ -486,7 +486,7 @@ namespace Client.Game
 
                     // Raised 0.7 with radius 0.3 against layer mask 1 (the Default layer). A hit
                     // shortens the roll to that distance.
-                    if (Physics.SphereCast(direction + new Vector3(0, 0.7f, 0),
+                    if (Physics.SphereCast(origin + new Vector3(0, 0.7f, 0),
                             0.3f, forceDirection,
                             out RaycastHit hit, reachDistance, 1))
                     {
@@ -819,10 +819,10 @@ namespace Client.Game
                 gameManager.AvatarManager.LocalAvatar.Buttons &= ~Buttons.Seat;
             }
 
-            Vector3 xx = Vector3.zero;
+            Vector3 moveDirection = Vector3.zero;
             if (gameManager.HUD.DialogIsVisible || disableVelocityByInput)
             {
-                xx = Vector3.zero;
+                moveDirection = Vector3.zero;
             }
             else if (sprintLocked == 0 || sprintLocked == 3)
             {
@@ -832,25 +832,25 @@ namespace Client.Game
                 {
                     if (sprintLocked != 0)
                     {
-                        xx = gameManager.CameraController.DirectionHorizontal;
+                        moveDirection = gameManager.CameraController.DirectionHorizontal;
                     }
                 }
                 else
                 {
                     // Any directional input cancels state 3.
                     sprintLocked = 0;
-                    xx = targetDirection;
+                    moveDirection = targetDirection;
                 }
             }
             else
             {
                 // While sprint is locked the avatar always runs along the camera, ignoring the
                 // stick direction.
-                xx = gameManager.CameraController.DirectionHorizontal;
+                moveDirection = gameManager.CameraController.DirectionHorizontal;
             }
 
             gameManager.AvatarManager.LocalAvatar.CalculateVelocityByInput(
-                xx, sprintLocked > 0 && sprintLocked < 3 && !gameManager.AvatarManager.LocalAvatar.requiredStaminaRestore
+                moveDirection, sprintLocked > 0 && sprintLocked < 3 && !gameManager.AvatarManager.LocalAvatar.requiredStaminaRestore
                                      && gameManager.AvatarManager.LocalAvatar.stamina > 0);
         }
 
@@ -984,46 +984,46 @@ namespace Client.Game
 
             Vector3 position = gameManager.AvatarManager.LocalAvatar.character.transform.position;
 
-                foreach (AvatarController bot in gameManager.AvatarManager.avatars)
+                foreach (AvatarController avatar in gameManager.AvatarManager.avatars)
                 {
-                    if (bot.isLocalAvatar)
+                    if (avatar.isLocalAvatar)
                     {
                         continue;
                     }
 
                     // Avatars in vehicles are never auto-aimed here.
-                    bool isAvatarAvailable = bot.Health > 0 && bot.Visible && bot.CurrentState!=AvatarController.State.InVehicle;
+                    bool isAvatarAvailable = avatar.Health > 0 && avatar.Visible && avatar.CurrentState!=AvatarController.State.InVehicle;
                     if (isAvatarAvailable)
                     {
-                        Vector3 botDirection = bot.character.transform.position - position;
-                        float distance = botDirection.magnitude;
+                        Vector3 avatarDirection = avatar.character.transform.position - position;
+                        float distance = avatarDirection.magnitude;
                         // Downed avatars within finishing range are left for melee, not aim.
-                        if (bot.CurrentState == AvatarController.State.Knee
+                        if (avatar.CurrentState == AvatarController.State.Knee
                             && distance <= Settings.Instance.kneeStateSettings.maxFinishingDistance)
                         {
                             continue;
                         }
 
-                        botDirection.Normalize();
+                        avatarDirection.Normalize();
                         RaycastHit hit;
                     if (distance <=
                         gameManager.AvatarManager.LocalAvatar.attributes.GetCalculatedValue(AttributeType
                             .WeaponRange)
-                        && !Physics.Raycast(position + new Vector3(0, gameManager.AvatarManager.LocalAvatar.EyeHeight, 0), botDirection,
+                        && !Physics.Raycast(position + new Vector3(0, gameManager.AvatarManager.LocalAvatar.EyeHeight, 0), avatarDirection,
                             out hit, distance,
                             1))
                         {
-                            botDirection.y = 0;
-                            botDirection.Normalize();
+                            avatarDirection.y = 0;
+                            avatarDirection.Normalize();
                             float autoAimMaxAngle;
-                            autoAimMaxAngle = bot.GetAvatarNewAutoAimMaxAngle();
+                            autoAimMaxAngle = avatar.GetAvatarNewAutoAimMaxAngle();
 
                             if (gameManager.AvatarManager.LocalAvatar.InStealthMode)
                             {
                                 autoAimMaxAngle *= Settings.Instance.stealthSettings.maxAutoAimAngleMultiplierInStealthMode;
                             }
 
-                            float angle = Vector3.Angle(cameraDirectionHorizontal, botDirection);
+                            float angle = Vector3.Angle(cameraDirectionHorizontal, avatarDirection);
                             // Angle-ordered search: each accepted target tightens the limit, so
                             // the smallest angle across turrets and avatars wins.
                             if (angle > autoAimAngleMin)
@@ -1049,7 +1049,7 @@ namespace Client.Game
                             }
 
                             float autoShootAngleMaxLocal;
-                            autoShootAngleMaxLocal =bot.GetAvatarNewAutoAimShootAngle();
+                            autoShootAngleMaxLocal =avatar.GetAvatarNewAutoAimShootAngle();
 
                             if (gameManager.AvatarManager.LocalAvatar.InStealthMode)
                             {
@@ -1066,13 +1066,13 @@ namespace Client.Game
 
                             autoAimAngleMin = angle;
                             targetLocked = true;
-                            bestAimDirection = botDirection;
+                            bestAimDirection = avatarDirection;
                             softLockTime = 0;
                             gameManager.AvatarManager.LocalAvatar.TurnSpeed =
                                 (Settings.Instance.playerSettings.autoAimSpeed);
                             gameManager.AvatarManager.LocalAvatar.TargetPosition =
-                                bot.character.center.position;
-                            gameManager.AvatarManager.LocalAvatar.TargetId = bot.id;
+                                avatar.character.center.position;
+                            gameManager.AvatarManager.LocalAvatar.TargetId = avatar.id;
                         }
                     }
                 }
@@ -1086,7 +1086,7 @@ namespace Client.Game
                 rightPadPressed = targetLocked && autoAimAngleMin < autoShootAngleMax;
                 if (rightPadPressed)
                 {
-                    float hypotenuse = Vector3.Distance(
+                    float horizontalDistance = Vector3.Distance(
                         gameManager.AvatarManager.LocalAvatar.character.center.position,
                         new Vector3(gameManager.AvatarManager.LocalAvatar.TargetPosition.x,
                             gameManager.AvatarManager.LocalAvatar.character.center.position.y,
@@ -1095,7 +1095,7 @@ namespace Client.Game
                     // horizontal distance.
                     float angle = Mathf.Atan((gameManager.AvatarManager.LocalAvatar.TargetPosition.y -
                                               gameManager.AvatarManager.LocalAvatar.character.center.position.y) /
-                                             hypotenuse);
+                                             horizontalDistance);
                     Vector3 forward = cameraDirectionHorizontal;
                     // Pitch is stored as a fraction of 90° in y, and the horizontal part is
                     // halved. Example: 1 up over 2 across gives atan(0.5) = 0.464 rad, so y =
@@ -1675,9 +1675,8 @@ namespace Client.Game
             Vector3 cameraDirectionHorizontal = gameManager.CameraController.DirectionHorizontal;
             cameraDirectionHorizontal.y = 0;
             cameraDirectionHorizontal.Normalize();
-            // Holds squared distance, not an angle. Nearest wins, and float.MaxValue means nothing
-            // was found.
-            float autoAimAngleMin = float.MaxValue;
+            // Nearest wins, and float.MaxValue means nothing was found.
+            float bestDistanceSqr = float.MaxValue;
             bestAimDirection = Vector3.zero;
             bestTarget = Vector3.zero;
             bool bestIsVehicle = false;
@@ -1706,9 +1705,9 @@ namespace Client.Game
                             {
                                 Vector3 target = pair.Value.center.position;
                                 float distance = target.SqrDistance(localPlayerCenter);
-                                if (distance < autoAimAngleMin)
+                                if (distance < bestDistanceSqr)
                                 {
-                                    autoAimAngleMin = distance;
+                                    bestDistanceSqr = distance;
                                     bestAimDirection = target - localPlayerCenter;
                                     bestTarget = target;
                                     bestIsVehicle = true;
@@ -1749,7 +1748,7 @@ namespace Client.Game
                                 bool alive = avatar.CurrentState != AvatarController.State.Knee;
                                 // A standing avatar always beats a downed one. Among equals, the
                                 // nearer wins.
-                                if (distance < autoAimAngleMin && bestIsAlive == alive ||
+                                if (distance < bestDistanceSqr && bestIsAlive == alive ||
                                     !bestIsAlive && alive)
                                 {
                                     float dist = Mathf.Sqrt(distance);
@@ -1761,7 +1760,7 @@ namespace Client.Game
                                         if (!Physics.Raycast(localPlayerCenter - direction, direction, dist + 1f,
                                             LayerMaskAuto()))
                                         {
-                                            autoAimAngleMin = distance;
+                                            bestDistanceSqr = distance;
                                             bestAimDirection = target - localPlayerCenter;
                                             bestTarget = target;
                                             bestIsAlive = alive;
@@ -1791,7 +1790,7 @@ namespace Client.Game
                             if (Vector3.Angle(cameraDirectionHorizontal, direction) <= autoAimMaxAngle)
                             {
                                 float distance = direction.sqrMagnitude;
-                                if (distance < autoAimAngleMin)
+                                if (distance < bestDistanceSqr)
                                 {
                                     float dist = Mathf.Sqrt(distance);
                                     direction /= dist;
@@ -1800,7 +1799,7 @@ namespace Client.Game
                                         if (!Physics.Raycast(localPlayerCenter - direction, direction, dist + 1f,
                                             LayerMaskAuto()))
                                         {
-                                            autoAimAngleMin = distance;
+                                            bestDistanceSqr = distance;
                                             bestAimDirection = target - localPlayerCenter;
                                             bestTarget = target;
                                         }
@@ -1812,7 +1811,7 @@ namespace Client.Game
                 }
             }
 
-            return autoAimAngleMin != float.MaxValue;
+            return bestDistanceSqr != float.MaxValue;
         }
         
         
@@ -1822,7 +1821,7 @@ namespace Client.Game
         /// </summary>
         internal bool BestTargetWithoutCam(Vector3 localPlayerCenter, int localPlayerId, out Vector3 bestAimDirection, out Vector3 bestTarget, Vector3? aimDirection = null, bool isAuto = false, bool invisible = false)
         {
-            float autoAimAngleMin = float.MaxValue;
+            float bestDistanceSqr = float.MaxValue;
             bestAimDirection = Vector3.zero;
             bestTarget = Vector3.zero;
             bool bestIsVehicle = false;
@@ -1841,9 +1840,9 @@ namespace Client.Game
                         {
                             Vector3 target = pair.Value.center.position;
                             float distance = target.SqrDistance(localPlayerCenter);
-                            if (distance < autoAimAngleMin)
+                            if (distance < bestDistanceSqr)
                             {
-                                autoAimAngleMin = distance;
+                                bestDistanceSqr = distance;
                                 bestAimDirection = target - localPlayerCenter;
                                 bestTarget = target;
                                 bestIsVehicle = true;
@@ -1869,7 +1868,7 @@ namespace Client.Game
                             Vector3 target = avatar.character.center.position;
                             Vector3 direction = target - localPlayerCenter;
                             float distance = direction.sqrMagnitude;
-                            if (distance < autoAimAngleMin)
+                            if (distance < bestDistanceSqr)
                             {
                                 float dist = Mathf.Sqrt(distance);
                                 direction /= dist;
@@ -1878,7 +1877,7 @@ namespace Client.Game
                                     if (!Physics.Raycast(localPlayerCenter - direction, direction, dist + 1f,
                                         LayerMaskAuto()))
                                     {
-                                        autoAimAngleMin = distance;
+                                        bestDistanceSqr = distance;
                                         bestAimDirection = target - localPlayerCenter;
                                         bestTarget = target;
                                     }
@@ -1899,7 +1898,7 @@ namespace Client.Game
                             Vector3 direction = target - localPlayerCenter;
                          
                             float distance = direction.sqrMagnitude;
-                            if (distance < autoAimAngleMin)
+                            if (distance < bestDistanceSqr)
                             {
                                 float dist = Mathf.Sqrt(distance);
                                 direction /= dist;
@@ -1908,7 +1907,7 @@ namespace Client.Game
                                     if (!Physics.Raycast(localPlayerCenter - direction, direction, dist + 1f,
                                         LayerMaskAuto()))
                                     {
-                                        autoAimAngleMin = distance;
+                                        bestDistanceSqr = distance;
                                         bestAimDirection = target - localPlayerCenter;
                                         bestTarget = target;
                                     }
@@ -1919,7 +1918,7 @@ namespace Client.Game
                 }
             }
 
-            return autoAimAngleMin != float.MaxValue;
+            return bestDistanceSqr != float.MaxValue;
         }
 
         private void Vehicle()

@@ -208,7 +208,7 @@ namespace Client.Game
                     }
                 }
 
-                int sign = random.NextInt(0, spawnCount) + peerId;
+                int spawnIndex = random.NextInt(0, spawnCount) + peerId;
                 spawnCount = respawnPointsInZone.Count;
 
                 AvatarManager.SetLocalAvatar(avatarController);
@@ -228,7 +228,7 @@ namespace Client.Game
                 }
                 else
                 {
-                    avatarController.character.transform.position = respawnPointsInZone[sign % spawnCount].position +
+                    avatarController.character.transform.position = respawnPointsInZone[spawnIndex % spawnCount].position +
                         Vector3.up * 8;
                 }
                 
@@ -477,14 +477,14 @@ namespace Client.Game
 
         private void OnBotState(IIncomingPacket packet)
         {
-            int killerPeerId = packet.Sender;
-            if (killerPeerId == LocalClientId)
+            int ownerPeerId = packet.Sender;
+            if (ownerPeerId == LocalClientId)
             {
                 return;
             }
-            AvatarController killerController = AvatarManager.GetAvatar(killerPeerId);
-            if (killerController == null || killerController.Health <= 0 ||
-                killerController.CurrentState == AvatarController.State.None)
+            AvatarController ownerController = AvatarManager.GetAvatar(ownerPeerId);
+            if (ownerController == null || ownerController.Health <= 0 ||
+                ownerController.CurrentState == AvatarController.State.None)
             {
                 return;
             }
@@ -497,71 +497,71 @@ namespace Client.Game
             Buttons buttons = (Buttons)((setInfo >> 10) & 0x3);
             CharacterType characterType = (CharacterType)((setInfo >> 8) & 0x3);
 
-            int victimPeerId = packet.ReadInt();
-            AvatarController victimController = AvatarManager.GetAvatar(victimPeerId);
-            if (victimController == null)
+            int botId = packet.ReadInt();
+            AvatarController botController = AvatarManager.GetAvatar(botId);
+            if (botController == null)
             {
-                victimController = BotManager.InitRemoteBot(victimPeerId, killerPeerId, characterType);
-                victimController.IsBot = true;
-                victimController.isRemoteBot = true;
+                botController = BotManager.InitRemoteBot(botId, ownerPeerId, characterType);
+                botController.IsBot = true;
+                botController.isRemoteBot = true;
             }
-            if (victimController != null && health > 0)
+            if (botController != null && health > 0)
             {
-                victimController.lastReceivedTime = GameTime;
+                botController.lastReceivedTime = GameTime;
 
                 int itemHash = packet.ReadInt();
-                if (victimController.Equipment.itemHash != itemHash)
+                if (botController.Equipment.itemHash != itemHash)
                 {
                     int primaryWeaponId = (itemHash & 0xff) - 1;
                     int secondaryWeaponId = ((itemHash >> 24) & 0xff) - 1;
-                    if (primaryWeaponId == victimController.Equipment.PeekItem(EquipmentSlotType.SecondaryWeapon) &&
-                        secondaryWeaponId == victimController.Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon))
+                    if (primaryWeaponId == botController.Equipment.PeekItem(EquipmentSlotType.SecondaryWeapon) &&
+                        secondaryWeaponId == botController.Equipment.PeekItem(EquipmentSlotType.PrimaryWeapon))
                     {
-                        if (victimController.CurWeaponState == AvatarController.WeaponState.Ready)
+                        if (botController.CurWeaponState == AvatarController.WeaponState.Ready)
                         {
-                            victimController.Equipment.EquipFromHash(itemHash);
-                            victimController.CalculateAttributes();
-                            victimController.ResetWeapon(false);
-                            victimController.character.isPrimaryOnLeft = !victimController.character.isPrimaryOnLeft;
+                            botController.Equipment.EquipFromHash(itemHash);
+                            botController.CalculateAttributes();
+                            botController.ResetWeapon(false);
+                            botController.character.isPrimaryOnLeft = !botController.character.isPrimaryOnLeft;
                         }
-                        else if (victimController.CurWeaponState == AvatarController.WeaponState.SwitchPreparation)
+                        else if (botController.CurWeaponState == AvatarController.WeaponState.SwitchPreparation)
                         {
-                            victimController.Equipment.EquipFromHash(itemHash);
-                            victimController.CalculateAttributes();
-                            victimController.ResetWeapon(false);
-                            victimController.CurWeaponState = AvatarController.WeaponState.SwitchPreparation;
-                            victimController.character.isPrimaryOnLeft = !victimController.character.isPrimaryOnLeft;
+                            botController.Equipment.EquipFromHash(itemHash);
+                            botController.CalculateAttributes();
+                            botController.ResetWeapon(false);
+                            botController.CurWeaponState = AvatarController.WeaponState.SwitchPreparation;
+                            botController.character.isPrimaryOnLeft = !botController.character.isPrimaryOnLeft;
                         }
-                        else if (victimController.CurWeaponState != AvatarController.WeaponState.SwitchDisarment)
+                        else if (botController.CurWeaponState != AvatarController.WeaponState.SwitchDisarment)
                         {
-                            victimController.SwitchWeapon();
+                            botController.SwitchWeapon();
                         }
                     }
                     else
                     {
-                        victimController.Equipment.EquipFromHash(itemHash);
-                        victimController.CalculateAttributes();
-                        victimController.ResetWeapon(false);
+                        botController.Equipment.EquipFromHash(itemHash);
+                        botController.CalculateAttributes();
+                        botController.ResetWeapon(false);
                     }
                 }
 
                 if (state == AvatarController.State.Foot || state == AvatarController.State.Knee)
                 {
-                    if (victimController.CurrentState == AvatarController.State.InVehicle)
+                    if (botController.CurrentState == AvatarController.State.InVehicle)
                     {
                         Debug.LogError("Why the hell is he in the truck?");
-                        victimController.LeaveFromVehicle();
+                        botController.LeaveFromVehicle();
                     }
 
                     if (state == AvatarController.State.Knee &&
-                        victimController.CurrentState != AvatarController.State.Finishing)
+                        botController.CurrentState != AvatarController.State.Finishing)
                     {
-                        victimController.SetKneeState();
+                        botController.SetKneeState();
                             
                     }
                     else
                     {
-                        victimController.RiseFromKnees();
+                        botController.RiseFromKnees();
                     }
 
                     Vector3 position = PacketTemplates.ReadWorldPosition(packet, MapOffset);
@@ -573,10 +573,10 @@ namespace Client.Game
                         (AvatarController.WeaponState)(byte)((setInfo2 >> 17) & 0x7);
                     bool hidden = ((setInfo2 >> 16) & 0x1) == 1;
 
-                    playerNetworkPredictionManager.UpdateAvatarNetworkData(victimPeerId, time,
+                    playerNetworkPredictionManager.UpdateAvatarNetworkData(botId, time,
                         position, direction, velocity, buttons, state, hidden);
 
-                    victimController.SetRemoteWeaponState(remoteWeaponState);
+                    botController.SetRemoteWeaponState(remoteWeaponState);
                 }
                 else if (state == AvatarController.State.InVehicle)
                 {
@@ -584,9 +584,9 @@ namespace Client.Game
                 }
                 else if (state == AvatarController.State.UsingConsumable)
                 {
-                    if (victimController.CurrentState == AvatarController.State.InVehicle)
+                    if (botController.CurrentState == AvatarController.State.InVehicle)
                     {
-                        victimController.LeaveFromVehicle();
+                        botController.LeaveFromVehicle();
                     }
 
                     Vector3 position = PacketTemplates.ReadWorldPosition(packet, MapOffset);
@@ -594,68 +594,68 @@ namespace Client.Game
                     Vector3 direction = GetDirectionFrom16BitAngle(packet.ReadInt());
 
                     bool hidden = (((packet.ReadInt() >> 16) & 0x1) == 1);
-                    playerNetworkPredictionManager.UpdateAvatarNetworkData(victimPeerId, time,
+                    playerNetworkPredictionManager.UpdateAvatarNetworkData(botId, time,
                         position, direction, velocity, buttons, state, hidden);
                     
                     int consumableToUse = packet.ReadInt();
                     float endTime = packet.ReadFloat();
                     byte usageIndex = (byte) packet.ReadInt();
-                    if (victimController.CurrentState != AvatarController.State.UsingConsumable &&
-                        victimController.consumableUsageIndex != usageIndex)
+                    if (botController.CurrentState != AvatarController.State.UsingConsumable &&
+                        botController.consumableUsageIndex != usageIndex)
                     {
-                        victimController.chosenConsumable = consumableToUse;
-                        victimController.UseConsumable(endTime);
-                        victimController.consumableUsageIndex = usageIndex;
+                        botController.chosenConsumable = consumableToUse;
+                        botController.UseConsumable(endTime);
+                        botController.consumableUsageIndex = usageIndex;
                     }
                 }
                 else if (state == AvatarController.State.Gush)
                 {
-                    if (victimController.CurrentState == AvatarController.State.InVehicle)
+                    if (botController.CurrentState == AvatarController.State.InVehicle)
                     {
                         Debug.LogError("Why the hell is he in the truck?");
-                        victimController.LeaveFromVehicle();
+                        botController.LeaveFromVehicle();
                     }
 
                     Vector3 position = PacketTemplates.ReadWorldPosition(packet, MapOffset);
                     Vector3 velocity = packet.ReadVector3();
                     Vector3 direction = GetDirectionFrom16BitAngle(packet.ReadInt());
-                    playerNetworkPredictionManager.UpdateAvatarNetworkData(victimPeerId, time,
+                    playerNetworkPredictionManager.UpdateAvatarNetworkData(botId, time,
                         position, direction, velocity, buttons, state, false);
                     
                     int consumableToUse = packet.ReadInt();
                     float endTime = packet.ReadFloat();
 
-                    if (victimController.CurrentState != AvatarController.State.Gush && victimController.consumableInApply != consumableToUse)
+                    if (botController.CurrentState != AvatarController.State.Gush && botController.consumableInApply != consumableToUse)
                     {
-                        victimController.ApplyGush(consumableToUse, endTime);
+                        botController.ApplyGush(consumableToUse, endTime);
                     }
                 }
                 else if (state == AvatarController.State.Stunned || state == AvatarController.State.Parachute)
                 {
-                    if (victimController.CurrentState == AvatarController.State.InVehicle)
+                    if (botController.CurrentState == AvatarController.State.InVehicle)
                     {
                         Debug.LogError("Why the hell is he in the truck?");
-                        victimController.LeaveFromVehicle();
+                        botController.LeaveFromVehicle();
                     }
 
                     Vector3 position = PacketTemplates.ReadWorldPosition(packet, MapOffset);
                     Vector3 direction = GetDirectionFrom16BitAngle(packet.ReadInt());
-                    playerNetworkPredictionManager.UpdateAvatarNetworkData(victimPeerId, time,
+                    playerNetworkPredictionManager.UpdateAvatarNetworkData(botId, time,
                         position, direction, Vector3.zero, buttons, state, false);
                 }
                 else if (state == AvatarController.State.Dash || state == AvatarController.State.Roll)
                 {
-                    if (victimController.CurrentState == AvatarController.State.InVehicle)
+                    if (botController.CurrentState == AvatarController.State.InVehicle)
                     {
                         Debug.LogError("Why the hell is he in the truck?");
-                        victimController.LeaveFromVehicle();
+                        botController.LeaveFromVehicle();
                     }
                     
                     Vector3 position = PacketTemplates.ReadWorldPosition(packet, MapOffset);
                     Vector3 direction = GetDirectionFrom16BitAngle(packet.ReadInt());
                         
                     bool hidden = (((packet.ReadInt() >> 16) & 0x1) == 1);
-                    playerNetworkPredictionManager.UpdateAvatarNetworkData(victimPeerId, time,
+                    playerNetworkPredictionManager.UpdateAvatarNetworkData(botId, time,
                         position, direction, Vector3.zero, buttons, state, hidden);
                 }
                 else if (state == AvatarController.State.Finishing)
@@ -667,12 +667,12 @@ namespace Client.Game
                 int bleedDuration = buffSetInfo & 0xff;
                 int burnDuration = (buffSetInfo >> 8) & 0xff;
                 int stunDuration = (buffSetInfo >> 16) & 0xff;
-                victimController.SetBuffDuration(BuffType.Bleed, bleedDuration, 1f, 1f);
-                victimController.SetBuffDuration(BuffType.Burn, burnDuration, 1f, 1f);
-                victimController.SetBuffDuration(BuffType.Stun, stunDuration, 1f, 1f);
+                botController.SetBuffDuration(BuffType.Bleed, bleedDuration, 1f, 1f);
+                botController.SetBuffDuration(BuffType.Burn, burnDuration, 1f, 1f);
+                botController.SetBuffDuration(BuffType.Stun, stunDuration, 1f, 1f);
             }
 
-            victimController.Health = health;
+            botController.Health = health;
         }
 
         private void OnRemoteBotHit(IIncomingPacket packet)
@@ -721,9 +721,9 @@ namespace Client.Game
             {
                 int setInfo = packet.ReadInt();
                 int peerId = (setInfo >> 24) & 0xff;
-                int kills = (setInfo >> 16) & 0xff;
-                int assistants = (setInfo >> 8) & 0xff;
-                int lives = setInfo & 0xff;
+                int botDeathLogAck = (setInfo >> 16) & 0xff;
+                int kills = (setInfo >> 8) & 0xff;
+                int botCount = setInfo & 0xff;
 
                 setInfo = packet.ReadInt();
                 int health = (setInfo >> 20) & 0xfff;
@@ -732,8 +732,8 @@ namespace Client.Game
 
                 if (peerId == LocalClientId)
                 {
-                    BotManager.BotCount = lives;
-                    lastAcknowledgedBotDeathLog = kills;
+                    BotManager.BotCount = botCount;
+                    lastAcknowledgedBotDeathLog = botDeathLogAck;
                 }
 
                 AvatarController avatar = AvatarManager.GetAvatar(peerId);
@@ -744,7 +744,7 @@ namespace Client.Game
                 if (health <= 0)
                 {
                     Vector3 velocity = packet.ReadVector3();
-                    int killerPeerId = (int)velocity.y;
+                    int killerWeaponId = (int)velocity.y;
                     velocity.y = 0;
                     if (avatar != null)
                     {
@@ -753,11 +753,11 @@ namespace Client.Game
 
                     if (peerId == AvatarManager.LocalAvatarId)
                     {
-                        analyticsSender.SetKillerWeaponId(killerPeerId);
+                        analyticsSender.SetKillerWeaponId(killerWeaponId);
                     }
                     else if (AvatarManager.LocalAvatarId != -1)
                     {
-                        analyticsSender.SetLastHitWeaponId(peerId, killerPeerId);
+                        analyticsSender.SetLastHitWeaponId(peerId, killerWeaponId);
                     }
                 }
                 else
@@ -819,7 +819,7 @@ namespace Client.Game
                 PlayerInfo playerInfo = gameNetwork.MatchPlayers.FirstOrDefault(mp => mp.peerId == peerId);
                 if (playerInfo != null)
                 {
-                    playerInfo.kills = assistants;
+                    playerInfo.kills = kills;
                     playerInfo.deaths = health > 0 ? 0 : 1;
                     playerInfo.lives = health > 0 ? 1 : 0;
                 }
@@ -942,7 +942,7 @@ namespace Client.Game
                 int setInfo = packet.ReadInt();
                 int victimPeerId = ((setInfo >> 20) & 0x3ff) - 10;
                 int killerPeerId = ((setInfo >> 8) & 0x3ff) - 10;
-                int assistantCount = setInfo & 0xff;
+                int aliveCount = setInfo & 0xff;
 
                 if (i < lastReceivedPacketDeathLog)
                 {
@@ -1002,7 +1002,7 @@ namespace Client.Game
 
                 if (victimPeerId == gameNetwork.LocalPlayer && !localGameOver)
                 {
-                    if (!(newLogCount > 1 && assistantCount <= 1 && i == total - 1))
+                    if (!(newLogCount > 1 && aliveCount <= 1 && i == total - 1))
                     {
                         AnalyticsSender.MatchFinishReason matchFinishReason = AnalyticsSender.MatchFinishReason.DeathByPlayer;
 
@@ -1011,7 +1011,7 @@ namespace Client.Game
                             DamageSource deathReason = (DamageSource)killerPeerId;
 
                             CameraController.DeathCamMode = true;
-                            HUD.matchFinishedScreen.ShowLoseMessage(deathReason, assistantCount + 1);
+                            HUD.matchFinishedScreen.ShowLoseMessage(deathReason, aliveCount + 1);
                             localGameOver = true;
 
                             switch (deathReason)
@@ -1036,14 +1036,14 @@ namespace Client.Game
                         else if (killerPeerId == victimPeerId)
                         {
                             CameraController.DeathCamMode = true;
-                            HUD.matchFinishedScreen.ShowSuicideMessage(assistantCount + 1);
+                            HUD.matchFinishedScreen.ShowSuicideMessage(aliveCount + 1);
                             localGameOver = true;
                             matchFinishReason = AnalyticsSender.MatchFinishReason.DeathBySuicide;
                         }
                         else
                         {
                             CameraController.DeathCamMode = true;
-                            HUD.matchFinishedScreen.ShowLoseMessage(killerName, assistantCount + 1);
+                            HUD.matchFinishedScreen.ShowLoseMessage(killerName, aliveCount + 1);
                             localGameOver = true;
                             if (killerIsBot)
                             {
@@ -1051,11 +1051,11 @@ namespace Client.Game
                             }
                         }
                         GameAudioManager.PlayLose();
-                        analyticsSender.SetMatchFinished(assistantCount + 1, matchFinishReason);
+                        analyticsSender.SetMatchFinished(aliveCount + 1, matchFinishReason);
                     }
                 }
 
-                if (i == total - 1 && assistantCount <= 1 && !localGameOver)
+                if (i == total - 1 && aliveCount <= 1 && !localGameOver)
                 {
                     HUD.matchFinishedScreen.ShowWinMessage();
                     localGameOver = true;
@@ -1264,7 +1264,7 @@ namespace Client.Game
 
                     if (botController.avatarController.peerId == AvatarManager.LocalAvatarId)
                     {
-                        if (weaponId == -6)
+                        if (weaponId == FinishingWeaponId)
                         {
                             PacketTemplates.SendBotHitPacket(gameNetwork, victimInstance, shooterId, damage, 1, weaponId, false);
                             return;
@@ -1277,8 +1277,8 @@ namespace Client.Game
                         else
                         {
                             float powerCoefficient = (float)alivePlayersCount / Settings.Instance.totalPlayerCount;
-                            float randomBoost = Mathf.Lerp(1f, 0.2f, powerCoefficient);
-                            float realDamage = randomBoost * damage;
+                            float damageFactor = Mathf.Lerp(1f, 0.2f, powerCoefficient);
+                            float realDamage = damageFactor * damage;
                             PacketTemplates.SendBotHitPacket(gameNetwork, victimInstance, shooterId, (int)realDamage, 0,
                                 weaponId, buffApplied);
                         }
@@ -1824,18 +1824,18 @@ namespace Client.Game
             {
                 return;
             }
-            int instanceOffset = LocalClientId * 500 + LootManager.instanceOffset++;
-            LootManager.SetItem(instanceOffset, itemId,
+            int instanceId = LocalClientId * 500 + LootManager.instanceOffset++;
+            LootManager.SetItem(instanceId, itemId,
                 position);
             if (applyParabolicTrajectory)
             {
-                LootManager.ApplyParabolicTrajectory(instanceOffset);
+                LootManager.ApplyParabolicTrajectory(instanceId);
             }
 
             IOutgoingPacket packet = gameNetwork.CreatePacket(PacketKind.LootState,
                 PacketDeliveryIntent.UnreliableSequenced, true);
             packet.WriteInt(0x10000 | (applyParabolicTrajectory ? 0x1 : 0));
-            packet.WriteInt((instanceOffset << 16) | itemId);
+            packet.WriteInt((instanceId << 16) | itemId);
             packet.WriteVector3(position);
             SendSecurePacket(packet);
         }
@@ -1913,7 +1913,7 @@ namespace Client.Game
                 return;
             }
 
-            if (victimController.CurrentState == AvatarController.State.Finishing && weaponId != -6)
+            if (victimController.CurrentState == AvatarController.State.Finishing && weaponId != FinishingWeaponId)
             {
                 return;
             }
@@ -1975,7 +1975,7 @@ namespace Client.Game
             {
                 int damage = Mathf.Abs(Settings.Instance.kneeStateSettings.deathHealth) + 
                              Settings.Instance.kneeStateSettings.kneeStateMaxHealth;
-                RequestHitBot(victimId, killerId, -6, damage, 1, false);
+                RequestHitBot(victimId, killerId, FinishingWeaponId, damage, 1, false);
             }
 
             AvatarController killer = AvatarManager.GetAvatar(killerId);

@@ -50,7 +50,7 @@ namespace Client.Game.HUD
 
 		private readonly AirdropView airdropView;
 		private readonly StealthImage stealthImage;
-		public readonly PlayerZoneSchemеView zoneSchemeView;
+		public readonly PlayerZoneSchemeView zoneSchemeView;
 
 		public readonly Canvas canvas;
 		internal readonly CanvasGroup canvasGroup;
@@ -276,12 +276,13 @@ namespace Client.Game.HUD
 			float shootJoystickWidth = ((RectTransform)shootJoystick.transform.Find("Origin")).rect.width;
 			// The shoot joystick uses the same ratio but keeps the full origin width as its reach.
 			shootJoystick.maxDistance = shootJoystickWidth * Screen.width / Screen.currentResolution.width;
-			// The dead zone is 15% of the reach, so a reach of 200 ignores drags shorter than 30.
+			// 15% of the reach in pixels (30 for a reach of 200); Joystick compares deadZone with the
+			// knob offset as a fraction of the reach.
 			shootJoystick.deadZone = shootJoystick.maxDistance * 0.15f;
 
 			kneeStateEnemiesUI = new KneeStateEnemiesUI(canvas);
 			activateButton = new ActivateButton(this);
-			zoneSchemeView = new PlayerZoneSchemеView(gameManager.CameraController, canvas.transform, this.alphaScaleConcealerBuilder);
+			zoneSchemeView = new PlayerZoneSchemeView(gameManager.CameraController, canvas.transform, this.alphaScaleConcealerBuilder);
 
 			respawnTimer = new RespawnTimer(this);
 
@@ -632,7 +633,7 @@ namespace Client.Game.HUD
 		private void UpdateDisableGeneralCanvas(AvatarController localAvatar)
 		{
 			// The HUD is greyed out and blocks no input while a dialog shows, while there is no
-			// avatar, during the Invalid and Parachute states, or on the match-finished screen.
+			// avatar, during the None and Parachute states, or on the match-finished screen.
 			var disable = DialogIsVisible
 			              || localAvatar == null
 			              || (localAvatar.CurrentState == AvatarController.State.None)
@@ -898,7 +899,7 @@ namespace Client.Game.HUD
 					}
 													   
 					// The stats background and the minimap follow the same edge-triggered toggle.
-					// The minimap is touched only in Multiplayer, leaving other modes' minimap
+					// The minimap is touched only in Normal mode, leaving other modes' minimap
 					// settings alone.
 					if(statsBg.gameObject.activeSelf == finishing_state)
 					{
@@ -1091,7 +1092,7 @@ namespace Client.Game.HUD
 						obj.gameObject.SetActive(true);
 
 					// Turret health is shown out of a fixed maximum of 50.
-					obj.SetHealth(mine.health, 50);
+					obj.SetHealth(mine.health, MineManager.MineHealth);
 
 					Vector3 screenPos = Camera.main.WorldToScreenPoint(mine.transform.position + new Vector3(0, 1f, 0)) / canvas.scaleFactor;
 

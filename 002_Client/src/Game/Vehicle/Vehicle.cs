@@ -247,7 +247,7 @@ namespace Client.Game.Vehicle
 			lastDriverId = driverId;
 
 			// Only the simulating client applies crush damage: the local driver, or every client
-			// outside Standard mode.
+			// outside Normal mode.
 			if (vehicleManager.gameManager.AvatarManager.LocalAvatarId == driverId || vehicleManager.gameManager.gameMode != GameManager.GameMode.Normal)
 			{
 				IsEnabledLocalSimulation = true;
@@ -266,7 +266,7 @@ namespace Client.Game.Vehicle
 							// Damage grows with squared speed. It is applied once for each damage
 							// point per tick, and each bot explosion is centred on that damage
 							// point.
-							vehicleManager.gameManager.RequestExplosion(driverId, -3, damagePoints[i].position, Settings.Instance.vehicleSettings.crushRadius, (int) (velocitySqr * Settings.Instance.vehicleSettings.crushDamageFactor), 0, false);
+							vehicleManager.gameManager.RequestExplosion(driverId, (int)Network.Game.DamageSource.Vehicle, damagePoints[i].position, Settings.Instance.vehicleSettings.crushRadius, (int) (velocitySqr * Settings.Instance.vehicleSettings.crushDamageFactor), 0, false);
 							vehicleManager.gameManager.BotManager.ExplodeBots(driverId, damagePoints[i].position, Settings.Instance.vehicleSettings.crushRadius, (int) (velocitySqr * Settings.Instance.vehicleSettings.crushDamageFactor), BuffType.None, 0f, 0f, 0, 0f);
 						}
 					}
