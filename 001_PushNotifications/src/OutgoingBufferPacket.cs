@@ -125,7 +125,7 @@ public class OutgoingBufferPacket : IOutgoingPacket
     }
 
     /// <summary>
-    /// Layout: the total length, then field 1 (kind), then field 3 once per target peer (or one 0
+    /// Layout: the total length, then field 1 (kind), then field 4 once per target peer (or one 0
     /// entry when targetPeers is null), then field 14 holding the payload.
     /// </summary>
     private void PrepareBuffer() 
@@ -149,7 +149,7 @@ public class OutgoingBufferPacket : IOutgoingPacket
         {
             if (targetPeers == null)
             {
-                // Field 3 (optional) - peers sent to - SELF
+                // Field 4 (optional) - peers sent to - SELF
                 dataPacker.PackByte(32);
                 dataPacker.PackUInt64(0);
             }
@@ -157,7 +157,7 @@ public class OutgoingBufferPacket : IOutgoingPacket
             {
                 foreach (int peerId in targetPeers)
                 {
-                    // Field 3 (optional) - peers sent to
+                    // Field 4 (optional) - peers sent to
                     dataPacker.PackByte(32);
                     dataPacker.PackUInt64((ulong)peerId);
                 }
@@ -187,7 +187,7 @@ public class OutgoingBufferPacket : IOutgoingPacket
         {
             if (targetPeers == null)
             {
-                // Field 3 (optional) - peers sent to - SELF
+                // Field 4 (optional) - peers sent to - SELF
                 dataPacker.PackByte(32);
                 dataPacker.PackUInt64(0);
             }
@@ -195,7 +195,7 @@ public class OutgoingBufferPacket : IOutgoingPacket
             {
                 foreach (int peerId in targetPeers)
                 {
-                    // Field 3 (optional) - peers sent to
+                    // Field 4 (optional) - peers sent to
                     dataPacker.PackByte(32);
                     dataPacker.PackUInt64((ulong)peerId);
                 }

@@ -5,7 +5,7 @@ using UnityEngine;
 namespace Client.Network.Game {
     /// <summary>
     /// Reads one real-time packet in the layout that OutgoingBufferPacket writes: the total
-    /// length, field 1 (kind), field 3 per target peer, then field 14 holding the payload, whose
+    /// length, field 1 (kind), field 4 per target peer, then field 14 holding the payload, whose
     /// fields are numbered from 1 in write order. A read whose field number or wire type does not
     /// match what was written throws FormatException.
     /// </summary>
