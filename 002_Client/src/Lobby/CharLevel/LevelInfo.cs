@@ -9,8 +9,7 @@ namespace Client.Lobby.CharLevel {
     public struct LevelInfo {
         public int              level;
         /// <summary>
-        /// Experience needed to reach this level from the start of the previous one, per the level
-        /// table.
+        /// Total experience that reaches this level.
         /// </summary>
         public int              expRequirement;
         public RewardInfo.VirtualGood[] currenciesReward;
