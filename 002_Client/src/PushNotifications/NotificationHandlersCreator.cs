@@ -33,8 +33,7 @@ namespace Client.PushNotifications
 				case NotificationTheme.SpecialOfferAvailable:
 					return new SpecialOfferNotificationHandler(settings, id);
 			}
-			// Reached for any theme without a case, including the default theme of an empty
-			// settings object.
+			// Reached for any theme without a case.
 			throw new ArgumentException("Unsupported notification theme: " + settings.GetTheme());
 		}
 
