@@ -17,11 +17,11 @@ namespace Client.MainMenu.UI
             leagueIcons = new LeagueIcon[transform.childCount];
             for (int i = 0; i < transform.childCount; i++)
             {
-                // Each child is expected to have the current icon under child 0 and the next icon
+                // Each child is expected to have the background under child 0 and the league icon
                 // under child 1, each one level deeper.
-                var curDownloadable = transform.GetChild(i).GetChild(0).GetChild(0).GetComponent<DownloadableIcon>();
-                var nextDownloadable = transform.GetChild(i).GetChild(1).GetChild(0).GetComponent<DownloadableIcon>();
-                leagueIcons[i] = new LeagueIcon(nextDownloadable, curDownloadable);
+                var backgroundIcon = transform.GetChild(i).GetChild(0).GetChild(0).GetComponent<DownloadableIcon>();
+                var leagueIcon = transform.GetChild(i).GetChild(1).GetChild(0).GetComponent<DownloadableIcon>();
+                leagueIcons[i] = new LeagueIcon(leagueIcon, backgroundIcon);
             }
         }
 
