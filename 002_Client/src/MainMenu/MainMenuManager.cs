@@ -453,8 +453,8 @@ namespace Client.MainMenu
         this.charCustomization.Update();
         if (Input.GetKeyDown(KeyCode.Escape))
           this.ProcessEscapeButton();
-        // The gradient background is used only while the 3D character is enabled; otherwise the
-        // background is black.
+        // The Character background is used only while the 3D character is enabled; otherwise the
+        // NoCharacter one.
         BackType type = this.character3d.Enabled ? BackType.Character : BackType.NoCharacter;
         this.background.SetType(type);
         // Play is clickable only if matchmaking allows it, the lobby is connected, the player is
