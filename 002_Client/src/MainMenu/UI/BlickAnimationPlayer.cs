@@ -30,7 +30,7 @@ namespace Client.MainMenu.UI
         float nextPlayTime;
 
         /// <summary>
-        /// Sets the start delay instead of minDelay and maxDelay, when player is shown from the menu for example.
+        /// Sets the start delay instead of delayMin and delayMax, when player is shown from the menu for example.
         /// </summary>
         public void Reset()
         {
