@@ -54,8 +54,7 @@ namespace Client.MainMenu.UI
             anim = GetComponent<Animation>();
 
             nextPlayTime = Time.time + startDelay;
-            string _name = anim.clip.name;
-            animState = anim[_name];
+            animState = anim[anim.clip.name];
         }
 
         void Update()
