@@ -19,26 +19,26 @@ namespace Client.MainMenu.UI
 
         public LeaguesBar(Transform transform)
         {
-            var curLeagueModeLabel = transform.FindChildComponent<DownloadableIcon>("CurLeagueBgImgFill/Image");
-            var nextLeagueModeLabel = transform.FindChildComponent<DownloadableIcon>("NextLeagueBgImgFill/Image");
-            var curLeagueIcon = transform.Find("CurLeagueImgFill/Image");
+            var curLeagueBackground = transform.FindChildComponent<DownloadableIcon>("CurLeagueBgImgFill/Image");
+            var nextLeagueBackground = transform.FindChildComponent<DownloadableIcon>("NextLeagueBgImgFill/Image");
+            var curLeagueIconTransform = transform.Find("CurLeagueImgFill/Image");
             // Two prefab layouts are supported: the icon image sits either directly under the fill
             // object or nested one level deeper under the background fill.
-            if (!curLeagueIcon)
-                curLeagueIcon = transform.Find("CurLeagueBgImgFill/CurLeagueImgFill/Image");
-            var nextLeagueIcon = transform.Find("NextLeagueImgFill/Image");
-            if (!nextLeagueIcon)
-                nextLeagueIcon = transform.Find("NextLeagueBgImgFill/NextLeagueImgFill/Image");
+            if (!curLeagueIconTransform)
+                curLeagueIconTransform = transform.Find("CurLeagueBgImgFill/CurLeagueImgFill/Image");
+            var nextLeagueIconTransform = transform.Find("NextLeagueImgFill/Image");
+            if (!nextLeagueIconTransform)
+                nextLeagueIconTransform = transform.Find("NextLeagueBgImgFill/NextLeagueImgFill/Image");
             // Both icons are required; failing early here avoids null dereferences later in Init.
-            if (!curLeagueIcon || !nextLeagueIcon)
+            if (!curLeagueIconTransform || !nextLeagueIconTransform)
                 throw new System.NullReferenceException("Can not find league icon");
-            var curDownloadable = curLeagueIcon.GetComponent<DownloadableIcon>();
-            var nextDownloadable = nextLeagueIcon.GetComponent<DownloadableIcon>();
-            this.curLeagueIcon = new LeagueIcon(curDownloadable, curLeagueModeLabel);
-            this.nextLeagueIcon = new LeagueIcon(nextDownloadable, nextLeagueModeLabel);
+            var curDownloadable = curLeagueIconTransform.GetComponent<DownloadableIcon>();
+            var nextDownloadable = nextLeagueIconTransform.GetComponent<DownloadableIcon>();
+            this.curLeagueIcon = new LeagueIcon(curDownloadable, curLeagueBackground);
+            this.nextLeagueIcon = new LeagueIcon(nextDownloadable, nextLeagueBackground);
             // InitObjects receives fresh LeagueIcon instances and overwrites the fields assigned
             // just above, so the final icons are those passed here.
-            InitObjects(transform, new LeagueIcon(curDownloadable, curLeagueModeLabel), new LeagueIcon(nextDownloadable, nextLeagueModeLabel));
+            InitObjects(transform, new LeagueIcon(curDownloadable, curLeagueBackground), new LeagueIcon(nextDownloadable, nextLeagueBackground));
         }
 
         public LeaguesBar(Transform transform, LeagueIcon curIcon, LeagueIcon nextIcon)
