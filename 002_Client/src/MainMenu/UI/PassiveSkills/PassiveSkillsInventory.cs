@@ -28,7 +28,7 @@ namespace Client.MainMenu.UI.PassiveSkills
         private ScrollRect scrollRect;
 
         private Queue<InventorySkillSlot> unusedSkillsPool = new Queue<InventorySkillSlot>();
-        private List<InventorySkillSlot> skills = new List<InventorySkillSlot>();
+        private List<InventorySkillSlot> slots = new List<InventorySkillSlot>();
         private bool inited = false;
         private ITextMeshProUGUIAdapter equippedCountLabel;
 
@@ -49,10 +49,10 @@ namespace Client.MainMenu.UI.PassiveSkills
                 var skill = skl.Value;
 
                 InventorySkillSlot slot;
-                if (skills.Count > index)
-                    slot = skills[index];
+                if (slots.Count > index)
+                    slot = slots[index];
                 else
-                    slot = GetSlotPrefab();
+                    slot = GetSlot();
 
                 // With no empty slot, only equipped or unowned skills stay clickable, so nothing
                 // new can be equipped.
@@ -92,7 +92,7 @@ namespace Client.MainMenu.UI.PassiveSkills
             OnSetActive(false);
         }
 
-        private InventorySkillSlot GetSlotPrefab()
+        private InventorySkillSlot GetSlot()
         {
             InventorySkillSlot res;
             if (unusedSkillsPool.Count > 0)
@@ -113,7 +113,7 @@ namespace Client.MainMenu.UI.PassiveSkills
 
             res.SetInteractable(true);
             res.gameObject.SetActive(true);
-            skills.Add(res);
+            slots.Add(res);
 
             return res;
         }
@@ -124,13 +124,13 @@ namespace Client.MainMenu.UI.PassiveSkills
         /// </summary>
         private void Clear(int startIndex)
         {
-            while (startIndex < skills.Count)
+            while (startIndex < slots.Count)
             {
-                var slot = skills[startIndex];
+                var slot = slots[startIndex];
                 slot.gameObject.SetActive(false);
                 slot.transform.SetParent(slotsGrid.transform.parent, false);
                 unusedSkillsPool.Enqueue(slot);
-                skills.RemoveAt(startIndex);
+                slots.RemoveAt(startIndex);
             }
         }
 
