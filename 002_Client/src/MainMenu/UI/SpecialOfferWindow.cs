@@ -146,7 +146,7 @@ namespace Client.MainMenu.UI
                     view.costButton.interactable = false;
                 }
 
-                List<RewardInfo.VirtualGood> currencies = new List<RewardInfo.VirtualGood>();
+                List<RewardInfo.VirtualGood> goods = new List<RewardInfo.VirtualGood>();
                 int skillImageIndex = 0;
                 int descTextIndex = 0;
                 int skillTextIndex = 0;
@@ -177,7 +177,7 @@ namespace Client.MainMenu.UI
                         // not owned go into the reward list.
                         int compensation = SetCompensationInfo(content.name, isBought, descObj, descText);
                         if (compensation == 0)
-                            currencies.Add(content);
+                            goods.Add(content);
                         else
                             view.compensation += compensation;
                     }
@@ -195,14 +195,14 @@ namespace Client.MainMenu.UI
 
                         int compensation = SetCompensationInfo(content.name, isBought, descObj, descText);
                         if (compensation == 0)
-                            currencies.Add(content);
+                            goods.Add(content);
                         else
                             view.compensation += compensation;
                     }
                     else if (content.name.StartsWith("skill_"))
                     {
                         view.skillTexts[skillTextIndex++].GetComponent<ITextMeshProUGUIAdapter>().Text = LocalizationManager.GetLocalizedValue("vGoodName" + content.name) + " x " + content.quantity;
-                        currencies.Add(content);
+                        goods.Add(content);
 
                         GameObject skillObj = view.skillImages[skillImageIndex++];
                         skillObj.GetComponentInChildren<DownloadableIcon>().DownloadIcon(iconsPath + content.name);
@@ -210,7 +210,7 @@ namespace Client.MainMenu.UI
                         skillObj.GetComponentInChildren<ITextMeshProUGUIAdapter>().Text = (content.quantity + "x");
                     }
                 }
-                view.reward.VGoods = currencies.ToArray();
+                view.reward.VGoods = goods.ToArray();
                 // All compensation is paid as one Silver entry. Example: two owned skins worth 300
                 // and 500 give Silver 800.
                 if (view.compensation > 0)
