@@ -86,8 +86,8 @@ namespace Client.MainMenu.UI
             rewardElementsPool.Push(new RewardElement(contentTransform.GetChild(0)));
             elementWidth = rewardElementsPool.Peek().transform.sizeDelta.x;
 
-            RectTransform goldViewPortRectTransform = (RectTransform)contentTransform.parent.transform;
-            viewPortWidth = goldViewPortRectTransform.rect.width;
+            RectTransform viewPortRectTransform = (RectTransform)contentTransform.parent.transform;
+            viewPortWidth = viewPortRectTransform.rect.width;
 
             canvasGroup = Transform.GetComponent<CanvasGroup>();
 
