@@ -278,31 +278,31 @@ namespace Client.MainMenu.UI
 
         private ProductItem InstantiateProductItem()
         {
-            var templateItemObject = UnityEngine.Object.Instantiate(productTemplate, productTemplate.transform.parent, false);
+            var itemObject = UnityEngine.Object.Instantiate(productTemplate, productTemplate.transform.parent, false);
             var product = new ProductItem
             {
-                itemObject = templateItemObject,
-                rectTransform = templateItemObject.GetComponent<RectTransform>(),
-                selectFrame = templateItemObject.transform.Find("Body/SelectFrame").gameObject,
-                priceObj = templateItemObject.transform.Find("Price").gameObject,
-                priceBtn = templateItemObject.transform.Find("BuyBtnObj").gameObject,
-                counterObj = templateItemObject.transform.Find("Body/CounterBg").gameObject,
-                currencyImageObj = templateItemObject.transform.Find("BuyBtnObj/CurrencyImg").gameObject,
-                nameText = templateItemObject.transform.Find<ITextMeshProUGUIAdapter>("Body/Head/Name"),
-                image = templateItemObject.transform.Find<DownloadableIcon>("Body/ImageFill/Image"),
-                priceText = templateItemObject.transform.Find<ITextMeshProUGUIAdapter>("Price/Text"),
-                priceBtnText = templateItemObject.transform.Find<ITextMeshProUGUIAdapter>("BuyBtnObj/CostText"),
-                fullBtntext = templateItemObject.transform.Find<ITextMeshProUGUIAdapter>("BuyBtnObj/FullText"),
-                counterText = templateItemObject.transform.Find<ITextMeshProUGUIAdapter>("Body/CounterBg/CountText"),
-                descText = templateItemObject.transform.Find<ITextMeshProUGUIAdapter>("Body/Desc"),
-                advertisementObj = templateItemObject.transform.Find("BuyBtnObj/Advertisement").gameObject,
-                advertisementHeaderObj = templateItemObject.transform.Find("AdvertisementHeader").gameObject,
-                advertisementTimerObj = templateItemObject.transform.Find("AdvertisementTimer").gameObject,
-                presentHeaderObj = templateItemObject.transform.Find("PresentHeader").gameObject,
-                advertisementTimerText = templateItemObject.transform.Find("AdvertisementTimer/Text").GetComponent<ITextMeshProUGUIAdapter>(),
-                productHeaderObj = templateItemObject.transform.Find("ProductHeader").gameObject,
-                productDiscontText = templateItemObject.transform.Find("ProductHeader/Discont").GetComponent<ITextMeshProUGUIAdapter>(),
-                inactiveAdvertisementObj = templateItemObject.transform.Find("InactiveAdvertisement").gameObject
+                itemObject = itemObject,
+                rectTransform = itemObject.GetComponent<RectTransform>(),
+                selectFrame = itemObject.transform.Find("Body/SelectFrame").gameObject,
+                priceObj = itemObject.transform.Find("Price").gameObject,
+                priceBtn = itemObject.transform.Find("BuyBtnObj").gameObject,
+                counterObj = itemObject.transform.Find("Body/CounterBg").gameObject,
+                currencyImageObj = itemObject.transform.Find("BuyBtnObj/CurrencyImg").gameObject,
+                nameText = itemObject.transform.Find<ITextMeshProUGUIAdapter>("Body/Head/Name"),
+                image = itemObject.transform.Find<DownloadableIcon>("Body/ImageFill/Image"),
+                priceText = itemObject.transform.Find<ITextMeshProUGUIAdapter>("Price/Text"),
+                priceBtnText = itemObject.transform.Find<ITextMeshProUGUIAdapter>("BuyBtnObj/CostText"),
+                fullBtntext = itemObject.transform.Find<ITextMeshProUGUIAdapter>("BuyBtnObj/FullText"),
+                counterText = itemObject.transform.Find<ITextMeshProUGUIAdapter>("Body/CounterBg/CountText"),
+                descText = itemObject.transform.Find<ITextMeshProUGUIAdapter>("Body/Desc"),
+                advertisementObj = itemObject.transform.Find("BuyBtnObj/Advertisement").gameObject,
+                advertisementHeaderObj = itemObject.transform.Find("AdvertisementHeader").gameObject,
+                advertisementTimerObj = itemObject.transform.Find("AdvertisementTimer").gameObject,
+                presentHeaderObj = itemObject.transform.Find("PresentHeader").gameObject,
+                advertisementTimerText = itemObject.transform.Find("AdvertisementTimer/Text").GetComponent<ITextMeshProUGUIAdapter>(),
+                productHeaderObj = itemObject.transform.Find("ProductHeader").gameObject,
+                productDiscontText = itemObject.transform.Find("ProductHeader/Discont").GetComponent<ITextMeshProUGUIAdapter>(),
+                inactiveAdvertisementObj = itemObject.transform.Find("InactiveAdvertisement").gameObject
             };
             return product;
         }
