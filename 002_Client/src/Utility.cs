@@ -11,10 +11,9 @@ namespace Client
 		public static void SetLayerRecursively(GameObject obj, int layer)
 		{
 			obj.layer = layer;
-			// i holds the child count, taken once; j walks the children.
-			for (int i = obj.transform.childCount, j = 0; j < i; j++)
+			for (int childCount = obj.transform.childCount, i = 0; i < childCount; i++)
 			{
-				SetLayerRecursively(obj.transform.GetChild(j).gameObject, layer);
+				SetLayerRecursively(obj.transform.GetChild(i).gameObject, layer);
 			}
 		}
 
@@ -33,9 +32,9 @@ namespace Client
 			{
 				obj.layer = layer;
 			}
-			for (int i = obj.transform.childCount, j = 0; j < i; j++)
+			for (int childCount = obj.transform.childCount, i = 0; i < childCount; i++)
 			{
-				SetLayerRecursively(obj.transform.GetChild(j).gameObject, layer, ignoredLayers);
+				SetLayerRecursively(obj.transform.GetChild(i).gameObject, layer, ignoredLayers);
 			}
 		}
 
@@ -64,9 +63,9 @@ namespace Client
 				}
 			}
 
-			var newSize = Mathf.Clamp(ignoredUpperSteps, 0, path.Count);
+			var droppedCount = Mathf.Clamp(ignoredUpperSteps, 0, path.Count);
 
-			path.RemoveRange(0, newSize);
+			path.RemoveRange(0, droppedCount);
 
 			string result = "";
 			for (int i = 0; i < path.Count; ++i)
