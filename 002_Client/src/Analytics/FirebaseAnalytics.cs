@@ -83,14 +83,14 @@ namespace Client.Analytics
             var parameters = GetParameters(e);
             InvokeOnDependencyAvailable(() => FirebaseSdk.LogEvent(e.Name, parameters));
 
-            int eventName = e.Name.GetHashCode();
+            int eventNameHash = e.Name.GetHashCode();
             // TutorialStart and TutorialFinish also log the standard Firebase tutorial begin and
             // complete events.
-            if (eventName == tutorStartEventNameHash)
+            if (eventNameHash == tutorStartEventNameHash)
             {
                 InvokeOnDependencyAvailable(() => FirebaseSdk.LogEvent(FirebaseSdk.EventTutorialBegin));
             }
-            else if (eventName == tutorFinishedEventNameHash)
+            else if (eventNameHash == tutorFinishedEventNameHash)
             {
                 InvokeOnDependencyAvailable(() => FirebaseSdk.LogEvent(FirebaseSdk.EventTutorialComplete));
             }
