@@ -121,9 +121,9 @@ namespace Client.MainMenu.UI.PassiveSkills
             var withoutItems = new List<Skill>();
             if (skillSet != null)
             {
-                foreach (var skl in SkillSystem.passiveSkills)
+                foreach (var pair in SkillSystem.passiveSkills)
                 {
-                    var skill = skl.Value;
+                    var skill = pair.Value;
                     if (!skill.isEquipped && !GetIsSkillInSlot(skill))
                     {
                         if (skill.count > 0)
@@ -182,11 +182,9 @@ namespace Client.MainMenu.UI.PassiveSkills
 			    }
                 skillSlot.SetIconColorStrategy(new SkillSetIconColorStrategy());
                 skillSlot.SlotNum = i;
-                // sl is the slot's index from SlotNum, and it becomes the inventory's target for
-                // equip or purchase.
-                skillSlot.OnClick += (sk, sl) =>
+                skillSlot.OnClick += (skill, slotNum) =>
                 {
-                    inventoryView.TargetSlot = sl;
+                    inventoryView.TargetSlot = slotNum;
 
                     // для новичков любое нажатие как в инвентарь
                     if (tutorialMode)
@@ -196,17 +194,17 @@ namespace Client.MainMenu.UI.PassiveSkills
                         return;
                     }
 
-                    if (sk == null)
+                    if (skill == null)
                     {
                         OpenInventory();
                         return;
                     }
 
                     // Owned skills are equipped at once; unowned ones open the inventory instead.
-                    if (sk.count > 0)
-                        OnSkillEquipRequest?.Invoke(sk, sl);
+                    if (skill.count > 0)
+                        OnSkillEquipRequest?.Invoke(skill, slotNum);
                     else
-                        OpenInventory(sk.itemId);
+                        OpenInventory(skill.itemId);
                 };
             }
         }
