@@ -111,8 +111,8 @@ namespace Client.MainMenu
       // The scene must contain it before this menu is built.
       this.canvasTransform = GameObject.Find("MainCanvas").transform;
       this.googlePurchaseManager = new GooglePurchaseManager(this);
-      GameObject original = Resources.Load<GameObject>("Prefabs/Loading/LoadingCanvas");
-      this.loadingScreen = UnityEngine.Object.Instantiate<GameObject>(original);
+      GameObject loadingCanvasPrefab = Resources.Load<GameObject>("Prefabs/Loading/LoadingCanvas");
+      this.loadingScreen = UnityEngine.Object.Instantiate<GameObject>(loadingCanvasPrefab);
       this.observers = new List<IUpdatable>();
       this.authorization = new Authorization(this);
       this.shop = new Shop(this);
@@ -138,14 +138,14 @@ namespace Client.MainMenu
       Client.MonoBehaviours.Settings.Instance.GetCharacterSettings(lobbyNetwork.LocalProfile.curCharacterType);
       this.menuCam = UnityEngine.Object.FindObjectOfType<MenuCamera>();
       this.weeklyEventRewardWindow = new WeeklyEventRewardWindow(this.canvasTransform);
-      MatchSearchingScreen original1 = Resources.Load<MatchSearchingScreen>("Prefabs/UI/MainMenu/MatchSearching");
-      this.matchSearchingScreen = UnityEngine.Object.Instantiate<MatchSearchingScreen>(original1, this.canvasTransform, false);
+      MatchSearchingScreen matchSearchingScreenPrefab = Resources.Load<MatchSearchingScreen>("Prefabs/UI/MainMenu/MatchSearching");
+      this.matchSearchingScreen = UnityEngine.Object.Instantiate<MatchSearchingScreen>(matchSearchingScreenPrefab, this.canvasTransform, false);
       this.ratingWindow = new RatingWindow(this.canvasTransform);
       this.buttonsGroup = new ButtonsGroup(this.canvasTransform);
       this.charCustomization = new CustomizationWindow(this.canvasTransform, lobbyNetwork.VirtualGoodsInfo, lobbyNetwork.LocalProfile.customizationInfo);
       this.passiveSkillSet = UnityEngine.Object.FindObjectOfType<PassiveSkillSetView>();
-      MessageWindow original2 = Resources.Load<MessageWindow>("Prefabs/UI/MainMenu/MessageWindow");
-      this.messageWindow = UnityEngine.Object.Instantiate<MessageWindow>(original2, this.canvasTransform, false);
+      MessageWindow messageWindowPrefab = Resources.Load<MessageWindow>("Prefabs/UI/MainMenu/MessageWindow");
+      this.messageWindow = UnityEngine.Object.Instantiate<MessageWindow>(messageWindowPrefab, this.canvasTransform, false);
       this.waitingProfileScreen = new WaitingProfileScreen(lobbyNetwork, this.canvasTransform.GetComponent<GraphicRaycaster>());
       this.buttonsGroup.AddListener(ButtonTheme.Shop, new UnityEngine.Events.UnityAction(this.ShowShopGold));
       this.buttonsGroup.AddListener(ButtonTheme.Messages, new UnityEngine.Events.UnityAction(this.ShowNewsWindow));
@@ -685,8 +685,8 @@ namespace Client.MainMenu
       // and the search screen enabled.
       if (lobbyNetwork.LocalProfile.levelInfo.level == 2 && lobbyNetwork.LocalProfile.passiveSkillSet.EmptySlotsCount == 3 && !boosterTutorialShown && lobbyNetwork.LocalProfile.levelInfo.level == (ushort) 2 && matchSearchingScreen.Enabled)
       {
-        GameObject original = Resources.Load<GameObject>("Prefabs/UI/MainMenu/Tutor/TutorMaskBoosterChoose");
-        this.tutorialFrame = UnityEngine.Object.Instantiate<GameObject>(original, canvasTransform);
+        GameObject maskPrefab = Resources.Load<GameObject>("Prefabs/UI/MainMenu/Tutor/TutorMaskBoosterChoose");
+        this.tutorialFrame = UnityEngine.Object.Instantiate<GameObject>(maskPrefab, canvasTransform);
         // With alphaHitTestMinimumThreshold at 0.5, clicks go through pixels with alpha below 0.5.
         // The highlighted hole in the mask stays clickable while the rest is blocked.
         this.tutorialFrame.GetComponent<Image>().alphaHitTestMinimumThreshold = 0.5f;
@@ -706,14 +706,14 @@ namespace Client.MainMenu
           // the reward.
           if (this.screensHystory.GetCurScreen() == MenuScreen.Main)
           {
-            GameObject original = Resources.Load<GameObject>("Prefabs/UI/MainMenu/Tutor/TutorMaskLevel");
-            this.tutorialFrame = UnityEngine.Object.Instantiate<GameObject>(original, this.canvasTransform);
+            GameObject maskPrefab = Resources.Load<GameObject>("Prefabs/UI/MainMenu/Tutor/TutorMaskLevel");
+            this.tutorialFrame = UnityEngine.Object.Instantiate<GameObject>(maskPrefab, this.canvasTransform);
             this.tutorialFrame.GetComponent<Image>().alphaHitTestMinimumThreshold = 0.5f;
           }
           else if (this.levelsMapWindow.IsVisible)
           {
-            GameObject original = Resources.Load<GameObject>("Prefabs/UI/MainMenu/Tutor/TutorMaskLevelAward");
-            this.tutorialFrame = UnityEngine.Object.Instantiate<GameObject>(original, this.canvasTransform);
+            GameObject maskPrefab = Resources.Load<GameObject>("Prefabs/UI/MainMenu/Tutor/TutorMaskLevelAward");
+            this.tutorialFrame = UnityEngine.Object.Instantiate<GameObject>(maskPrefab, this.canvasTransform);
             this.tutorialFrame.GetComponent<Image>().alphaHitTestMinimumThreshold = 0.5f;
           }
         }
@@ -729,8 +729,8 @@ namespace Client.MainMenu
             this.boosterTutorialShown = true;
             return;
           }
-          GameObject original = Resources.Load<GameObject>("Prefabs/UI/MainMenu/Tutor/TutorMaskBoosterTap");
-          this.tutorialFrame = UnityEngine.Object.Instantiate<GameObject>(original, this.canvasTransform);
+          GameObject maskPrefab = Resources.Load<GameObject>("Prefabs/UI/MainMenu/Tutor/TutorMaskBoosterTap");
+          this.tutorialFrame = UnityEngine.Object.Instantiate<GameObject>(maskPrefab, this.canvasTransform);
           this.tutorialFrame.GetComponent<Image>().alphaHitTestMinimumThreshold = 0.5f;
         }
       }
