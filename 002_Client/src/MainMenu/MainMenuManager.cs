@@ -531,7 +531,7 @@ namespace Client.MainMenu
       this.headView.EnableCashAnimation(false);
       MatchResultInfo matchResultInfo = this.lobbyNetwork.MatchResultInfo;
       ProfileLevelInfo levelInfo = this.lobbyNetwork.LocalProfile.levelInfo;
-      LevelsInfo levelInfo1 = this.lobbyNetwork.LevelsInfo;
+      LevelsInfo levelsInfo = this.lobbyNetwork.LevelsInfo;
       CharacterType curCharacterType = this.lobbyNetwork.LocalProfile.curCharacterType;
       // Ignored below level 1, when there is no result, or when the player was kicked. The kicked
       // case is handled by the constructor's message box.
@@ -540,7 +540,7 @@ namespace Client.MainMenu
       this.matchSearchingScreen.SetOpenButtonActive(false);
       this.HideAll();
       this.character3d.Hide();
-      this.matchResultView.Init(curCharacterType, matchResultInfo, levelInfo, levelInfo1);
+      this.matchResultView.Init(curCharacterType, matchResultInfo, levelInfo, levelsInfo);
       this.ShowView((IMenuView) this.matchResultView);
       this.screensHystory.SetCurScreen(MenuScreen.MatchResult);
     }
@@ -561,16 +561,16 @@ namespace Client.MainMenu
       if (curWeeklyEventInfo.id == 0L)
         throw new Exception("Try get weekly event reward with id 0");
       // First throws if the local player is not among the participants.
-      int num = curWeeklyEventInfo.participants.First<LeaderboardParticipant>((Func<LeaderboardParticipant, bool>) (participant => participant.isLocalPlayer)).rank;
+      int localPlayerRank = curWeeklyEventInfo.participants.First<LeaderboardParticipant>((Func<LeaderboardParticipant, bool>) (participant => participant.isLocalPlayer)).rank;
       TournamentRewardInfo tournamentRewardInfo = new TournamentRewardInfo();
       // Starts at int.MaxValue as a "no tier" value, so any real tier is smaller.
       tournamentRewardInfo.placeRequirement = int.MaxValue;
       // Picks the tier with the smallest placeRequirement that still covers the rank. Example:
       // rank 7 with tiers 1, 10 and 50 gets tier 10; rank 60 gets none.
-      foreach (TournamentRewardInfo rewardsInfo in curWeeklyEventInfo.rewardsInfo)
+      foreach (TournamentRewardInfo tier in curWeeklyEventInfo.rewardsInfo)
       {
-        if (rewardsInfo.placeRequirement >= num && tournamentRewardInfo.placeRequirement > rewardsInfo.placeRequirement)
-          tournamentRewardInfo = rewardsInfo;
+        if (tier.placeRequirement >= localPlayerRank && tournamentRewardInfo.placeRequirement > tier.placeRequirement)
+          tournamentRewardInfo = tier;
       }
       // With no reward flag or no matching tier, the player is just signed up for the next event
       // and no reward window opens.
@@ -586,7 +586,7 @@ namespace Client.MainMenu
       else
       {
         this.HideAll();
-        this.weeklyEventRewardWindow.Init(num, curWeeklyEventInfo.totalPlayers, tournamentRewardInfo);
+        this.weeklyEventRewardWindow.Init(localPlayerRank, curWeeklyEventInfo.totalPlayers, tournamentRewardInfo);
         this.matchSearchingScreen.SetOpenButtonActive(false);
         this.ShowView((IMenuView) this.weeklyEventRewardWindow);
         this.screensHystory.SetCurScreen(MenuScreen.WeeklyTournamentReward);
