@@ -697,10 +697,10 @@ namespace Client.MainMenu
     {
       // True when the first pending level reward is for level 2, which starts the level reward
       // tutorial.
-      bool flag = this.lobbyNetwork.LocalProfile.levelInfo.availableLevelRewards != null && this.lobbyNetwork.LocalProfile.levelInfo.availableLevelRewards.Length != 0 && (int) this.lobbyNetwork.LocalProfile.levelInfo.availableLevelRewards[0] == 2;
+      bool levelTwoRewardPending = this.lobbyNetwork.LocalProfile.levelInfo.availableLevelRewards != null && this.lobbyNetwork.LocalProfile.levelInfo.availableLevelRewards.Length != 0 && (int) this.lobbyNetwork.LocalProfile.levelInfo.availableLevelRewards[0] == 2;
       if ((UnityEngine.Object) this.tutorialFrame == (UnityEngine.Object) null)
       {
-        if (flag)
+        if (levelTwoRewardPending)
         {
           // On the main screen the mask points at the level block; on the levels map it points at
           // the reward.
@@ -902,16 +902,16 @@ namespace Client.MainMenu
     {
       foreach (IMenuView menuView in this.enabledViews)
       {
-        bool flag = false;
+        bool ignored = false;
         foreach (IMenuView ignore in ignoreList)
         {
           if (ignore == menuView)
           {
-            flag = true;
+            ignored = true;
             break;
           }
         }
-        if (!flag)
+        if (!ignored)
           menuView.Hide();
       }
       this.enabledViews.Clear();
