@@ -393,23 +393,23 @@ namespace Client.MainMenu
             };
             // Counts the filled mirror slots. Above level 1 it reaches 3; at level 1 it stays 0
             // and the "SkillsText" label is hidden.
-            int index = 0;
+            int filledSlots = 0;
             if (lobbyNetwork.LocalProfile.levelInfo.level > (ushort) 1)
             {
               for (int slot = 0; slot < 3; ++slot)
               {
                 Skill skill = lobbyNetwork.LocalProfile.passiveSkillSet.GetSkill(slot);
-                SkillSlot skillSlot = skillSlotArray[index++];
+                SkillSlot skillSlot = skillSlotArray[filledSlots++];
                 skillSlot.SetSkill(skill);
                 skillSlot.gameObject.SetActive(true);
               }
             }
             else
             {
-              for (int index1 = 0; index1 < skillSlotArray.Length; ++index1)
-                skillSlotArray[index1].gameObject.SetActive(false);
+              for (int i = 0; i < skillSlotArray.Length; ++i)
+                skillSlotArray[i].gameObject.SetActive(false);
             }
-            this.matchSearchingScreen.transform.Find("SkillsDuplicate/SkillsText").gameObject.SetActive(index > 0);
+            this.matchSearchingScreen.transform.Find("SkillsDuplicate/SkillsText").gameObject.SetActive(filledSlots > 0);
           }
           if (this.charCustomization.GetChoosedCharacter() != lobbyNetwork.LocalProfile.curCharacterType)
             this.charCustomization.SetChoosedCharacter(lobbyNetwork.LocalProfile.curCharacterType);
