@@ -76,7 +76,7 @@ namespace Client.MainMenu
     private readonly NewsWindow newsWindow;
     private readonly Background background;
     private readonly ButtonsGroup buttonsGroup;
-    private readonly PassiveSkillSetView passiveSkillSet;
+    private readonly PassiveSkillSetView passiveSkillSetView;
     private readonly CustomizationWindow charCustomization;
     private readonly LevelUpWindow levelUpWindow;
     private readonly LevelsMapWindow levelsMapWindow;
@@ -143,7 +143,7 @@ namespace Client.MainMenu
       this.ratingWindow = new RatingWindow(this.canvasTransform);
       this.buttonsGroup = new ButtonsGroup(this.canvasTransform);
       this.charCustomization = new CustomizationWindow(this.canvasTransform, lobbyNetwork.VirtualGoodsInfo, lobbyNetwork.LocalProfile.customizationInfo);
-      this.passiveSkillSet = UnityEngine.Object.FindObjectOfType<PassiveSkillSetView>();
+      this.passiveSkillSetView = UnityEngine.Object.FindObjectOfType<PassiveSkillSetView>();
       MessageWindow messageWindowPrefab = Resources.Load<MessageWindow>("Prefabs/UI/MainMenu/MessageWindow");
       this.messageWindow = UnityEngine.Object.Instantiate<MessageWindow>(messageWindowPrefab, this.canvasTransform, false);
       this.waitingProfileScreen = new WaitingProfileScreen(lobbyNetwork, this.canvasTransform.GetComponent<GraphicRaycaster>());
@@ -186,10 +186,10 @@ namespace Client.MainMenu
       lobbyNetwork.OnRatingSystemInfoUpdated += new Action(this.OnRatingSystemInfoUpdated);
       this.newsWindow.OnScreenLinkClick += new Action<NewsScreenTheme>(this.OnNewsWindowLink);
       this.newsWindow.OnScreenOpened += new Action<NewsScreenTheme>(this.OnNewsScreenOpened);
-      this.passiveSkillSet.OnSkillEquipRequest += new SkillSlotAction(this.OnSkillEquipInSlotRequest);
-      this.passiveSkillSet.OnSkillPurchaseRequest += new SkillSlotAction(this.OnSkillPurchaseRequest);
-      this.passiveSkillSet.OnInventoryViewShow += new Action<bool>(this.ShowBoosterChooseTutorialFrame);
-      this.passiveSkillSet.OnShopSetActive += new Action<bool>(this.OnSkillsShopSetActive);
+      this.passiveSkillSetView.OnSkillEquipRequest += new SkillSlotAction(this.OnSkillEquipInSlotRequest);
+      this.passiveSkillSetView.OnSkillPurchaseRequest += new SkillSlotAction(this.OnSkillPurchaseRequest);
+      this.passiveSkillSetView.OnInventoryViewShow += new Action<bool>(this.ShowBoosterChooseTutorialFrame);
+      this.passiveSkillSetView.OnShopSetActive += new Action<bool>(this.OnSkillsShopSetActive);
       this.charCustomization.OnEquipClick += new Action(this.OnSetCustomizationItemClick);
       this.charCustomization.OnSkinSelected += new Action<string>(this.OnSkinSelected);
       this.charCustomization.OnGotoLevelRewardClick += new Action<int>(this.ShowLevelsMap);
@@ -376,13 +376,13 @@ namespace Client.MainMenu
         {
           // Rebuilds the skill views only when the skill set or virtual goods version has changed
           // since the last build.
-          if (this.passiveSkillSet.SkillSetVersion != lobbyNetwork.LocalProfile.passiveSkillSet.Version || lobbyNetwork.VirtualGoodsInfo.Version != this.passiveSkillSet.VGoodsVersion)
+          if (this.passiveSkillSetView.SkillSetVersion != lobbyNetwork.LocalProfile.passiveSkillSet.Version || lobbyNetwork.VirtualGoodsInfo.Version != this.passiveSkillSetView.VGoodsVersion)
           {
             MainMenuManager.playerCreationTime = lobbyNetwork.PlayerCreationTime;
             // The tutorial bubble is for level 2 players with all 3 slots empty, and only until
             // the booster tutorial has been marked shown.
             bool showTutorialBubble = (int)lobbyNetwork.LocalProfile.levelInfo.level == 2 && lobbyNetwork.LocalProfile.passiveSkillSet.EmptySlotsCount == 3;
-            this.passiveSkillSet.SetSkillSet(lobbyNetwork.LocalProfile.passiveSkillSet, lobbyNetwork.VirtualGoodsInfo.Version, showTutorialBubble && !this.boosterTutorialShown);
+            this.passiveSkillSetView.SetSkillSet(lobbyNetwork.LocalProfile.passiveSkillSet, lobbyNetwork.VirtualGoodsInfo.Version, showTutorialBubble && !this.boosterTutorialShown);
             // The search screen mirrors the 3 passive slots. The prefab must have
             // SkillsDuplicate/SkillSlot1..3, or Find returns null and GetComponent throws.
             SkillSlot[] skillSlotArray = new SkillSlot[3]
@@ -421,7 +421,7 @@ namespace Client.MainMenu
             this.headView.SetLevelBlock(lobbyNetwork.LevelsInfo, lobbyNetwork.LocalProfile.levelInfo);
             this.charCustomization.SetProfileLevel((int)lobbyNetwork.LocalProfile.levelInfo.level);
             // The skills tutorial frame is on only at level 1.
-            this.passiveSkillSet.SetTutorialFrameOn((int)lobbyNetwork.LocalProfile.levelInfo.level == 1);
+            this.passiveSkillSetView.SetTutorialFrameOn((int)lobbyNetwork.LocalProfile.levelInfo.level == 1);
             IsSpecialOfferAvailable = (int)lobbyNetwork.LocalProfile.levelInfo.level >= 3;
           }
           VirtualGoodsInfo virtualGoodsInfo = lobbyNetwork.VirtualGoodsInfo;
@@ -510,10 +510,10 @@ namespace Client.MainMenu
       this.matchSearchingScreen.OnSearchButtonClick -= new Action(this.matchMaking.Play);
       this.matchSearchingScreen.OnToCustomizationButtonClick -= new Action(this.ShowCharCustomization);
       this.levelsMapWindow.OnGetLevelRewardClick -= new Action<int>(this.GetLevelUpReward);
-      this.passiveSkillSet.OnSkillEquipRequest -= new SkillSlotAction(this.OnSkillEquipInSlotRequest);
-      this.passiveSkillSet.OnSkillPurchaseRequest -= new SkillSlotAction(this.OnSkillPurchaseRequest);
-      this.passiveSkillSet.OnInventoryViewShow -= new Action<bool>(this.ShowBoosterChooseTutorialFrame);
-      this.passiveSkillSet.OnShopSetActive -= new Action<bool>(this.OnSkillsShopSetActive);
+      this.passiveSkillSetView.OnSkillEquipRequest -= new SkillSlotAction(this.OnSkillEquipInSlotRequest);
+      this.passiveSkillSetView.OnSkillPurchaseRequest -= new SkillSlotAction(this.OnSkillPurchaseRequest);
+      this.passiveSkillSetView.OnInventoryViewShow -= new Action<bool>(this.ShowBoosterChooseTutorialFrame);
+      this.passiveSkillSetView.OnShopSetActive -= new Action<bool>(this.OnSkillsShopSetActive);
       this.specialOfferWindow.OnClickOffer -= new Action<string, int, RewardInfo>(this.OnClickOffer);
       this.weeklyEventRewardWindow.OnButtonClick -= new Action(this.ShowMainScreen);
       // Set last, so Update stays frozen once teardown has run.
@@ -616,7 +616,7 @@ namespace Client.MainMenu
       // from the server.
       if (this.lobbyNetwork.LocalProfile.silver < skill.cost)
       {
-        this.passiveSkillSet.HideInventory();
+        this.passiveSkillSetView.HideInventory();
         this.ShowShop("Silver");
       }
       else
@@ -725,7 +725,7 @@ namespace Client.MainMenu
           // if either key is missing.
           if (Client.Network.Lobby.Skills.SkillSystem.passiveSkills["skill_Medic"].count == 0 || Client.Network.Lobby.Skills.SkillSystem.passiveSkills["skill_ExtraHealth"].count == 0)
           {
-            this.passiveSkillSet.SetSkillSet(this.lobbyNetwork.LocalProfile.passiveSkillSet, this.lobbyNetwork.VirtualGoodsInfo.Version, false);
+            this.passiveSkillSetView.SetSkillSet(this.lobbyNetwork.LocalProfile.passiveSkillSet, this.lobbyNetwork.VirtualGoodsInfo.Version, false);
             this.boosterTutorialShown = true;
             return;
           }
@@ -1233,7 +1233,7 @@ namespace Client.MainMenu
       // A running search is cancelled so the preview starts idle.
       if (this.matchMaking.State == MatchMaking.FakeState.Search)
         this.CancelMatchSearching();
-      this.passiveSkillSet.HideInventory();
+      this.passiveSkillSetView.HideInventory();
       this.HideAll((IMenuView) this.matchSearchingScreen);
       CharacterType curCharacterType = this.lobbyNetwork.LocalProfile.curCharacterType;
       VirtualGoodInfo virtualGoodInfo = this.lobbyNetwork.LocalProfile.customizationInfo.GetItem(curCharacterType, Client.Lobby.CharCustomization.ItemType.Skin);
