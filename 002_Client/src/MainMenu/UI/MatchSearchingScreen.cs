@@ -169,17 +169,17 @@ namespace Client.MainMenu.UI
                         t = -((1f - t) * (1f - t)) + 1f;
                         fakePlayersFoundCount = (int)(t * totalMaxCount);
                     }
-                    int deltaDownCount = Mathf.Max(0, fakePlayersFoundCount - this.fakePlayersCount);
+                    int gapToTarget = Mathf.Max(0, fakePlayersFoundCount - this.fakePlayersCount);
 
                     // The counter never goes down. It moves toward the target by a random step,
                     // and the +2 keeps it moving even once the target is reached. It is clamped to
                     // 1..total-1 so it never shows a full lobby before finishState.
-                    float minCount = Mathf.Max(this.fakePlayersCount, this.fakePlayersCount + UnityEngine.Random.Range(-(deltaDownCount / 2), deltaDownCount + 2));
-                    minCount = Mathf.Clamp(minCount, 1, totalMaxCount - 1);
+                    float newCount = Mathf.Max(this.fakePlayersCount, this.fakePlayersCount + UnityEngine.Random.Range(-(gapToTarget / 2), gapToTarget + 2));
+                    newCount = Mathf.Clamp(newCount, 1, totalMaxCount - 1);
 
-                    playersFoundCounterText.Text = LocalizationManager.GetFormat("matchmakingPlayersCounter", (int)minCount, totalMaxCount);
+                    playersFoundCounterText.Text = LocalizationManager.GetFormat("matchmakingPlayersCounter", (int)newCount, totalMaxCount);
                     playersFoundCounterText.Enabled = true;
-                    fakePlayersCount = (int)minCount;
+                    fakePlayersCount = (int)newCount;
 
                     playersFoundSlider.value = fakePlayersCount;
 
