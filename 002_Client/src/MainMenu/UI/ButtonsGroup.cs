@@ -26,23 +26,23 @@ namespace Client.MainMenu.UI
 
         public ButtonsGroup(Transform parent) : base(parent, "Prefabs/UI/MainMenu/ButtonsGroup")
         {
-            Array btns = Enum.GetValues(typeof(ButtonTheme));
-            for (int i = 0; i < btns.Length; i++)
+            Array themes = Enum.GetValues(typeof(ButtonTheme));
+            for (int i = 0; i < themes.Length; i++)
             {
-                ButtonTheme type = (ButtonTheme)btns.GetValue(i);
-                Transform btn = Transform.Find(type.ToString());
+                ButtonTheme type = (ButtonTheme)themes.GetValue(i);
+                Transform buttonTransform = Transform.Find(type.ToString());
                 // Themes with no matching child stay null, and GetButton throws for them.
-                if (btn)
+                if (buttonTransform)
                 {
-                    Transform tooltipObj = btn.Find("Tooltip");
+                    Transform tooltipObj = buttonTransform.Find("Tooltip");
                     Animation tooltip = null;
                     if (tooltipObj)
                         tooltip = tooltipObj.GetComponent<Animation>();
 
                     buttons[i] = new CustomButton()
                     {
-                        button = btn.GetComponent<Button>(),
-                        markerImg = btn.FindChildComponent<Image>("Marker"),
+                        button = buttonTransform.GetComponent<Button>(),
+                        markerImg = buttonTransform.FindChildComponent<Image>("Marker"),
                         developmentTooltip = tooltip
                     };
 
@@ -61,13 +61,13 @@ namespace Client.MainMenu.UI
                     // the constructor fails on a null object.
                     if (type == ButtonTheme.Shop)
                     {
-                        advertisementNotification = btn.Find("AdvertisementNotification").gameObject;
+                        advertisementNotification = buttonTransform.Find("AdvertisementNotification").gameObject;
                         advertisementNotification.SetActive(false);
                     }
                     else if(type == ButtonTheme.Characters)
                     {
-                        specialOfferNotification = btn.Find("SpecialOfferNotification").gameObject;
-                        specialOfferText = btn.Find("SpecialOfferNotification/Time").GetComponent<ITextMeshProUGUIAdapter>();
+                        specialOfferNotification = buttonTransform.Find("SpecialOfferNotification").gameObject;
+                        specialOfferText = buttonTransform.Find("SpecialOfferNotification/Time").GetComponent<ITextMeshProUGUIAdapter>();
                         specialOfferNotification.SetActive(false);
                     }
                 }
@@ -84,36 +84,36 @@ namespace Client.MainMenu.UI
             specialOfferNotification.GetComponent<PointerDownButton>().onClick.RemoveListener(action);
         }
 
-        public void AddListener(ButtonTheme btn, UnityAction action)
+        public void AddListener(ButtonTheme theme, UnityAction action)
         {
-            if (btn == ButtonTheme.Unknown)
+            if (theme == ButtonTheme.Unknown)
                 return;
-            GetButton(btn).button.onClick.AddListener(action);
+            GetButton(theme).button.onClick.AddListener(action);
         }
-        public void RemoveListener(ButtonTheme btn, UnityAction action)
+        public void RemoveListener(ButtonTheme theme, UnityAction action)
         {
-            if (btn == ButtonTheme.Unknown)
+            if (theme == ButtonTheme.Unknown)
                 return;
-            GetButton(btn).button.onClick.RemoveListener(action);
+            GetButton(theme).button.onClick.RemoveListener(action);
         }
 
-        public void SetMarker(ButtonTheme btn, bool active)
+        public void SetMarker(ButtonTheme theme, bool active)
         {
-            if (btn == ButtonTheme.Unknown)
+            if (theme == ButtonTheme.Unknown)
                 return;
-            var button = GetButton(btn);
+            var button = GetButton(theme);
             if (button.markerImg)
                 button.markerImg.gameObject.SetActive(active);
         }
 
-        CustomButton GetButton(ButtonTheme btn)
+        CustomButton GetButton(ButtonTheme theme)
         {
             // The enum value is used directly as an array index, which matches the constructor
             // only if the ButtonTheme values run 0..n-1 in declaration order.
-            int index = (int)btn;
+            int index = (int)theme;
             var custBtn = buttons[index];
             if (custBtn == null)
-                throw new NotImplementedException("The button of type " + btn.ToString() + " is not assigned");
+                throw new NotImplementedException("The button of type " + theme.ToString() + " is not assigned");
 
             return custBtn;
         }
