@@ -123,7 +123,7 @@ namespace Client.MainMenu.UI
             base.Show();
 
             // "0" means no reward has ever been received, so the badge is shown right away.
-            long lastReceive = long.Parse(PlayerPrefs.GetString("AdvertisementLastReceiveDateTime", "0"));
+            long lastReceive = long.Parse(PlayerPrefs.GetString(Shop.AdvertisementLastReceiveDateTimeKey, "0"));
             if (lastReceive == 0)
             {
                 advertisementNotification.SetActive(true);
