@@ -39,27 +39,27 @@ namespace Client.PushNotifications
 		/// </summary>
 		public DateTime GetStartDate(DateTime minAvailableDate)
 		{
-			var pure = minAvailableDate;
+			var startDate = minAvailableDate;
 			Time now = new Time { hour = minAvailableDate.Hour, minute = minAvailableDate.Minute };
 			Time preferred = preferredTime;
 			if(preferred.condition == NotificationTimeCondition.TimeAfterAction)
 			{
 				// Example: 21:30 plus 2h gives 23:30; with a window ending at 22:00 the result
 				// moves to the next day at the window start.
-				pure = pure.AddHours(preferred.hour).AddMinutes(preferred.minute);
-				now.hour = pure.Hour;
-				now.minute = pure.Minute;
+				startDate = startDate.AddHours(preferred.hour).AddMinutes(preferred.minute);
+				now.hour = startDate.Hour;
+				now.minute = startDate.Minute;
 
 				if(now > EndOfTheDayTime)
 				{
-					pure = pure.AddDays(1d);
-					pure = new DateTime(pure.Year, pure.Month, pure.Day, StartOfTheDayTime.hour, StartOfTheDayTime.minute, 0);
+					startDate = startDate.AddDays(1d);
+					startDate = new DateTime(startDate.Year, startDate.Month, startDate.Day, StartOfTheDayTime.hour, StartOfTheDayTime.minute, 0);
 				}
 				else if(now < StartOfTheDayTime)
 				{
-					pure = new DateTime(pure.Year, pure.Month, pure.Day, StartOfTheDayTime.hour, StartOfTheDayTime.minute, 0);
+					startDate = new DateTime(startDate.Year, startDate.Month, startDate.Day, StartOfTheDayTime.hour, StartOfTheDayTime.minute, 0);
 				}
-				return pure;
+				return startDate;
 			}
 
 			// An absolute time outside the allowed window falls back to the window start.
@@ -68,9 +68,9 @@ namespace Client.PushNotifications
 
 			// A time already passed today moves to tomorrow. Equal minutes stay today.
 			if(now > preferred)
-				pure = pure.AddDays(1d);
-			pure = new DateTime(pure.Year, pure.Month, pure.Day, preferred.hour, preferred.minute, 0);
-			return pure;
+				startDate = startDate.AddDays(1d);
+			startDate = new DateTime(startDate.Year, startDate.Month, startDate.Day, preferred.hour, preferred.minute, 0);
+			return startDate;
 		}
 
 		public NotificationText GetTexts()
@@ -140,12 +140,12 @@ namespace Client.PushNotifications
 			return true;
 		}
 
-		private string GetImagePath(Texture2D texture, bool pathToReed)
+		private string GetImagePath(Texture2D texture, bool asFileUrl)
 		{
-			var slashes = pathToReed ? "file:///" : string.Empty;
+			var urlPrefix = asFileUrl ? "file:///" : string.Empty;
 			// The file name comes from the texture's hash code; the read form adds a file URL
 			// prefix.
-			return string.Format("{0}{1}{2}.png", slashes, GetImagesFolderPath(), texture.GetHashCode().ToString());
+			return string.Format("{0}{1}{2}.png", urlPrefix, GetImagesFolderPath(), texture.GetHashCode().ToString());
 		}
 	}
 }
