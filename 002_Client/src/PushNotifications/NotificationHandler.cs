@@ -38,12 +38,12 @@ namespace Client.PushNotifications
 			var texts = GetTexts();
 			var id = GetId();
 			var userData = GetUserData();
-			var profile = GetProfileName();
+			var profileName = GetProfileName();
 			var startDate = GetStartDate();
 			var badgeNum = GetBadgeNum();
 			var interval = GetInterval();
 
-			ScheduleMessage(manager, startDate, interval, texts, id, userData, profile, badgeNum);
+			ScheduleMessage(manager, startDate, interval, texts, id, userData, profileName, badgeNum);
 		}
 
 		public virtual void HandleApplicationFocus(INotificationsManager manager, bool active)
