@@ -25,14 +25,14 @@ namespace Client.PushNotifications
 
 		protected override DateTime GetStartDate()
 		{
-			DateTime UtcTimeNow = DateTime.UtcNow;
-			DateTime LocalTimeNow = DateTime.Now;
+			DateTime utcNow = DateTime.UtcNow;
+			DateTime localNow = DateTime.Now;
 			// Converts the UTC ad time to local time with the current offset, since GetStartDate
 			// works in local clock time.
-			TimeSpan Utc_Local_Diff = LocalTimeNow - UtcTimeNow;
+			TimeSpan utcToLocalOffset = localNow - utcNow;
 
 			DateTime adAvailableTimeUtc = advertisementManager.GetAdAvailableTimeUtc();
-			var localTime2 = adAvailableTimeUtc + Utc_Local_Diff;
+			var localTime2 = adAvailableTimeUtc + utcToLocalOffset;
 			return settings.GetStartDate(localTime2);
 		}
 	}

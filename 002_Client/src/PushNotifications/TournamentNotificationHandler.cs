@@ -28,13 +28,13 @@ namespace Client.PushNotifications
 			if(localProfile.lastWeeklyEventInfo.reward || settings.IsTest)
 				return settings.GetStartDate(DateTime.Now);
 
-			var UtcTimeNow = DateTime.UtcNow;
-			var LocalTimeNow = DateTime.Now;
-			var Utc_Local_Diff = LocalTimeNow - UtcTimeNow;
+			var utcNow = DateTime.UtcNow;
+			var localNow = DateTime.Now;
+			var utcToLocalOffset = localNow - utcNow;
 
 			// endTime is Unix milliseconds in UTC. The result is shifted to local time and
 			// bypasses the daytime window.
-			var localTime2 = new DateTime(1970, 1, 1) + TimeSpan.FromMilliseconds(localProfile.curWeeklyEventInfo.endTime) + Utc_Local_Diff;
+			var localTime2 = new DateTime(1970, 1, 1) + TimeSpan.FromMilliseconds(localProfile.curWeeklyEventInfo.endTime) + utcToLocalOffset;
 			return localTime2;
 		}
 	}
