@@ -32,8 +32,8 @@ namespace Client.PushNotifications
 			TimeSpan utcToLocalOffset = localNow - utcNow;
 
 			DateTime adAvailableTimeUtc = advertisementManager.GetAdAvailableTimeUtc();
-			var localTime2 = adAvailableTimeUtc + utcToLocalOffset;
-			return settings.GetStartDate(localTime2);
+			var adAvailableTimeLocal = adAvailableTimeUtc + utcToLocalOffset;
+			return settings.GetStartDate(adAvailableTimeLocal);
 		}
 	}
 }
