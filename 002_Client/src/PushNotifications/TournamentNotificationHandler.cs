@@ -34,8 +34,7 @@ namespace Client.PushNotifications
 
 			// endTime is Unix milliseconds in UTC. The result is shifted to local time and
 			// bypasses the daytime window.
-			var localTime2 = new DateTime(1970, 1, 1) + TimeSpan.FromMilliseconds(localProfile.curWeeklyEventInfo.endTime) + utcToLocalOffset;
-			return localTime2;
+			return new DateTime(1970, 1, 1) + TimeSpan.FromMilliseconds(localProfile.curWeeklyEventInfo.endTime) + utcToLocalOffset;
 		}
 	}
 }
