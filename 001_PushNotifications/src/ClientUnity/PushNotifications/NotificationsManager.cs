@@ -172,12 +172,12 @@ namespace ClientUnity.PushNotifications
         /// </summary>
         private void HandleNotificationsReceived(IList<UTNotifications.ReceivedNotification> notifications)
         {
-            var noti = new ReceivedNotification[notifications.Count];
+            var received = new ReceivedNotification[notifications.Count];
             for (int i = 0; i < notifications.Count; i++)
             {
-                noti[i] = new ReceivedNotification(notifications[i]);
+                received[i] = new ReceivedNotification(notifications[i]);
             }
-            OnNotificationsReceived?.Invoke(noti);
+            OnNotificationsReceived?.Invoke(received);
         }
     }
 }
