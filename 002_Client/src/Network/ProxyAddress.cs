@@ -42,12 +42,12 @@ namespace Client.Network
 
 		private static IPEndPoint Get(string protocol, string id, IPEndPoint address)
 		{
-			var requestType = protocol + address;
+			var request = protocol + address;
 			if(!string.IsNullOrEmpty(id))
-				requestType += ":" + id;
+				request += ":" + id;
 
 			// Receiving starts before the first send so an early reply is not missed.
-			var context = new Context(new UdpClient(addressServerEndPoint.Address.ToString(), addressServerEndPoint.Port), requestType);
+			var context = new Context(new UdpClient(addressServerEndPoint.Address.ToString(), addressServerEndPoint.Port), request);
 			context.socket.BeginReceive(OnDataReceive, context);
 
 			var data = Encoding.ASCII.GetBytes(context.request);
