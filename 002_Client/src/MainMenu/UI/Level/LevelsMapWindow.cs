@@ -61,11 +61,11 @@ namespace Client.MainMenu.UI.Level
                 targetLevel = int.MaxValue;
                 if (profileLevelInfo.availableLevelRewards != null)
                 {
-                    foreach (var lrn in profileLevelInfo.availableLevelRewards)
+                    foreach (var rewardLevel in profileLevelInfo.availableLevelRewards)
                     {
-                        if (lrn < targetLevel)
+                        if (rewardLevel < targetLevel)
                         {
-                            targetLevel = lrn;
+                            targetLevel = rewardLevel;
                         }
                     }
                 }
