@@ -47,9 +47,9 @@ namespace Client.Loading
                 int i = 0;
                 if (skillSet != null)
                 {
-                    for (var slt = 0; slt < 3; ++slt)
+                    for (var slotIndex = 0; slotIndex < 3; ++slotIndex)
                     {
-                        var skill = skillSet.GetSkill(slt);
+                        var skill = skillSet.GetSkill(slotIndex);
                         var slot = skillSlots[i++];
                         slot.SetSkill(skill);
                         slot.gameObject.SetActive(true);
