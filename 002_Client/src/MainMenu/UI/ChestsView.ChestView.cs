@@ -23,7 +23,7 @@ namespace Client.MainMenu.UI
         /// <summary>
         /// The array length must match slotsCount.
         /// </summary>
-        private ChestView[] lootBoxes = new ChestView[4];
+        private ChestView[] lootBoxes = new ChestView[slotsCount];
 
         public ChestsView(Transform parent) : base(parent, "Prefabs/UI/MainMenu/LootBox")
         {
