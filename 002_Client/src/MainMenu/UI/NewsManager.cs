@@ -44,7 +44,7 @@ namespace Client.MainMenu.UI
             switch (item.clickAction)
             {
                 case NewsItem.ClickAction.OpenVkGroup:
-                    VkApi.OpenGroup(165617396);
+                    VkApi.OpenGroup(Settings.VkAppGroup);
                     break;
                 case NewsItem.ClickAction.PurchaseSilver:
                     mainMenuManager.ShowShop("Silver");
