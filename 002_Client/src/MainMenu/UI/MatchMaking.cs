@@ -1,4 +1,5 @@
 using Client.Lobby;
+using Client.Lobby.CustomNetworking;
 using Client.Network;
 using Client.Network.Lobby;
 using UnityEngine;
@@ -86,7 +87,7 @@ namespace Client.MainMenu.UI
 				{
 					// The first 3 matches (counts 0, 1 and 2) use the tutorial mode.
 					if (mainMenuManager.lobbyNetwork.PlayedMatchCount < 3) 
-						mainMenuManager.lobbyNetwork.StartMatchMaking("TutorialMatch");
+						mainMenuManager.lobbyNetwork.StartMatchMaking(MatchTypes.TutorialMatch);
 					else
 						mainMenuManager.lobbyNetwork.StartMatchMaking("DeathMatch");
 					
