@@ -35,7 +35,7 @@ namespace Client.MainMenu.UI
         /// <summary>
         /// The flag value for strikethrough in the text adapter's font-style bit set.
         /// </summary>
-        private const int strikethroughFontStyle = 64;
+        private const int strikethroughFontStyle = (int)TextMeshFontStyles.Strikethrough;
         public event Action<string, int, RewardInfo> OnClickOffer;
 
         Dictionary<string, PackView> packView = new Dictionary<string, PackView>();
