@@ -242,7 +242,7 @@ public class OutgoingBufferPacket : IOutgoingPacket
     {
         packer.PackUInt32((index++ << 3) | 2);
         packer.PackByte(10);
-        packer.PackString(value, 512);
+        packer.PackString(value, BitPacker.DefaultStringBits);
     }
 
     /// <summary>
