@@ -47,7 +47,7 @@ namespace Client.Loading
                 int i = 0;
                 if (skillSet != null)
                 {
-                    for (var slotIndex = 0; slotIndex < 3; ++slotIndex)
+                    for (var slotIndex = 0; slotIndex < SkillSet.DefaultSlotsCount; ++slotIndex)
                     {
                         var skill = skillSet.GetSkill(slotIndex);
                         var slot = skillSlots[i++];

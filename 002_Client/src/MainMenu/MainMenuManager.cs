@@ -381,7 +381,7 @@ namespace Client.MainMenu
             MainMenuManager.playerCreationTime = lobbyNetwork.PlayerCreationTime;
             // The tutorial bubble is for level 2 players with all 3 slots empty, and only until
             // the booster tutorial has been marked shown.
-            bool showTutorialBubble = (int)lobbyNetwork.LocalProfile.levelInfo.level == 2 && lobbyNetwork.LocalProfile.passiveSkillSet.EmptySlotsCount == 3;
+            bool showTutorialBubble = (int)lobbyNetwork.LocalProfile.levelInfo.level == 2 && lobbyNetwork.LocalProfile.passiveSkillSet.EmptySlotsCount == SkillSet.DefaultSlotsCount;
             this.passiveSkillSetView.SetSkillSet(lobbyNetwork.LocalProfile.passiveSkillSet, lobbyNetwork.VirtualGoodsInfo.Version, showTutorialBubble && !this.boosterTutorialShown);
             // The search screen mirrors the 3 passive slots. The prefab must have
             // SkillsDuplicate/SkillSlot1..3, or Find returns null and GetComponent throws.
@@ -396,7 +396,7 @@ namespace Client.MainMenu
             int filledSlots = 0;
             if (lobbyNetwork.LocalProfile.levelInfo.level > (ushort) 1)
             {
-              for (int slot = 0; slot < 3; ++slot)
+              for (int slot = 0; slot < SkillSet.DefaultSlotsCount; ++slot)
               {
                 Skill skill = lobbyNetwork.LocalProfile.passiveSkillSet.GetSkill(slot);
                 SkillSlot skillSlot = skillSlotArray[filledSlots++];
@@ -637,7 +637,7 @@ namespace Client.MainMenu
       {
         // Fills the first empty active slot. If all three are full, slot -1 is sent, the same
         // value used to unequip an equipped skill.
-        for (int slot = 0; slot < 3; ++slot)
+        for (int slot = 0; slot < SkillSet.DefaultSlotsCount; ++slot)
         {
           if (this.lobbyNetwork.LocalProfile.activeSkillSet.GetSkill(slot) == null)
           {
@@ -683,7 +683,7 @@ namespace Client.MainMenu
         return;
       // Shown only on level 2 with all 3 passive slots empty, the booster tutorial not yet done,
       // and the search screen enabled.
-      if (lobbyNetwork.LocalProfile.levelInfo.level == 2 && lobbyNetwork.LocalProfile.passiveSkillSet.EmptySlotsCount == 3 && !boosterTutorialShown && lobbyNetwork.LocalProfile.levelInfo.level == (ushort) 2 && matchSearchingScreen.Enabled)
+      if (lobbyNetwork.LocalProfile.levelInfo.level == 2 && lobbyNetwork.LocalProfile.passiveSkillSet.EmptySlotsCount == SkillSet.DefaultSlotsCount && !boosterTutorialShown && lobbyNetwork.LocalProfile.levelInfo.level == (ushort) 2 && matchSearchingScreen.Enabled)
       {
         GameObject maskPrefab = Resources.Load<GameObject>("Prefabs/UI/MainMenu/Tutor/TutorMaskBoosterChoose");
         this.tutorialFrame = UnityEngine.Object.Instantiate<GameObject>(maskPrefab, canvasTransform);
