@@ -117,7 +117,7 @@ namespace Client.MainMenu
       this.authorization = new Authorization(this);
       this.shop = new Shop(this);
       // The shop starts hidden and out of enabledViews; ShowShop brings it back.
-      this.HideView((IMenuView) this.shop);
+      this.HideView(this.shop);
       this.matchMaking = new MatchMaking(this);
       this.headView = new HeadView(this);
       this.settings = new Client.MainMenu.UI.Settings(this);
@@ -199,11 +199,11 @@ namespace Client.MainMenu
       // Otherwise the match result screen replaces it.
       if (lobbyNetwork.MatchResultInfo == null || (lobbyNetwork.MatchResultInfo?.playerKicked).GetValueOrDefault())
       {
-        this.ShowView((IMenuView) this.chestsView);
-        this.ShowView((IMenuView) this.newsManager);
-        this.ShowView((IMenuView) this.weeklyEventInfoWindow);
+        this.ShowView(this.chestsView);
+        this.ShowView(this.newsManager);
+        this.ShowView(this.weeklyEventInfoWindow);
         this.matchSearchingScreen.SetOpenButtonActive(true);
-        this.ShowView((IMenuView) this.buttonsGroup);
+        this.ShowView(this.buttonsGroup);
       }
       else
         this.OnMatchResultReceived();
@@ -331,11 +331,11 @@ namespace Client.MainMenu
               // Any other state ends the search flow. HideView on the search screen also cancels
               // matchmaking if it is still in progress.
               this.matchSearchingScreen.SetSuccessState();
-              this.HideView((IMenuView) this.matchSearchingScreen);
+              this.HideView(this.matchSearchingScreen);
             }
           }
           else
-            this.HideView((IMenuView) this.matchSearchingScreen);
+            this.HideView(this.matchSearchingScreen);
         }
         this.settings.Update();
         this.matchMaking.Update();
@@ -541,7 +541,7 @@ namespace Client.MainMenu
       this.HideAll();
       this.character3d.Hide();
       this.matchResultView.Init(curCharacterType, matchResultInfo, levelInfo, levelsInfo);
-      this.ShowView((IMenuView) this.matchResultView);
+      this.ShowView(this.matchResultView);
       this.screensHystory.SetCurScreen(MenuScreen.MatchResult);
     }
 
@@ -588,7 +588,7 @@ namespace Client.MainMenu
         this.HideAll();
         this.weeklyEventRewardWindow.Init(localPlayerRank, curWeeklyEventInfo.totalPlayers, tournamentRewardInfo);
         this.matchSearchingScreen.SetOpenButtonActive(false);
-        this.ShowView((IMenuView) this.weeklyEventRewardWindow);
+        this.ShowView(this.weeklyEventRewardWindow);
         this.screensHystory.SetCurScreen(MenuScreen.WeeklyTournamentReward);
         this.character3d.Hide();
         // The reward window opens before the server confirms. A failed request throws in the
@@ -663,7 +663,7 @@ namespace Client.MainMenu
       this.chestView.Init(slot, false);
       this.HideAll();
       this.chestView.HeaderOnly = false;
-      this.ShowView((IMenuView) this.chestView);
+      this.ShowView(this.chestView);
       this.matchSearchingScreen.SetOpenButtonActive(false);
       this.chest3d.Show((Action) null);
       this.menuCam.LookAtChest();
@@ -753,7 +753,7 @@ namespace Client.MainMenu
       this.chestView.HeaderOnly = false;
       this.chestView.Init(chestSlotInfo, false);
       this.HideAll();
-      this.ShowView((IMenuView) this.chestView);
+      this.ShowView(this.chestView);
       this.matchSearchingScreen.SetOpenButtonActive(false);
       this.chest3d.Show((Action) null);
       this.menuCam.LookAtChest();
@@ -763,7 +763,7 @@ namespace Client.MainMenu
     private void OnMatchResultContinue()
     {
       this.headView.EnableCashAnimation(true);
-      this.HideView((IMenuView) this.matchResultView);
+      this.HideView(this.matchResultView);
       // An empty chest name means the match gave no chest, and the flow goes straight to the main
       // screen.
       ChestInfo chest = this.lobbyNetwork.MatchResultInfo.chest;
@@ -775,7 +775,7 @@ namespace Client.MainMenu
           Debug.LogError((object) "incorrect slot");
         this.chestView.Init(lastOneInvolved, true);
         this.chestView.HeaderOnly = false;
-        this.ShowView((IMenuView) this.chestView);
+        this.ShowView(this.chestView);
         this.chest3d.Show((Action) null);
         this.menuCam.LookAtChest();
         this.character3d.Hide();
@@ -848,12 +848,12 @@ namespace Client.MainMenu
           }
         }));
       }
-      this.HideView((IMenuView) this.chestView);
+      this.HideView(this.chestView);
       this.rewardView.onBackClick = (Action) (() => this.HideRewardView());
       this.rewardView.Init(slotInfo.chest.reward);
       Client.MonoBehaviours.Settings.Instance.GetCharacterSettings(this.lobbyNetwork.LocalProfile.curCharacterType);
       // The reward view appears only when the 3D opening animation finishes.
-      this.chest3d.Open((Action) (() => this.ShowView((IMenuView) this.rewardView)));
+      this.chest3d.Open((Action) (() => this.ShowView(this.rewardView)));
     }
 
     internal void ShowAdsReward(RewardInfo rewardInfo)
@@ -863,7 +863,7 @@ namespace Client.MainMenu
       this.rewardView.onBackClick = new Action(this.HideRewardView);
       this.rewardView.Init(rewardInfo);
       this.rewardView.SetButtonLabel(LocalizationManager.GetLocalizedValue("continueRewardWindow"));
-      this.ShowView((IMenuView) this.rewardView);
+      this.ShowView(this.rewardView);
     }
 
     private void ShowView(IMenuView view)
@@ -919,8 +919,8 @@ namespace Client.MainMenu
 
     internal void ShowShop(string category)
     {
-      this.HideAll((IMenuView) this.shop);
-      this.ShowView((IMenuView) this.shop);
+      this.HideAll(this.shop);
+      this.ShowView(this.shop);
       this.matchSearchingScreen.SetOpenButtonActive(false);
       // "Chest" uses the virtual goods category fill; all other names use the regular one.
       if (category.Equals("Chest"))
@@ -996,7 +996,7 @@ namespace Client.MainMenu
         WeeklyEventInfo curWeeklyEventInfo = this.lobbyNetwork.LocalProfile.curWeeklyEventInfo;
         RatingSystemInfo ratingSystemInfo = this.lobbyNetwork.LocalProfile.ratingSystemInfo;
         this.tournamentView.Init(curWeeklyEventInfo, ratingSystemInfo);
-        this.ShowView((IMenuView) this.tournamentView);
+        this.ShowView(this.tournamentView);
         this.matchSearchingScreen.SetOpenButtonActive(false);
         this.headView.SetStateBack();
         this.character3d.Hide();
@@ -1035,15 +1035,15 @@ namespace Client.MainMenu
           this.chest3d.Hide((Action) null);
         this.chestView.HeaderOnly = true;
         this.chestView.SetHeaderName(chest.name);
-        this.ShowView((IMenuView) this.chestView);
+        this.ShowView(this.chestView);
         // The chest opens only after its show animation ends, and the reward shows only after it
         // opens.
         this.chest3d.Show((Action) (() => this.chest3d.Open((Action) (() =>
         {
-          this.HideView((IMenuView) this.chestView);
+          this.HideView(this.chestView);
           Client.MonoBehaviours.Settings.Instance.GetCharacterSettings(this.lobbyNetwork.LocalProfile.curCharacterType);
           this.rewardView.Init(chest.reward);
-          this.ShowView((IMenuView) this.rewardView);
+          this.ShowView(this.rewardView);
         }))));
         this.menuCam.LookAtChest();
       }
@@ -1053,11 +1053,11 @@ namespace Client.MainMenu
     {
       // The weekly window and chest slots stay on screen through HideAll and are added back to
       // enabledViews below.
-      this.HideAll((IMenuView) this.weeklyEventInfoWindow, (IMenuView) this.chestsView);
-      this.ShowView((IMenuView) this.weeklyEventInfoWindow);
-      this.ShowView((IMenuView) this.chestsView);
-      this.ShowView((IMenuView) this.newsManager);
-      this.ShowView((IMenuView) this.buttonsGroup);
+      this.HideAll(this.weeklyEventInfoWindow, this.chestsView);
+      this.ShowView(this.weeklyEventInfoWindow);
+      this.ShowView(this.chestsView);
+      this.ShowView(this.newsManager);
+      this.ShowView(this.buttonsGroup);
       if (this.chest3d.IsVisible)
         this.chest3d.Hide((Action) null);
       this.menuCam.LookAtCharacter(false, new Vector3());
@@ -1100,10 +1100,10 @@ namespace Client.MainMenu
       if (this.lobbyNetwork.LocalProfile.ratingSystemInfo == null)
         return;
       this.character3d.Hide();
-      this.HideAll((IMenuView) this.ratingWindow);
+      this.HideAll(this.ratingWindow);
       this.matchSearchingScreen.SetOpenButtonActive(false);
       this.headView.SetStateBack();
-      this.ShowView((IMenuView) this.ratingWindow);
+      this.ShowView(this.ratingWindow);
       this.screensHystory.SetCurScreen(MenuScreen.Rating);
     }
 
@@ -1116,9 +1116,9 @@ namespace Client.MainMenu
     private void ShowNewsWindow()
     {
       this.matchSearchingScreen.SetOpenButtonActive(false);
-      this.HideAll((IMenuView) this.newsWindow);
+      this.HideAll(this.newsWindow);
       this.headView.SetStateBack();
-      this.ShowView((IMenuView) this.newsWindow);
+      this.ShowView(this.newsWindow);
       this.character3d.Hide();
     }
 
@@ -1178,7 +1178,7 @@ namespace Client.MainMenu
       this.background.SetBlackRectOpacity(0.5f);
       this.HideAll();
       this.headView.SetStateBack();
-      this.ShowView((IMenuView) this.charCustomization);
+      this.ShowView(this.charCustomization);
       this.menuCam.LookAtCharacter(true, Client.MonoBehaviours.Settings.Instance.cameraSettings.charCustomization);
       this.character3d.Show();
       this.screensHystory.SetCurScreen(MenuScreen.CharCustomization);
@@ -1199,7 +1199,7 @@ namespace Client.MainMenu
       {
         if (this.lobbyNetwork.LocalProfile.silver < virtualGoodInfo.softCurrencyCost)
         {
-          this.HideView((IMenuView) this.charCustomization);
+          this.HideView(this.charCustomization);
           this.ShowShop("Silver");
         }
         else
@@ -1234,7 +1234,7 @@ namespace Client.MainMenu
       if (this.matchMaking.State == MatchMaking.FakeState.Search)
         this.CancelMatchSearching();
       this.passiveSkillSetView.HideInventory();
-      this.HideAll((IMenuView) this.matchSearchingScreen);
+      this.HideAll(this.matchSearchingScreen);
       CharacterType curCharacterType = this.lobbyNetwork.LocalProfile.curCharacterType;
       VirtualGoodInfo virtualGoodInfo = this.lobbyNetwork.LocalProfile.customizationInfo.GetItem(curCharacterType, Client.Lobby.CharCustomization.ItemType.Skin);
       SkinItemData skinItemData = CustomizationItemsInfo.GetItem(curCharacterType, Client.Lobby.CharCustomization.ItemType.Skin, virtualGoodInfo.name) as SkinItemData;
@@ -1243,7 +1243,7 @@ namespace Client.MainMenu
         Debug.LogWarning((object) ("Can't cast itemData to skinItemData, name: " + virtualGoodInfo.name));
       else
         this.matchSearchingScreen.SetSkinInfo(skinItemData, curCharacterType);
-      this.ShowView((IMenuView) this.matchSearchingScreen);
+      this.ShowView(this.matchSearchingScreen);
       this.headView.SetStateBack();
       this.menuCam.LookAtCharacter(true, Client.MonoBehaviours.Settings.Instance.cameraSettings.matchSearching);
       this.lobbyNetwork.SendAnalyticsEvent(new AnalyticsData("ShowMatchSearchingScreen"));
@@ -1262,10 +1262,10 @@ namespace Client.MainMenu
 
     private void OnLevelUp(int level)
     {
-      this.HideAll((IMenuView) this.levelUpWindow);
+      this.HideAll(this.levelUpWindow);
       CharacterType curCharacterType = this.lobbyNetwork.LocalProfile.curCharacterType;
       this.levelUpWindow.AddLevelIntoQueue(curCharacterType, level);
-      this.ShowView((IMenuView) this.levelUpWindow);
+      this.ShowView(this.levelUpWindow);
       this.screensHystory.SetCurScreen(MenuScreen.LevelUp);
     }
 
@@ -1276,7 +1276,7 @@ namespace Client.MainMenu
       if (this.matchResultView.WaitingForContinue)
       {
         this.HideAll();
-        this.ShowView((IMenuView) this.matchResultView);
+        this.ShowView(this.matchResultView);
         this.matchResultView.ContinueExpApplying();
         this.screensHystory.SetCurScreen(MenuScreen.MatchResult);
       }
@@ -1289,10 +1289,10 @@ namespace Client.MainMenu
       if (!this.lobbyNetwork.ProfileReceived)
         return;
       this.matchSearchingScreen.SetOpenButtonActive(false);
-      this.HideAll((IMenuView) this.specialOfferWindow);
+      this.HideAll(this.specialOfferWindow);
       this.character3d.Hide();
       this.headView.SetStateBack();
-      this.ShowView((IMenuView) this.specialOfferWindow);
+      this.ShowView(this.specialOfferWindow);
       this.screensHystory.SetCurScreen(MenuScreen.SpecialOffer);
       this.lobbyNetwork.SendAnalyticsEvent(new AnalyticsData("ShowSpecialOfferWindow"));
     }
@@ -1305,11 +1305,11 @@ namespace Client.MainMenu
       if (!this.lobbyNetwork.ProfileReceived)
         return;
       this.matchSearchingScreen.SetOpenButtonActive(false);
-      this.HideAll((IMenuView) this.levelsMapWindow);
+      this.HideAll(this.levelsMapWindow);
       this.character3d.Hide();
       this.headView.SetStateBack();
       this.levelsMapWindow.TargetLevel = level;
-      this.ShowView((IMenuView) this.levelsMapWindow);
+      this.ShowView(this.levelsMapWindow);
       this.screensHystory.SetCurScreen(MenuScreen.LevelsMap);
     }
 
@@ -1365,8 +1365,8 @@ namespace Client.MainMenu
           this.rewardView.SetButtonLabel(LocalizationManager.GetLocalizedValue("rewardWindowToCharacters"));
         }
       }
-      this.HideAll((IMenuView) this.rewardView);
-      this.ShowView((IMenuView) this.rewardView);
+      this.HideAll(this.rewardView);
+      this.ShowView(this.rewardView);
       this.headView.SetStateBack();
     }
 
@@ -1407,11 +1407,11 @@ namespace Client.MainMenu
       AnalyticsData analyticsData = new AnalyticsData("SpecialOfferBuy");
       analyticsData.Params.Add("name", (object) name);
       this.lobbyNetwork.SendAnalyticsEvent(analyticsData);
-      this.HideAll((IMenuView) this.rewardView);
+      this.HideAll(this.rewardView);
       this.rewardView.Init(reward);
       this.rewardView.onContinueButtonClick = new Action(this.ShowMainScreen);
       this.rewardView.SetButtonLabel(LocalizationManager.GetLocalizedValue("continueRewardWindow"));
-      this.ShowView((IMenuView) this.rewardView);
+      this.ShowView(this.rewardView);
       this.headView.SetStateBack();
     }
   }
