@@ -674,9 +674,9 @@ namespace Client.MainMenu
     private void ShowBoosterChooseTutorialFrame(bool show)
     {
       // Any earlier frame is removed first, so at most one tutorial frame exists.
-      if ((UnityEngine.Object) this.tutorialFrame != (UnityEngine.Object) null)
+      if (this.tutorialFrame != null)
       {
-        UnityEngine.Object.Destroy((UnityEngine.Object) this.tutorialFrame);
+        UnityEngine.Object.Destroy(this.tutorialFrame);
         this.tutorialFrame = (GameObject) null;
       }
       if (!show)
@@ -698,7 +698,7 @@ namespace Client.MainMenu
       // True when the first pending level reward is for level 2, which starts the level reward
       // tutorial.
       bool levelTwoRewardPending = this.lobbyNetwork.LocalProfile.levelInfo.availableLevelRewards != null && this.lobbyNetwork.LocalProfile.levelInfo.availableLevelRewards.Length != 0 && (int) this.lobbyNetwork.LocalProfile.levelInfo.availableLevelRewards[0] == 2;
-      if ((UnityEngine.Object) this.tutorialFrame == (UnityEngine.Object) null)
+      if (this.tutorialFrame == null)
       {
         if (levelTwoRewardPending)
         {
@@ -736,7 +736,7 @@ namespace Client.MainMenu
       }
       else if (!this.boosterTutorialShown && (int) this.lobbyNetwork.LocalProfile.levelInfo.level == 2 && (int) this.lobbyNetwork.LocalProfile.passiveSkillSet.EmptySlotsCount == 1)
       {
-        UnityEngine.Object.Destroy((UnityEngine.Object) this.tutorialFrame);
+        UnityEngine.Object.Destroy(this.tutorialFrame);
         this.tutorialFrame = (GameObject) null;
         this.boosterTutorialShown = true;
       }
@@ -873,9 +873,9 @@ namespace Client.MainMenu
         this.enabledViews.Add(view);
       // Showing any view removes the tutorial frame. Callers that want it back call
       // ProcessTutorial after ShowView.
-      if ((UnityEngine.Object) this.tutorialFrame != (UnityEngine.Object) null)
+      if (this.tutorialFrame != null)
       {
-        UnityEngine.Object.Destroy((UnityEngine.Object) this.tutorialFrame);
+        UnityEngine.Object.Destroy(this.tutorialFrame);
         this.tutorialFrame = (GameObject) null;
       }
       // Only the reward view updates history here; other callers set their own screen.
@@ -954,7 +954,7 @@ namespace Client.MainMenu
     internal void ProcessEscapeButton()
     {
       // Back is ignored while a tutorial frame is up, so the player cannot skip past it.
-      if ((bool) ((UnityEngine.Object) this.tutorialFrame))
+      if ((bool) this.tutorialFrame)
         return;
       // Closing the special offer is logged before history moves away from it.
       if (this.specialOfferWindow.IsVisible)
@@ -1221,7 +1221,7 @@ namespace Client.MainMenu
     {
       CharacterType selectedCharacter = this.charCustomization.GetSelectedCharacter();
       ItemData baseSkinItem = CustomizationItemsInfo.GetBaseSkinItem(selectedCharacter);
-      if ((UnityEngine.Object) baseSkinItem == (UnityEngine.Object) null)
+      if (baseSkinItem == null)
         return;
       VirtualGoodInfo virtualGoodInfo = this.lobbyNetwork.VirtualGoodsInfo.GetVirtualGoodInfo(baseSkinItem.name);
       // The skin preview is shown as owned if the character's base skin is owned or default.
@@ -1239,7 +1239,7 @@ namespace Client.MainMenu
       VirtualGoodInfo virtualGoodInfo = this.lobbyNetwork.LocalProfile.customizationInfo.GetItem(curCharacterType, Client.Lobby.CharCustomization.ItemType.Skin);
       SkinItemData skinItemData = CustomizationItemsInfo.GetItem(curCharacterType, Client.Lobby.CharCustomization.ItemType.Skin, virtualGoodInfo.name) as SkinItemData;
       this.character3d.SetMatchSearchingPose();
-      if ((UnityEngine.Object) skinItemData == (UnityEngine.Object) null)
+      if (skinItemData == null)
         Debug.LogWarning((object) ("Can't cast itemData to skinItemData, name: " + virtualGoodInfo.name));
       else
         this.matchSearchingScreen.SetSkinInfo(skinItemData, curCharacterType);
