@@ -365,7 +365,7 @@ namespace Client.MainMenu
         {
           if (this.observers[index] == null)
           {
-            Debug.LogWarning((object) "Observer == null, removing it from the list...");
+            Debug.LogWarning("Observer == null, removing it from the list...");
             this.observers.RemoveAt(index--);
           }
           else
@@ -772,7 +772,7 @@ namespace Client.MainMenu
         ChestSlotInfo lastOneInvolved = this.lobbyNetwork.LocalProfile.ChestSlotsInfo.GetLastOneInvolved();
         // A mismatch is only logged; the last involved slot is still shown.
         if (lastOneInvolved.IsEmpty || !(chest.name == lastOneInvolved.chest.name))
-          Debug.LogError((object) "incorrect slot");
+          Debug.LogError("incorrect slot");
         this.chestView.Init(lastOneInvolved, true);
         this.chestView.HeaderOnly = false;
         this.ShowView(this.chestView);
@@ -831,19 +831,19 @@ namespace Client.MainMenu
         {
           if (resp.status == OpenChestResponse.Status.NotEnoughGold)
           {
-            Debug.Log((object) "Not enough gold");
+            Debug.Log("Not enough gold");
           }
           else
           {
             if (resp.status == OpenChestResponse.Status.ConcurrentAccessError)
             {
-              Debug.LogWarning((object) "Concurrent access detected");
+              Debug.LogWarning("Concurrent access detected");
             }
             else
             {
               if (resp.status != OpenChestResponse.Status.UnknownError)
                 return;
-              Debug.LogError((object) resp.error);
+              Debug.LogError(resp.error);
             }
           }
         }));
@@ -1005,7 +1005,7 @@ namespace Client.MainMenu
       }
       catch (Exception ex)
       {
-        Debug.LogWarning((object) ("Failed to show Tournaments info, msg: " + ex.Message));
+        Debug.LogWarning("Failed to show Tournaments info, msg: " + ex.Message);
         this.ShowMainScreen();
         this.lobbyNetwork.WeeklyEventSignUpRequest((Action<WeeklyEventSignUpResponse>) (r =>
         {
@@ -1240,7 +1240,7 @@ namespace Client.MainMenu
       SkinItemData skinItemData = CustomizationItemsInfo.GetItem(curCharacterType, Client.Lobby.CharCustomization.ItemType.Skin, virtualGoodInfo.name) as SkinItemData;
       this.character3d.SetMatchSearchingPose();
       if (skinItemData == null)
-        Debug.LogWarning((object) ("Can't cast itemData to skinItemData, name: " + virtualGoodInfo.name));
+        Debug.LogWarning("Can't cast itemData to skinItemData, name: " + virtualGoodInfo.name);
       else
         this.matchSearchingScreen.SetSkinInfo(skinItemData, curCharacterType);
       this.ShowView(this.matchSearchingScreen);
@@ -1400,12 +1400,12 @@ namespace Client.MainMenu
 
     private void OnSpecialOfferBuyResult(string name, bool result, RewardInfo reward)
     {
-      Debug.Log((object) ("Special offer BUY: " + result.ToString()));
+      Debug.Log("Special offer BUY: " + result.ToString());
       // A failed purchase shows nothing beyond the log line.
       if (!result)
         return;
       AnalyticsData analyticsData = new AnalyticsData("SpecialOfferBuy");
-      analyticsData.Params.Add("name", (object) name);
+      analyticsData.Params.Add("name", name);
       this.lobbyNetwork.SendAnalyticsEvent(analyticsData);
       this.HideAll(this.rewardView);
       this.rewardView.Init(reward);
