@@ -734,7 +734,7 @@ namespace Client.MainMenu
           this.tutorialFrame.GetComponent<Image>().alphaHitTestMinimumThreshold = 0.5f;
         }
       }
-      else if (!this.boosterTutorialShown && (int) this.lobbyNetwork.LocalProfile.levelInfo.level == 2 && (int) this.lobbyNetwork.LocalProfile.passiveSkillSet.EmptySlotsCount == 1)
+      else if (!this.boosterTutorialShown && (int) this.lobbyNetwork.LocalProfile.levelInfo.level == 2 && this.lobbyNetwork.LocalProfile.passiveSkillSet.EmptySlotsCount == 1)
       {
         UnityEngine.Object.Destroy(this.tutorialFrame);
         this.tutorialFrame = (GameObject) null;
@@ -1321,7 +1321,7 @@ namespace Client.MainMenu
     private void GetLevelUpReward(int level)
     {
       // Only levels 2 to MaxLevel are accepted; level 1 has no reward.
-      if (level < 2 || (int)level > (int)this.lobbyNetwork.LevelsInfo.MaxLevel)
+      if (level < 2 || level > this.lobbyNetwork.LevelsInfo.MaxLevel)
         return;
       this.lobbyNetwork.GetLevelUpReward(level);
       LevelInfo levelInfo = this.lobbyNetwork.LevelsInfo.GetLevelInfo(level);
