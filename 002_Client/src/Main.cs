@@ -389,12 +389,12 @@ namespace Client
 
         public static void SendToAnalyticsAdvertisementShowResult(bool isRewarded, AdvertisementShowResult advertisementShowResult, string screenName)
         {
-            var event2 = new AnalyticsData("AdvertisementShowResult")
+            var gameEvent = new AnalyticsData("AdvertisementShowResult")
                 .AddParam("Type", isRewarded ? "Rewarded" : "Unrewarded")
                 .AddParam("Result", advertisementShowResult)
                 .AddParam("ScreenName", screenName);
 
-            instance.SendAnalyticsEvent(event2);
+            instance.SendAnalyticsEvent(gameEvent);
         }
 
         private float startWaitTime;
