@@ -9,8 +9,7 @@ namespace Client.UI.Concealers.Builders
 	{
 		protected override IObjectConcealer Build()
 		{
-			var obj = new SimpleObjectConcealer(TargetObject, IsVisibleAtStart);
-			return obj;
+			return new SimpleObjectConcealer(TargetObject, IsVisibleAtStart);
 		}
 	}
 }
