@@ -76,7 +76,7 @@ namespace Client.MainMenu
     private readonly NewsWindow newsWindow;
     private readonly Background background;
     private readonly ButtonsGroup buttonsGroup;
-    private readonly PassiveSkillSetView passiveSkillSet;
+    private readonly PassiveSkillSetView passiveSkillSetView;
     private readonly CustomizationWindow charCustomization;
     private readonly LevelUpWindow levelUpWindow;
     private readonly LevelsMapWindow levelsMapWindow;
@@ -111,13 +111,13 @@ namespace Client.MainMenu
       // The scene must contain it before this menu is built.
       this.canvasTransform = GameObject.Find("MainCanvas").transform;
       this.googlePurchaseManager = new GooglePurchaseManager(this);
-      GameObject original = Resources.Load<GameObject>("Prefabs/Loading/LoadingCanvas");
-      this.loadingScreen = UnityEngine.Object.Instantiate<GameObject>(original);
+      GameObject loadingCanvasPrefab = Resources.Load<GameObject>("Prefabs/Loading/LoadingCanvas");
+      this.loadingScreen = UnityEngine.Object.Instantiate<GameObject>(loadingCanvasPrefab);
       this.observers = new List<IUpdatable>();
       this.authorization = new Authorization(this);
       this.shop = new Shop(this);
       // The shop starts hidden and out of enabledViews; ShowShop brings it back.
-      this.HideView((IMenuView) this.shop);
+      this.HideView(this.shop);
       this.matchMaking = new MatchMaking(this);
       this.headView = new HeadView(this);
       this.settings = new Client.MainMenu.UI.Settings(this);
@@ -138,14 +138,14 @@ namespace Client.MainMenu
       Client.MonoBehaviours.Settings.Instance.GetCharacterSettings(lobbyNetwork.LocalProfile.curCharacterType);
       this.menuCam = UnityEngine.Object.FindObjectOfType<MenuCamera>();
       this.weeklyEventRewardWindow = new WeeklyEventRewardWindow(this.canvasTransform);
-      MatchSearchingScreen original1 = Resources.Load<MatchSearchingScreen>("Prefabs/UI/MainMenu/MatchSearching");
-      this.matchSearchingScreen = UnityEngine.Object.Instantiate<MatchSearchingScreen>(original1, this.canvasTransform, false);
+      MatchSearchingScreen matchSearchingScreenPrefab = Resources.Load<MatchSearchingScreen>("Prefabs/UI/MainMenu/MatchSearching");
+      this.matchSearchingScreen = UnityEngine.Object.Instantiate<MatchSearchingScreen>(matchSearchingScreenPrefab, this.canvasTransform, false);
       this.ratingWindow = new RatingWindow(this.canvasTransform);
       this.buttonsGroup = new ButtonsGroup(this.canvasTransform);
       this.charCustomization = new CustomizationWindow(this.canvasTransform, lobbyNetwork.VirtualGoodsInfo, lobbyNetwork.LocalProfile.customizationInfo);
-      this.passiveSkillSet = UnityEngine.Object.FindObjectOfType<PassiveSkillSetView>();
-      MessageWindow original2 = Resources.Load<MessageWindow>("Prefabs/UI/MainMenu/MessageWindow");
-      this.messageWindow = UnityEngine.Object.Instantiate<MessageWindow>(original2, this.canvasTransform, false);
+      this.passiveSkillSetView = UnityEngine.Object.FindObjectOfType<PassiveSkillSetView>();
+      MessageWindow messageWindowPrefab = Resources.Load<MessageWindow>("Prefabs/UI/MainMenu/MessageWindow");
+      this.messageWindow = UnityEngine.Object.Instantiate<MessageWindow>(messageWindowPrefab, this.canvasTransform, false);
       this.waitingProfileScreen = new WaitingProfileScreen(lobbyNetwork, this.canvasTransform.GetComponent<GraphicRaycaster>());
       this.buttonsGroup.AddListener(ButtonTheme.Shop, new UnityEngine.Events.UnityAction(this.ShowShopGold));
       this.buttonsGroup.AddListener(ButtonTheme.Messages, new UnityEngine.Events.UnityAction(this.ShowNewsWindow));
@@ -186,10 +186,10 @@ namespace Client.MainMenu
       lobbyNetwork.OnRatingSystemInfoUpdated += new Action(this.OnRatingSystemInfoUpdated);
       this.newsWindow.OnScreenLinkClick += new Action<NewsScreenTheme>(this.OnNewsWindowLink);
       this.newsWindow.OnScreenOpened += new Action<NewsScreenTheme>(this.OnNewsScreenOpened);
-      this.passiveSkillSet.OnSkillEquipRequest += new SkillSlotAction(this.OnSkillEquipInSlotRequest);
-      this.passiveSkillSet.OnSkillPurchaseRequest += new SkillSlotAction(this.OnSkillPurchaseRequest);
-      this.passiveSkillSet.OnInventoryViewShow += new Action<bool>(this.ShowBoosterChooseTutorialFrame);
-      this.passiveSkillSet.OnShopSetActive += new Action<bool>(this.OnSkillsShopSetActive);
+      this.passiveSkillSetView.OnSkillEquipRequest += new SkillSlotAction(this.OnSkillEquipInSlotRequest);
+      this.passiveSkillSetView.OnSkillPurchaseRequest += new SkillSlotAction(this.OnSkillPurchaseRequest);
+      this.passiveSkillSetView.OnInventoryViewShow += new Action<bool>(this.ShowBoosterChooseTutorialFrame);
+      this.passiveSkillSetView.OnShopSetActive += new Action<bool>(this.OnSkillsShopSetActive);
       this.charCustomization.OnEquipClick += new Action(this.OnSetCustomizationItemClick);
       this.charCustomization.OnSkinSelected += new Action<string>(this.OnSkinSelected);
       this.charCustomization.OnGotoLevelRewardClick += new Action<int>(this.ShowLevelsMap);
@@ -199,11 +199,11 @@ namespace Client.MainMenu
       // Otherwise the match result screen replaces it.
       if (lobbyNetwork.MatchResultInfo == null || (lobbyNetwork.MatchResultInfo?.playerKicked).GetValueOrDefault())
       {
-        this.ShowView((IMenuView) this.chestsView);
-        this.ShowView((IMenuView) this.newsManager);
-        this.ShowView((IMenuView) this.weeklyEventInfoWindow);
+        this.ShowView(this.chestsView);
+        this.ShowView(this.newsManager);
+        this.ShowView(this.weeklyEventInfoWindow);
         this.matchSearchingScreen.SetOpenButtonActive(true);
-        this.ShowView((IMenuView) this.buttonsGroup);
+        this.ShowView(this.buttonsGroup);
       }
       else
         this.OnMatchResultReceived();
@@ -331,11 +331,11 @@ namespace Client.MainMenu
               // Any other state ends the search flow. HideView on the search screen also cancels
               // matchmaking if it is still in progress.
               this.matchSearchingScreen.SetSuccessState();
-              this.HideView((IMenuView) this.matchSearchingScreen);
+              this.HideView(this.matchSearchingScreen);
             }
           }
           else
-            this.HideView((IMenuView) this.matchSearchingScreen);
+            this.HideView(this.matchSearchingScreen);
         }
         this.settings.Update();
         this.matchMaking.Update();
@@ -365,7 +365,7 @@ namespace Client.MainMenu
         {
           if (this.observers[index] == null)
           {
-            Debug.LogWarning((object) "Observer == null, removing it from the list...");
+            Debug.LogWarning("Observer == null, removing it from the list...");
             this.observers.RemoveAt(index--);
           }
           else
@@ -376,13 +376,13 @@ namespace Client.MainMenu
         {
           // Rebuilds the skill views only when the skill set or virtual goods version has changed
           // since the last build.
-          if (this.passiveSkillSet.SkillSetVersion != lobbyNetwork.LocalProfile.passiveSkillSet.Version || lobbyNetwork.VirtualGoodsInfo.Version != this.passiveSkillSet.VGoodsVersion)
+          if (this.passiveSkillSetView.SkillSetVersion != lobbyNetwork.LocalProfile.passiveSkillSet.Version || lobbyNetwork.VirtualGoodsInfo.Version != this.passiveSkillSetView.VGoodsVersion)
           {
             MainMenuManager.playerCreationTime = lobbyNetwork.PlayerCreationTime;
             // The tutorial bubble is for level 2 players with all 3 slots empty, and only until
             // the booster tutorial has been marked shown.
-            bool showTutorialBubble = (int)lobbyNetwork.LocalProfile.levelInfo.level == 2 && lobbyNetwork.LocalProfile.passiveSkillSet.EmptySlotsCount == 3;
-            this.passiveSkillSet.SetSkillSet(lobbyNetwork.LocalProfile.passiveSkillSet, lobbyNetwork.VirtualGoodsInfo.Version, showTutorialBubble && !this.boosterTutorialShown);
+            bool showTutorialBubble = (int)lobbyNetwork.LocalProfile.levelInfo.level == 2 && lobbyNetwork.LocalProfile.passiveSkillSet.EmptySlotsCount == SkillSet.DefaultSlotsCount;
+            this.passiveSkillSetView.SetSkillSet(lobbyNetwork.LocalProfile.passiveSkillSet, lobbyNetwork.VirtualGoodsInfo.Version, showTutorialBubble && !this.boosterTutorialShown);
             // The search screen mirrors the 3 passive slots. The prefab must have
             // SkillsDuplicate/SkillSlot1..3, or Find returns null and GetComponent throws.
             SkillSlot[] skillSlotArray = new SkillSlot[3]
@@ -393,23 +393,23 @@ namespace Client.MainMenu
             };
             // Counts the filled mirror slots. Above level 1 it reaches 3; at level 1 it stays 0
             // and the "SkillsText" label is hidden.
-            int index = 0;
+            int filledSlots = 0;
             if (lobbyNetwork.LocalProfile.levelInfo.level > (ushort) 1)
             {
-              for (int slot = 0; slot < 3; ++slot)
+              for (int slot = 0; slot < SkillSet.DefaultSlotsCount; ++slot)
               {
                 Skill skill = lobbyNetwork.LocalProfile.passiveSkillSet.GetSkill(slot);
-                SkillSlot skillSlot = skillSlotArray[index++];
+                SkillSlot skillSlot = skillSlotArray[filledSlots++];
                 skillSlot.SetSkill(skill);
                 skillSlot.gameObject.SetActive(true);
               }
             }
             else
             {
-              for (int index1 = 0; index1 < skillSlotArray.Length; ++index1)
-                skillSlotArray[index1].gameObject.SetActive(false);
+              for (int i = 0; i < skillSlotArray.Length; ++i)
+                skillSlotArray[i].gameObject.SetActive(false);
             }
-            this.matchSearchingScreen.transform.Find("SkillsDuplicate/SkillsText").gameObject.SetActive(index > 0);
+            this.matchSearchingScreen.transform.Find("SkillsDuplicate/SkillsText").gameObject.SetActive(filledSlots > 0);
           }
           if (this.charCustomization.GetChoosedCharacter() != lobbyNetwork.LocalProfile.curCharacterType)
             this.charCustomization.SetChoosedCharacter(lobbyNetwork.LocalProfile.curCharacterType);
@@ -421,7 +421,7 @@ namespace Client.MainMenu
             this.headView.SetLevelBlock(lobbyNetwork.LevelsInfo, lobbyNetwork.LocalProfile.levelInfo);
             this.charCustomization.SetProfileLevel((int)lobbyNetwork.LocalProfile.levelInfo.level);
             // The skills tutorial frame is on only at level 1.
-            this.passiveSkillSet.SetTutorialFrameOn((int)lobbyNetwork.LocalProfile.levelInfo.level == 1);
+            this.passiveSkillSetView.SetTutorialFrameOn((int)lobbyNetwork.LocalProfile.levelInfo.level == 1);
             IsSpecialOfferAvailable = (int)lobbyNetwork.LocalProfile.levelInfo.level >= 3;
           }
           VirtualGoodsInfo virtualGoodsInfo = lobbyNetwork.VirtualGoodsInfo;
@@ -453,8 +453,8 @@ namespace Client.MainMenu
         this.charCustomization.Update();
         if (Input.GetKeyDown(KeyCode.Escape))
           this.ProcessEscapeButton();
-        // The gradient background is used only while the 3D character is enabled; otherwise the
-        // background is black.
+        // The Character background is used only while the 3D character is enabled; otherwise the
+        // NoCharacter one.
         BackType type = this.character3d.Enabled ? BackType.Character : BackType.NoCharacter;
         this.background.SetType(type);
         // Play is clickable only if matchmaking allows it, the lobby is connected, the player is
@@ -510,10 +510,10 @@ namespace Client.MainMenu
       this.matchSearchingScreen.OnSearchButtonClick -= new Action(this.matchMaking.Play);
       this.matchSearchingScreen.OnToCustomizationButtonClick -= new Action(this.ShowCharCustomization);
       this.levelsMapWindow.OnGetLevelRewardClick -= new Action<int>(this.GetLevelUpReward);
-      this.passiveSkillSet.OnSkillEquipRequest -= new SkillSlotAction(this.OnSkillEquipInSlotRequest);
-      this.passiveSkillSet.OnSkillPurchaseRequest -= new SkillSlotAction(this.OnSkillPurchaseRequest);
-      this.passiveSkillSet.OnInventoryViewShow -= new Action<bool>(this.ShowBoosterChooseTutorialFrame);
-      this.passiveSkillSet.OnShopSetActive -= new Action<bool>(this.OnSkillsShopSetActive);
+      this.passiveSkillSetView.OnSkillEquipRequest -= new SkillSlotAction(this.OnSkillEquipInSlotRequest);
+      this.passiveSkillSetView.OnSkillPurchaseRequest -= new SkillSlotAction(this.OnSkillPurchaseRequest);
+      this.passiveSkillSetView.OnInventoryViewShow -= new Action<bool>(this.ShowBoosterChooseTutorialFrame);
+      this.passiveSkillSetView.OnShopSetActive -= new Action<bool>(this.OnSkillsShopSetActive);
       this.specialOfferWindow.OnClickOffer -= new Action<string, int, RewardInfo>(this.OnClickOffer);
       this.weeklyEventRewardWindow.OnButtonClick -= new Action(this.ShowMainScreen);
       // Set last, so Update stays frozen once teardown has run.
@@ -531,7 +531,7 @@ namespace Client.MainMenu
       this.headView.EnableCashAnimation(false);
       MatchResultInfo matchResultInfo = this.lobbyNetwork.MatchResultInfo;
       ProfileLevelInfo levelInfo = this.lobbyNetwork.LocalProfile.levelInfo;
-      LevelsInfo levelInfo1 = this.lobbyNetwork.LevelsInfo;
+      LevelsInfo levelsInfo = this.lobbyNetwork.LevelsInfo;
       CharacterType curCharacterType = this.lobbyNetwork.LocalProfile.curCharacterType;
       // Ignored below level 1, when there is no result, or when the player was kicked. The kicked
       // case is handled by the constructor's message box.
@@ -540,8 +540,8 @@ namespace Client.MainMenu
       this.matchSearchingScreen.SetOpenButtonActive(false);
       this.HideAll();
       this.character3d.Hide();
-      this.matchResultView.Init(curCharacterType, matchResultInfo, levelInfo, levelInfo1);
-      this.ShowView((IMenuView) this.matchResultView);
+      this.matchResultView.Init(curCharacterType, matchResultInfo, levelInfo, levelsInfo);
+      this.ShowView(this.matchResultView);
       this.screensHystory.SetCurScreen(MenuScreen.MatchResult);
     }
 
@@ -561,16 +561,16 @@ namespace Client.MainMenu
       if (curWeeklyEventInfo.id == 0L)
         throw new Exception("Try get weekly event reward with id 0");
       // First throws if the local player is not among the participants.
-      int num = curWeeklyEventInfo.participants.First<LeaderboardParticipant>((Func<LeaderboardParticipant, bool>) (participant => participant.isLocalPlayer)).rank;
+      int localPlayerRank = curWeeklyEventInfo.participants.First<LeaderboardParticipant>((Func<LeaderboardParticipant, bool>) (participant => participant.isLocalPlayer)).rank;
       TournamentRewardInfo tournamentRewardInfo = new TournamentRewardInfo();
       // Starts at int.MaxValue as a "no tier" value, so any real tier is smaller.
       tournamentRewardInfo.placeRequirement = int.MaxValue;
       // Picks the tier with the smallest placeRequirement that still covers the rank. Example:
       // rank 7 with tiers 1, 10 and 50 gets tier 10; rank 60 gets none.
-      foreach (TournamentRewardInfo rewardsInfo in curWeeklyEventInfo.rewardsInfo)
+      foreach (TournamentRewardInfo tier in curWeeklyEventInfo.rewardsInfo)
       {
-        if (rewardsInfo.placeRequirement >= num && tournamentRewardInfo.placeRequirement > rewardsInfo.placeRequirement)
-          tournamentRewardInfo = rewardsInfo;
+        if (tier.placeRequirement >= localPlayerRank && tournamentRewardInfo.placeRequirement > tier.placeRequirement)
+          tournamentRewardInfo = tier;
       }
       // With no reward flag or no matching tier, the player is just signed up for the next event
       // and no reward window opens.
@@ -586,9 +586,9 @@ namespace Client.MainMenu
       else
       {
         this.HideAll();
-        this.weeklyEventRewardWindow.Init(num, curWeeklyEventInfo.totalPlayers, tournamentRewardInfo);
+        this.weeklyEventRewardWindow.Init(localPlayerRank, curWeeklyEventInfo.totalPlayers, tournamentRewardInfo);
         this.matchSearchingScreen.SetOpenButtonActive(false);
-        this.ShowView((IMenuView) this.weeklyEventRewardWindow);
+        this.ShowView(this.weeklyEventRewardWindow);
         this.screensHystory.SetCurScreen(MenuScreen.WeeklyTournamentReward);
         this.character3d.Hide();
         // The reward window opens before the server confirms. A failed request throws in the
@@ -616,7 +616,7 @@ namespace Client.MainMenu
       // from the server.
       if (this.lobbyNetwork.LocalProfile.silver < skill.cost)
       {
-        this.passiveSkillSet.HideInventory();
+        this.passiveSkillSetView.HideInventory();
         this.ShowShop("Silver");
       }
       else
@@ -637,7 +637,7 @@ namespace Client.MainMenu
       {
         // Fills the first empty active slot. If all three are full, slot -1 is sent, the same
         // value used to unequip an equipped skill.
-        for (int slot = 0; slot < 3; ++slot)
+        for (int slot = 0; slot < SkillSet.DefaultSlotsCount; ++slot)
         {
           if (this.lobbyNetwork.LocalProfile.activeSkillSet.GetSkill(slot) == null)
           {
@@ -663,7 +663,7 @@ namespace Client.MainMenu
       this.chestView.Init(slot, false);
       this.HideAll();
       this.chestView.HeaderOnly = false;
-      this.ShowView((IMenuView) this.chestView);
+      this.ShowView(this.chestView);
       this.matchSearchingScreen.SetOpenButtonActive(false);
       this.chest3d.Show((Action) null);
       this.menuCam.LookAtChest();
@@ -674,19 +674,19 @@ namespace Client.MainMenu
     private void ShowBoosterChooseTutorialFrame(bool show)
     {
       // Any earlier frame is removed first, so at most one tutorial frame exists.
-      if ((UnityEngine.Object) this.tutorialFrame != (UnityEngine.Object) null)
+      if (this.tutorialFrame != null)
       {
-        UnityEngine.Object.Destroy((UnityEngine.Object) this.tutorialFrame);
+        UnityEngine.Object.Destroy(this.tutorialFrame);
         this.tutorialFrame = (GameObject) null;
       }
       if (!show)
         return;
       // Shown only on level 2 with all 3 passive slots empty, the booster tutorial not yet done,
       // and the search screen enabled.
-      if (lobbyNetwork.LocalProfile.levelInfo.level == 2 && lobbyNetwork.LocalProfile.passiveSkillSet.EmptySlotsCount == 3 && !boosterTutorialShown && lobbyNetwork.LocalProfile.levelInfo.level == (ushort) 2 && matchSearchingScreen.Enabled)
+      if (lobbyNetwork.LocalProfile.levelInfo.level == 2 && lobbyNetwork.LocalProfile.passiveSkillSet.EmptySlotsCount == SkillSet.DefaultSlotsCount && !boosterTutorialShown && lobbyNetwork.LocalProfile.levelInfo.level == (ushort) 2 && matchSearchingScreen.Enabled)
       {
-        GameObject original = Resources.Load<GameObject>("Prefabs/UI/MainMenu/Tutor/TutorMaskBoosterChoose");
-        this.tutorialFrame = UnityEngine.Object.Instantiate<GameObject>(original, canvasTransform);
+        GameObject maskPrefab = Resources.Load<GameObject>("Prefabs/UI/MainMenu/Tutor/TutorMaskBoosterChoose");
+        this.tutorialFrame = UnityEngine.Object.Instantiate<GameObject>(maskPrefab, canvasTransform);
         // With alphaHitTestMinimumThreshold at 0.5, clicks go through pixels with alpha below 0.5.
         // The highlighted hole in the mask stays clickable while the rest is blocked.
         this.tutorialFrame.GetComponent<Image>().alphaHitTestMinimumThreshold = 0.5f;
@@ -697,23 +697,23 @@ namespace Client.MainMenu
     {
       // True when the first pending level reward is for level 2, which starts the level reward
       // tutorial.
-      bool flag = this.lobbyNetwork.LocalProfile.levelInfo.availableLevelRewards != null && this.lobbyNetwork.LocalProfile.levelInfo.availableLevelRewards.Length != 0 && (int) this.lobbyNetwork.LocalProfile.levelInfo.availableLevelRewards[0] == 2;
-      if ((UnityEngine.Object) this.tutorialFrame == (UnityEngine.Object) null)
+      bool levelTwoRewardPending = this.lobbyNetwork.LocalProfile.levelInfo.availableLevelRewards != null && this.lobbyNetwork.LocalProfile.levelInfo.availableLevelRewards.Length != 0 && (int) this.lobbyNetwork.LocalProfile.levelInfo.availableLevelRewards[0] == 2;
+      if (this.tutorialFrame == null)
       {
-        if (flag)
+        if (levelTwoRewardPending)
         {
           // On the main screen the mask points at the level block; on the levels map it points at
           // the reward.
           if (this.screensHystory.GetCurScreen() == MenuScreen.Main)
           {
-            GameObject original = Resources.Load<GameObject>("Prefabs/UI/MainMenu/Tutor/TutorMaskLevel");
-            this.tutorialFrame = UnityEngine.Object.Instantiate<GameObject>(original, this.canvasTransform);
+            GameObject maskPrefab = Resources.Load<GameObject>("Prefabs/UI/MainMenu/Tutor/TutorMaskLevel");
+            this.tutorialFrame = UnityEngine.Object.Instantiate<GameObject>(maskPrefab, this.canvasTransform);
             this.tutorialFrame.GetComponent<Image>().alphaHitTestMinimumThreshold = 0.5f;
           }
           else if (this.levelsMapWindow.IsVisible)
           {
-            GameObject original = Resources.Load<GameObject>("Prefabs/UI/MainMenu/Tutor/TutorMaskLevelAward");
-            this.tutorialFrame = UnityEngine.Object.Instantiate<GameObject>(original, this.canvasTransform);
+            GameObject maskPrefab = Resources.Load<GameObject>("Prefabs/UI/MainMenu/Tutor/TutorMaskLevelAward");
+            this.tutorialFrame = UnityEngine.Object.Instantiate<GameObject>(maskPrefab, this.canvasTransform);
             this.tutorialFrame.GetComponent<Image>().alphaHitTestMinimumThreshold = 0.5f;
           }
         }
@@ -725,18 +725,18 @@ namespace Client.MainMenu
           // if either key is missing.
           if (Client.Network.Lobby.Skills.SkillSystem.passiveSkills["skill_Medic"].count == 0 || Client.Network.Lobby.Skills.SkillSystem.passiveSkills["skill_ExtraHealth"].count == 0)
           {
-            this.passiveSkillSet.SetSkillSet(this.lobbyNetwork.LocalProfile.passiveSkillSet, this.lobbyNetwork.VirtualGoodsInfo.Version, false);
+            this.passiveSkillSetView.SetSkillSet(this.lobbyNetwork.LocalProfile.passiveSkillSet, this.lobbyNetwork.VirtualGoodsInfo.Version, false);
             this.boosterTutorialShown = true;
             return;
           }
-          GameObject original = Resources.Load<GameObject>("Prefabs/UI/MainMenu/Tutor/TutorMaskBoosterTap");
-          this.tutorialFrame = UnityEngine.Object.Instantiate<GameObject>(original, this.canvasTransform);
+          GameObject maskPrefab = Resources.Load<GameObject>("Prefabs/UI/MainMenu/Tutor/TutorMaskBoosterTap");
+          this.tutorialFrame = UnityEngine.Object.Instantiate<GameObject>(maskPrefab, this.canvasTransform);
           this.tutorialFrame.GetComponent<Image>().alphaHitTestMinimumThreshold = 0.5f;
         }
       }
-      else if (!this.boosterTutorialShown && (int) this.lobbyNetwork.LocalProfile.levelInfo.level == 2 && (int) this.lobbyNetwork.LocalProfile.passiveSkillSet.EmptySlotsCount == 1)
+      else if (!this.boosterTutorialShown && (int) this.lobbyNetwork.LocalProfile.levelInfo.level == 2 && this.lobbyNetwork.LocalProfile.passiveSkillSet.EmptySlotsCount == 1)
       {
-        UnityEngine.Object.Destroy((UnityEngine.Object) this.tutorialFrame);
+        UnityEngine.Object.Destroy(this.tutorialFrame);
         this.tutorialFrame = (GameObject) null;
         this.boosterTutorialShown = true;
       }
@@ -753,7 +753,7 @@ namespace Client.MainMenu
       this.chestView.HeaderOnly = false;
       this.chestView.Init(chestSlotInfo, false);
       this.HideAll();
-      this.ShowView((IMenuView) this.chestView);
+      this.ShowView(this.chestView);
       this.matchSearchingScreen.SetOpenButtonActive(false);
       this.chest3d.Show((Action) null);
       this.menuCam.LookAtChest();
@@ -763,7 +763,7 @@ namespace Client.MainMenu
     private void OnMatchResultContinue()
     {
       this.headView.EnableCashAnimation(true);
-      this.HideView((IMenuView) this.matchResultView);
+      this.HideView(this.matchResultView);
       // An empty chest name means the match gave no chest, and the flow goes straight to the main
       // screen.
       ChestInfo chest = this.lobbyNetwork.MatchResultInfo.chest;
@@ -772,10 +772,10 @@ namespace Client.MainMenu
         ChestSlotInfo lastOneInvolved = this.lobbyNetwork.LocalProfile.ChestSlotsInfo.GetLastOneInvolved();
         // A mismatch is only logged; the last involved slot is still shown.
         if (lastOneInvolved.IsEmpty || !(chest.name == lastOneInvolved.chest.name))
-          Debug.LogError((object) "incorrect slot");
+          Debug.LogError("incorrect slot");
         this.chestView.Init(lastOneInvolved, true);
         this.chestView.HeaderOnly = false;
-        this.ShowView((IMenuView) this.chestView);
+        this.ShowView(this.chestView);
         this.chest3d.Show((Action) null);
         this.menuCam.LookAtChest();
         this.character3d.Hide();
@@ -831,29 +831,29 @@ namespace Client.MainMenu
         {
           if (resp.status == OpenChestResponse.Status.NotEnoughGold)
           {
-            Debug.Log((object) "Not enough gold");
+            Debug.Log("Not enough gold");
           }
           else
           {
             if (resp.status == OpenChestResponse.Status.ConcurrentAccessError)
             {
-              Debug.LogWarning((object) "Concurrent access detected");
+              Debug.LogWarning("Concurrent access detected");
             }
             else
             {
               if (resp.status != OpenChestResponse.Status.UnknownError)
                 return;
-              Debug.LogError((object) resp.error);
+              Debug.LogError(resp.error);
             }
           }
         }));
       }
-      this.HideView((IMenuView) this.chestView);
+      this.HideView(this.chestView);
       this.rewardView.onBackClick = (Action) (() => this.HideRewardView());
       this.rewardView.Init(slotInfo.chest.reward);
       Client.MonoBehaviours.Settings.Instance.GetCharacterSettings(this.lobbyNetwork.LocalProfile.curCharacterType);
       // The reward view appears only when the 3D opening animation finishes.
-      this.chest3d.Open((Action) (() => this.ShowView((IMenuView) this.rewardView)));
+      this.chest3d.Open((Action) (() => this.ShowView(this.rewardView)));
     }
 
     internal void ShowAdsReward(RewardInfo rewardInfo)
@@ -863,7 +863,7 @@ namespace Client.MainMenu
       this.rewardView.onBackClick = new Action(this.HideRewardView);
       this.rewardView.Init(rewardInfo);
       this.rewardView.SetButtonLabel(LocalizationManager.GetLocalizedValue("continueRewardWindow"));
-      this.ShowView((IMenuView) this.rewardView);
+      this.ShowView(this.rewardView);
     }
 
     private void ShowView(IMenuView view)
@@ -873,9 +873,9 @@ namespace Client.MainMenu
         this.enabledViews.Add(view);
       // Showing any view removes the tutorial frame. Callers that want it back call
       // ProcessTutorial after ShowView.
-      if ((UnityEngine.Object) this.tutorialFrame != (UnityEngine.Object) null)
+      if (this.tutorialFrame != null)
       {
-        UnityEngine.Object.Destroy((UnityEngine.Object) this.tutorialFrame);
+        UnityEngine.Object.Destroy(this.tutorialFrame);
         this.tutorialFrame = (GameObject) null;
       }
       // Only the reward view updates history here; other callers set their own screen.
@@ -902,16 +902,16 @@ namespace Client.MainMenu
     {
       foreach (IMenuView menuView in this.enabledViews)
       {
-        bool flag = false;
+        bool ignored = false;
         foreach (IMenuView ignore in ignoreList)
         {
           if (ignore == menuView)
           {
-            flag = true;
+            ignored = true;
             break;
           }
         }
-        if (!flag)
+        if (!ignored)
           menuView.Hide();
       }
       this.enabledViews.Clear();
@@ -919,8 +919,8 @@ namespace Client.MainMenu
 
     internal void ShowShop(string category)
     {
-      this.HideAll((IMenuView) this.shop);
-      this.ShowView((IMenuView) this.shop);
+      this.HideAll(this.shop);
+      this.ShowView(this.shop);
       this.matchSearchingScreen.SetOpenButtonActive(false);
       // "Chest" uses the virtual goods category fill; all other names use the regular one.
       if (category.Equals("Chest"))
@@ -954,7 +954,7 @@ namespace Client.MainMenu
     internal void ProcessEscapeButton()
     {
       // Back is ignored while a tutorial frame is up, so the player cannot skip past it.
-      if ((bool) ((UnityEngine.Object) this.tutorialFrame))
+      if ((bool) this.tutorialFrame)
         return;
       // Closing the special offer is logged before history moves away from it.
       if (this.specialOfferWindow.IsVisible)
@@ -996,7 +996,7 @@ namespace Client.MainMenu
         WeeklyEventInfo curWeeklyEventInfo = this.lobbyNetwork.LocalProfile.curWeeklyEventInfo;
         RatingSystemInfo ratingSystemInfo = this.lobbyNetwork.LocalProfile.ratingSystemInfo;
         this.tournamentView.Init(curWeeklyEventInfo, ratingSystemInfo);
-        this.ShowView((IMenuView) this.tournamentView);
+        this.ShowView(this.tournamentView);
         this.matchSearchingScreen.SetOpenButtonActive(false);
         this.headView.SetStateBack();
         this.character3d.Hide();
@@ -1005,7 +1005,7 @@ namespace Client.MainMenu
       }
       catch (Exception ex)
       {
-        Debug.LogWarning((object) ("Failed to show Tournaments info, msg: " + ex.Message));
+        Debug.LogWarning("Failed to show Tournaments info, msg: " + ex.Message);
         this.ShowMainScreen();
         this.lobbyNetwork.WeeklyEventSignUpRequest((Action<WeeklyEventSignUpResponse>) (r =>
         {
@@ -1035,15 +1035,15 @@ namespace Client.MainMenu
           this.chest3d.Hide((Action) null);
         this.chestView.HeaderOnly = true;
         this.chestView.SetHeaderName(chest.name);
-        this.ShowView((IMenuView) this.chestView);
+        this.ShowView(this.chestView);
         // The chest opens only after its show animation ends, and the reward shows only after it
         // opens.
         this.chest3d.Show((Action) (() => this.chest3d.Open((Action) (() =>
         {
-          this.HideView((IMenuView) this.chestView);
+          this.HideView(this.chestView);
           Client.MonoBehaviours.Settings.Instance.GetCharacterSettings(this.lobbyNetwork.LocalProfile.curCharacterType);
           this.rewardView.Init(chest.reward);
-          this.ShowView((IMenuView) this.rewardView);
+          this.ShowView(this.rewardView);
         }))));
         this.menuCam.LookAtChest();
       }
@@ -1053,11 +1053,11 @@ namespace Client.MainMenu
     {
       // The weekly window and chest slots stay on screen through HideAll and are added back to
       // enabledViews below.
-      this.HideAll((IMenuView) this.weeklyEventInfoWindow, (IMenuView) this.chestsView);
-      this.ShowView((IMenuView) this.weeklyEventInfoWindow);
-      this.ShowView((IMenuView) this.chestsView);
-      this.ShowView((IMenuView) this.newsManager);
-      this.ShowView((IMenuView) this.buttonsGroup);
+      this.HideAll(this.weeklyEventInfoWindow, this.chestsView);
+      this.ShowView(this.weeklyEventInfoWindow);
+      this.ShowView(this.chestsView);
+      this.ShowView(this.newsManager);
+      this.ShowView(this.buttonsGroup);
       if (this.chest3d.IsVisible)
         this.chest3d.Hide((Action) null);
       this.menuCam.LookAtCharacter(false, new Vector3());
@@ -1100,10 +1100,10 @@ namespace Client.MainMenu
       if (this.lobbyNetwork.LocalProfile.ratingSystemInfo == null)
         return;
       this.character3d.Hide();
-      this.HideAll((IMenuView) this.ratingWindow);
+      this.HideAll(this.ratingWindow);
       this.matchSearchingScreen.SetOpenButtonActive(false);
       this.headView.SetStateBack();
-      this.ShowView((IMenuView) this.ratingWindow);
+      this.ShowView(this.ratingWindow);
       this.screensHystory.SetCurScreen(MenuScreen.Rating);
     }
 
@@ -1116,9 +1116,9 @@ namespace Client.MainMenu
     private void ShowNewsWindow()
     {
       this.matchSearchingScreen.SetOpenButtonActive(false);
-      this.HideAll((IMenuView) this.newsWindow);
+      this.HideAll(this.newsWindow);
       this.headView.SetStateBack();
-      this.ShowView((IMenuView) this.newsWindow);
+      this.ShowView(this.newsWindow);
       this.character3d.Hide();
     }
 
@@ -1178,7 +1178,7 @@ namespace Client.MainMenu
       this.background.SetBlackRectOpacity(0.5f);
       this.HideAll();
       this.headView.SetStateBack();
-      this.ShowView((IMenuView) this.charCustomization);
+      this.ShowView(this.charCustomization);
       this.menuCam.LookAtCharacter(true, Client.MonoBehaviours.Settings.Instance.cameraSettings.charCustomization);
       this.character3d.Show();
       this.screensHystory.SetCurScreen(MenuScreen.CharCustomization);
@@ -1199,7 +1199,7 @@ namespace Client.MainMenu
       {
         if (this.lobbyNetwork.LocalProfile.silver < virtualGoodInfo.softCurrencyCost)
         {
-          this.HideView((IMenuView) this.charCustomization);
+          this.HideView(this.charCustomization);
           this.ShowShop("Silver");
         }
         else
@@ -1221,7 +1221,7 @@ namespace Client.MainMenu
     {
       CharacterType selectedCharacter = this.charCustomization.GetSelectedCharacter();
       ItemData baseSkinItem = CustomizationItemsInfo.GetBaseSkinItem(selectedCharacter);
-      if ((UnityEngine.Object) baseSkinItem == (UnityEngine.Object) null)
+      if (baseSkinItem == null)
         return;
       VirtualGoodInfo virtualGoodInfo = this.lobbyNetwork.VirtualGoodsInfo.GetVirtualGoodInfo(baseSkinItem.name);
       // The skin preview is shown as owned if the character's base skin is owned or default.
@@ -1233,17 +1233,17 @@ namespace Client.MainMenu
       // A running search is cancelled so the preview starts idle.
       if (this.matchMaking.State == MatchMaking.FakeState.Search)
         this.CancelMatchSearching();
-      this.passiveSkillSet.HideInventory();
-      this.HideAll((IMenuView) this.matchSearchingScreen);
+      this.passiveSkillSetView.HideInventory();
+      this.HideAll(this.matchSearchingScreen);
       CharacterType curCharacterType = this.lobbyNetwork.LocalProfile.curCharacterType;
       VirtualGoodInfo virtualGoodInfo = this.lobbyNetwork.LocalProfile.customizationInfo.GetItem(curCharacterType, Client.Lobby.CharCustomization.ItemType.Skin);
       SkinItemData skinItemData = CustomizationItemsInfo.GetItem(curCharacterType, Client.Lobby.CharCustomization.ItemType.Skin, virtualGoodInfo.name) as SkinItemData;
       this.character3d.SetMatchSearchingPose();
-      if ((UnityEngine.Object) skinItemData == (UnityEngine.Object) null)
-        Debug.LogWarning((object) ("Can't cast itemData to skinItemData, name: " + virtualGoodInfo.name));
+      if (skinItemData == null)
+        Debug.LogWarning("Can't cast itemData to skinItemData, name: " + virtualGoodInfo.name);
       else
         this.matchSearchingScreen.SetSkinInfo(skinItemData, curCharacterType);
-      this.ShowView((IMenuView) this.matchSearchingScreen);
+      this.ShowView(this.matchSearchingScreen);
       this.headView.SetStateBack();
       this.menuCam.LookAtCharacter(true, Client.MonoBehaviours.Settings.Instance.cameraSettings.matchSearching);
       this.lobbyNetwork.SendAnalyticsEvent(new AnalyticsData("ShowMatchSearchingScreen"));
@@ -1262,10 +1262,10 @@ namespace Client.MainMenu
 
     private void OnLevelUp(int level)
     {
-      this.HideAll((IMenuView) this.levelUpWindow);
+      this.HideAll(this.levelUpWindow);
       CharacterType curCharacterType = this.lobbyNetwork.LocalProfile.curCharacterType;
       this.levelUpWindow.AddLevelIntoQueue(curCharacterType, level);
-      this.ShowView((IMenuView) this.levelUpWindow);
+      this.ShowView(this.levelUpWindow);
       this.screensHystory.SetCurScreen(MenuScreen.LevelUp);
     }
 
@@ -1276,7 +1276,7 @@ namespace Client.MainMenu
       if (this.matchResultView.WaitingForContinue)
       {
         this.HideAll();
-        this.ShowView((IMenuView) this.matchResultView);
+        this.ShowView(this.matchResultView);
         this.matchResultView.ContinueExpApplying();
         this.screensHystory.SetCurScreen(MenuScreen.MatchResult);
       }
@@ -1289,10 +1289,10 @@ namespace Client.MainMenu
       if (!this.lobbyNetwork.ProfileReceived)
         return;
       this.matchSearchingScreen.SetOpenButtonActive(false);
-      this.HideAll((IMenuView) this.specialOfferWindow);
+      this.HideAll(this.specialOfferWindow);
       this.character3d.Hide();
       this.headView.SetStateBack();
-      this.ShowView((IMenuView) this.specialOfferWindow);
+      this.ShowView(this.specialOfferWindow);
       this.screensHystory.SetCurScreen(MenuScreen.SpecialOffer);
       this.lobbyNetwork.SendAnalyticsEvent(new AnalyticsData("ShowSpecialOfferWindow"));
     }
@@ -1305,11 +1305,11 @@ namespace Client.MainMenu
       if (!this.lobbyNetwork.ProfileReceived)
         return;
       this.matchSearchingScreen.SetOpenButtonActive(false);
-      this.HideAll((IMenuView) this.levelsMapWindow);
+      this.HideAll(this.levelsMapWindow);
       this.character3d.Hide();
       this.headView.SetStateBack();
       this.levelsMapWindow.TargetLevel = level;
-      this.ShowView((IMenuView) this.levelsMapWindow);
+      this.ShowView(this.levelsMapWindow);
       this.screensHystory.SetCurScreen(MenuScreen.LevelsMap);
     }
 
@@ -1321,7 +1321,7 @@ namespace Client.MainMenu
     private void GetLevelUpReward(int level)
     {
       // Only levels 2 to MaxLevel are accepted; level 1 has no reward.
-      if (level < 2 || (int)level > (int)this.lobbyNetwork.LevelsInfo.MaxLevel)
+      if (level < 2 || level > this.lobbyNetwork.LevelsInfo.MaxLevel)
         return;
       this.lobbyNetwork.GetLevelUpReward(level);
       LevelInfo levelInfo = this.lobbyNetwork.LevelsInfo.GetLevelInfo(level);
@@ -1365,8 +1365,8 @@ namespace Client.MainMenu
           this.rewardView.SetButtonLabel(LocalizationManager.GetLocalizedValue("rewardWindowToCharacters"));
         }
       }
-      this.HideAll((IMenuView) this.rewardView);
-      this.ShowView((IMenuView) this.rewardView);
+      this.HideAll(this.rewardView);
+      this.ShowView(this.rewardView);
       this.headView.SetStateBack();
     }
 
@@ -1400,18 +1400,18 @@ namespace Client.MainMenu
 
     private void OnSpecialOfferBuyResult(string name, bool result, RewardInfo reward)
     {
-      Debug.Log((object) ("Special offer BUY: " + result.ToString()));
+      Debug.Log("Special offer BUY: " + result.ToString());
       // A failed purchase shows nothing beyond the log line.
       if (!result)
         return;
       AnalyticsData analyticsData = new AnalyticsData("SpecialOfferBuy");
-      analyticsData.Params.Add("name", (object) name);
+      analyticsData.Params.Add("name", name);
       this.lobbyNetwork.SendAnalyticsEvent(analyticsData);
-      this.HideAll((IMenuView) this.rewardView);
+      this.HideAll(this.rewardView);
       this.rewardView.Init(reward);
       this.rewardView.onContinueButtonClick = new Action(this.ShowMainScreen);
       this.rewardView.SetButtonLabel(LocalizationManager.GetLocalizedValue("continueRewardWindow"));
-      this.ShowView((IMenuView) this.rewardView);
+      this.ShowView(this.rewardView);
       this.headView.SetStateBack();
     }
   }
