@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.AI.NavMeshAgent (Unity engine): no navigation mesh is baked here, so the agent is
 // never on it or on an off-mesh link, finds no path and is not steered. It keeps what is set on it (speed,
-// acceleration, stop flag, update flags, velocity, destination). Move and Warp move the transform; the
+// acceleration, stop flag, update flags, velocity, destination). Move moves the transform; the
 // path end is the destination once one is asked for, else where the agent stands.
 namespace UnityEngine.AI
 {
