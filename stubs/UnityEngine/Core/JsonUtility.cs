@@ -1,8 +1,8 @@
 // Stand-in for UnityEngine.JsonUtility (Unity engine): hands on to Newtonsoft.Json, reading and writing
 // the fields the engine saves (public fields and [SerializeField] private fields, not properties). A field
 // holding an engine object is written as {"instanceID": id} and read back from the live objects.
-// FromJsonOverwrite fills an existing object, a component included. Text that does not parse throws an
-// ArgumentException, as the engine's parser does.
+// FromJsonOverwrite fills an existing object, a component included. Text that FromJson cannot parse throws
+// an ArgumentException, as the engine's parser does.
 using System;
 using System.Collections.Generic;
 using System.IO;
