@@ -15,8 +15,7 @@ namespace Client.Tests
         {
             foreach (var screen in screens)
             {
-                var s = screen;
-                hystory.AddTrackingScreen(s, () => { opened.Add(s); hystory.SetCurScreen(s); });
+                hystory.AddTrackingScreen(screen, () => { opened.Add(screen); hystory.SetCurScreen(screen); });
             }
         }
 
