@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Advertisements.Advertisement (the ad network's SDK): there is no ad network here, so
+// Stand-in for UnityEngine.Advertisements.Advertisement (Unity Ads SDK): there is no ad network here, so
 // no placement is ever ready and a Show reports Failed. Only a test's own call to MakeReady makes one ready.
 using System.Collections.Generic;
 

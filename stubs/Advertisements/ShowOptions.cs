@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Advertisements.ShowOptions (the ad network's SDK).
+// Stand-in for UnityEngine.Advertisements.ShowOptions (Unity Ads SDK).
 using System;
 
 namespace UnityEngine.Advertisements

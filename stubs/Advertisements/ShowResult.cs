@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Advertisements.ShowResult (the ad network's SDK).
+// Stand-in for UnityEngine.Advertisements.ShowResult (Unity Ads SDK).
 namespace UnityEngine.Advertisements
 {
     public enum ShowResult
