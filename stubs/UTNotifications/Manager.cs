@@ -24,12 +24,6 @@ namespace UTNotifications
 
         public bool Initialized { get; private set; }
 
-        /// <summary>The posted notifications still shown, in posting order (a copy).</summary>
-        public IList<Notification> PostedNotifications
-        {
-            get { return posted.ToList(); }
-        }
-
         /// <summary>The scheduled notifications not cancelled, in scheduling order (a copy).</summary>
         public IList<Notification> ScheduledNotifications
         {
