@@ -10,12 +10,6 @@ namespace DevToDev
         private readonly object sync = new object();
         private readonly Dictionary<string, object> data = new Dictionary<string, object>();
 
-        /// <summary>The user data kept so far (a copy).</summary>
-        public IDictionary<string, object> Data
-        {
-            get { lock (sync) return new Dictionary<string, object>(data); }
-        }
-
         public void SetUserData(Dictionary<string, object> values)
         {
             lock (sync)
