@@ -16,7 +16,6 @@ namespace UnityEngine
         private static string dataPath;
 
         public static event LogCallback logMessageReceived;
-        public static event LogCallback logMessageReceivedThreaded;
 
         public static string persistentDataPath
         {
@@ -56,13 +55,9 @@ namespace UnityEngine
         internal static void RaiseLog(string condition, string stackTrace, LogType type) =>
             logMessageReceived?.Invoke(condition, stackTrace, type);
 
-        internal static void RaiseLogThreaded(string condition, string stackTrace, LogType type) =>
-            logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
-
         internal static void ResetState()
         {
             logMessageReceived = null;
-            logMessageReceivedThreaded = null;
             dataPath = null;
             targetFrameRate = -1;
         }

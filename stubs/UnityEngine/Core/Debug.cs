@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Debug (Unity engine): writes log messages to the console and raises
-// Application.logMessageReceivedThreaded at once and Application.logMessageReceived on the main thread
-// (messages from other threads are handed on at the next frame), with (condition, stackTrace, LogType).
+// Application.logMessageReceived on the main thread (messages from other threads are handed on at the
+// next frame), with (condition, stackTrace, LogType).
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -27,7 +27,6 @@ namespace UnityEngine
             if (stackTrace == null) stackTrace = new StackTrace(2, false).ToString();
             string prefix = type == LogType.Log ? "" : type + ": ";
             Console.WriteLine(prefix + condition);
-            Application.RaiseLogThreaded(condition, stackTrace, type);
             if (Thread.CurrentThread.ManagedThreadId == mainThreadId)
                 Application.RaiseLog(condition, stackTrace, type);
             else
