@@ -1,5 +1,5 @@
-// Stand-in for the GameSparks SDK's VK sign-in request (a VK access token): the backend cannot check
-// a token with VK here, so it refuses.
+// Stand-in for the VK sign-in request (a VK access token) that the project's lobby sends: the backend
+// cannot check a token with VK here, so it refuses.
 using GameSparks.Api.Responses;
 
 namespace GameSparks.Api.Requests
