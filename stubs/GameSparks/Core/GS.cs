@@ -1,6 +1,7 @@
 // Stand-in for GameSparks.Core.GS (GameSparks SDK): the connection to the game's backend. Here the
 // backend is in-process (GameSparksServer): Initialise makes it available at once, nothing goes over
-// the network, and a proxy set with Proxy is only kept.
+// the network, and a proxy set with Proxy is only kept. ServiceEndPoint, Proxy and ResumeSession answer
+// what the project's lobby (GameSparksLobbyNetwork) calls.
 using System.Net;
 
 namespace GameSparks.Core
