@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public partial class Material : Object
+    public class Material : Object
     {
         private readonly Dictionary<string, object> properties = new Dictionary<string, object>();
 

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public partial class RenderTexture : Texture
+    public class RenderTexture : Texture
     {
         private static readonly List<RenderTexture> temporaryPool = new List<RenderTexture>();
 

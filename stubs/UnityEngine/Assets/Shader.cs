@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public partial class Shader : Object
+    public class Shader : Object
     {
         private static readonly Dictionary<string, Shader> shaders = new Dictionary<string, Shader>();
         internal static readonly Dictionary<string, object> globals = new Dictionary<string, object>();

@@ -2,7 +2,7 @@
 // ship here (Resources.Load returns null), so sprites exist only where code or tests create them.
 namespace UnityEngine
 {
-    public partial class Sprite : Object
+    public class Sprite : Object
     {
     }
 }

@@ -6,7 +6,7 @@ using System.IO.Compression;
 
 namespace UnityEngine
 {
-    public partial class Texture2D : Texture
+    public class Texture2D : Texture
     {
         private readonly Color32[] pixels;
 

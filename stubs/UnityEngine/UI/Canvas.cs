@@ -3,7 +3,7 @@
 namespace UnityEngine
 {
     [RequireComponent(typeof(RectTransform))]
-    public sealed partial class Canvas : Behaviour
+    public sealed class Canvas : Behaviour
     {
         public Camera worldCamera { get; set; }
 
