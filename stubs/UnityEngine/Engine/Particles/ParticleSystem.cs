@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.ParticleSystem (Unity engine): nothing is simulated or drawn. Play, Stop and Emit
-// are taken. The main module keeps its start speed (5, the engine's default)
-// and start colour on the system, as the engine's module does.
+// are taken. The main module keeps its start speed (5, the engine's default) on the system, as the
+// engine's module does; a start colour is taken, but MinMaxGradient keeps no colour.
 namespace UnityEngine
 {
     public class ParticleSystem : Component
