@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.UI.ScrollRect (Unity engine): a scroll view over a content rectangle. Keeps
-// its content, viewport, velocity and normalized position (0..1 on each axis); a change of position
+// its content, viewport, velocity and horizontal normalized position (0..1); a change of position
 // raises onValueChanged with the new position. A drag start stops the movement.
 using System;
 using UnityEngine.Events;
