@@ -434,14 +434,13 @@ namespace Client.Tests
             Assert.Contains(player.Health, new[] { 100 - 35, 100 - 52 });
         }
 
-        [Fact]
-        public void LoadingPlacesAChestOnEachSpawnPointOfTheEasyGame()
+        /// <summary>The scene's chest spawn points and a chest prefab for each rarity given.</summary>
+        private static void ChestScene(int points, params Rarity[] rarities)
         {
-            EngineLoop.Reset();
-            var points = new GameObject("ChestSpawnPoints");
-            for (int i = 0; i < 4; i++)
-                new GameObject("Point" + i).transform.SetParent(points.transform, false);
-            foreach (Rarity rarity in new[] { Rarity.Common, Rarity.Uncommon, Rarity.Rare })
+            var spawnPoints = new GameObject("ChestSpawnPoints");
+            for (int i = 0; i < points; i++)
+                new GameObject("Point" + i).transform.SetParent(spawnPoints.transform, false);
+            foreach (Rarity rarity in rarities)
             {
                 var prefab = new GameObject(rarity.ToString());
                 var progress = new GameObject("Progress").AddComponent<MeshRenderer>();
@@ -449,6 +448,13 @@ namespace Client.Tests
                 progress.transform.SetParent(prefab.transform, false);
                 Resources.AddAssetForTest("Prefabs/Chest/" + rarity, prefab);
             }
+        }
+
+        [Fact]
+        public void LoadingPlacesAChestOnEachSpawnPointOfTheEasyGame()
+        {
+            EngineLoop.Reset();
+            ChestScene(4, Rarity.Common, Rarity.Uncommon, Rarity.Rare);
 
             var game = Loaded(new SinglePlayerGameManger(GameManager.GameMode.Tutorial));
             Assert.Empty(game.ChestManager.chests);
@@ -460,17 +466,7 @@ namespace Client.Tests
         public void ClientsOfOneMatchAgreeWhichChestsAreTraps()
         {
             EngineLoop.Reset();
-            var points = new GameObject("ChestSpawnPoints");
-            for (int i = 0; i < 40; i++)
-                new GameObject("Point" + i).transform.SetParent(points.transform, false);
-            foreach (Rarity rarity in new[] { Rarity.Common, Rarity.Uncommon, Rarity.Rare, Rarity.Epic, Rarity.Legendary })
-            {
-                var prefab = new GameObject(rarity.ToString());
-                var progress = new GameObject("Progress").AddComponent<MeshRenderer>();
-                progress.material = new Material(Shader.Find("Standard"));
-                progress.transform.SetParent(prefab.transform, false);
-                Resources.AddAssetForTest("Prefabs/Chest/" + rarity, prefab);
-            }
+            ChestScene(40, Rarity.Common, Rarity.Uncommon, Rarity.Rare, Rarity.Epic, Rarity.Legendary);
             GameSparksInitializer networks = ConnectedNetworks("match-42");
             // Each client's engine generator has its own state.
             Func<int, List<int>> traps = engineSeed =>
