@@ -67,6 +67,26 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void AnItemAddedWithAMultiplierIsRemovedWholeWithTheSameMultiplier()
+        {
+            var container = new AttributesContainer();
+            var stacked = new ItemData
+            {
+                baseAttributeValues = new[] { Value(AttributeType.MaxHealth, 20f) },
+                relativeModifiers = new[] { Value(AttributeType.MaxHealth, 10f) },
+                absoluteModifiers = new[] { Value(AttributeType.MaxHealth, 5f) }
+            };
+            container.AddBaseAttributeValue(AttributeType.MaxHealth, 100f);
+
+            // Three stacks, as a health-loss passive skill adds them: 160 + 30% of 160 + 15.
+            container.AddModifiers(stacked, 3);
+            Assert.Equal(223f, container.GetCalculatedValue(AttributeType.MaxHealth), 3);
+
+            container.RemoveModifiers(stacked, 3);
+            Assert.Equal(100f, container.GetCalculatedValue(AttributeType.MaxHealth), 3);
+        }
+
+        [Fact]
         public void AttributesRefuseAModifierWithoutABaseAndASmartModifierTwice()
         {
             var container = new AttributesContainer();

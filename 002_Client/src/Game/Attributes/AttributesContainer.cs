@@ -97,31 +97,30 @@ namespace Client.Game.Attributes
 		}
 
 		/// <summary>
-		/// This does not take a multiplier. An item added with a multiplier other than 1 leaves a
-		/// remainder after removal. Removal order matches AddModifiers, so base values are still
-		/// present when modifiers are removed.
+		/// Takes the multiplier the item was added with, so nothing of it remains. Removal order
+		/// matches AddModifiers, so base values are still present when modifiers are removed.
 		/// </summary>
-		internal void RemoveModifiers(Items.ItemData data)
+		internal void RemoveModifiers(Items.ItemData data, float multiplier = 1f)
 		{
 			if (data.baseAttributeValues != null && data.baseAttributeValues.Length != 0)
 			{
 				foreach (var attribute in data.baseAttributeValues)
 				{
-					RemoveBaseAttributeValue(attribute.attributeType, attribute.value);
+					RemoveBaseAttributeValue(attribute.attributeType, attribute.value * multiplier);
 				}
 			}
 			if (data.relativeModifiers != null && data.relativeModifiers.Length != 0)
 			{
 				foreach (var modifier in data.relativeModifiers)
 				{
-					RemoveRelativeModifier(modifier.attributeType, modifier.value / 100);
+					RemoveRelativeModifier(modifier.attributeType, modifier.value / 100 * multiplier);
 				}
 			}
 			if (data.absoluteModifiers != null && data.absoluteModifiers.Length != 0)
 			{
 				foreach (var modifier in data.absoluteModifiers)
 				{
-					RemoveAbsoluteModifier(modifier.attributeType, modifier.value);
+					RemoveAbsoluteModifier(modifier.attributeType, modifier.value * multiplier);
 				}
 			}
 		}
